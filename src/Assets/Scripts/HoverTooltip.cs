@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class HoverTooltip : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,15 @@
+using CardGameDef.Unity;
+using System.Linq;
+using Types;
+using UnityEngine;
+using ZenneTix;
+
+public class IslandBackButtonHandler : GenericUIButton {
+    public override void HandleUpdate() {
+        base.HandleUpdate();
+
+        if (inputManager.GetPressingBack()) {
+            this.Select();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ColourblindManager : MonoBehaviour
+{
+    private bool colourblindMode;
+    public bool ColourblindMode { get => colourblindMode; set => colourblindMode = value; }
+}

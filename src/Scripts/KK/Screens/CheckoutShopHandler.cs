@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+public class CheckoutShopHandler : MonoBehaviour
+{
+    public TextMeshProUGUI shopName;
+    public TextMeshProUGUI shopDiscount;
+
+}

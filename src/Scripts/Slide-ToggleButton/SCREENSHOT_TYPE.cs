@@ -1,0 +1,6 @@
+public enum SCREENSHOT_TYPE
+{
+    IMAGE_AND_TEXT,
+    IMAGE_ONLY,
+    TEXT_ONLY
+}

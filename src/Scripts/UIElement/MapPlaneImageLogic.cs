@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ZenneTix
+{
+    public class MapPlaneImageLogic : GenericUIButton
+    {
+        
+    }
+}
