@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.Events;
-using Types;
+using static Types;
 using TMPro;
 using System;
 using KkUtilities;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

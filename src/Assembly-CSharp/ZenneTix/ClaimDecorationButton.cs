@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine.Events;
-using Types;
+using static Types;
 using UnityEngine;
 
 namespace ZenneTix

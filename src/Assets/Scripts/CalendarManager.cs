@@ -5,7 +5,7 @@ using System;
 using KkUtilsUnity;
 using System.Linq;
 using UnityEngine.Events;
-using Types;
+using static Types;
 using GameEvent;
 using ZenneTix;
 using Kalagaan;

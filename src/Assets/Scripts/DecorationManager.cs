@@ -3,7 +3,7 @@ using ZenneTix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using static Types;
 using UI.Cards;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 
 public class LetterManager : MonoBehaviour

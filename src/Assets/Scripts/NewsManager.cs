@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using KkUtilities;
 using TMPro;
-using Types;
+using static Types;
 using UI.MainMenu;
 using UnityEngine;
 

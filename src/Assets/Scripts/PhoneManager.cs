@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using KkUtilities;
 using CustomerDialogue;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using Yarn.Unity;

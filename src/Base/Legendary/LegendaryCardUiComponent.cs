@@ -1,6 +1,6 @@
 using System.Linq;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using KkUtilities;
 

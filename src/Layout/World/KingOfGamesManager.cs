@@ -1,5 +1,5 @@
 using KMHelper;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

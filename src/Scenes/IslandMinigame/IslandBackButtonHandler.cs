@@ -1,6 +1,6 @@
 using CardGameDef.Unity;
 using System.Linq;
-using Types;
+using static Types;
 using UnityEngine;
 using ZenneTix;
 

@@ -1,7 +1,7 @@
 using CardGameDef.Unity;
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using static Types;
 using UnityEngine;
 
 public class IslandViewDeckManager : MonoBehaviour {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TMPro;
-using Types;
+using static Types;
 using ZenneTix;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,7 @@
 
 using System.Collections.Generic;
 using ZenneTix;
-using Types;
+using static Types;
 using UnityEngine;
 using static ControlUtility;
 

@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using ZenneTix;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AG.AudioSystem;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 

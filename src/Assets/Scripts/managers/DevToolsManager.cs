@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using CsvHelper.Configuration;
 using UnityEngine;
-using Types;
+using static Types;
 
 public class DevToolsManager : MonoBehaviour
 {

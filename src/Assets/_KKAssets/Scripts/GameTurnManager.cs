@@ -3,7 +3,7 @@ using System.Linq;
 using KkUtilities;
 using KkUtilities.Tags;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;

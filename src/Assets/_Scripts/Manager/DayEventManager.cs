@@ -2,7 +2,7 @@ using KkUtilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using static Types;
 using UnityEngine;
 
 public class DayEventManager : MonoBehaviour

@@ -4,7 +4,7 @@ using System.Linq;
 using TMPro;
 using System;
 using UnityEngine.Events;
-using Types;
+using static Types;
 using static ManagerUtility;
 
 public class BoosterDraftManager : MonoBehaviour

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Types;
+using static Types;
 using UnityEngine.Events;
 
 public class CalendarDayHandler : MonoBehaviour

@@ -1,7 +1,7 @@
 using ZenneTix;
 using System.Collections.Generic;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 using static UnityEngine.Mathf;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Types;
+using static Types;
 using UnityEngine;
 using Yarn.Unity;
 using CardGameDef.Unity;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Types;
+using static Types;
 
 public class CgiAirlineManager : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ZenneTix;
-using Types;
+using static Types;
 using System.Linq;
 
 public class CgiLegendaryCardManager : MonoBehaviour

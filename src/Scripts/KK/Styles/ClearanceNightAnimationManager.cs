@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Types;
+using static Types;
 using TMPro;
 
 public class ClearanceNightAnimationManager : MonoBehaviour

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
-using Types;
+using static Types;
 
 public class ClearanceSaleManager : MonoBehaviour
 {

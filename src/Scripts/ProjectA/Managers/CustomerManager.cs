@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Types;
+using static Types;
 using System.Linq;
 using Yarn.Unity;
 using System;

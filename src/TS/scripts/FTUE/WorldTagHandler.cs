@@ -1,4 +1,4 @@
-using Types;
+using static Types;
 using UnityEngine;
 
 public class WorldTagHandler : MonoBehaviour

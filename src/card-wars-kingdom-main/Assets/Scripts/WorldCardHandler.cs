@@ -1,7 +1,7 @@
 using UnityEngine;
 using TMPro;
 using System.Collections.Generic;
-using Types;
+using static Types;
 
 public class WorldCardHandler : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using static Types;
 using UnityEngine;
 
 public class TrendManager : MonoBehaviour

@@ -1,5 +1,5 @@
 using Rewired;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 public class WorldDecorationHandler : MonoBehaviour

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Types;
+using static Types;
 
 public static class SceneCommunicatorUtility
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Types;
+using static Types;
 using UnityEngine;
 
 public static class ToTextUtilities

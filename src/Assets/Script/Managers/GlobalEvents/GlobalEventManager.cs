@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using Types;
+using static Types;
 
 public static class GlobalEventManager
 {

@@ -5,7 +5,7 @@ using KkUtilities;
 using ZenneTix;
 using KKSceneManagement;
 using NPCUtility;
-using Types;
+using static Types;
 using PlayCardsUnlocks;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 

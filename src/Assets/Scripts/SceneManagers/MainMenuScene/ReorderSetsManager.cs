@@ -1,7 +1,7 @@
 using Kk3d;
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using static Types;
 using UnityEngine;
 
 public class ReorderSetsManager : MonoBehaviour

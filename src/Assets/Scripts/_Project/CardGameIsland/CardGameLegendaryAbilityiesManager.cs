@@ -5,7 +5,7 @@ using CardGameDef;
 using DataDef;
 using ZenneTix;
 using Rewired.UI.ControlMapper;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

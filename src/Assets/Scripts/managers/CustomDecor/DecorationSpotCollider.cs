@@ -1,5 +1,5 @@
 using UnityEngine;
-using Types;
+using static Types;
 
 public class DecorationSpotCollider : WorldCollider {
 

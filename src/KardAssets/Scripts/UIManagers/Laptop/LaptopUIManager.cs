@@ -5,7 +5,7 @@ using ZenneTix;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Types;
+using static Types;
 using UnityEngine.Events;
 
 public class LaptopUIManager : MonoBehaviour

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-using Types;
+using static Types;
 using KkUtilities;
 
 using ZenneTix;

@@ -1,5 +1,5 @@
 using System.Linq;
-using Types;
+using static Types;
 using System.Collections.Generic;
 using KkUtilities;
 using TMPro;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Types;
+using static Types;
 using ZenneTix;
 
 public class SelectTagUi : MonoBehaviour

@@ -2,7 +2,7 @@ using Cards;
 using ZenneTix;
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

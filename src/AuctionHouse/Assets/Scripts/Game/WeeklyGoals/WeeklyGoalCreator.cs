@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 

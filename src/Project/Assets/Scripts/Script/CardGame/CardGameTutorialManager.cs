@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using Types;
+using static Types;
 
 namespace CardGameIsland {
     public class CardGameTutorialManager : MonoBehaviour {

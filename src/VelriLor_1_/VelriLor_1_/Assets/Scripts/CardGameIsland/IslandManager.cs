@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using KkUtilities;
-using Types;
+using static Types;
 using UnityEngine;
 
 namespace CardGameIsland

@@ -4,7 +4,7 @@ using System.Linq;
 using ZenneTix;
 using KkUtilities;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 

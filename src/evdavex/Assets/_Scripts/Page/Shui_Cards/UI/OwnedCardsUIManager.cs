@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZenneTix;
 using TMPro;
-using Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
