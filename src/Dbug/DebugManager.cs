@@ -55,7 +55,7 @@ public class DebugManager : MonoBehaviour
 
         listedAdsSample.RemoveAll(l => !l.IsCardAd());
 
-        MailItem mail = new MailItem()
+        Types.MailItem mail = new Types.MailItem()
         {
             contents = listedAdsSample,
             maxTurnsToArrive = 1,
@@ -233,7 +233,7 @@ public class DebugManager : MonoBehaviour
                     var set = RandomUtility.SelectRandomElementFromList(CardLibraryManager.GetReleasedSets());
                     listings.Add(new() { booster = BoosterUtility.CreateBooster(set), });
                 }
-                MailItem mail = new MailItem()
+                Types.MailItem mail = new Types.MailItem()
                 {
                     contents = listings,
                     maxTurnsToArrive = 1,

@@ -229,7 +229,7 @@ namespace CardGameIsland
                 supports = new List<Types.PhysicalCard>();
             }
 
-            public void DiscardFromBoard(Types.PhysicalCard card, bool player)
+            public void DiscardFromBoard(Types.PhysicalCard card, bool player = true)
             {
                 creatures.Remove(card);
                 supports.Remove(card);

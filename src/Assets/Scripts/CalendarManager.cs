@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using System;
-using KkUtilsUnity;
 using System.Linq;
 using UnityEngine.Events;
 using static Types;
-using GameEvent;
 using ZenneTix;
 using Kalagaan;
 using CsvHelper;
@@ -215,15 +213,15 @@ public class CalendarManager : MonoBehaviour
 
         Dictionary<int, List<Types.MailItem>> incomingMailByDay = new Dictionary<int, List<Types.MailItem>>();
 
-        List<MailItem> incomingMail = mailManager.GetIncomingMail();
+        List<Types.MailItem> incomingMail = mailManager.GetIncomingMail();
         incomingMail.AddRange(mailManager.GetRecievedMail());
-        foreach (MailItem mailItem in incomingMail)
+        foreach (Types.MailItem mailItem in incomingMail)
         {
             int mailLandsDay = mailItem.turnsToArrive + currentTurn;
             if (incomingMailByDay.ContainsKey(mailLandsDay)) {
                 incomingMailByDay[mailLandsDay].Add(mailItem);
             } else {
-                incomingMailByDay.Add(mailLandsDay, new List<MailItem>{mailItem});
+                incomingMailByDay.Add(mailLandsDay, new List<Types.MailItem>{mailItem});
             }
         }
 
@@ -415,7 +413,7 @@ public class CalendarManager : MonoBehaviour
         });
     }
 
-    private void AddMailEvents(Dictionary<int, List<MailItem>> incomingMailByDay, int turn, CalendarDay calendarDay) {
+    private void AddMailEvents(Dictionary<int, List<Types.MailItem>> incomingMailByDay, int turn, CalendarDay calendarDay) {
         if (incomingMailByDay.ContainsKey(turn)) {
             AddEventToDay(calendarDay, turn, CalendarDayEventType.Mail);
         }

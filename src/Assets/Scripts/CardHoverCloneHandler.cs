@@ -482,7 +482,7 @@ public class CardHoverCloneHandler : MonoBehaviour
     {
         Vector2 screensize =  ManagerUtility.GetManager<ScreenSizeUtility>().GetScreenSize();
 
-        if (currentScene != Scene.CardGameIsland && inputManager.GetInputType() == ControlUtility.InputDto.InputType.Controller && controllerManager.CurrentScheme != ControllerManager.ControllerScheme.None)
+        if (currentScene != Scene.CardGameIsland && inputManager.GetInputType() == ControlUtility.InputDto.InputType.Controller && controllerManager.CurrentScheme != default)
         {
             ZenneTix.DirectionalSelectableForController currentSelectable = ManagerUtility.GetManager<ControllerManager>().CurrentlyFocussedSelectable;
             if (currentSelectable != null)

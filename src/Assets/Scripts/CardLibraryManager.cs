@@ -162,7 +162,7 @@ public static class CardLibraryManager
         return CardCondition.Mint;
     }
     
-    public static PhysicalCard GeneratePhysicalCard(Card card, CardCondition condition, decimal purchasedAt, bool fromBooster, bool shiny, int turnPurchased)
+    public static PhysicalCard GeneratePhysicalCard(Card card, CardCondition condition, decimal purchasedAt = 0, bool fromBooster = false, bool shiny = false, int turnPurchased = 0)
     {
         var guid = Guid.NewGuid();
         PhysicalCard physicalCard = new PhysicalCard()

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static Types;
-using UI.Cards;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -86,7 +85,7 @@ public class DecorationManager : MonoBehaviour
     {
     }
 
-    public bool DecorationsLeftToUnlock(bool includeDeclanOnlyDecorations)
+    public bool DecorationsLeftToUnlock(bool includeDeclanOnlyDecorations = false)
     {
         return GetDecorationsToUnlock(includeDeclanOnlyDecorations).Count > 1;
 
@@ -165,7 +164,7 @@ public class DecorationManager : MonoBehaviour
 
         MailManager mailManager = ManagerUtility.GetManager<MailManager>();
 
-        MailItem mailItem = new()
+        Types.MailItem mailItem = new()
         {
             turnsToArrive = 1,
             maxTurnsToArrive = 1,
@@ -846,11 +845,11 @@ public class DecorationManager : MonoBehaviour
             Instantiate();
         }
 
-        List<MailItem> incomingMail = ManagerUtility.GetManager<MailManager>().GetIncomingMail();
+        List<Types.MailItem> incomingMail = ManagerUtility.GetManager<MailManager>().GetIncomingMail();
 
         List<Decoration> decorationsInMail = new();
 
-        foreach (MailItem mailItem in incomingMail)
+        foreach (Types.MailItem mailItem in incomingMail)
         {
             if (mailItem != null && mailItem.contents != null)
             {

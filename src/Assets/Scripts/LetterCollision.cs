@@ -55,7 +55,7 @@ public class LetterCollision : WorldCollider
     
     private LetterAnimationState letterAnimationState;
     private List<GameObject> otherMailItems;
-    private Galaxy.Data.Types.MailItem mailItem;
+    private Types.MailItem mailItem;
     private PauseManager pauseManager;
 
     public override void HandleAwake()
@@ -66,7 +66,7 @@ public class LetterCollision : WorldCollider
         movementTimerMax = movementAnimationCurve.keys[movementAnimationCurve.keys.Length - 1].time;
     }
 
-    public void SetUpElement(GameObject managerObject, MailManager _mm, Galaxy.Data.Types.MailItem _mailItem, Transform _letterFocusPoint, Transform _offscreenStartSpot, bool fromCgi = false)
+    public void SetUpElement(GameObject managerObject, MailManager _mm, Types.MailItem _mailItem, Transform _letterFocusPoint, Transform _offscreenStartSpot, bool fromCgi = false)
     {
         inputManager = managerObject.GetComponent<InputManager>();
 

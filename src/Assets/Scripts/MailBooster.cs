@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Galaxy.Data.Types;
+using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -24,7 +24,7 @@ public class MailBooster : WorldCollider
     private MailManager mailManager;
     private bool focussed;
     private float offScreenTimerMax;
-    private Galaxy.Data.Types.MarketplaceListing listing;
+    private Types.MarketplaceListing listing;
     private AudioManager audioManager;
 
     private void Awake()
@@ -160,7 +160,7 @@ public class MailBooster : WorldCollider
         otherBoosters = _otherMailItems;
     }
 
-    public void SetUpElement(Galaxy.Data.Types.Booster boosterToSet, GameObject manager, MailManager _mailManager, Galaxy.Data.Types.MarketplaceListing _listing, AudioManager _audioManager)
+    public void SetUpElement(Types.Booster boosterToSet, GameObject manager, MailManager _mailManager, Types.MarketplaceListing _listing, AudioManager _audioManager)
     {
         audioManager = _audioManager;
         listing = _listing;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Galaxy.Data.Types;
+using static Types;
 using TMPro;
 
 

@@ -3,7 +3,6 @@ using System.Linq;
 using KkUtilities;
 using TMPro;
 using static Types;
-using UI.MainMenu;
 using UnityEngine;
 
 public class NewsManager : MonoBehaviour

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using KkUtilities;
-using CustomerDialogue;
+using static CustomerDialogue;
 using static Types;
 using UnityEngine;
 using UnityEngine.Events;

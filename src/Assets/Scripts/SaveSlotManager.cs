@@ -148,7 +148,7 @@ public class SaveSlotManager : MonoBehaviour
                 break;
             case CurrentSlotState.ReorderSets:
                 ToggleSaveSlotParentUi(false);
-                ManagerUtility.GetManager<ReorderSetsManager>().ToggleReorderSetsMenu();
+                ManagerUtility.GetManager<ReorderSetsManager>().ToggleReorderSetsMenu(true);
                 break;
         }
     }

@@ -198,7 +198,7 @@ public class ScrollContainerLogic : MonoBehaviour
         return grid.constraintCount;
     }
 
-    public void SetupDirectionalControllerSelection(bool focusFirstElement)
+    public void SetupDirectionalControllerSelection(bool focusFirstElement = true)
     {
         var directionalElements = GetDirectionalElementsInScrollingSection();
 

@@ -1,4 +1,3 @@
-using CardGameDef;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;

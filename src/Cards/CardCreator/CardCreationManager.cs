@@ -381,7 +381,7 @@ public class CardCreationManager : MonoBehaviour
     public void RenderCardList()
     {
         DisableUI();
-        cardList.SetActive(true);
+        this.cardList.SetActive(true);
 
         List<Card> cardList = CardLibraryManager.GetAllCards();
         List<PhysicalCard> physicalList = new List<PhysicalCard>();

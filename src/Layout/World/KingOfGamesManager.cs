@@ -1,4 +1,3 @@
-using KMHelper;
 using static Types;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using static ZenneTix;
+using ZenneTix;
 using static Types;
 
 public class CardPriceChartManager : MonoBehaviour
@@ -223,7 +223,7 @@ public class CardPriceChartManager : MonoBehaviour
 
     private string GetYLabel(float yValue)
     {
-        return ToTextUtilities.GetMoneyToString(MathUtilities.RoundToFiveCents((decimal)yValue), includeSymbol: true);
+        return ToTextUtilities.GetMoneyToString(MathUtilities.RoundToFiveCents((decimal)yValue), includeDollarSign: true);
     }
     #endregion
 }

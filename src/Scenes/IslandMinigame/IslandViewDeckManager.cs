@@ -1,4 +1,3 @@
-using CardGameDef.Unity;
 using System.Collections.Generic;
 using System.Linq;
 using static Types;

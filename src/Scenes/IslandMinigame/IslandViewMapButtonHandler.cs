@@ -1,4 +1,3 @@
-using CardGameDef.Unity;
 using System.Linq;
 using static Types;
 using UnityEngine;

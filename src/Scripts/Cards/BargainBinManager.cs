@@ -16,7 +16,7 @@ public class BargainBinManager : MonoBehaviour
 
     private void Awake()
     {
-        if (EnvironmentUtility.environment == EnvironmentUtility.Stage.Dev)
+        if (EnvironmentUtility.environment == EnvironmentUtility.Environment.Dev)
         {
             BargainBinUnlocked = true;
         }

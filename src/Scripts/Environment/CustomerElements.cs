@@ -1,4 +1,3 @@
-using GameplayKit;
 using KkUtilities;
 using Newtonsoft.Json;
 using System;
@@ -96,7 +95,7 @@ public class CustomerElements : MonoBehaviour
     public void SetDebugText(string toSet)
     {
 
-        if (EnvironmentUtility.environment != KkUtilities.EnvironmentType.Production || !EnvironmentUtility.deepDebug || debugText == null)
+        if (EnvironmentUtility.environment != EnvironmentUtility.Environment.Production || !EnvironmentUtility.deepDebug || debugText == null)
         {
             return;
         }

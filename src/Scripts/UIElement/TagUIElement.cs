@@ -135,7 +135,7 @@ namespace ZenneTix
             {
                 if (controllerManager.controllerActive == false)
                 {
-                    if (inputManager.StartingToDragElementInList() && ManagerUtility.GetManager<UIStateManager>().CurrentState.type == UIStateType.Base)
+                    if (inputManager.StartingToDragElementInList() && ManagerUtility.GetManager<UIStateManager>().CurrentState.type == UIStateManager.UIStateType.RoomState)
                     {
                         StartDraggingTag();
                     }
@@ -175,7 +175,7 @@ namespace ZenneTix
             if (cursorDragTag) return;
             sprite.color = unfocussedColor;
 
-            if (inputManager.GetInputType() == InputTypes.Mouse && tagUnavailable == false && inputManager.GetSelectionHold())
+            if (inputManager.GetInputType() == ControlUtility.InputDto.InputType.Mouse && tagUnavailable == false && inputManager.GetSelectionHold())
             {
                 StartDraggingTag();
             }

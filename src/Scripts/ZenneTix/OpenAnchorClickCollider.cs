@@ -28,7 +28,7 @@ namespace ZenneTix
             }
             else if (news)
             {
-                ManagerUtility.GetManager<NewsManager>().OpenTwitter();
+                ManagerUtility.GetManager<NewsManager>().OpenTwitter(true);
             }
         }
     }

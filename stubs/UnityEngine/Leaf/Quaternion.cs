@@ -60,7 +60,7 @@ namespace UnityEngine
         private static float Degrees(double radians)
         {
             float d = (float)(radians * 180.0 / Math.PI) % 360f;
-            return d < 0f ? d + 360f : d;
+            return d < 0f ? d + 360f : d == 0f ? 0f : d;
         }
 
         public static Quaternion Inverse(Quaternion q)

@@ -239,13 +239,13 @@ public class CustomerAnimation : MonoBehaviour {
             }
 
             if (nextPosition?.z > this.transform.position.z) {
-                if (customer.Routine == NPCUtility.Routine.Default) {
+                if (customer.Routine == Types.CustomerRoutine.Walking) {
                     SetAnimation(AnimationType.WalkingBackward);
                 } else {
                     SetAnimation(AnimationType.IdleBackward);
                 }
             } else if (nextPosition?.z < this.transform.position.z) {
-                if (customer.Routine == NPCUtility.Routine.Default) {
+                if (customer.Routine == Types.CustomerRoutine.Walking) {
                     SetAnimation(AnimationType.WalkingForward);
                 } else {
                     SetAnimation(AnimationType.IdleForward);

@@ -33,7 +33,7 @@ public class CustomerCollider : WorldCollider {
 
     public override void HandleSelection() {
         base.HandleSelection();
-        if (ManagerUtility.GetManager<UIStateManager>().GetCurrentState() != UIStateManager.UIState.Overworld) {
+        if (ManagerUtility.GetManager<UIStateManager>().GetCurrentState() != UIStateManager.UIStateType.RoomState) {
             return;
         }
 

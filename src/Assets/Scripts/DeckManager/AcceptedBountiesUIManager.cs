@@ -57,7 +57,7 @@ public class AcceptedBountiesUiManager : MonoBehaviour
             
             if (ManagerUtility.GetManager<BountyBoard>().RequestsUnlocked &&
                 ManagerUtility.GetManager<ControllerManager>().controllerActive &&
-                ManagerUtility.GetManager<UIStateManager>().GetCurrentState() == UIStateManager.UIState.Default)
+                ManagerUtility.GetManager<UIStateManager>().GetCurrentState() == UIStateManager.UIStateType.RoomState)
             {
                 ManagerUtility.GetManager<OwnedCardsUIManager>().ToggleOwnedCards(true, false, false, true);
             }
@@ -73,7 +73,7 @@ public class AcceptedBountiesUiManager : MonoBehaviour
         {
             ToggleBounties(false, false);
 
-            if (ManagerUtility.GetManager<ControllerManager>().controllerActive && ManagerUtility.GetManager<UIStateManager>().GetCurrentState() == UIStateManager.UIState.Default && !ManagerUtility.GetManager<InputManager>().GetLeftTrigger() && !ManagerUtility.GetManager<PauseManager>().paused)
+            if (ManagerUtility.GetManager<ControllerManager>().controllerActive && ManagerUtility.GetManager<UIStateManager>().GetCurrentState() == UIStateManager.UIStateType.RoomState && !ManagerUtility.GetManager<InputManager>().GetLeftTrigger() && !ManagerUtility.GetManager<PauseManager>().paused)
             {
                 ManagerUtility.GetManager<OwnedCardsUIManager>().ToggleOwnedCards(false, false, false, true);
             }

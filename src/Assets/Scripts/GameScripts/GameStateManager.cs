@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using static CardLibraryManager;
 using static Types;
-using static Types.CardVisuals;
 
 public class GameStateManager : MonoBehaviour
 {

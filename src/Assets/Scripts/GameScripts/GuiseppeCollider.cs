@@ -16,7 +16,7 @@ public class GuiseppeCollider : WorldCollider
 
     public override void HandleSelection()
     {
-        if (roomStateManager.GetCurrentRoomState() == RoomState.Normal)
+        if (roomStateManager.GetCurrentRoomState() == RoomState.Default)
         {
             if (ManagerUtility.GetManager<UIStateManager>().GetCurrentState() != UIStateManager.UIStateType.RoomState)
             {

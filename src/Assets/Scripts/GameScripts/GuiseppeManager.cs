@@ -103,7 +103,7 @@ public class GuiseppeManager : MonoBehaviour
             // RUSH HOUR - started
             TimerUtility.AddTimer(new TimerUtility.Timer(delay, () =>
             {
-                guiseppeSpeechBubble.DisplayText(LocalisationUtility.GetLocalisation("RUSH HOUR!"), false);
+                giuseppeSpeechBubble.DisplayText(LocalisationUtility.GetLocalisation("RUSH HOUR!"), false);
             }));
         }
         else
@@ -111,7 +111,7 @@ public class GuiseppeManager : MonoBehaviour
             // no rush hour today
             TimerUtility.AddTimer(new TimerUtility.Timer(delay, () =>
             {
-                guiseppeSpeechBubble.DisplayText(LocalisationUtility.GetLocalisation("No rush hour today..."), false);
+                giuseppeSpeechBubble.DisplayText(LocalisationUtility.GetLocalisation("No rush hour today..."), false);
             }));
         }
     }

@@ -56,6 +56,15 @@ public class CustomerDialogue : MonoBehaviour
         UnlockBargainBin
     }
 
+    // Indexes into specificEvents (Declan's visits)
+    public enum SpecificEvent
+    {
+        CounterInspection,
+        GoalFail,
+        GoalPass,
+        BargainBin
+    }
+
     private class DialogueOption
     {
         public string optionName;

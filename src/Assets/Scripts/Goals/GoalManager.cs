@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AG.AudioSystem;
 using static Types;
 using UnityEngine;
 using UnityEngine.UI;

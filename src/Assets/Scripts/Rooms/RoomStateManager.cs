@@ -548,7 +548,7 @@ public class RoomStateManager : MonoBehaviour
             npcToSpawn = ManagerUtility.GetManager<NPCUtility>().GetNpcFromName(npcName);
         }
         GameObject spawnedNpc = customerManager.CreateNewNPC(npcToSpawn, spawnPoint.point.transform.position, 
-            spawnPoint.facingForward ? CustomerAnimation.AnimationType.Turned : CustomerAnimation.AnimationType.TurnedBack);
+            spawnPoint.facingForward ? CustomerAnimation.AnimationType.IdleForward : CustomerAnimation.AnimationType.IdleBackward);
         spawnedNpc.transform.SetParent(spawnPoint.point.transform, true);
         spawnedNpc.transform.localPosition = Vector3.zero;
         if (spawnPoint.facingLeft)

@@ -1,20 +1,17 @@
 using System.Collections.Generic;
 using System.Linq;
 using KkUtilities;
-using KkUtilities.Tags;
 using TMPro;
 using static Types;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using WWTD.Constants;
 using Yarn.Unity;
 using static MarketplaceManager;
 using static RankingManager;
 using static ReputationManager;
 using static SaveUtility;
-using static Types.Types;
 using static UIStateManager;
 
 public class GameTurnManager : MonoBehaviour
@@ -102,7 +99,7 @@ public class GameTurnManager : MonoBehaviour
         ignoreSlowMorningTime = toggle;
     }
 
-    public void StartNewTurn(bool saveGame)
+    public void StartNewTurn(bool saveGame = true)
     {
         ResetTimeForDay();
         IncrementTurn();
@@ -153,8 +150,8 @@ public class GameTurnManager : MonoBehaviour
         List<PhysicalCard> favouriteCards = ManagerUtility.GetManager<OwnedCardsUIManager>().FavouritedCards;
         List<PhysicalCard> cardsInBinder = inventoryManager.GetBinderCards();
         AttributeBounty[] bounties = bountyBoard.acceptedAttributeBounties.ToArray();
-        MailItem[] incomingMail = mailManager.GetIncomingMail().ToArray();
-        MailItem[] recievedMail = mailManager.GetRecievedMail().ToArray();
+        Types.MailItem[] incomingMail = mailManager.GetIncomingMail().ToArray();
+        Types.MailItem[] recievedMail = mailManager.GetRecievedMail().ToArray();
 
         List<Set> releasedSets = CardLibraryManager.GetReleasedSets();
 

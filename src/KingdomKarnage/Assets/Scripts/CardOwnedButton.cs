@@ -174,7 +174,7 @@ public class CardOwnedButton : CardHoverPreview
 
         
 
-            if (inputManager.GetInputType() == InputType.MouseKeys
+            if (inputManager.GetInputType() == ControlUtility.InputDto.InputType.Mouse
             && inputManager.GetSelectionHold())
         {
             StartDragging();
@@ -235,7 +235,7 @@ public class CardOwnedButton : CardHoverPreview
                     ManagerUtility.GetManager<CursorManager>().StopDraggingPhysicalCard();
                 }, false);
             }
-            else if (ManagerUtility.GetManager<UIStateManager>().GetCurrentState() == UIStateManager.UIStateType.None)
+            else if (ManagerUtility.GetManager<UIStateManager>().GetCurrentState() == UIStateManager.UIStateType.RoomState)
             {
                 ManagerUtility.GetManager<CardsForSaleManager>().StartCardStandSelection(ManagerUtility.GetManager<CursorManager>().currentlyDraggingCard);
                 ManagerUtility.GetManager<BargainBinManager>().ToggleCanBeFocussed(true);
@@ -257,7 +257,7 @@ public class CardOwnedButton : CardHoverPreview
     {
         if (SceneUtility.currentScene == SceneUtility.Scene.DevTools)
         {
-            if (FindObjectOfType<DevToolsManager>().state == CardCreationManager.SaveLoadState.Save)
+            if (FindObjectOfType<DevToolsManager>().state == DevToolsManager.DevToolsState.CardCreation)
             {
                 if (FindObjectOfType<CardCreationManager>().state == CardCreationManager.SaveLoadState.Load)
                 {
@@ -276,7 +276,7 @@ public class CardOwnedButton : CardHoverPreview
         }
         else
         {
-            if (ManagerUtility.GetManager<UIStateManager>().CurrentState.type == UIStateManager.UIStateType.None
+            if (ManagerUtility.GetManager<UIStateManager>().CurrentState.type == UIStateManager.UIStateType.RoomState
                 || ManagerUtility.GetManager<UIStateManager>().CurrentState.type == UIStateManager.UIStateType.CardBinderState)
             {
                 // start dragging this

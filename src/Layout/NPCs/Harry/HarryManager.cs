@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using static Types;
 using UnityEngine;
 using Yarn.Unity;
-using CardGameDef.Unity;
 
 public class HarryManager : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DialogueSystem;
 using KkUtilities;
 using TMPro;
 using UnityEngine;

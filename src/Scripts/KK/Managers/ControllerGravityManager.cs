@@ -54,7 +54,7 @@ public class ControllerGravityManager : MonoBehaviour
         gravityTimer += Time.deltaTime;
         cursorManager.cursorGravity = Vector3.zero;
 
-        if (uiStateManager.CurrentState.type != UISTate.Type.Gameplay || uiStateManager.CanOpenSideMenus() == false)
+        if (uiStateManager.CurrentState.type != UIStateManager.UIStateType.RoomState || uiStateManager.CanOpenSideMenus() == false)
         {
             return;
         }

@@ -598,7 +598,7 @@ public class CustomerManager : MonoBehaviour
     void CheckIfNeedToPlayBellSound()
     {
 
-        if (ManagerUtility.GetManager<UIStateManager>().GetCurrentState() != UIStateManager.UIState.BinderManage)
+        if (ManagerUtility.GetManager<UIStateManager>().GetCurrentState() != UIStateManager.UIStateType.CardBinderState)
             ManagerUtility.GetManager<AudioManager>().PlayGlobalSound("CounterBell");
     }
 

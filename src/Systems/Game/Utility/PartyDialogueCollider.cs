@@ -1,4 +1,3 @@
-using KK_Customers;
 using UnityEngine;
 
 public class PartyDialogueCollider : WorldCollider

@@ -320,7 +320,7 @@ public class SaveUtility
     {
         var loaded = CardLibraryManager.GeneratePhysicalCard(
             CardLibraryManager.GetCardById(card.cardId),
-            card.mintCondition ? Types.CardCondition.Mint : Types.CardCondition.Played,
+            card.mintCondition ? Types.CardCondition.Mint : Types.CardCondition.Used,
             MathUtilities.RoundToFiveCents((decimal)card.purchasedAt),
             card.fromBooster,
             card.shiny,

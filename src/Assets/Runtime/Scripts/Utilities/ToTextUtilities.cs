@@ -35,7 +35,7 @@ public static class ToTextUtilities
         return LocalisationUtility.GetLocalisation(plural ? turnUnitPlural : turnUnit, false, false) ?? "";
     }
 
-    public static string GetMoneyToString(decimal money, bool justDollars = false, bool includeDollarSign = true)
+    public static string GetMoneyToString(this decimal money, bool justDollars = false, bool includeDollarSign = true)
     {
         string dollar = "";
         bool negative = false;

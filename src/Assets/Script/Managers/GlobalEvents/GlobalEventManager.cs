@@ -1,8 +1,3 @@
-using AG.CardGame.Runtime;
-using AG.GameAssets.Runtime;
-using AG.Lib.Runtime;
-using AG.Lib.Runtime.NGG;
-using AG.Lib.Runtime.SDK;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using KkUtilities;
 using ZenneTix;
-using KKSceneManagement;
-using NPCUtility;
+using static NPCUtility;
 using static Types;
-using PlayCardsUnlocks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -88,7 +86,7 @@ namespace CardGameIsland
                 ToggleHandUi(!IsCurrentlyDraggingCard);
                 
                 bool veryFirstTurn = IsVeryFirstTurnOnIsland();
-                bool legendaryButtonActive = cardGameManager.PlayersTurn && (EnvironmentUtility.environment == Environment.TestServer || !veryFirstTurn) && currentlyDraggingCard == null && !(currentlyDraggingCard == null && ManagerUtility.GetManager<CardGameLegendaryAbilityiesManager>().confirmLegendaryButtonActive) && !inMangoMode;
+                bool legendaryButtonActive = cardGameManager.PlayersTurn && (EnvironmentUtility.environment == EnvironmentUtility.Environment.Dev || !veryFirstTurn) && currentlyDraggingCard == null && !(currentlyDraggingCard == null && ManagerUtility.GetManager<CardGameLegendaryAbilityiesManager>().confirmLegendaryButtonActive) && !inMangoMode;
 
                 legendaryButtonParent.SetActive(legendaryButtonActive);
                 CheckForTriggerFocusIcon();
@@ -133,7 +131,7 @@ namespace CardGameIsland
 
         bool IsVeryFirstTurnOnIsland()
         {
-            return cardGameManager.CurrentTurn == 1 && ManagerUtility.GetManager<CardGameTutorialManager>().IsFirstBattleOnIsland() && EnvironmentUtility.environment != Environment.TestServer;
+            return cardGameManager.CurrentTurn == 1 && ManagerUtility.GetManager<CardGameTutorialManager>().IsFirstBattleOnIsland() && EnvironmentUtility.environment != EnvironmentUtility.Environment.Dev;
         }
 
 
@@ -472,7 +470,7 @@ namespace CardGameIsland
             bool playerTurn = ManagerUtility.GetManager<CardGameManager>().PlayersTurn;
             bool battlePhase = toSwitch == CardGameManager.CardGameState.Battle;
             bool veryFirstTurn = cardGameManager.CurrentTurn == 1 && ManagerUtility.GetManager<CardGameTutorialManager>().IsFirstBattleOnIsland();
-            bool legendaryButtonActive = playerTurn && (EnvironmentUtility.environment == Environment.TestServer || !veryFirstTurn);
+            bool legendaryButtonActive = playerTurn && (EnvironmentUtility.environment == EnvironmentUtility.Environment.Dev || !veryFirstTurn);
 
             firstTurnWinningTip.SetActive(veryFirstTurn && !playerTurn);
             UpdateRulesButtonVisibility(playerTurn, battlePhase, veryFirstTurn, toSwitch == CardGameManager.CardGameState.EndPhase);
@@ -562,7 +560,7 @@ namespace CardGameIsland
         private void UpdateMangoButtonVisibility()
         {
             bool veryFirstTurn = cardGameManager.CurrentTurn == 1 && ManagerUtility.GetManager<CardGameTutorialManager>().IsFirstBattleOnIsland();
-            bool legendaryButtonActive = ManagerUtility.GetManager<CardGameManager>().PlayersTurn && (EnvironmentUtility.environment == Environment.TestServer || !veryFirstTurn);
+            bool legendaryButtonActive = ManagerUtility.GetManager<CardGameManager>().PlayersTurn && (EnvironmentUtility.environment == EnvironmentUtility.Environment.Dev || !veryFirstTurn);
             mangoButtonParent.SetActive((cardGameManager.CurrentGameState == CardGameManager.CardGameState.MainPhase & legendaryButtonActive) && cardGameManager.CanUseMango() && !inMangoMode && currentlyDraggingCard == null && !ManagerUtility.GetManager<CardGameLegendaryAbilityiesManager>().confirmLegendaryButtonActive);
         }
 

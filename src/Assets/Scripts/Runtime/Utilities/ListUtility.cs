@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 public static class ListUtility
 {
-    public static void Swap<T>(IList<T> list, int indexA, int indexB)
+    public static void Swap<T>(this IList<T> list, int indexA, int indexB)
     {
         (list[indexA], list[indexB]) = (list[indexB], list[indexA]);
     }

@@ -38,7 +38,7 @@ public static class LocalisationUtility
         return currentLanguage;
     }
 
-    public static string GetLocalisation(string input, bool leadingSpace = false, bool trailingSpace = false)
+    public static string GetLocalisation(this string input, bool leadingSpace = false, bool trailingSpace = false)
     {
         if (!initialized)
         {

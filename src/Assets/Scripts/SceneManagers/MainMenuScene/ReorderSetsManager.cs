@@ -1,4 +1,3 @@
-using Kk3d;
 using System.Collections.Generic;
 using System.Linq;
 using static Types;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Object = System.Object;
-using AlleRia;
+using KkUtilities;
 using System;
 using Random = UnityEngine.Random;
 
@@ -101,7 +101,7 @@ public class BountyBoard : MonoBehaviour
         bountyNotiCircle.GetComponent<NotificationCircle>()
             .SetNumber(acceptedCardBounties.Count+acceptedAttributeBounties.Count);
 
-        if (EnvironmentUtility.environment == HelperEnums.Environment.DEBUG && debugBounties)
+        if (EnvironmentUtility.environment == EnvironmentUtility.Environment.Debug && debugBounties)
         {
             TimerUtility.AddTimer(1, () =>
             {
@@ -169,7 +169,7 @@ public class BountyBoard : MonoBehaviour
     /// </summary>
     public int GetBountiesForTurn()
     {
-        if(EnvironmentUtility.environment == HelperEnums.Environment.DEBUG)
+        if(EnvironmentUtility.environment == EnvironmentUtility.Environment.Debug)
             return 2;
 
         DecreaseBountyTimeLimits();

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CardGameDef;
-using DataDef;
 using ZenneTix;
 using Rewired.UI.ControlMapper;
 using static Types;
@@ -253,7 +251,7 @@ namespace CardGameIsland {
 		}
 
 		private bool CanUseAbility() {
-			return ManagerUtility.GetManager<IslandInventoryManager>().WarlockTokens != 0 && cardGameManager.CurrentGameState == CardGameManager.GameState.NothingHappening &&
+			return ManagerUtility.GetManager<IslandInventoryManager>().WarlockTokens != 0 && cardGameManager.CurrentGameState == CardGameManager.CardGameState.MainPhase &&
 				   cardGameManager.PlayersTurn && cardGameUiManager.legendaryButtonParent.activeInHierarchy;
 		}
 	}

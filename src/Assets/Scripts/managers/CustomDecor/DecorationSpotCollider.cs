@@ -68,7 +68,7 @@ public class DecorationSpotCollider : WorldCollider {
 		
         if (decorationManager == null) decorationManager = ManagerUtility.GetManager<DecorationManager>();
 
-		if (category == DecorationCategory.BigDecoration || category == DecorationCategory.None || category == DecorationCategory.Poster) {
+		if (category == DecorationCategory.BigDecoration || category == DecorationCategory.SmallDecoration || category == DecorationCategory.Poster) {
 			Selected = decorationManager.TryOpenDecorationSelector(this);
 		} else {
 			DecorationInSpot = decorationManager.GetNextOwnedPrefabOfType(category, DecorationInSpot);

@@ -72,7 +72,7 @@ public static class CardPriceManager
                     newPriceEvent.priceAfterEvent = newPriceEvent.priceAfterEvent * shinyPriceModifier;
                 }
 
-                if (card.condition == CardCondition.Poor)
+                if (card.condition == CardCondition.Used)
                 {
                     newPriceEvent.priceChangeAmount = newPriceEvent.priceChangeAmount * poorConditionPriceModifier;
                     newPriceEvent.priceAfterEvent = newPriceEvent.priceAfterEvent * poorConditionPriceModifier;
@@ -193,7 +193,7 @@ public static class CardPriceManager
     #endregion
 
     #region Price Modification
-	public static void ChangeCardPriceByProportion(decimal proportionToFluctuate, Card cardToChange, bool addChangedPriceToTurnSummary, string priceChangeDescription, bool highlightEventOnGraph, bool changeByProportionOfCardPrice = false, bool affectedByTrending = true, int priceChangeTurn = int.MinValue)
+	public static void ChangeCardPriceByProportion(decimal proportionToFluctuate, Card cardToChange, bool addChangedPriceToTurnSummary, string priceChangeDescription, bool highlightEventOnGraph = false, bool changeByProportionOfCardPrice = false, bool affectedByTrending = true, int priceChangeTurn = int.MinValue)
     {
         decimal trendProportion = ManagerUtility.GetManager<TrendManager>().GetProportionFromTrends(cardToChange);
         bool isTrending = ManagerUtility.GetManager<TrendManager>().CardIsTrending(cardToChange);
@@ -288,10 +288,10 @@ public static class CardPriceManager
         return GetCardPrice(card.card.id, card.condition, card.shiny);
     }
 
-    public static decimal GetCardPrice(int cardId, CardCondition condition, bool shiny)
+    public static decimal GetCardPrice(int cardId, CardCondition condition = CardCondition.Mint, bool shiny = false)
     {
         decimal shinyMultiplier = shiny ? shinyPriceModifier : 1;
-        decimal conditionMultiplier = condition == CardCondition.Poor ? poorConditionPriceModifier : 1;
+        decimal conditionMultiplier = condition == CardCondition.Used ? poorConditionPriceModifier : 1;
         string key = GetKey(cardId);
         if (!cardPrices.ContainsKey(key))
         {

@@ -603,7 +603,7 @@ public class CursorManager : MonoBehaviour
             controller = true;
             return cursorPosition;
         }
-        else if (inputType == ControlUtility.InputDto.InputType.MouseAndKeyboard)
+        else if (inputType == ControlUtility.InputDto.InputType.Mouse)
         {
             if (controller)
             {
@@ -723,7 +723,7 @@ public class CursorManager : MonoBehaviour
 
     public Vector2 GetCursorMovement()
     {
-        if (inputManager.GetInputType() == ControlUtility.InputDto.InputType.MouseAndKeyboard)
+        if (inputManager.GetInputType() == ControlUtility.InputDto.InputType.Mouse)
         {
             return cursorMovementThisFrame;
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using KkUtilities;
-using KkController.Manager;
 using ZenneTix;
 
 public class CardsForSaleManager : MonoBehaviour {

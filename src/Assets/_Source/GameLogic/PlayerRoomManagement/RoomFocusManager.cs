@@ -188,7 +188,7 @@ public class RoomFocusManager : MonoBehaviour
         focussableObject.ToggleObjectFocussable(stateManager, toggle);
     }
 
-    public void UnfocusAll(bool resettingOnEnable)
+    public void UnfocusAll(bool resettingOnEnable = false)
     {
         ResetFocusEffects(resettingOnEnable);
         currentlyFocussedObject = null;
@@ -206,7 +206,7 @@ public class RoomFocusManager : MonoBehaviour
         cursorManager.UnfocusCursor();
     }
 
-    public void FocusNewObject(FocussableObjectType toFocus, bool lateUpdate)
+    public void FocusNewObject(FocussableObjectType toFocus, bool lateUpdate = false)
     {
         if (!canFocusRoom)
         {

@@ -300,7 +300,7 @@ public class UIStateManager : MonoBehaviour
 
         ToggleRightButtonsForCurrentState();
 
-        bool isGameInRoomState = ManagerUtility.GetManager<RoomStateManager>().GetCurrentRoomState() != RoomState.End;
+        bool isGameInRoomState = ManagerUtility.GetManager<RoomStateManager>().GetCurrentRoomState() != RoomStateManager.RoomState.Default;
 
         tags.SetActive(ManagerUtility.GetManager<TagManager>().TagsUnlocked && !isGameInRoomState && uiState.showTags);
         taxParent.SetActive(uiState.showTax);

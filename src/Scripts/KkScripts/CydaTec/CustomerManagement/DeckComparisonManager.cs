@@ -133,7 +133,7 @@ public class DeckComparisonManager : MonoBehaviour
 
     void ExitState()
     {
-        if (EnvironmentUtility.environment == Environment.Debugging && debuggingState)
+        if (EnvironmentUtility.environment == EnvironmentUtility.Environment.Debug && debuggingState)
         {
             UIStateManager stateManager = ManagerUtility.GetManager<UIStateManager>();
             stateManager.SwitchState(UIStateManager.UIStateType.RoomState);

@@ -106,7 +106,7 @@ namespace CardGameIsland
             base.HandleFocusEnd();
 
             // Start Dragging Automatically after holding card - to prevent unwanted card drags 
-            if (inputManager.GetInputType() == KeyboardAndMouseInputManager.MappedInputType.Main
+            if (inputManager.GetInputType() == ControlUtility.InputDto.InputType.Mouse
                 && inputManager.GetSelectionHold()
                 && !ManagerUtility.GetManager<CardGameUiManager>().IsCurrentlyDraggingCard)
             {

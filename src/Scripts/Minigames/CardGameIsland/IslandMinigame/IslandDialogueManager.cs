@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Yarn.Unity;
-using CustomerDialogue;
+using static CustomerDialogue;
 using KkUtilities;
 
 namespace CardGameIsland

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Interactibles.Decoration;
 using UnityEngine;
 
 public class MarketplaceManager : MonoBehaviour
@@ -194,8 +193,8 @@ public class MarketplaceManager : MonoBehaviour
                 cardForShop = ChooseCardForStore(cards.FindAll(c => c.colour == colourNeeded), false);
             }
 
-            marketPrice = CardPriceManager.GetCardPrice(cardForShop.id, isMint ? Types.CardCondition.Mint : Types.CardCondition.Low, isShiny);
-            ad = CardLibraryManager.GeneratePhysicalCard(cardForShop, isMint ? Types.CardCondition.Mint : Types.CardCondition.Low, marketPrice, false, isShiny, ManagerUtility.GetManager<GameTurnManager>().CurrentTurn);
+            marketPrice = CardPriceManager.GetCardPrice(cardForShop.id, isMint ? Types.CardCondition.Mint : Types.CardCondition.Used, isShiny);
+            ad = CardLibraryManager.GeneratePhysicalCard(cardForShop, isMint ? Types.CardCondition.Mint : Types.CardCondition.Used, marketPrice, false, isShiny, ManagerUtility.GetManager<GameTurnManager>().CurrentTurn);
             price = MathUtilities.RoundToFiveCents(marketPrice * listingPriceProportion);
         }
 

@@ -105,8 +105,8 @@ public class PauseManager : MonoBehaviour
 
         if (SceneUtility.currentScene == SceneUtility.Scene.CafeBaba)
         {
-            ManagerUtility.GetManager<OwnedCardsUIManager>().ToggleOwnedCards(showGrid: false, showCard: false, switchContext: false);
-            ManagerUtility.GetManager<TagManager>().ToggleTagMenu(visibility: false, switchContext: false, mouseContext: false);
+            ManagerUtility.GetManager<OwnedCardsUIManager>().ToggleOwnedCards(toggle: false, fromCollider: false, fromDraggingCard: false);
+            ManagerUtility.GetManager<TagManager>().ToggleTagMenu(toggle: false, fromCollider: false, fromDraggingTag: false);
         }
 
         //force controls to be controller update for pause menu
@@ -140,7 +140,7 @@ public class PauseManager : MonoBehaviour
                 ManagerUtility.GetManager<DialogueUI>().SwitchToActionDriven();
             }
         }
-        if (SceneUtility.currentScene == SceneUtility.Scene.CardGameIsland && ManagerUtility.GetManager<IslandManager>().currentState == IslandManager.IslandUiState.MovementInput)
+        if (SceneUtility.currentScene == SceneUtility.Scene.CardGameIsland && ManagerUtility.GetManager<IslandManager>().currentState == IslandManager.CardGameIslandState.Map)
         {
             ManagerUtility.GetManager<ControllerManager>().SwitchScheme(ControllerManager.ControllerSchemeType.Cursor);
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using KkAudioEvents.Scripts.Runtime;
 using ZenneTix;
 using KkUtilities;
 using UnityEngine;
@@ -395,7 +394,7 @@ public class InputManager : MonoBehaviour
 
     public bool StartingToDragElementInList()
     {
-        return (GetInputType() == ControlUtility.InputDto.InputType.KeyboardMouse && GetDragStart()) ||
+        return (GetInputType() == ControlUtility.InputDto.InputType.Mouse && GetDragStart()) ||
                (GetInputType() == ControlUtility.InputDto.InputType.Controller && GetSelectionHold());
     }
 
@@ -523,7 +522,7 @@ public class InputManager : MonoBehaviour
 
     public ControlUtility.InputDto.InputType GetInputType()
     {
-        if (EnvironmentUtility.environment == EnvironmentUtility.ENVIRONMENT.EDITOR && debugForceController)
+        if (EnvironmentUtility.environment == EnvironmentUtility.Environment.Editor && debugForceController)
         {
             return ControlUtility.InputDto.InputType.Controller;
         }

@@ -70,7 +70,7 @@ namespace ZenneTix {
             }
 
             else if (tags) {
-                if (uiStateManager.GetCurrentState() == UIStateManager.UIState.Laptop) {
+                if (uiStateManager.GetCurrentState() == UIStateManager.UIStateType.LaptopState) {
                     tagManager.ToggleTagMenu(false, true, false);
                 } 
             }

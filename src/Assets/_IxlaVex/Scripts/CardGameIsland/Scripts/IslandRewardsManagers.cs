@@ -6,7 +6,6 @@ using static Types;
 using UnityEngine;
 using UnityEngine.UI;
 using static AchievementUtility;
-using static CardGameUtility;
 using static ZenneTix.DirectionalSelectableForController;
 
 namespace CardGameIsland
@@ -155,7 +154,7 @@ namespace CardGameIsland
         {
             SaveUtility.SaveData saveData = SaveUtility.GetSavedData().saveSlots[SceneCommunicatorUtility.currentSaveIndex];
 
-            List<MailItem> mailItems = saveData.incomingMail.ToList();
+            List<Types.MailItem> mailItems = saveData.incomingMail.ToList();
 
             if(saveData.legendariesUsedToCompleteIsland == null || saveData.legendariesUsedToCompleteIsland.Length == 0)
             {
@@ -189,7 +188,7 @@ namespace CardGameIsland
 
             if (decorationsToAddToMail.Count > 0)
             {
-                var mailItem = new MailItem()
+                var mailItem = new Types.MailItem()
                 {
                     turnsToArrive = 1,
                     contents = new List<MarketplaceListing>(),
@@ -207,7 +206,7 @@ namespace CardGameIsland
 
             if(cardsToAddToMail.Count > 0)
             {
-                var mailItem = new MailItem()
+                var mailItem = new Types.MailItem()
                 {
                     turnsToArrive = 1,
                     contents = new List<MarketplaceListing>(),

@@ -1,4 +1,3 @@
-using Cards;
 using ZenneTix;
 using System.Collections.Generic;
 using System.Linq;

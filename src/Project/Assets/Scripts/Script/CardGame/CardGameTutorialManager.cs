@@ -118,7 +118,7 @@ namespace CardGameIsland {
             var playersGameState = cardGameManager.playerGameState;
 
             var creaturePlayedAndNotExhausted = false;
-            if(cardGameManager.CurrentGameState == CardGameManager.CardGameState.Battle && cardGameUiManager.CurrentBattleState == CardGameUiManager.CardBattleUiState.DeclareBlockers) {
+            if(cardGameManager.CurrentGameState == CardGameManager.CardGameState.Battle && cardGameUiManager.CurrentBattleState == CardGameUiManager.CardBattleUiState.WaitingForPlayerToPickAttackingCreature) {
                 creaturePlayedAndNotExhausted = true;
                 foreach (var creatureCard in cardGameUiManager.playerUiElements.creatureCards.Select(s=>s.GetComponent<PlayingCardHandler>()) ) {
                     if (creatureCard.cardInSpot && creatureCard.exhausted == false) {
@@ -128,13 +128,13 @@ namespace CardGameIsland {
                 }
             }
             
-            if (veryFirstTurn && playerTurn && gameState == CardGameManager.CardGameState.Base && playersGameState.creatures.Count == 0) {
+            if (veryFirstTurn && playerTurn && gameState == CardGameManager.CardGameState.MainPhase && playersGameState.creatures.Count == 0) {
                 condition = UniqueTutorialCondition.PlayFirstCreature;
                 creatureArrowIndicator.SetActive(true);
-            } else if (veryFirstTurn && playerTurn && gameState == CardGameManager.CardGameState.Base && playersGameState.creatures.Count >= 1 && playersGameState.supports.Count<1) {
+            } else if (veryFirstTurn && playerTurn && gameState == CardGameManager.CardGameState.MainPhase && playersGameState.creatures.Count >= 1 && playersGameState.supports.Count<1) {
                 condition = UniqueTutorialCondition.PlayFirstSupports;
                 supportArrowIndicator.SetActive(true);
-            } else if (veryFirstTurn && playerTurn && gameState == CardGameManager.CardGameState.Base && playersGameState.supports.Count >= 1 ) {
+            } else if (veryFirstTurn && playerTurn && gameState == CardGameManager.CardGameState.MainPhase && playersGameState.supports.Count >= 1 ) {
                 condition = UniqueTutorialCondition.GoToBattlePhase;
             } else if (ManagerUtility.GetManager<CardGameUiManager>().InMangoMode) {
                 condition = UniqueTutorialCondition.MangoExplanation;

@@ -76,7 +76,7 @@ public class ChangeCardPriceManager : MonoBehaviour {
         int currentTurn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
 
         // make sure there can only be one event generated on the first turn!
-        if (EnvironmentUtility.environment != GameEnvironment.Dev && currentTurn < eventsPerTurn) {
+        if (EnvironmentUtility.environment != EnvironmentUtility.Environment.Dev && currentTurn < eventsPerTurn) {
             eventsToGenerate = currentTurn;
         }
 
@@ -509,7 +509,7 @@ public class ChangeCardPriceManager : MonoBehaviour {
         GlobalEventTemplate selectedEvent = null;
 
         // choose from debug forced events first
-        if (availableGlobalEventTemplates.Any(t => t.debugForceEvent) && EnvironmentUtility.environment == GameEnvironment.Dev) {
+        if (availableGlobalEventTemplates.Any(t => t.debugForceEvent) && EnvironmentUtility.environment == EnvironmentUtility.Environment.Dev) {
             selectedEvent = availableGlobalEventTemplates.First(t => t.debugForceEvent);
             availableGlobalEventTemplates.Remove(selectedEvent);
         } else {
@@ -519,7 +519,7 @@ public class ChangeCardPriceManager : MonoBehaviour {
         GlobalEvent newEvent = GlobalEventManager.GenerateGlobalEventFromTemplate(selectedEvent, currentTurn, globalEventTemplates.IndexOf(selectedEvent), OngoingEvents);
         OngoingEvents.Add(newEvent);
 
-        if (currentTurn == 1 && GetPhoneEvents().Count == 1 && EnvironmentUtility.environment != GameEnvironment.Dev) {
+        if (currentTurn == 1 && GetPhoneEvents().Count == 1 && EnvironmentUtility.environment != EnvironmentUtility.Environment.Dev) {
             // create a price tag for the first card to shut this pesky kid up
             CardColour colourNeeded = newEvent.cardColoursAffected[0];
             int tagsToCreate = 3;
@@ -545,7 +545,7 @@ public class ChangeCardPriceManager : MonoBehaviour {
         }
 
         //first global event with a trend almost guarenteed to be a Expansion Excavator event
-        if (EnvironmentUtility.environment != GameEnvironment.Dev &&
+        if (EnvironmentUtility.environment != EnvironmentUtility.Environment.Dev &&
             ManagerUtility.GetManager<TrendManager>().TrendingUnlocked &&
             !ManagerUtility.GetManager<TrendManager>().TrendingEventOccurred) {
 

@@ -10,9 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Yarn.Unity;
 using static ZenneTix.DirectionalSelectableForController;
-using static Types.Cards;
-using static Types.GameTurn;
-using static Types.Control;
 #endregion
 using UnityEngine.EventSystems;
 
