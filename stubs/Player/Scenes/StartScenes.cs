@@ -34,7 +34,7 @@ namespace Player
         // No class of the game drives this scene: its flag buttons' select events do the work, as wired in the inspector.
         static void BuildLanguageSelect()
         {
-            GameObject managers = Managers(typeof(PlayerOptionsManager), typeof(AudioManager), typeof(InputManager), typeof(ControllerManager), typeof(CursorManager));
+            GameObject managers = Managers(typeof(PlayerOptionsManager), typeof(AudioManager), typeof(InputManager), typeof(ControllerManager), typeof(CursorManager), typeof(ScreenSizeUtility));
             SetUpAudio(Manager<AudioManager>(managers), managers);
             var options = Manager<PlayerOptionsManager>(managers);
             GameObject canvas = Canvas(managers);
@@ -43,6 +43,7 @@ namespace Player
             {
                 GameObject flag = UiObj(language.ToString(), canvas);
                 var button = Add<GenericUIButton>(flag);
+                button.canBeSelected = true;
                 UnityEventTools.AddPersistentListener(button.selectEvent, () => options.SetOption(PlayerOptionsManager.PlayerOption.Language, (int)language));
                 UnityEventTools.AddPersistentListener(button.selectEvent, () => options.SetOption(PlayerOptionsManager.PlayerOption.SelectedLanguage, 1));
                 UnityEventTools.AddPersistentListener(button.selectEvent, options.SavePrefs);
@@ -54,9 +55,15 @@ namespace Player
         {
             GameObject managers = Managers(typeof(MainMenuManagers), typeof(SaveSlotManager), typeof(ReorderSetsManager), typeof(CreditsManager),
                 typeof(PauseManager), typeof(PlayerOptionsManager), typeof(InputManager), typeof(ControllerManager), typeof(CursorManager),
-                typeof(AudioManager), typeof(ScreenBlackoutManager), typeof(TimerUtility));
+                typeof(AudioManager), typeof(ScreenBlackoutManager), typeof(TimerUtility), typeof(ScreenSizeUtility), typeof(ColourblindManager), typeof(LocalisedTMProUtility));
             SetUpAudio(Manager<AudioManager>(managers), managers);
             GameObject canvas = Canvas(managers);
+            Blackout(managers, canvas);
+
+            var credits = Manager<CreditsManager>(managers);
+            credits.creditsParent = UiObj("CreditsPanel", canvas, false);
+            credits.creditsText = Add<TMPro.TextMeshProUGUI>(UiObj("CreditsText", credits.creditsParent));
+            credits.creditsEntries.Add(new CreditsManager.CreditsEntry { title = "Kardboard Kings", names = new List<string> { "Ferocious Ferret" } });
 
             var mainMenu = Manager<MainMenuManagers>(managers);
             mainMenu.textAccessor = TextAccessor();
@@ -70,10 +77,29 @@ namespace Player
                 GameObject button = Obj(type.ToString(), menu);
                 button.tag = "RoomObject";
                 Add<BoxCollider>(button);
-                Add<TMPro.TextMeshPro>(button).text = type.ToString();
-                Add<MenuCollider>(button).menuButtonType = type;
+                Add<TMPro.TextMeshPro>(button).text = type == MenuCollider.MenuButtonType.NewGame ? "New Game" : type.ToString();
+                Add<LocalisedTMPro>(button);
+                var menuCollider = Add<MenuCollider>(button);
+                menuCollider.menuButtonType = type;
+                menuCollider.worldColliderSelection = true;
                 mainMenu.textButtons.Add(button);
             }
+        }
+
+        // The screen fader: black fades in, holds while the day's text shows, then fades out.
+        static void Blackout(GameObject managers, GameObject canvas)
+        {
+            var blackout = Manager<ScreenBlackoutManager>(managers);
+            blackout.blackoutObject = UiObj("Blackout", canvas);
+            Add<UnityEngine.UI.Image>(blackout.blackoutObject);
+            var fade = Add<UIElementAnimate>(blackout.blackoutObject);
+            fade.animateColour = true;
+            fade.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 1f), new Keyframe(1.5f, 0f));
+            blackout.blackoutPrimaryTextGo = UiObj("BlackoutPrimaryText", blackout.blackoutObject);
+            Add<TMPro.TextMeshProUGUI>(blackout.blackoutPrimaryTextGo);
+            blackout.blackoutSecondaryTextGo = UiObj("BlackoutSecondaryText", blackout.blackoutObject);
+            Add<TMPro.TextMeshProUGUI>(blackout.blackoutSecondaryTextGo);
+            blackout.trafficIcon = Add<UnityEngine.UI.Image>(UiObj("TrafficIcon", blackout.blackoutObject));
         }
 
         // The overlay canvas with the cursor that the CursorManager moves, and the main camera.
@@ -86,15 +112,23 @@ namespace Player
             GameObject canvas = UiObj("Canvas");
             Add<Canvas>(canvas);
             GameObject cursor = UiObj("Cursor", canvas);
-            cursor.tag = "Cursor";
-            Add<BoxCollider2D>(cursor);
-            Add<Rigidbody2D>(cursor);
+            GameObject mouseCursor = UiObj("MouseCursor", cursor);
+            mouseCursor.tag = "Cursor";
+            Add<BoxCollider2D>(mouseCursor);
+            Add<Rigidbody2D>(mouseCursor);
+            GameObject controllerCursor = UiObj("ControllerCursor", cursor, false);
+            Add<BoxCollider2D>(controllerCursor);
 
             var cursorManager = Manager<CursorManager>(managers);
             if (cursorManager != null)
             {
                 cursorManager.cursorObject = cursor;
+                cursorManager.mouseCursorObject = mouseCursor;
+                cursorManager.mouseCursorImage = Add<UnityEngine.UI.Image>(mouseCursor);
+                cursorManager.controllerCursorObject = controllerCursor;
                 cursorManager.cameraDolly = camera;
+                cursorManager.unfocussedCursorSize = 1f;
+                cursorManager.focussedCursorSize = 1.2f;
             }
             return canvas;
         }

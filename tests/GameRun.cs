@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace KardboardKings.Tests
+{
+    // Runs the game through the Player as a user would, in a save folder of its own, and keeps what it prints.
+    public sealed class GameRun : IDisposable
+    {
+        readonly StringWriter output = new StringWriter();
+        readonly TextWriter console = Console.Out;
+        readonly TextWriter errors = Console.Error;
+        public readonly Player.Session Session;
+        public readonly string DataPath;
+
+        public GameRun(string scene = Player.Session.FirstScene, string dataPath = null)
+        {
+            DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
+            Console.SetOut(output);
+            Console.SetError(output);
+            Session = new Player.Session(DataPath, scene);
+        }
+
+        public string Output => output.ToString();
+
+        // Runs the commands and returns what the game printed while they ran.
+        public string Run(params string[] commands)
+        {
+            int start = output.GetStringBuilder().Length;
+            foreach (string command in commands)
+            {
+                Session.Run(command);
+            }
+            return output.ToString().Substring(start);
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(console);
+            Console.SetError(errors);
+        }
+    }
+}
