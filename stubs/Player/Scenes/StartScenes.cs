@@ -63,7 +63,6 @@ namespace Player
             var credits = Manager<CreditsManager>(managers);
             credits.creditsParent = UiObj("CreditsPanel", canvas, false);
             credits.creditsText = Add<TMPro.TextMeshProUGUI>(UiObj("CreditsText", credits.creditsParent));
-            credits.creditsEntries.Add(new CreditsManager.CreditsEntry { title = "Kardboard Kings", names = new List<string> { "Ferocious Ferret" } });
 
             var mainMenu = Manager<MainMenuManagers>(managers);
             mainMenu.textAccessor = TextAccessor();
@@ -103,7 +102,7 @@ namespace Player
         }
 
         // The overlay canvas with the cursor that the CursorManager moves, and the main camera.
-        static GameObject Canvas(GameObject managers)
+        public static GameObject Canvas(GameObject managers)
         {
             GameObject camera = Obj("Main Camera");
             camera.tag = "MainCamera";
