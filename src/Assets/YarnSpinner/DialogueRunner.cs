@@ -229,6 +229,11 @@ namespace Yarn.Unity
             {
                 customerDialogue.CheckForHeartChange();
                 customerDialogue.ResolveDialogueOutcomes(finalNode);
+                // A flavour event told moves the customer on to their next one
+                if (customerDialogue.Customer != null && customerDialogue.flavourEvents != null && customerDialogue.flavourEvents.Any(f => f.startingNode == customerDialogue.SelectedDialogueEvent.startingNode))
+                {
+                    customerDialogue.Customer.npc.LastFlavourTextIndex++;
+                }
 
                 CustomerDialogue.DialogueEndSpecialEvent endEvent = customerDialogue.SelectedDialogueEvent.dialogueEndSpecialEvent;
                 if (SecondaryEvent != null && endEvent == CustomerDialogue.DialogueEndSpecialEvent.None)
