@@ -6,6 +6,7 @@ using System.Reflection;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
 
     // A listener set in the scene (the inspector): a method on a target object, or a call that has no engine object as target.
     [Serializable]
@@ -14,6 +15,7 @@ namespace UnityEngine.Events
         public Object target;
         public MethodInfo method;
         public UnityAction call;
+        public object[] arguments;
 
         public void Invoke()
         {
@@ -23,7 +25,7 @@ namespace UnityEngine.Events
             }
             else if (target != null)
             {
-                method.Invoke(target, null);
+                method.Invoke(target, arguments);
             }
         }
     }

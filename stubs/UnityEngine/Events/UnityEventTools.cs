@@ -12,5 +12,11 @@ namespace UnityEditor.Events
                 : new PersistentCall { call = call };
             unityEvent.persistentCalls.Add(persistent);
         }
+
+        // A listener whose bool argument the inspector holds.
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
+        {
+            unityEvent.persistentCalls.Add(new PersistentCall { target = (UnityEngine.Object)call.Target, method = call.Method, arguments = new object[] { argument } });
+        }
     }
 }
