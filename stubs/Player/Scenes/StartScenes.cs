@@ -84,6 +84,11 @@ namespace Player
             GameObject controllerCursor = UiObj("ControllerCursor", cursor, false);
             Add<BoxCollider2D>(controllerCursor);
 
+            var controllerManager = Manager<ControllerManager>(managers);
+            if (controllerManager != null)
+            {
+                controllerManager.cursorCanvas = cursor;
+            }
             var cursorManager = Manager<CursorManager>(managers);
             if (cursorManager != null)
             {
