@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Player;
 using TMPro;
@@ -27,45 +28,15 @@ namespace KardboardKings.Tests
         DialogueContinueButton continueButton;
         DialogueOptionButton[] optionButtons;
 
-        static TextMeshProUGUI Text(string name, GameObject parent)
-        {
-            return SceneBuilders.Add<TextMeshProUGUI>(SceneBuilders.UiObj(name, parent));
-        }
-
-        static T Button<T>(string name, GameObject parent) where T : GenericUIButton
-        {
-            var button = SceneBuilders.Add<T>(SceneBuilders.UiObj(name, parent));
-            button.canBeSelected = true;
-            return button;
-        }
-
-        // The dialogue scene: the managers, the cursor on the canvas, and the dialogue box with its buttons
+        // The dialogue scene: the managers, the cursor on the canvas, and the Player's dialogue box
         void Build(string scene)
         {
             GameObject managers = SceneBuilders.Managers(typeof(AudioManager), typeof(InputManager), typeof(ControllerManager), typeof(CursorManager),
-                typeof(ScreenSizeUtility), typeof(DialogueRunner), typeof(DialogueUI));
+                typeof(ScreenSizeUtility));
             SceneBuilders.SetUpAudio(SceneBuilders.Manager<AudioManager>(managers), managers);
-
-            GameObject canvas = SceneBuilders.Canvas(managers);
-            var cursorManager = SceneBuilders.Manager<CursorManager>(managers);
-            cursorManager.focusCurve = cursorManager.unfocusCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
-
-            ui = SceneBuilders.Manager<DialogueUI>(managers);
-            ui.dialogueContainer = SceneBuilders.UiObj("Dialogue", canvas, false);
-            ui.nameText = Text("Name", ui.dialogueContainer);
-            ui.lineText = Text("Line", ui.dialogueContainer);
-            continueButton = Button<DialogueContinueButton>("Continue", ui.dialogueContainer);
-            continueButton.dialogueRunner = ui;
-            ui.continueButton = continueButton;
-            optionButtons = new DialogueOptionButton[3];
-            for (int i = 0; i < optionButtons.Length; i++)
-            {
-                optionButtons[i] = Button<DialogueOptionButton>("Option" + i, ui.dialogueContainer);
-                optionButtons[i].dialogueRunner = ui;
-                optionButtons[i].coverObject = SceneBuilders.UiObj("Cover", optionButtons[i].gameObject, false);
-                Text("Text", optionButtons[i].gameObject);
-                ui.optionButtons.Add(optionButtons[i]);
-            }
+            ui = SceneBuilders.DialogueBox(managers, SceneBuilders.Canvas(managers));
+            continueButton = ui.continueButton;
+            optionButtons = ui.optionButtons.ToArray();
         }
 
         static void Frames(int count)
@@ -133,6 +104,28 @@ namespace KardboardKings.Tests
             Assert.False(runner.isDialogueRunning);
             Assert.True(completed);
             Assert.False(ui.DialogueActive());
+        }
+
+        // Every NPC's dialogue events, then every listed script, each under its file's name, then the language screen
+        [Fact]
+        public void TheDialogueTestScenePlaysEveryDialogueThenGoesToTheLanguageScreen()
+        {
+            using var run = new GameRun("dialogueTest");
+            var files = new List<string>();
+            for (int i = 0; i < 40 && !run.Output.Contains("SwitchScene CALLED scene:FlagSelect"); i++)
+            {
+                string file = run.Run("show CurrentFile").Trim();
+                if (files.Count == 0 || files[files.Count - 1] != file)
+                {
+                    files.Add(file);
+                }
+                run.Run("point Option1", "click", "point Option0", "click", "point Continue", "click", "wait 0.4");
+            }
+
+            Assert.Contains("SwitchScene CALLED scene:FlagSelect", run.Output);
+            Assert.Equal(new[] { "Kei", "Kevin", "Piccolo", "Giuseppe", "Marlowe", "Postie", "Declan",
+                "IntroWarlockCompany", "BeachCards", "BeachLegendary", "BeachReputation", "Marlowe" }.Select(f => "CurrentFile: Current file: / " + f)
+                .Append("CurrentFile: All dialogues complete!"), files);
         }
     }
 }

@@ -9,11 +9,13 @@ namespace Yarn
         public delegate void LineHandler(string lineID);
         public delegate void OptionsHandler(List<string> optionIDs);
         public delegate void NodeStartHandler(string nodeName);
+        public delegate void NodeCompleteHandler(string completedNodeName);
         public delegate void DialogueCompleteHandler();
 
         public LineHandler lineHandler;
         public OptionsHandler optionsHandler;
         public NodeStartHandler nodeStartHandler;
+        public NodeCompleteHandler nodeCompleteHandler;
         public DialogueCompleteHandler dialogueCompleteHandler;
 
         // Variable storage, names with their '$'
@@ -149,6 +151,7 @@ namespace Yarn
                     }
                     break;
                 case Instruction.Types.OpCode.RunNode:
+                    nodeCompleteHandler?.Invoke(currentNode.Name);
                     EnterNode(operands.Count > 0 ? operands[0].StringValue : stack.Pop().AsString);
                     break;
                 case Instruction.Types.OpCode.PushString:
@@ -175,6 +178,7 @@ namespace Yarn
                     break;
                 case Instruction.Types.OpCode.Stop:
                     state = ExecutionState.Stopped;
+                    nodeCompleteHandler?.Invoke(currentNode.Name);
                     dialogueCompleteHandler();
                     break;
             }

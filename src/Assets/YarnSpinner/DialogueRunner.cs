@@ -35,6 +35,14 @@ namespace Yarn.Unity
         /// </summary>
         public UnityEvent onDialogueComplete = new UnityEvent();
 
+        [Serializable]
+        public class StringUnityEvent : UnityEvent<string> { }
+
+        /// <summary>
+        /// Called with a node's name when the dialogue leaves it (the scene's NodeVisitedTracker listens)
+        /// </summary>
+        public StringUnityEvent onNodeComplete = new StringUnityEvent();
+
         [NonSerialized]
         public Dialogue dialogue;
 
@@ -63,6 +71,7 @@ namespace Yarn.Unity
             dialogue.lineHandler = HandleLine;
             dialogue.optionsHandler = HandleOptions;
             dialogue.nodeStartHandler = HandleNodeStart;
+            dialogue.nodeCompleteHandler = nodeName => onNodeComplete.Invoke(nodeName);
             dialogue.dialogueCompleteHandler = HandleDialogueComplete;
             dialogueUI = ManagerUtility.GetManager<DialogueUI>();
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Events): UnityAction, UnityEventBase, UnityEvent.
+// Stand-in for the Unity engine (UnityEngine.Events): UnityAction, UnityEventBase, UnityEvent, UnityEvent<T0>.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -6,6 +6,7 @@ using System.Reflection;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
 
     // A listener set in the scene (the inspector): a method on a target object, or a call that has no engine object as target.
     [Serializable]
@@ -15,7 +16,7 @@ namespace UnityEngine.Events
         public MethodInfo method;
         public UnityAction call;
 
-        public void Invoke()
+        public void Invoke(params object[] arguments)
         {
             if (call != null)
             {
@@ -23,7 +24,7 @@ namespace UnityEngine.Events
             }
             else if (target != null)
             {
-                method.Invoke(target, null);
+                method.Invoke(target, arguments.Length == 0 ? null : arguments);
             }
         }
     }
@@ -68,6 +69,37 @@ namespace UnityEngine.Events
             foreach (UnityAction call in runtimeCalls.ToArray())
             {
                 call();
+            }
+        }
+    }
+
+    // An event with one argument, handed to each listener
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        [NonSerialized]
+        internal List<UnityAction<T0>> runtimeCalls = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            runtimeCalls ??= new List<UnityAction<T0>>();
+            runtimeCalls.Add(call);
+        }
+
+        public override void RemoveAllListeners()
+        {
+            runtimeCalls?.Clear();
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (PersistentCall call in persistentCalls.ToArray())
+            {
+                call.Invoke(arg0);
+            }
+            foreach (UnityAction<T0> call in (runtimeCalls ?? new List<UnityAction<T0>>()).ToArray())
+            {
+                call(arg0);
             }
         }
     }

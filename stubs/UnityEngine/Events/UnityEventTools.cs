@@ -12,5 +12,11 @@ namespace UnityEditor.Events
                 : new PersistentCall { call = call };
             unityEvent.persistentCalls.Add(persistent);
         }
+
+        // A listener with the event's argument: a method of a scene object
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
+        {
+            unityEvent.persistentCalls.Add(new PersistentCall { target = (UnityEngine.Object)call.Target, method = call.Method });
+        }
     }
 }
