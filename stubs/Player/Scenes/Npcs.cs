@@ -19,43 +19,43 @@ namespace Player
             YarnProgram kei = Yarn("Kei"), kevin = Yarn("Kevin"), piccolo = Yarn("Piccolo");
             YarnProgram giuseppe = Yarn("Giuseppe"), marlowe = Yarn("Marlowe"), postie = Yarn("Postie"), declan = Yarn("Declan");
 
-            var sellOffer = Event(kei, "KeiSellOffer", DialogueEndSpecialEvent.None,
+            var sellOffer = NpcEvent(kei, "KeiSellOffer", DialogueEndSpecialEvent.None,
                 new DialogueOutcome { nodeName = "KeiSellAccept", playerGainVariables = new List<string> { "price" }, playerLossVariables = new List<string> { "card" }, hearts = 1 });
             sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = "card", cardFromPlayersInventory = true, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" });
             sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = 1.1f, rangeMax = 1.3f, potentialCardRarities = new List<Types.CardRarity>() });
             CustomerDialogue keiDialogue = Npc("Kei", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             keiDialogue.potentialEvents.Add(sellOffer);
-            keiDialogue.flavourEvents.Add(Event(kei, "KeiFlavour"));
-            keiDialogue.boosterDraftStartEvents.Add(Event(kei, "KeiDraftStart"));
-            keiDialogue.boosterDraftEndEvents.Add(Event(kei, "KeiDraftEnd"));
+            keiDialogue.flavourEvents.Add(NpcEvent(kei, "KeiFlavour"));
+            keiDialogue.boosterDraftStartEvents.Add(NpcEvent(kei, "KeiDraftStart"));
+            keiDialogue.boosterDraftEndEvents.Add(NpcEvent(kei, "KeiDraftEnd"));
             CustomerDialogue kevinDialogue = Npc("Kevin", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
-            kevinDialogue.potentialEvents.Add(Event(kevin, "KevinChat", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "KevinChatKind", playerGainVariables = new List<string>(), playerLossVariables = new List<string>(), hearts = 1 }));
-            kevinDialogue.flavourEvents.Add(Event(kevin, "KevinFlavour"));
-            Npc("Piccolo", npcs.talkingNpcs).GetComponent<CustomerDialogue>().flavourEvents.Add(Event(piccolo, "PiccoloFlavour"));
+            kevinDialogue.potentialEvents.Add(NpcEvent(kevin, "KevinChat", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "KevinChatKind", playerGainVariables = new List<string>(), playerLossVariables = new List<string>(), hearts = 1 }));
+            kevinDialogue.flavourEvents.Add(NpcEvent(kevin, "KevinFlavour"));
+            Npc("Piccolo", npcs.talkingNpcs).GetComponent<CustomerDialogue>().flavourEvents.Add(NpcEvent(piccolo, "PiccoloFlavour"));
 
             GameObject giuseppeNpc = Npc("Giuseppe Facing Right", npcs.scheduledNpcs);
-            giuseppeNpc.GetComponent<CustomerDialogue>().specificEvents.Add(Event(giuseppe, "IslandFailStart"));
+            giuseppeNpc.GetComponent<CustomerDialogue>().specificEvents.Add(NpcEvent(giuseppe, "IslandFailStart"));
             Add<ScriptedNpcSchedule>(giuseppeNpc).scripts = new List<Types.NpcScript>();
             Add<ScriptedNpcSchedule>(Npc("Christopher Marlowe", npcs.scheduledNpcs)).scripts = new List<Types.NpcScript>
             {
-                new Types.NpcScript { day = 5, timeToVisit = 12f, dialogueEvent = Event(marlowe, "MarloweVisit") },
+                new Types.NpcScript { day = 5, timeToVisit = 12f, dialogueEvent = NpcEvent(marlowe, "MarloweVisit") },
             };
 
             CustomerDialogue postieDialogue = Npc("Postie Gustaf", npcs.taskBasedNpcs).GetComponent<CustomerDialogue>();
-            postieDialogue.potentialEvents.Add(Event(postie, "PostieDelivery", DialogueEndSpecialEvent.Mail));
-            postieDialogue.flavourEvents.Add(Event(postie, "PostieFlavour"));
+            postieDialogue.potentialEvents.Add(NpcEvent(postie, "PostieDelivery", DialogueEndSpecialEvent.Mail));
+            postieDialogue.flavourEvents.Add(NpcEvent(postie, "PostieFlavour"));
             // Declan's specific events in the order of CustomerDialogue.SpecificEvent
             CustomerDialogue declanDialogue = Npc("Declan O'Regan", npcs.taskBasedNpcs).GetComponent<CustomerDialogue>();
-            declanDialogue.specificEvents.Add(Event(declan, "DeclanCounterInspection", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
-            declanDialogue.specificEvents.Add(Event(declan, "DeclanGoalFail", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
-            declanDialogue.specificEvents.Add(Event(declan, "DeclanGoalPass", DialogueEndSpecialEvent.GoToSeasonReward));
-            declanDialogue.specificEvents.Add(Event(declan, "DeclanBargainBin", DialogueEndSpecialEvent.UnlockBargainBin));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanCounterInspection", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoalFail", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoalPass", DialogueEndSpecialEvent.GoToSeasonReward));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanBargainBin", DialogueEndSpecialEvent.UnlockBargainBin));
 
             npcs.generatedNpcPrefab = NpcPrefab("Customer");
             npcs.generatedNpcNames = new List<string> { "Ava", "Ben", "Cal", "Dot" };
             npcs.generatedNpcAnimationStates = new List<NPCUtility.AnimationStateParent>
             {
-                new NPCUtility.AnimationStateParent { animationStates = AnimationStates(), footstepSound = "" },
+                new NPCUtility.AnimationStateParent { animationStates = NpcAnimationStates(), footstepSound = "" },
             };
             npcs.nGeneratedNpcs = 4;
             return npcs;
@@ -69,7 +69,7 @@ namespace Player
         }
 
         // A dialogue event template: the Yarn script and its starting node, what ends it, and what each end node gives and takes
-        static DialogueEventTemplate Event(YarnProgram script, string startingNode, DialogueEndSpecialEvent end = DialogueEndSpecialEvent.None, params DialogueOutcome[] outcomes)
+        static DialogueEventTemplate NpcEvent(YarnProgram script, string startingNode, DialogueEndSpecialEvent end = DialogueEndSpecialEvent.None, params DialogueOutcome[] outcomes)
         {
             return new DialogueEventTemplate
             {
@@ -82,7 +82,7 @@ namespace Player
             };
         }
 
-        static List<CustomerAnimation.AnimationState> AnimationStates()
+        static List<CustomerAnimation.AnimationState> NpcAnimationStates()
         {
             var states = new List<CustomerAnimation.AnimationState>();
             foreach (CustomerAnimation.AnimationType type in System.Enum.GetValues(typeof(CustomerAnimation.AnimationType)))
@@ -92,7 +92,7 @@ namespace Player
             return states;
         }
 
-        static T Animate<T>(GameObject go) where T : Component
+        static T NpcAnimate<T>(GameObject go) where T : Component
         {
             T animate = Add<T>(go);
             Set(animate, "curve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
@@ -108,7 +108,7 @@ namespace Player
             elements.npcName = name;
             GameObject spritePivot = Obj("SpritePivot", npc);
             Add<Billboard>(spritePivot);
-            elements.bopAnimation = Animate<BasicScaleAnimate>(spritePivot);
+            elements.bopAnimation = NpcAnimate<BasicScaleAnimate>(spritePivot);
             elements.sprite = Obj("Sprite", spritePivot);
             Add<MeshRenderer>(elements.sprite);
             elements.shadow = Obj("Shadow", npc);
@@ -137,11 +137,11 @@ namespace Player
             animation.sprite = elements.sprite;
             animation.spritePivot = spritePivot;
             animation.shadowSprite = elements.shadow;
-            animation.animationStates = AnimationStates();
+            animation.animationStates = NpcAnimationStates();
             animation.beachAnimationStates = new List<CustomerAnimation.AnimationState>();
             animation.timeToChangeFrame = 0.2f;
-            animation.increaseSizeCurve = Animate<WorldObjectAnimate>(elements.sprite);
-            animation.decreaseSizeCurve = Animate<WorldObjectAnimate>(elements.shadow);
+            animation.increaseSizeCurve = NpcAnimate<WorldObjectAnimate>(elements.sprite);
+            animation.decreaseSizeCurve = NpcAnimate<WorldObjectAnimate>(elements.shadow);
 
             var dialogue = Add<CustomerDialogue>(npc);
             dialogue.spritePivot = spritePivot;
