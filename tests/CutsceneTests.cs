@@ -77,5 +77,20 @@ namespace KardboardKings.Tests
                 Assert.Contains("SwitchScene CALLED scene:CafeBaba", run.Output);
             }
         }
+
+        // Paused before the dialogue is due, the cutscene waits; resumed, it goes on
+        [Fact]
+        public void PauseStopsTheCutsceneUntilResumed()
+        {
+            using var run = Play(CutsceneManager.Cutscene.IntroWarlockCompany);
+            run.Run("wait 0.5", "key Escape", "wait 3");
+            Assert.Contains("Resume: Resume", run.Run("show PauseMenu"));
+            Assert.DoesNotContain("Line:", run.Run("show Dialogue"));
+
+            run.Run("point Resume", "click");
+            Assert.Equal("", run.Run("show PauseMenu"));
+            run.Run("wait 2");
+            Assert.Contains("Line: Welcome to the Warlock Company.", run.Run("show Dialogue"));
+        }
     }
 }

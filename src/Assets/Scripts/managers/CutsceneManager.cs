@@ -179,7 +179,7 @@ public class CutsceneManager : MonoBehaviour
 
     private bool ProgressTimer()
     {
-        return !dialogueRunner.isDialogueRunning;
+        return !dialogueRunner.isDialogueRunning && !paused;
     }
 
 
