@@ -147,6 +147,10 @@ namespace Player
             crowd.exitCircleAnimation = Add<UIElementAnimate>(UiObj("ExitCircle", panel));
             crowd.exitCircleAnimation.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)) { postWrapMode = WrapMode.ClampForever };
             UnityEventTools.AddPersistentListener(crowd.exitCircleAnimation.onAnimationFinished = new UnityEngine.Events.UnityEvent(), cutscene.FinishCutscene);
+            crowd.cardPrefab = EngineHost.MakeAsset(UiObj("ClearanceCard"));
+            Add<UIElementAnimate>(crowd.cardPrefab).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f)) { postWrapMode = WrapMode.ClampForever };
+            CutsceneCardImage(crowd.cardPrefab);
+            crowd.spawnFrequencyCurve = new AnimationCurve(new Keyframe(0f, 0.3f), new Keyframe(5f, 0.1f));
             crowd.moneyPrefab = EngineHost.MakeAsset(UiObj("Money"));
             Add<UIElementAnimate>(crowd.moneyPrefab).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f)) { postWrapMode = WrapMode.ClampForever };
 
@@ -154,6 +158,29 @@ namespace Player
                 CutsceneEventAt(0f, crowd.SetupClearanceNight), CutsceneEventAt(1f, crowd.StartAnimating));
             data.objectsToEnable.Add(panel);
             return data;
+        }
+
+        // A card's face: the CardImageHandler with the parts it fills in
+        static void CutsceneCardImage(GameObject parent)
+        {
+            var card = Add<CardImageHandler>(UiObj("Card", parent));
+            foreach (string image in new[] { "cardArtGO", "powerGO", "abilityGO", "cardTemplateGO", "setIcon" })
+            {
+                Set(card, image, Add<UnityEngine.UI.Image>(UiObj(image.Replace("GO", ""), card.gameObject)));
+            }
+            foreach (string text in new[] { "titleGO", "artistNameGO", "descriptionGO", "setLetter", "colourName" })
+            {
+                Set(card, text, Add<TextMeshProUGUI>(UiObj(text.Replace("GO", ""), card.gameObject)));
+            }
+            foreach (string part in new[] { "cardArtResizeParent", "colourblindParent", "damageTexture", "nameTearImage", "shinyTexture", "trendingIndicator", "trendingFireParticles" })
+            {
+                Set(card, part, UiObj(part, card.gameObject, false));
+            }
+            card.cardArtRenderer = Add<TwoDCardArtRenderer>(UiObj("Art", card.gameObject));
+            card.cardArtRenderer.rt = card.cardArtRenderer.GetComponent<RectTransform>();
+            card.cardArtRenderer.image = Add<UnityEngine.UI.Image>(card.cardArtRenderer.gameObject);
+            card.cardArtRenderer.artOffset = card.cardArtRenderer.transform;
+            card.trendingMessage = Add<TextMeshProUGUI>(UiObj("TrendingMessage", card.gameObject));
         }
     }
 }
