@@ -33,7 +33,7 @@ namespace Player
             cutscene.loadingScreenParent = UiObj("LoadingScreen", canvas, false);
             cutscene.dialogueUi = dialogueUi.dialogueContainer.transform.parent.gameObject;
 
-            GameObject office = Obj("WarlockOffice"), beach = Obj("Beach"), clearance = Obj("ClearanceNight");
+            GameObject office = Obj("WarlockOffice"), beach = Obj("Beach"), clearance = Obj("ClearanceNightRoom");
             cutscene.cutsceneLocations = new List<CutsceneLocationData>
             {
                 new CutsceneLocationData { location = CutsceneLocation.WarlockOffice, locationObjectsToEnable = new List<GameObject> { office } },
@@ -63,7 +63,7 @@ namespace Player
                     CutsceneTalk(marlowe, "MarloweCeoMeeting", "Christopher Marlowe"), CutsceneEventAt(0.5f, cutscene.FinishCutscene)),
                 CutsceneOf(CutsceneManager.Cutscene.BeachScene, CutsceneLocation.Beach, "Muscle Beach", ""),
                 CutsceneCredits(managers, canvas, cutscene),
-                CutsceneClearanceNight(managers, canvas, clearance, cutscene),
+                CutsceneClearanceNight(managers, canvas, cutscene),
             };
         }
 
@@ -133,7 +133,7 @@ namespace Player
         }
 
         // The clearance night's crowd: the sold cards fly in, each pays out, and the exit circle ends the cutscene
-        static CutsceneData CutsceneClearanceNight(GameObject managers, GameObject canvas, GameObject clearance, CutsceneManager cutscene)
+        static CutsceneData CutsceneClearanceNight(GameObject managers, GameObject canvas, CutsceneManager cutscene)
         {
             var crowd = Manager<ClearanceNightAnimationManager>(managers);
             GameObject panel = UiObj("ClearanceNightPanel", canvas);
