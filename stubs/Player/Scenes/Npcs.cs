@@ -115,6 +115,7 @@ namespace Player
             elements.heart = Obj("Heart", npc, false);
             elements.speechBubble = Obj("SpeechBubble", npc, false);
             elements.floatingCard = Obj("FloatingCard", npc, false);
+            elements.cardScaleUpAnim = NpcAnimate<WorldObjectAnimate>(elements.floatingCard);
             elements.floatingTag = Obj("FloatingTag", npc, false);
             elements.reputationIndicator = Obj("ReputationIndicator", npc, false);
             elements.tooExpensive = Add<NpcSpeechBubbleHandler>(Obj("TooExpensive", npc));
