@@ -48,7 +48,7 @@ namespace KardboardKings.Tests
                 using var run = Play(CutsceneManager.Cutscene.EndCredits);
                 Assert.True(SceneCommunicatorUtility.kingOfGamesUnlocked);
                 string credits = run.Run("show CreditsPanel");
-                Assert.Contains("CreditsText: <color=#FF0054><size=22>Kardboard Kings", credits);
+                Assert.Contains("CreditsText: <color=#FF0054><size=22>Made by</size></color><br>Mile Ra", credits);
                 Assert.DoesNotContain(button, credits);
 
                 run.Run("wait 10.5", "point " + button, "click", "wait 1");

@@ -110,7 +110,9 @@ namespace Player
             credits.textAnimate.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(10f, 1f)) { postWrapMode = WrapMode.ClampForever };
             credits.creditsEntries = new List<CreditsManager.CreditsEntry>
             {
-                new CreditsManager.CreditsEntry { title = "Kardboard Kings", names = new List<string> { "MileRa", "Torralor" } },
+                new CreditsManager.CreditsEntry { title = "Made by", names = new List<string> { "Mile Ra" } },
+                new CreditsManager.CreditsEntry { title = "Published by", names = new List<string> { "Torralor" } },
+                new CreditsManager.CreditsEntry { title = "Thank you for playing!", names = new List<string>() },
             };
             GameObject choice = UiObj("CreditsChoice", credits.creditsParent, false);
             credits.continueKogButton = CutsceneChoiceButton("ContinueKingOfGames", "King of Games", choice, cutscene.BackToGameKog);

@@ -15,8 +15,9 @@ namespace UnityEngine.Events
         public Object target;
         public MethodInfo method;
         public UnityAction call;
+        public object[] arguments;
 
-        public void Invoke(params object[] arguments)
+        public void Invoke(params object[] eventArguments)
         {
             if (call != null)
             {
@@ -24,7 +25,7 @@ namespace UnityEngine.Events
             }
             else if (target != null)
             {
-                method.Invoke(target, arguments.Length == 0 ? null : arguments);
+                method.Invoke(target, eventArguments.Length > 0 ? eventArguments : arguments);
             }
         }
     }
