@@ -20,6 +20,7 @@ namespace KardboardKings.Tests
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
             Console.SetOut(output);
             Console.SetError(output);
+            TimerUtility.ClearTimers(); // as a fresh launch: no timer left by an earlier run
             Session = new Player.Session(DataPath, scene);
         }
 
