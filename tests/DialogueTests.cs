@@ -112,7 +112,7 @@ namespace KardboardKings.Tests
         {
             using var run = new GameRun("dialogueTest");
             var files = new List<string>();
-            for (int i = 0; i < 40 && !run.Output.Contains("SwitchScene CALLED scene:FlagSelect"); i++)
+            for (int i = 0; i < 60 && !run.Output.Contains("SwitchScene CALLED scene:FlagSelect"); i++)
             {
                 string file = run.Run("show CurrentFile").Trim();
                 if (files.Count == 0 || files[files.Count - 1] != file)

@@ -25,9 +25,12 @@ namespace Player
             sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = 1.1f, rangeMax = 1.3f, potentialCardRarities = new List<Types.CardRarity>() });
             CustomerDialogue keiDialogue = Npc("Kei", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             keiDialogue.potentialEvents.Add(sellOffer);
+            keiDialogue.potentialEvents.Add(NpcEvent(kei, "KeiDeckBet", DialogueEndSpecialEvent.DeckComparison));
             keiDialogue.flavourEvents.Add(NpcEvent(kei, "KeiFlavour"));
             keiDialogue.boosterDraftStartEvents.Add(NpcEvent(kei, "KeiDraftStart"));
             keiDialogue.boosterDraftEndEvents.Add(NpcEvent(kei, "KeiDraftEnd"));
+            keiDialogue.specificEvents.Add(NpcEvent(kei, "DeckCompareCorrect"));
+            keiDialogue.specificEvents.Add(NpcEvent(kei, "DeckCompareIncorrect"));
             CustomerDialogue kevinDialogue = Npc("Kevin", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             kevinDialogue.potentialEvents.Add(NpcEvent(kevin, "KevinChat", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "KevinChatKind", playerGainVariables = new List<string>(), playerLossVariables = new List<string>(), hearts = 1 }));
             kevinDialogue.flavourEvents.Add(NpcEvent(kevin, "KevinFlavour"));
@@ -44,12 +47,16 @@ namespace Player
             CustomerDialogue postieDialogue = Npc("Postie Gustaf", npcs.taskBasedNpcs).GetComponent<CustomerDialogue>();
             postieDialogue.potentialEvents.Add(NpcEvent(postie, "PostieDelivery", DialogueEndSpecialEvent.Mail));
             postieDialogue.flavourEvents.Add(NpcEvent(postie, "PostieFlavour"));
+            postieDialogue.specificEvents.Add(NpcEvent(postie, "GustafChatHEnd1"));
             // Declan's specific events in the order of CustomerDialogue.SpecificEvent
             CustomerDialogue declanDialogue = Npc("Declan O'Regan", npcs.taskBasedNpcs).GetComponent<CustomerDialogue>();
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanCounterInspection", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoalFail", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoalPass", DialogueEndSpecialEvent.GoToSeasonReward));
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanBargainBin", DialogueEndSpecialEvent.UnlockBargainBin));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanTags", DialogueEndSpecialEvent.GoToTagSelection));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoodbye"));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoodbyeNoPaintbrush"));
 
             npcs.generatedNpcPrefab = NpcPrefab("Customer");
             npcs.generatedNpcNames = new List<string> { "Ava", "Ben", "Cal", "Dot" };
