@@ -22,7 +22,7 @@ namespace Player
             var sellOffer = NpcEvent(kei, "KeiSellOffer", DialogueEndSpecialEvent.None,
                 new DialogueOutcome { nodeName = "KeiSellAccept", playerGainVariables = new List<string> { "price" }, playerLossVariables = new List<string> { "card" }, hearts = 1 });
             sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = "card", cardFromPlayersInventory = true, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" });
-            sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = 1.1f, rangeMax = 1.3f, potentialCardRarities = new List<Types.CardRarity>() });
+            sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = 1.2f, rangeMax = 1.5f, potentialCardRarities = new List<Types.CardRarity>() });
             CustomerDialogue keiDialogue = Npc("Kei", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             keiDialogue.potentialEvents.Add(sellOffer);
             keiDialogue.potentialEvents.Add(NpcEvent(kei, "KeiDeckBet", DialogueEndSpecialEvent.DeckComparison));
