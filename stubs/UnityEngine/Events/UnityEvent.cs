@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Events): UnityAction, UnityEventBase, UnityEvent.
+// Stand-in for the Unity engine (UnityEngine.Events): UnityAction, UnityEventBase, UnityEvent, UnityEvent<T0>.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -17,7 +17,7 @@ namespace UnityEngine.Events
         public UnityAction call;
         public object[] arguments;
 
-        public void Invoke()
+        public void Invoke(params object[] eventArguments)
         {
             if (call != null)
             {
@@ -25,7 +25,7 @@ namespace UnityEngine.Events
             }
             else if (target != null)
             {
-                method.Invoke(target, arguments);
+                method.Invoke(target, eventArguments.Length > 0 ? eventArguments : arguments);
             }
         }
     }
@@ -70,6 +70,37 @@ namespace UnityEngine.Events
             foreach (UnityAction call in runtimeCalls.ToArray())
             {
                 call();
+            }
+        }
+    }
+
+    // An event with one argument, handed to each listener
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        [NonSerialized]
+        internal List<UnityAction<T0>> runtimeCalls = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            runtimeCalls ??= new List<UnityAction<T0>>();
+            runtimeCalls.Add(call);
+        }
+
+        public override void RemoveAllListeners()
+        {
+            runtimeCalls?.Clear();
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (PersistentCall call in persistentCalls.ToArray())
+            {
+                call.Invoke(arg0);
+            }
+            foreach (UnityAction<T0> call in (runtimeCalls ?? new List<UnityAction<T0>>()).ToArray())
+            {
+                call(arg0);
             }
         }
     }

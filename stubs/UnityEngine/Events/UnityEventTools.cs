@@ -13,6 +13,12 @@ namespace UnityEditor.Events
             unityEvent.persistentCalls.Add(persistent);
         }
 
+        // A listener with the event's argument: a method of a scene object
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
+        {
+            unityEvent.persistentCalls.Add(new PersistentCall { target = (UnityEngine.Object)call.Target, method = call.Method });
+        }
+
         // A listener whose bool argument the inspector holds.
         public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
         {
