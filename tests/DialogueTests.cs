@@ -126,6 +126,11 @@ namespace KardboardKings.Tests
             Assert.Equal(new[] { "Kei", "Kevin", "Piccolo", "Giuseppe", "Marlowe", "Postie", "Declan",
                 "IntroWarlockCompany", "BeachCards", "BeachLegendary", "BeachReputation", "Marlowe" }.Select(f => "CurrentFile: Current file: / " + f)
                 .Append("CurrentFile: All dialogues complete!"), files);
+
+            // The language screen answers as on a first launch
+            run.Run("wait 1", "point English", "click", "wait 1");
+            Assert.Contains("SwitchScene CALLED scene:MainMenu", run.Output);
+            Assert.DoesNotContain("Exception", run.Output);
         }
     }
 }

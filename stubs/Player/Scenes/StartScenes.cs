@@ -31,10 +31,10 @@ namespace Player
             };
         }
 
-        // No class of the game drives this scene: its flag buttons' select events do the work, as wired in the inspector.
+        // The flag buttons' select events do the work, as wired in the inspector.
         static void BuildLanguageSelect()
         {
-            GameObject managers = Managers(typeof(PlayerOptionsManager), typeof(AudioManager), typeof(InputManager), typeof(ControllerManager), typeof(CursorManager), typeof(ScreenSizeUtility));
+            GameObject managers = Managers(typeof(FlagSelectManager), typeof(PlayerOptionsManager), typeof(AudioManager), typeof(InputManager), typeof(ControllerManager), typeof(CursorManager), typeof(ScreenSizeUtility), typeof(ColourblindManager));
             SetUpAudio(Manager<AudioManager>(managers), managers);
             var options = Manager<PlayerOptionsManager>(managers);
             GameObject canvas = Canvas(managers);
