@@ -1,0 +1,528 @@
+// Stand-in for the Unity player: the cafeBaba scene (the shop), built in code.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using CardGameIsland;
+using KkUtilities;
+using UnityEditor.Events;
+using UnityEngine;
+using Yarn.Unity;
+using ZenneTix;
+
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        // The shop's managers. Those the game fetches with GetComponent from a sibling share one object, as in the scene.
+        static readonly Type[] shopManagers =
+        {
+            typeof(BalanceUtility),
+            typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
+            typeof(RoomStateManager), typeof(DoorClockManager), typeof(AudioManager),
+            typeof(ControllerManager), typeof(InventoryManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
+            typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
+            typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(CustomerManager), typeof(ClearanceSaleManager),
+            typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager), typeof(TournamentManager),
+            typeof(RankingManager), typeof(GuiseppeManager), typeof(ScreenSizeUtility), typeof(IslandRewardsManagers), typeof(AcceptedBountiesUiManager),
+            typeof(RushHourManager), typeof(BeachSceneManager),
+            typeof(BargainBinManager), typeof(TaxManager), typeof(PlayerOptionsManager), typeof(KingOfGamesManager), typeof(GiuseppeHumanManager),
+            typeof(CgiAirlineManager), typeof(CancelDragIconManager), typeof(RadioMusicManager), typeof(CutsceneScheduler),
+            typeof(CgiLegendaryCardManager), typeof(PhoneManager), typeof(LetterManager), typeof(HarryManager),
+            typeof(WeeklyGoalCreator), typeof(LightingManager), typeof(GameTipsManager), typeof(FailStateManager),
+            typeof(ControllerGravityManager), typeof(ColourblindManager), typeof(NotificationManager), typeof(CardBattleAnimator),
+            typeof(TrashManager), typeof(SelectTagUi), typeof(ScriptedEventManager), typeof(RoomBoundsManager), typeof(RenderTextureManager),
+            typeof(LocalisedTMProUtility), typeof(GiuseppeTransformationManager), typeof(DebugTextManager), typeof(CardPriceChartManager),
+            typeof(TimerUtility), typeof(WeatherManagers), typeof(SetPreviewManager), typeof(CardBattleManager),
+           
+        };
+
+        // Managers that sit on a UI state's manager object: the state switches them on and off (their OnEnable renders the state).
+        static readonly Dictionary<UIStateManager.UIStateType, Type[]> stateManagers = new Dictionary<UIStateManager.UIStateType, Type[]>
+        {
+            { UIStateManager.UIStateType.RoomState, new[] { typeof(RoomFocusManager) } },
+            { UIStateManager.UIStateType.LaptopState, new[] { typeof(LaptopUIManager), typeof(MarketplaceManager) } },
+            { UIStateManager.UIStateType.MailState, new[] { typeof(MailManager) } },
+            { UIStateManager.UIStateType.CardBinderState, new[] { typeof(CardBinderManager) } },
+            { UIStateManager.UIStateType.ShopExteriorState, new[] { typeof(TurnSummaryManager) } },
+            { UIStateManager.UIStateType.CardPreviewState, new[] { typeof(CardDisplayManager) } },
+            { UIStateManager.UIStateType.DeckComparisonState, new[] { typeof(DeckComparisonManager) } },
+            { UIStateManager.UIStateType.EditDecorationsState, new[] { typeof(DecorationManager) } },
+            { UIStateManager.UIStateType.CalendarState, new[] { typeof(CalendarManager) } },
+            { UIStateManager.UIStateType.MagazineState, new[] { typeof(MagazineManager) } },
+        };
+
+        static void BuildShop()
+        {
+            GameObject managers = Managers(shopManagers);
+            // Siblings the game reaches with GetComponent (and the room's managers, a child that reaches them through its parent)
+            GameObject core = Manager<GameStateManager>(managers).gameObject;
+            core.AddComponent<InputManager>();
+            core.AddComponent<CursorManager>();
+            core.AddComponent<UIStateManager>();
+            Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
+            Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
+            UIStateManager.UIState[] states = ShopStates(managers);
+            states[0].ManagerObject.transform.SetParent(core.transform, false);
+            SetUpAudio(Manager<AudioManager>(managers), managers);
+            GameObject canvas = Canvas(managers);
+            Blackout(managers, canvas);
+            PauseMenu(managers, canvas);
+            DialogueBox(managers, canvas);
+            Npcs(managers);
+            GameObject room = Obj("Room");
+
+            ShopBalance(managers);
+            ShopCalendar(managers);
+            ShopGameState(managers, canvas);
+            ShopUiStates(managers, canvas, room, states);
+            ShopRoomObjects(managers, room, states);
+            ShopCustomers(managers, room);
+            ShopLighting(managers, room);
+            ShopRadio();
+            ShopCardArt();
+            ShopGiuseppe(managers, room);
+            ShopDecorations(managers);
+            ShopMarket(managers);
+            ShopHarry(managers, room);
+            ShopCollection(managers, canvas);
+            ShopStatusUi(managers, canvas);
+
+            // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
+            BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
+            ShopBlankFixes(managers);
+        }
+
+        // ---- Game state and the start of the day ----
+        static void ShopGameState(GameObject managers, GameObject canvas)
+        {
+            var gameState = Manager<GameStateManager>(managers);
+            gameState.textAccessor = TextAccessor();
+            gameState.utlities = managers;
+            gameState.loadingBlackout = UiObj("LoadingBlackout", canvas, false);
+            gameState.startScreen = UiObj("StartScreen", canvas, false);
+            gameState.demoEndBlackout = UiObj("DemoEndBlackout", canvas, false);
+            gameState.blackoutCanvas = UiObj("BlackoutCanvas", canvas);
+        }
+
+        // ---- UI states: each state's parent, camera position and manager object ----
+        static UIStateManager.UIState[] ShopStates(GameObject managers)
+        {
+            var states = new List<UIStateManager.UIState>();
+            foreach (UIStateManager.UIStateType type in Enum.GetValues(typeof(UIStateManager.UIStateType)))
+            {
+                var state = new UIStateManager.UIState { type = type, canExitWithButton = type != UIStateManager.UIStateType.RoomState };
+                if (stateManagers.TryGetValue(type, out Type[] types))
+                {
+                    state.ManagerObject = Obj(types[0].Name, managers, type == UIStateManager.UIStateType.RoomState);
+                    foreach (Type manager in types)
+                    {
+                        state.ManagerObject.AddComponent(manager);
+                    }
+                }
+                states.Add(state);
+            }
+            return states.ToArray();
+        }
+
+        static void ShopUiStates(GameObject managers, GameObject canvas, GameObject room, UIStateManager.UIState[] states)
+        {
+            var uiStates = Manager<UIStateManager>(managers);
+            GameObject cameraPositions = Obj("CameraPositions", room);
+            foreach (UIStateManager.UIState state in states)
+            {
+                state.UIObject = UiObj(state.type.ToString(), canvas, state.type == UIStateManager.UIStateType.RoomState);
+                state.cameraPosition = Obj(state.type + "Camera", cameraPositions, state.type == UIStateManager.UIStateType.RoomState);
+                Add<Camera>(Obj("Camera", state.cameraPosition));
+            }
+            foreach (var type in new[] { UIStateManager.UIStateType.ShopExteriorState, UIStateManager.UIStateType.MorningShopExteriorState })
+            {
+                states[(int)type].canExitWithButton = false;
+            }
+            uiStates.states = states;
+            uiStates.roomManagers = states[0].ManagerObject;
+            uiStates.tagManager = Manager<TagManager>(managers);
+        }
+
+        // ---- The room's objects: each focussable station, its collider (pointed at by its name) and its state's highlight dot ----
+        static readonly (RoomFocusManager.FocussableObjectType type, UIStateManager.UIStateType state)[] roomObjects =
+        {
+            (RoomFocusManager.FocussableObjectType.Laptop, UIStateManager.UIStateType.LaptopState),
+            (RoomFocusManager.FocussableObjectType.Binder, UIStateManager.UIStateType.CardBinderState),
+            (RoomFocusManager.FocussableObjectType.Calendar, UIStateManager.UIStateType.CalendarState),
+            (RoomFocusManager.FocussableObjectType.Radio, UIStateManager.UIStateType.RadioState),
+            (RoomFocusManager.FocussableObjectType.CardList, UIStateManager.UIStateType.MagazineState),
+            (RoomFocusManager.FocussableObjectType.Phone, UIStateManager.UIStateType.PhoneState),
+            (RoomFocusManager.FocussableObjectType.Door, UIStateManager.UIStateType.ShopExteriorState),
+            (RoomFocusManager.FocussableObjectType.Clock, UIStateManager.UIStateType.RoomState),
+        };
+
+        static void ShopRoomObjects(GameObject managers, GameObject room, UIStateManager.UIState[] states)
+        {
+            var focus = states[0].ManagerObject.GetComponent<RoomFocusManager>();
+            var focussables = new List<RoomFocusManager.FocussableObject>();
+            foreach (var (type, stateType) in roomObjects)
+            {
+                GameObject mesh = Obj(type + "Mesh", room);
+                GameObject collider = Obj(type.ToString(), mesh);
+                collider.tag = "RoomObject";
+                Add<BoxCollider>(collider);
+                var hover = Add<FocusOnMouseHover>(collider);
+                Set(hover, "focussableObject", type);
+                hover.worldColliderSelection = true;
+                hover.highlightRing = Obj("HighlightRing", collider, false);
+
+                var dot = Add<HighlightDotHandler>(Obj(type + "Dot", mesh));
+                dot.dotMesh = Obj("DotMesh", dot.gameObject);
+                dot.shadowMesh = Add<MeshRenderer>(Obj("DotShadow", dot.gameObject));
+                dot.dotAnimate = Add<BasicScaleAnimate>(dot.dotMesh);
+                states[(int)stateType].notificationObject = dot;
+                focussables.Add(new RoomFocusManager.FocussableObject { type = type, uiStateType = stateType, objectMesh = mesh, colliderObject = collider, tooltipText = type.ToString(), stateSwitchSound = "" });
+            }
+            focus.focussableObjects = focussables.ToArray();
+            Manager<CursorManager>(managers).roomManagers = focus.gameObject;
+
+            var turns = Manager<GameTurnManager>(managers);
+            turns.mailManagerGO = Manager<MailManager>(managers).gameObject;
+            turns.marketplaceGO = Manager<MarketplaceManager>(managers).gameObject;
+            turns.bountyManagersGo = Manager<BountyBoard>(managers).gameObject;
+            turns.roomFocusObject = focus.gameObject;
+            turns.roomManager = Manager<RoomStateManager>(managers).gameObject;
+            turns.phone = focussables[5].objectMesh;
+            Manager<BountyBoard>(managers).phone = focussables[5].colliderObject;
+            Manager<BountyBoard>(managers).phoneHandset = Obj("PhoneHandset", focussables[5].objectMesh);
+            Add<AmbientRotation>(Manager<BountyBoard>(managers).phoneHandset);
+
+            var dayEvents = Manager<DayEventManager>(managers);
+            dayEvents.marketplaceGo = turns.marketplaceGO;
+            dayEvents.mailManagerGO = turns.mailManagerGO;
+            dayEvents.bountyManagersGo = turns.bountyManagersGo;
+            dayEvents.binderMesh = focussables[1].objectMesh;
+            dayEvents.changedCardPriceManager = Manager<ChangeCardPriceManager>(managers).gameObject;
+            dayEvents.phoneCallSchedule = Add<ScriptedNpcSchedule>(Manager<PhoneManager>(managers).gameObject);
+
+            var doorClock = Manager<DoorClockManager>(managers);
+            doorClock.openDoor = Obj("OpenDoor", room, false);
+            doorClock.closedDoor = Obj("ClosedDoor", room);
+            var clock = Manager<ClockAnimator>(managers);
+            clock.hourHand = Obj("HourHand", room).transform;
+            clock.minuteHand = Obj("MinuteHand", room).transform;
+        }
+
+        // ---- Customers: the shop floor's waypoints, from the door to the counter ----
+        static void ShopCustomers(GameObject managers, GameObject room)
+        {
+            var customers = Manager<CustomerManager>(managers);
+            GameObject floor = Obj("ShopFloor", room);
+            var categories = new[] { Types.WaypointCategory.EntryExit, Types.WaypointCategory.DoorBell, Types.WaypointCategory.None,
+                Types.WaypointCategory.QueuePoint, Types.WaypointCategory.Checkout, Types.WaypointCategory.TableWaiting };
+            var transforms = categories.Select((c, i) => Obj("Waypoint" + i + c, floor).transform).ToList();
+            customers.storeWaypoints = categories.Select((c, i) => new Types.Waypoint
+            {
+                transform = transforms[i], category = c, cardDisplay = null,
+                adjacentTransforms = transforms.Where((t, j) => Math.Abs(i - j) == 1).ToList(),
+            }).ToList();
+        }
+
+        // ---- Light and sky ----
+        static void ShopLighting(GameObject managers, GameObject room)
+        {
+            var lighting = Manager<LightingManager>(managers);
+            lighting.nightSkyboxObject = Obj("NightSkybox", room);
+            Add<MeshRenderer>(lighting.nightSkyboxObject);
+            lighting.defaultPostProcessing = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+
+            // The day's weather: the sky's texture, rain beyond the windows
+            var weather = Manager<WeatherManagers>(managers);
+            weather.daySkybox = Obj("DaySkybox", room);
+            Add<MeshRenderer>(weather.daySkybox);
+            weather.clearDayImage = new Texture2D(1, 1) { name = "ClearDay" };
+            weather.rainyDayImage = new Texture2D(1, 1) { name = "RainyDay" };
+            weather.rainParticles = new List<GameObject> { Obj("Rain", room, false) };
+        }
+
+        // ---- Giuseppe the parrot on his perch ----
+        static void ShopGiuseppe(GameObject managers, GameObject room)
+        {
+            var giuseppe = Manager<GuiseppeManager>(managers);
+            Add<ScriptedNpcSchedule>(giuseppe.gameObject).scripts = GiuseppeScripts();
+            giuseppe.guiseppeMesh = Obj("GiuseppeMesh", room);
+            Add<MeshRenderer>(giuseppe.guiseppeMesh);
+            Add<GuiseppeAnimator>(giuseppe.guiseppeMesh).animationStates = Enum.GetValues(typeof(GuiseppeAnimator.GuiseppeAnimationType)).Cast<GuiseppeAnimator.GuiseppeAnimationType>()
+                .Select(type => new GuiseppeAnimator.GuiseppeAnimationState { type = type, frames = new List<Texture> { new Texture2D(1, 1) { name = "Giuseppe" + type } }, timeToChangeFrame = 0.2f }).ToList();
+        }
+
+        // Giuseppe's day-1 tutorial: the first script waits for the laptop, the second (started on leaving it) explains selling and starts the clock
+        static List<Types.NpcScript> GiuseppeScripts()
+        {
+            return new List<Types.NpcScript>
+            {
+                GiuseppeScript(1, 7f, "Tutorial1Welcome", CustomerDialogue.DialogueEndSpecialEvent.GuiseppeTutorialWaitForLaptop),
+                GiuseppeScript(0, 0f, "Tutorial2SellingCards", CustomerDialogue.DialogueEndSpecialEvent.GiuseppeSellingCardTutorial),
+            };
+        }
+
+        static Types.NpcScript GiuseppeScript(int day, float time, string node, CustomerDialogue.DialogueEndSpecialEvent endEvent)
+        {
+            return new Types.NpcScript
+            {
+                day = day, timeToVisit = time,
+                dialogueEvent = new CustomerDialogue.DialogueEventTemplate { startingNode = node, dialogueEndSpecialEvent = endEvent, potentialYarnScripts = new List<YarnProgram> { Yarn("GiuseppeTutorial") },
+                    outcomes = new List<CustomerDialogue.DialogueOutcome>(), dialogueVariables = new List<CustomerDialogue.DialogueVariableTemplates>() },
+            };
+        }
+
+        // ---- Status UI: balance, requests ----
+        static void ShopStatusUi(GameObject managers, GameObject canvas)
+        {
+            var inventory = Manager<InventoryManager>(managers);
+            inventory.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
+            inventory.balanceUiGo = UiObj("BalanceText", canvas);
+            Add<TMPro.TextMeshProUGUI>(inventory.balanceUiGo);
+            inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
+            Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
+
+            var reputation = Manager<ReputationManager>(managers);
+            reputation.reputationUiGo = UiObj("ReputationText", canvas);
+            Add<TMPro.TextMeshProUGUI>(reputation.reputationUiGo);
+            string[] brackets = { "Unknown", "Local", "Popular", "Famous" };
+            reputation.reputationBrackets = brackets.Select((name, i) => new ReputationManager.ReputationBracket
+            {
+                bracketName = name, minRep = i * 25, maxRep = i == 3 ? 100 : (i + 1) * 25,
+                rushHourChance = 0.1f * i, bonusCustomers = i, bonusRequestsPerTwoDays = Math.Min(i, 2),
+            }).ToList();
+
+            var bounties = Manager<BountyBoard>(managers);
+            bounties.bountyNotiCircle = UiObj("RequestsNotification", canvas);
+            Add<NotificationCircle>(bounties.bountyNotiCircle).number = UiObj("Number", bounties.bountyNotiCircle);
+            Add<TMPro.TextMeshProUGUI>(bounties.bountyNotiCircle.GetComponent<NotificationCircle>().number);
+        }
+
+        // ---- Market: the online shops, the news's price events ----
+        static void ShopMarket(GameObject managers)
+        {
+            Manager<MarketplaceManager>(managers).shops = new List<Types.MarketplaceShop>
+            {
+                MarketShop("Cardboard Corner", shop => { shop.cardRange = Types.MarketplaceShop.CardRange.All; }),
+                MarketShop("Booster Barn", shop => { shop.chanceOfBooster = 0.5f; shop.cardRange = Types.MarketplaceShop.CardRange.Latest; }),
+                MarketShop("Vintage Vault", shop => { shop.cardRange = Types.MarketplaceShop.CardRange.Vintage; shop.chanceOfMintCondition = 0.5f; }),
+                MarketShop("Decor Depot", shop => { shop.decorationShop = true; }),
+                MarketShop("Island Air", shop => { shop.airlineShop = true; }),
+            };
+
+            Manager<ChangeCardPriceManager>(managers).globalEventTemplates = new List<Types.GlobalEventTemplate>
+            {
+                NewsEvent(Types.GlobalEventCategory.PriceChanges, Types.NewsAccountCategory.WarlockNewsNetwork, "Colour craze", 1.1f, 1.5f, template => template.nColoursToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.PriceChanges, Types.NewsAccountCategory.WarlockStreetJournal, "Rarity slump", 0.7f, 0.9f, template => template.nRaritiesToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.PriceChanges, Types.NewsAccountCategory.YoungsterKevin, "Set hype", 1.1f, 1.4f, template => template.nSetsToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.TrendingCards, Types.NewsAccountCategory.Cardbet, "Trending cards", 1.2f, 1.6f, template => template.nSpecificCardsToSelect = 3),
+            };
+        }
+
+        static Types.MarketplaceShop MarketShop(string name, Action<Types.MarketplaceShop> set)
+        {
+            var shop = new Types.MarketplaceShop { name = name, minAds = 3, maxAds = 6, chanceOfMintCondition = 0.8f, minTimeToDeliver = 1 };
+            set(shop);
+            return shop;
+        }
+
+        static Types.GlobalEventTemplate NewsEvent(Types.GlobalEventCategory category, Types.NewsAccountCategory account, string text, float min, float max, Action<Types.GlobalEventTemplate> set)
+        {
+            var template = new Types.GlobalEventTemplate { category = category, newsAccount = account, eventText = text, minPriceChange = min, maxPriceChange = max };
+            set(template);
+            return template;
+        }
+
+        // ---- The collection: the owned cards' panel and its card tiles ----
+        static void ShopCollection(GameObject managers, GameObject canvas)
+        {
+            var owned = Manager<OwnedCardsUIManager>(managers);
+            owned.ownedCardsUI = UiObj("Collection", canvas);
+            owned.cardScrollingSection = UiObj("CollectionCards", owned.ownedCardsUI);
+            owned.hoverCloseArea = Add<BoxCollider2D>(UiObj("CollectionHoverClose", owned.ownedCardsUI));
+            Add<HoverCloseAnchor>(owned.hoverCloseArea.gameObject);
+            owned.roomFocusManager = null;
+
+            GameObject tile = UiObj("CardTile");
+            var button = Add<CardOwnedButton>(tile);
+            button.cardUiElement = CardUi(tile, managers);
+            button.tile = UiObj("Tile", tile);
+            Add<UnityEngine.UI.Image>(button.tile);
+            owned.cardTilePrefab = Prefab(tile, managers);
+        }
+
+        // A card as the UI draws it: frame, art, name, power and ability
+        static GameObject CardUi(GameObject parent, GameObject managers)
+        {
+            GameObject card = UiObj("Card", parent);
+            var handler = Add<CardImageHandler>(card);
+            handler.cardArtRenderer = Add<TwoDCardArtRenderer>(UiObj("Art", card));
+            handler.cardArtRenderer.image = Add<UnityEngine.UI.Image>(handler.cardArtRenderer.gameObject);
+            return card;
+        }
+
+        // ---- Harry, Giuseppe's human helper: where he stands ----
+        static void ShopHarry(GameObject managers, GameObject room)
+        {
+            var harry = Manager<HarryManager>(managers);
+            harry.harryStates = Enum.GetValues(typeof(HarryManager.HarryState)).Cast<HarryManager.HarryState>()
+                .Select(state => new HarryManager.HarryStateMapping { state = state, harryGameobject = Obj("Harry" + state, room, false) }).ToList();
+        }
+
+        // ---- Decorations: the set poster prefab (one a released set is made from it) ----
+        static void ShopDecorations(GameObject managers)
+        {
+            var decorations = Manager<DecorationManager>(managers);
+            GameObject poster = Obj("SetPoster");
+            var frame = Add<PictureFrameHandler>(poster);
+            frame.pictureObject = Obj("Picture", poster);
+            frame.setSymbol = Obj("SetSymbol", poster);
+            Add<SpriteRenderer>(frame.setSymbol);
+            frame.artRenderer = Add<PhysicalArtRenderer>(frame.pictureObject);
+            frame.artRenderer.cardArt = Add<MeshRenderer>(frame.pictureObject);
+            frame.artRenderer.transformToCheckForParralax = poster.transform;
+            decorations.setPosterPrefab = EngineHost.MakeAsset(poster);
+        }
+
+        // ---- Card art: a blank sprite for each card of the card list, under the label the library loads ----
+        static void ShopCardArt()
+        {
+            if (AGUtils.LoadAddressablesAssetsSync<Sprite>("CardArt/Production").Count > 0)
+            {
+                return;
+            }
+            foreach (Newtonsoft.Json.Linq.JToken card in Newtonsoft.Json.Linq.JObject.Parse(DataAsset("cardList.json").text)["Items"])
+            {
+                Sprite art = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+                art.name = (string)card["image"];
+                EngineHost.RegisterAssets("CardArt/Production", art);
+            }
+        }
+
+        // ---- Radio: the tracks of Music/MusicWeMade, blank clips ----
+        static void ShopRadio()
+        {
+            EngineHost.RegisterAssets("Music/MusicWeMade", new AudioClip { name = "Track1" }, new AudioClip { name = "Track2" });
+        }
+
+        // Blanks that the code reads a component from
+        static void ShopBlankFixes(GameObject managers)
+        {
+
+            foreach (GameObject go in EngineHost.SceneObjects())
+            {
+                foreach (ScrollContainerLogic scroll in go.GetComponents<ScrollContainerLogic>())
+                {
+                    if (scroll.gridLayoutObject.GetComponent<UnityEngine.UI.GridLayoutGroup>() == null)
+                    {
+                        Add<UnityEngine.UI.GridLayoutGroup>(scroll.gridLayoutObject).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+                    }
+                }
+            }
+        }
+
+        // ---- The calendar: the week's days, 28-day months with their chance of rain, the story's cutscenes ----
+        static void ShopCalendar(GameObject managers)
+        {
+            var week = Manager<WeekManager>(managers);
+            string[] dayNames = { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
+            week.days = dayNames.Select((name, i) => new WeekManager.Day
+            {
+                name = name, shortName = name.Substring(0, 3), weekStartDay = i == 0, declanVisitDay = i == 0,
+                traffic = i == 0 ? WeekManager.DayTraffic.Low : i < 5 ? WeekManager.DayTraffic.Medium : WeekManager.DayTraffic.High,
+            }).ToList();
+            string[] monthNames = { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
+            float[] rain = { 0.4f, 0.4f, 0.3f, 0.3f, 0.2f, 0.1f, 0.1f, 0.1f, 0.2f, 0.3f, 0.4f, 0.5f };
+            week.months = monthNames.Select((name, i) => new WeekManager.Month { longName = name, shortName = name.Substring(0, 3), chanceOfRain = rain[i] }).ToList();
+
+            Manager<CutsceneScheduler>(managers).cutsceneSchedule = new List<CutsceneScheduler.CutsceneScheduleEntry>
+            {
+                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 32, cutscene = CutsceneManager.Cutscene.EndCredits },
+            };
+        }
+
+        // ---- Balance: the inspector's GameBalanceEntry lists, every key the code asks for ----
+        static void ShopBalance(GameObject managers)
+        {
+            var balance = Manager<BalanceUtility>(managers);
+            balance.startingValues = Entries(("startingBalance", 20f), ("startingReputation", 0), ("nStartingCommons", 6), ("nStartingUncommons", 3), ("nStartingRares", 1));
+            balance.cardValues = Entries(("baseCommonPrice", 0.5f), ("baseUncommonPrice", 1.5f), ("baseRarePrice", 5f), ("shinyPriceModifier", 3f),
+                ("poorConditionPriceModifier", 0.5f), ("randomPriceModifier", 0.3f), ("chanceOfShiny", 5), ("chanceOfDamaged", 10),
+                ("minAmbientCardPriceFluctuation", -0.05f), ("maxAmbientCardPriceFluctuation", 0.05f));
+            balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 2),
+                ("baseBuyingCustomersQuiet", 2), ("baseBuyingCustomersMedium", 3), ("baseBuyingCustomersBusy", 5),
+                ("baseTalkingCustomersQuiet", 1), ("baseTalkingCustomersMedium", 1), ("baseTalkingCustomersBusy", 2));
+            balance.marketplaceValues = Entries(("chanceOfRareInStore", 0.1f), ("chanceOfUncommonInStore", 0.3f), ("listingPriceProportion", 1.1f),
+                ("shippingPerStore", 1f), ("processingFee", 0.5f), ("maxAdsToRemoveProportion", 0.5f), ("minAdsToRemoveProportion", 0.2f));
+            balance.tournamentValues = Entries(("tournamentFee", 10f), ("nSetsForTournament", 2), ("tourneyRepPick", 5), ("tempPriceIncreaseForTournament", 0.2f),
+                ("PriceBoostForWinningDeck", 0.1f));
+            balance.requestValues = Entries(("requestRewardLowerBound", 1.2f), ("requestRewardUpperBound", 1.5f), ("MaxRequestPriceProportion", 3f),
+                ("requestRewardRepPerDollar", 1f), ("requestPunishmentValueProportion", 0.5f), ("requestPunishmentRepAmount", 5));
+            balance.trendValues = Entries(("trendingDuration", 3), ("trendingPriceChangeFactor", 1.5f), ("nTrendingCardsFromGlobalEvent", 3));
+            balance.newsEventValues = Entries(("DominoEventFlowOnChance", 0.2f));
+        }
+
+        static List<BalanceUtility.GameBalanceEntry> Entries(params (string name, object value)[] values)
+        {
+            return values.Select(v => v.value is int i
+                ? new BalanceUtility.GameBalanceEntry { name = v.name, type = BalanceUtility.GameBalanceValueType.Integer, integerValue = i, description = "", stringValue = "" }
+                : new BalanceUtility.GameBalanceEntry { name = v.name, type = BalanceUtility.GameBalanceValueType.Float, floatValue = (float)v.value, description = "", stringValue = "" }).ToList();
+        }
+
+        // Every GameObject or component field still unset links the scene's manager of that type (a prefab's stays unset), or else gets a
+        // blank object named after the field (with a component of the field's type; a bare object starts hidden), and so on for the
+        // blank's own fields, two levels down. Links to neighbours for the controller's navigation stay unset.
+        static void BlankReferences(GameObject parent, List<MonoBehaviour> level, List<MonoBehaviour> scene, bool prefab = false)
+        {
+            for (int depth = 0; depth < 3 && level.Count > 0; depth++)
+            {
+                var added = new List<MonoBehaviour>();
+                foreach (MonoBehaviour behaviour in level)
+                {
+                    for (Type type = behaviour.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
+                    {
+                        foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        {
+                            Type fieldType = field.FieldType;
+                            if ((fieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(fieldType)) || fieldType.IsAbstract
+                                || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsNotSerialized
+                                || typeof(DirectionalSelectableForController).IsAssignableFrom(fieldType) || field.GetValue(behaviour) as UnityEngine.Object != null)
+                            {
+                                continue;
+                            }
+                            MonoBehaviour manager = scene.FirstOrDefault(m => m.GetType() == fieldType);
+                            if (manager != null || (depth == 2 && typeof(MonoBehaviour).IsAssignableFrom(fieldType)))
+                            {
+                                if (!prefab && manager != null)
+                                {
+                                    field.SetValue(behaviour, manager);
+                                }
+                                continue;
+                            }
+                            GameObject blank = UiObj(field.Name, parent, fieldType != typeof(GameObject));
+                            object value = fieldType == typeof(GameObject) ? blank : typeof(Transform).IsAssignableFrom(fieldType) ? blank.transform : blank.AddComponent(fieldType);
+                            field.SetValue(behaviour, value);
+                            if (value is MonoBehaviour blankBehaviour)
+                            {
+                                added.Add(blankBehaviour);
+                            }
+                        }
+                    }
+                }
+                level = added;
+            }
+        }
+
+        static List<MonoBehaviour> SceneManagers(GameObject managers)
+        {
+            return managers.transform.Cast<Transform>().SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>().Concat(t.GetComponents<MonoBehaviour>())).Distinct().ToList();
+        }
+
+        // A prefab asset: its root, built by the caller, with its blanks inside it
+        static GameObject Prefab(GameObject root, GameObject managers)
+        {
+            BlankReferences(root, root.GetComponentsInChildren<MonoBehaviour>().ToList(), SceneManagers(managers), true);
+            return EngineHost.MakeAsset(root);
+        }
+    }
+}
