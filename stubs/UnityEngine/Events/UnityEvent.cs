@@ -15,6 +15,7 @@ namespace UnityEngine.Events
         public Object target;
         public MethodInfo method;
         public UnityAction call;
+        public object[] arguments;
 
         public void Invoke(params object[] arguments)
         {
@@ -24,7 +25,7 @@ namespace UnityEngine.Events
             }
             else if (target != null)
             {
-                method.Invoke(target, arguments.Length == 0 ? null : arguments);
+                method.Invoke(target, this.arguments?.Length > 0 ? this.arguments : arguments.Length == 0 ? null : arguments);
             }
         }
     }
