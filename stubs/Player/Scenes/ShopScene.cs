@@ -23,7 +23,7 @@ namespace Player
             typeof(ControllerManager), typeof(InventoryManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(CustomerManager), typeof(ClearanceSaleManager),
-            typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager), typeof(TournamentManager),
+            typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager),
             typeof(RankingManager), typeof(GuiseppeManager), typeof(ScreenSizeUtility), typeof(IslandRewardsManagers), typeof(AcceptedBountiesUiManager),
             typeof(RushHourManager), typeof(BeachSceneManager),
             typeof(BargainBinManager), typeof(TaxManager), typeof(PlayerOptionsManager), typeof(KingOfGamesManager), typeof(GiuseppeHumanManager),
@@ -38,6 +38,7 @@ namespace Player
         };
 
         // Managers that sit on a UI state's manager object: the state switches them on and off (their OnEnable renders the state).
+        // The room's sits under the object of the managers it reaches through its parent; the night summary's under GameTurnManager's.
         static readonly Dictionary<UIStateManager.UIStateType, Type[]> stateManagers = new Dictionary<UIStateManager.UIStateType, Type[]>
         {
             { UIStateManager.UIStateType.RoomState, new[] { typeof(RoomFocusManager) } },
@@ -62,8 +63,10 @@ namespace Player
             core.AddComponent<UIStateManager>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
+            Obj("TournamentManager", core).AddComponent<TournamentManager>();
             UIStateManager.UIState[] states = ShopStates(managers);
-            states[0].ManagerObject.transform.SetParent(core.transform, false);
+            states[(int)UIStateManager.UIStateType.RoomState].ManagerObject.transform.SetParent(core.transform, false);
+            states[(int)UIStateManager.UIStateType.ShopExteriorState].ManagerObject.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
             SetUpAudio(Manager<AudioManager>(managers), managers);
             GameObject canvas = Canvas(managers);
             Blackout(managers, canvas);
@@ -71,6 +74,7 @@ namespace Player
             DialogueBox(managers, canvas);
             Npcs(managers);
             GameObject room = Obj("Room");
+            ShopCursor(managers, canvas);
 
             ShopBalance(managers);
             ShopCalendar(managers);
@@ -80,12 +84,14 @@ namespace Player
             ShopCustomers(managers, room);
             ShopLighting(managers, room);
             ShopRadio();
-            ShopCardArt();
             ShopGiuseppe(managers, room);
             ShopDecorations(managers);
             ShopMarket(managers);
+            ShopNews(managers, canvas);
+            ShopLaptop(managers, states);
             ShopHarry(managers, room);
             ShopCollection(managers, canvas);
+            ShopKingOfGames(managers, states);
             ShopStatusUi(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
@@ -114,10 +120,11 @@ namespace Player
                 var state = new UIStateManager.UIState { type = type, canExitWithButton = type != UIStateManager.UIStateType.RoomState };
                 if (stateManagers.TryGetValue(type, out Type[] types))
                 {
-                    state.ManagerObject = Obj(types[0].Name, managers, type == UIStateManager.UIStateType.RoomState);
+                    // Active, so that the managers are found and awake; a state's components start disabled until it opens
+                    state.ManagerObject = Obj(types[0].Name, managers);
                     foreach (Type manager in types)
                     {
-                        state.ManagerObject.AddComponent(manager);
+                        ((MonoBehaviour)state.ManagerObject.AddComponent(manager)).enabled = type == UIStateManager.UIStateType.RoomState;
                     }
                 }
                 states.Add(state);
@@ -132,6 +139,10 @@ namespace Player
             foreach (UIStateManager.UIState state in states)
             {
                 state.UIObject = UiObj(state.type.ToString(), canvas, state.type == UIStateManager.UIStateType.RoomState);
+                if (roomObjects.Any(o => o.state == state.type && o.state != UIStateManager.UIStateType.RoomState && o.state != UIStateManager.UIStateType.ShopExteriorState))
+                {
+                    Add<ZenneTix.ExitToRoomButton>(UiObj("ExitToRoom", state.UIObject)).canBeSelected = true;
+                }
                 state.cameraPosition = Obj(state.type + "Camera", cameraPositions, state.type == UIStateManager.UIStateType.RoomState);
                 Add<Camera>(Obj("Camera", state.cameraPosition));
             }
@@ -140,6 +151,11 @@ namespace Player
                 states[(int)type].canExitWithButton = false;
             }
             uiStates.states = states;
+
+            // The morning: the shop's front, entered with a click
+            var enter = Add<GenericUIButton>(UiObj("EnterShop", states[(int)UIStateManager.UIStateType.MorningShopExteriorState].UIObject));
+            enter.canBeSelected = true;
+            UnityEventTools.AddPersistentListener(enter.selectEvent, uiStates.GoToRoom);
             uiStates.roomManagers = states[0].ManagerObject;
             uiStates.tagManager = Manager<TagManager>(managers);
         }
@@ -201,18 +217,58 @@ namespace Player
             dayEvents.changedCardPriceManager = Manager<ChangeCardPriceManager>(managers).gameObject;
             dayEvents.phoneCallSchedule = Add<ScriptedNpcSchedule>(Manager<PhoneManager>(managers).gameObject);
 
+            // The stations' managers hold their room objects
+            var calendar = Manager<CalendarManager>(managers);
+            calendar.calendarHighlightDot = states[(int)UIStateManager.UIStateType.CalendarState].notificationObject.gameObject;
+            calendar.calendarCollider = focussables[2].colliderObject.GetComponent<BoxCollider>();
+            calendar.fullCalendar = Obj("FullCalendar", states[(int)UIStateManager.UIStateType.CalendarState].UIObject);
+            Add<BasicTranslation>(calendar.fullCalendar);
+            Manager<CardBinderManager>(managers).binderMesh = focussables[1].objectMesh;
+            Manager<PhoneManager>(managers).phoneCollider = focussables[5].colliderObject.GetComponent<FocusOnMouseHover>();
+            Manager<PhoneManager>(managers).phone = focussables[5].colliderObject;
+
             var doorClock = Manager<DoorClockManager>(managers);
             doorClock.openDoor = Obj("OpenDoor", room, false);
             doorClock.closedDoor = Obj("ClosedDoor", room);
             var clock = Manager<ClockAnimator>(managers);
             clock.hourHand = Obj("HourHand", room).transform;
             clock.minuteHand = Obj("MinuteHand", room).transform;
+            clock.timeText = Add<TMPro.TextMeshPro>(Obj("ClockTime", focussables[7].objectMesh));
+        }
+
+        // ---- The cursor's controller images (they light up over what can be selected) ----
+        static void ShopCursor(GameObject managers, GameObject canvas)
+        {
+            var cursor = Manager<CursorManager>(managers);
+            GameObject images = UiObj("ControllerCursorImages", cursor.controllerCursorObject);
+            cursor.unfocussedControllerImage = Add<UnityEngine.UI.Image>(UiObj("Unfocussed", images));
+            cursor.secUnfocussedControllerImage = Add<UnityEngine.UI.Image>(UiObj("SecondUnfocussed", images));
+            cursor.focussedControllerImage = UiObj("Focussed", images, false);
+            Add<UIElementAnimate>(cursor.focussedControllerImage);
+
+            // The tooltip: what the pointed object is
+            cursor.tooltipContainer = UiObj("Tooltip", canvas);
+            cursor.tooltipTitleContainerObject = UiObj("TooltipTitle", cursor.tooltipContainer, false);
+            cursor.tooltipTitleTextObject = UiObj("TooltipTitleText", cursor.tooltipTitleContainerObject);
+            Add<TMPro.TextMeshProUGUI>(cursor.tooltipTitleTextObject);
+            cursor.tooltipBodyContainerObject = UiObj("TooltipBody", cursor.tooltipContainer, false);
+            foreach (string field in new[] { "tooltipBodyTextObject", "tooltipStatsNamesObject", "tooltipStatsValuesObject" })
+            {
+                GameObject text = UiObj(field.Replace("Object", "").Replace("tooltip", "Tooltip"), cursor.tooltipBodyContainerObject);
+                Add<TMPro.TextMeshProUGUI>(text);
+                Set(cursor, field, text);
+            }
         }
 
         // ---- Customers: the shop floor's waypoints, from the door to the counter ----
         static void ShopCustomers(GameObject managers, GameObject room)
         {
             var customers = Manager<CustomerManager>(managers);
+            var standsManager = Manager<CardsForSaleManager>(managers);
+            customers.cardsForSaleManager = standsManager.gameObject;
+            standsManager.cardDisplays = Enumerable.Range(0, 4).Select(i => CardStand(room)).ToList();
+
+            // The floor: door, doorbell, the middle of the room (the stands around it), queue, counter, table
             GameObject floor = Obj("ShopFloor", room);
             var categories = new[] { Types.WaypointCategory.EntryExit, Types.WaypointCategory.DoorBell, Types.WaypointCategory.None,
                 Types.WaypointCategory.QueuePoint, Types.WaypointCategory.Checkout, Types.WaypointCategory.TableWaiting };
@@ -222,6 +278,28 @@ namespace Player
                 transform = transforms[i], category = c, cardDisplay = null,
                 adjacentTransforms = transforms.Where((t, j) => Math.Abs(i - j) == 1).ToList(),
             }).ToList();
+            foreach (GameObject stand in standsManager.cardDisplays)
+            {
+                Transform point = Obj("WaypointAt" + stand.name, floor).transform;
+                customers.storeWaypoints.Add(new Types.Waypoint { transform = point, cardDisplay = stand, adjacentTransforms = new List<Transform> { transforms[2] } });
+                customers.storeWaypoints[2].adjacentTransforms.Add(point);
+            }
+        }
+
+        // A card stand: the card shown on it, its price, its tag
+        static GameObject CardStand(GameObject room)
+        {
+            GameObject stand = Obj("CardStand", room);
+            stand.tag = "RoomObject";
+            Add<BoxCollider>(stand);
+            var sale = Add<CreateCardForSale>(stand);
+            sale.worldColliderSelection = true;
+            sale.cardObject = Obj("StandCard", stand, false);
+            Add<WorldCardHandler>(sale.cardObject).cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", sale.cardObject));
+            sale.priceText = Add<TMPro.TextMeshPro>(Obj("Price", stand));
+            sale.tagObject = Obj("StandTag", stand, false);
+            Add<WorldTagHandler>(sale.tagObject);
+            return stand;
         }
 
         // ---- Light and sky ----
@@ -250,6 +328,13 @@ namespace Player
             Add<MeshRenderer>(giuseppe.guiseppeMesh);
             Add<GuiseppeAnimator>(giuseppe.guiseppeMesh).animationStates = Enum.GetValues(typeof(GuiseppeAnimator.GuiseppeAnimationType)).Cast<GuiseppeAnimator.GuiseppeAnimationType>()
                 .Select(type => new GuiseppeAnimator.GuiseppeAnimationState { type = type, frames = new List<Texture> { new Texture2D(1, 1) { name = "Giuseppe" + type } }, timeToChangeFrame = 0.2f }).ToList();
+            GameObject perch = Obj("Giuseppe", giuseppe.guiseppeMesh);
+            perch.tag = "RoomObject";
+            giuseppe.giuseppeCollider = Add<BoxCollider>(perch);
+            var collider = Add<GuiseppeCollider>(perch);
+            collider.guiseppeManager = giuseppe;
+            collider.worldColliderSelection = true;
+            Add<BasicScaleAnimate>(giuseppe.guiseppeMesh);
         }
 
         // Giuseppe's day-1 tutorial: the first script waits for the laptop, the second (started on leaving it) explains selling and starts the clock
@@ -319,6 +404,54 @@ namespace Player
             };
         }
 
+        // ---- The laptop's marketplace: the home page's shop buttons and the cart ----
+        static void ShopLaptop(GameObject managers, UIStateManager.UIState[] states)
+        {
+            GameObject screen = states[(int)UIStateManager.UIStateType.LaptopState].UIObject;
+            var laptop = Manager<LaptopUIManager>(managers);
+            laptop.homePageParent = UiObj("HomePage", screen, false);
+            laptop.shopButtonSpawnPoints = Enumerable.Range(0, 6).Select(i =>
+            {
+                GameObject spawnPoint = UiObj("ShopSpawnPoint", laptop.homePageParent, false);
+                GameObject button = UiObj("ShopButton", spawnPoint);
+                Add<UIElementAnimate>(button);
+                var handler = Add<ShopButtonHandler>(button);
+                handler.canBeSelected = true;
+                handler.shopName = Add<TMPro.TextMeshProUGUI>(UiObj("ShopName", button));
+                return spawnPoint;
+            }).ToList();
+            GameObject cart = UiObj("Cart", screen);
+            Add<UIElementAnimate>(cart);
+            laptop.cartImage = Add<UnityEngine.UI.Image>(UiObj("CartImage", cart));
+            laptop.cartCount = Add<TMPro.TextMeshProUGUI>(UiObj("CartCount", cart));
+            laptop.cartCost = Add<TMPro.TextMeshProUGUI>(UiObj("CartCost", cart));
+        }
+
+        // ---- News: the feed (held open with the right trigger), one post a price event ----
+        static void ShopNews(GameObject managers, GameObject canvas)
+        {
+            Manager<ChangeCardPriceManager>(managers).accountMapping = Enum.GetValues(typeof(Types.NewsAccountCategory)).Cast<Types.NewsAccountCategory>()
+                .Select(category => new Types.NewsAccount { category = category, accountTitle = category.ToString(), accountName = "@" + category }).ToList();
+
+            var news = Manager<NewsManager>(managers);
+            news.uiParent = UiObj("News", canvas, false);
+            news.anchor = UiObj("NewsAnchor", canvas, false);
+            news.twitterEventsParent = Add<ScrollContainerLogic>(UiObj("NewsFeed", news.uiParent));
+            news.twitterEventsParent.scrollingSectionObject = UiObj("NewsPosts", news.twitterEventsParent.gameObject);
+            news.twitterEventsParent.gridLayoutObject = news.twitterEventsParent.scrollingSectionObject;
+            Add<UnityEngine.UI.GridLayoutGroup>(news.twitterEventsParent.gridLayoutObject).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+
+            GameObject post = UiObj("NewsPost");
+            var handler = Add<ZenneTix.TwitterPriceEventHandler>(post);
+            handler.canBeSelected = true;
+            handler.eventText = Add<TMPro.TextMeshProUGUI>(UiObj("EventText", post));
+            handler.accountTitle = Add<TMPro.TextMeshProUGUI>(UiObj("AccountTitle", post));
+            handler.polarityArrow = Add<UnityEngine.UI.Image>(UiObj("Arrow", UiObj("Polarity", post)));
+            handler.setOrAbilityCircle = Add<UnityEngine.UI.Image>(UiObj("Circle", UiObj("SetOrAbility", post)));
+            handler.twitterAnimations = new List<UIElementAnimate> { Add<UIElementAnimate>(UiObj("PostContents", post)) };
+            news.twitterNewsEvent = Prefab(post, managers);
+        }
+
         static Types.MarketplaceShop MarketShop(string name, Action<Types.MarketplaceShop> set)
         {
             var shop = new Types.MarketplaceShop { name = name, minAds = 3, maxAds = 6, chanceOfMintCondition = 0.8f, minTimeToDeliver = 1 };
@@ -331,6 +464,34 @@ namespace Player
             var template = new Types.GlobalEventTemplate { category = category, newsAccount = account, eventText = text, minPriceChange = min, maxPriceChange = max };
             set(template);
             return template;
+        }
+
+        // ---- King of Games: the daily rank's measures and letters, shown in the night summary; the tax ----
+        static void ShopKingOfGames(GameObject managers, UIStateManager.UIState[] states)
+        {
+            var ranking = Manager<RankingManager>(managers);
+            ranking.rankingMeasures = new List<RankingManager.RankingMeasure>
+            {
+                new RankingManager.RankingMeasure { measureType = RankingManager.RankingMeasureType.CustomersUnserved, multiplier = -10f, description = "Customers unserved" },
+                new RankingManager.RankingMeasure { measureType = RankingManager.RankingMeasureType.ReputationGained, multiplier = 5f, description = "Reputation gained" },
+                new RankingManager.RankingMeasure { measureType = RankingManager.RankingMeasureType.MoneySpentAdjustedToMedianCardPrice, multiplier = 1f, description = "Money spent" },
+                new RankingManager.RankingMeasure { measureType = RankingManager.RankingMeasureType.RequestsFilled, multiplier = 20f, description = "Requests filled" },
+            };
+            string[] letters = { "S", "A", "B", "C", "F" };
+            float[] minScores = { 100f, 60f, 30f, 10f, float.MinValue };
+            ranking.descendingOrderBrackets = letters.Select((letter, i) => new RankingManager.RankingBracket
+            {
+                rankLetter = letter, minScore = minScores[i], rankLetterImage = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero),
+            }).ToList();
+            ranking.descendingOrderBrackets.ForEach(b => b.rankLetterImage.name = "Rank" + b.rankLetter);
+            GameObject summary = states[(int)UIStateManager.UIStateType.ShopExteriorState].UIObject;
+            ranking.dailyRankParent = UiObj("DailyRank", summary, false);
+            ranking.descriptionScoreText = Add<TMPro.TextMeshProUGUI>(UiObj("RankScores", ranking.dailyRankParent));
+            ranking.rankLetter = Add<UnityEngine.UI.Image>(UiObj("Letter", UiObj("RankLetter", ranking.dailyRankParent)));
+            ranking.streakParent = UiObj("RankStreak", ranking.dailyRankParent);
+            ranking.currentStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("CurrentStreak", ranking.streakParent));
+            ranking.longestStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("LongestStreak", ranking.streakParent));
+            Manager<TurnSummaryManager>(managers).dailyRankParent = ranking.dailyRankParent;
         }
 
         // ---- The collection: the owned cards' panel and its card tiles ----
@@ -384,8 +545,8 @@ namespace Player
             decorations.setPosterPrefab = EngineHost.MakeAsset(poster);
         }
 
-        // ---- Card art: a blank sprite for each card of the card list, under the label the library loads ----
-        static void ShopCardArt()
+        // Card art: a blank sprite for each card of the card list, under the label the card library loads (with the text assets)
+        static void CardArtAssets()
         {
             if (AGUtils.LoadAddressablesAssetsSync<Sprite>("CardArt/Production").Count > 0)
             {
@@ -522,6 +683,7 @@ namespace Player
         static GameObject Prefab(GameObject root, GameObject managers)
         {
             BlankReferences(root, root.GetComponentsInChildren<MonoBehaviour>().ToList(), SceneManagers(managers), true);
+            GiveCurvesKeys(root.GetComponentsInChildren<Transform>().Select(t => t.gameObject));
             return EngineHost.MakeAsset(root);
         }
     }

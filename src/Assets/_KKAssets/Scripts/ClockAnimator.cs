@@ -24,6 +24,8 @@ namespace KkUtilities
 
         public Transform hourHand;
         public Transform minuteHand;
+        // The clock face's digits
+        public TMPro.TMP_Text timeText;
 
         public void IncrementGameTime(float deltaTime)
         {
@@ -36,6 +38,7 @@ namespace KkUtilities
 
             hourHand.localEulerAngles = new Vector3(0, 0, -(m_customTime.Hours % 12f) * 30f);
             minuteHand.localEulerAngles = new Vector3(0, 0, -(totalSeconds / 60f % 60f) * 6f);
+            timeText.text = $"{Mathf.FloorToInt(m_customTime.Hours)}:{m_customTime.Minutes:00}";
         }
     }
 }
