@@ -30,7 +30,7 @@ namespace Player
             typeof(CgiAirlineManager), typeof(CancelDragIconManager), typeof(RadioMusicManager), typeof(CutsceneScheduler),
             typeof(CgiLegendaryCardManager), typeof(PhoneManager), typeof(LetterManager), typeof(HarryManager),
             typeof(WeeklyGoalCreator), typeof(LightingManager), typeof(GameTipsManager), typeof(FailStateManager),
-            typeof(ControllerGravityManager), typeof(ColourblindManager), typeof(NotificationManager), typeof(CardBattleAnimator),
+            typeof(ControllerGravityManager), typeof(ColourblindManager), typeof(CardBattleAnimator),
             typeof(TrashManager), typeof(SelectTagUi), typeof(ScriptedEventManager), typeof(RoomBoundsManager), typeof(RenderTextureManager),
             typeof(LocalisedTMProUtility), typeof(GiuseppeTransformationManager), typeof(DebugTextManager), typeof(CardPriceChartManager),
             typeof(TimerUtility), typeof(WeatherManagers), typeof(SetPreviewManager), typeof(CardBattleManager),
@@ -64,6 +64,7 @@ namespace Player
             Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
             Obj("TournamentManager", core).AddComponent<TournamentManager>();
+            Obj("NotificationManager", core).AddComponent<NotificationManager>();
             UIStateManager.UIState[] states = ShopStates(managers);
             states[(int)UIStateManager.UIStateType.RoomState].ManagerObject.transform.SetParent(core.transform, false);
             states[(int)UIStateManager.UIStateType.ShopExteriorState].ManagerObject.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
@@ -92,6 +93,8 @@ namespace Player
             ShopHarry(managers, room);
             ShopCollection(managers, canvas);
             ShopKingOfGames(managers, states);
+            ShopTags(managers, canvas);
+            ShopNightSummary(managers, states);
             ShopStatusUi(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
@@ -367,6 +370,11 @@ namespace Player
             inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
 
+            // The mini notification ("Game saved...")
+            var notifications = Manager<NotificationManager>(managers);
+            notifications.miniNotiText = UiObj("MiniNotification", canvas, false);
+            Add<TMPro.TextMeshProUGUI>(notifications.miniNotiText);
+
             var reputation = Manager<ReputationManager>(managers);
             reputation.reputationUiGo = UiObj("ReputationText", canvas);
             Add<TMPro.TextMeshProUGUI>(reputation.reputationUiGo);
@@ -378,9 +386,8 @@ namespace Player
             }).ToList();
 
             var bounties = Manager<BountyBoard>(managers);
-            bounties.bountyNotiCircle = UiObj("RequestsNotification", canvas);
-            Add<NotificationCircle>(bounties.bountyNotiCircle).number = UiObj("Number", bounties.bountyNotiCircle);
-            Add<TMPro.TextMeshProUGUI>(bounties.bountyNotiCircle.GetComponent<NotificationCircle>().number);
+            bounties.bountyNotiCircle = NotiCircle("RequestsNotification", canvas).gameObject;
+            Manager<AcceptedBountiesUiManager>(managers).bountyNotiCircle = bounties.bountyNotiCircle;
         }
 
         // ---- Market: the online shops, the news's price events ----
@@ -466,6 +473,64 @@ namespace Player
             return template;
         }
 
+        // ---- The night summary: the shop's front at night, then price changes, weekly goal, tip, rank, and the next button ----
+        static void ShopNightSummary(GameObject managers, UIStateManager.UIState[] states)
+        {
+            GameObject night = states[(int)UIStateManager.UIStateType.ShopExteriorState].UIObject;
+            var summary = Manager<TurnSummaryManager>(managers);
+            summary.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
+            summary.shopExterior = UiObj("ShopExterior", night, false);
+            summary.rainParent = UiObj("RainNapkins", summary.shopExterior);
+            summary.priceChangesGo = UiObj("PriceChanges", night, false);
+            summary.weeklyGoalGo = UiObj("WeeklyGoal", night, false);
+            summary.dailyTipGo = UiObj("DailyTip", night, false);
+            var tips = Manager<GameTipsManager>(managers);
+            tips.endOfDayTip = UiObj("Tip", summary.dailyTipGo);
+            Add<TMPro.TextMeshProUGUI>(tips.endOfDayTip);
+            tips.tips = new List<string>
+            {
+                "Customers buy cards priced near their market price.",
+                "Read the news: prices follow it.",
+                "Price tags change what a card sells for.",
+            };
+
+            var next = Add<StartOfTurnNextButton>(UiObj("NextDay", night, false));
+            next.canBeSelected = true;
+            summary.nextButton = next.gameObject;
+
+            // The reputation card that shows during the night's blackout
+            GameObject reputation = UiObj("ReputationCardHolder", Manager<ScreenBlackoutManager>(managers).blackoutObject);
+            summary.reputationCardParent = UiObj("ReputationCard", reputation, false);
+            Add<UIElementAnimate>(summary.reputationCardParent);
+            summary.reputationCardSecondRotationParent = UiObj("ReputationCardBack", summary.reputationCardParent);
+            Add<UIElementAnimate>(summary.reputationCardSecondRotationParent);
+            summary.reputationCardFirstSide = UiObj("ReputationFront", summary.reputationCardParent);
+            summary.reputationCardTextFirstSide = Add<TMPro.TextMeshProUGUI>(UiObj("ReputationFrontText", summary.reputationCardFirstSide));
+            summary.reputationCardSecondSide = UiObj("ReputationBack", summary.reputationCardSecondRotationParent, false);
+            summary.reputationCardTextSecondSide = Add<TMPro.TextMeshProUGUI>(UiObj("ReputationBackText", summary.reputationCardSecondSide));
+            Add<UIElementAnimate>(Manager<ScreenBlackoutManager>(managers).blackoutSecondaryTextGo);
+        }
+
+        // ---- Price tags: the tags the player can own, the tag menu and the requests' panel ----
+        static void ShopTags(GameObject managers, GameObject canvas)
+        {
+            var tags = Manager<TagManager>(managers);
+            tags.tags = new List<Types.Tag>
+            {
+                new Types.Tag { name = "Bargain", discountText = "-20%", descriptionText = "Sells at a discount", priceModifier = 0.8f, reputationAmount = 1, effect = Types.TagEffect.None, startingTag = true },
+                new Types.Tag { name = "Premium", discountText = "+20%", descriptionText = "Sells at a premium", priceModifier = 1.2f, reputationAmount = -1, effect = Types.TagEffect.None, startingTag = true },
+                new Types.Tag { name = "Must Go", discountText = "-50%", descriptionText = "Always sells", priceModifier = 0.5f, reputationAmount = 2, effect = Types.TagEffect.AlwaysBuy },
+            };
+            tags.tagMenuParent = UiObj("TagMenu", canvas, false);
+            tags.notiCircle = NotiCircle("TagsNotification", canvas);
+            tags.hoverCloseArea = Add<BoxCollider2D>(UiObj("TagHoverClose", tags.tagMenuParent));
+            Add<HoverCloseAnchor>(tags.hoverCloseArea.gameObject);
+
+            var requests = Manager<AcceptedBountiesUiManager>(managers);
+            requests.hoverCloseArea = Add<BoxCollider2D>(UiObj("RequestsHoverClose", canvas));
+            Add<HoverCloseAnchor>(requests.hoverCloseArea.gameObject);
+        }
+
         // ---- King of Games: the daily rank's measures and letters, shown in the night summary; the tax ----
         static void ShopKingOfGames(GameObject managers, UIStateManager.UIState[] states)
         {
@@ -528,6 +593,13 @@ namespace Player
             var harry = Manager<HarryManager>(managers);
             harry.harryStates = Enum.GetValues(typeof(HarryManager.HarryState)).Cast<HarryManager.HarryState>()
                 .Select(state => new HarryManager.HarryStateMapping { state = state, harryGameobject = Obj("Harry" + state, room, false) }).ToList();
+            harry.costumes = new List<HarryManager.HarryCostume>
+            {
+                new HarryManager.HarryCostume { animationStates = Enum.GetValues(typeof(CustomerAnimation.AnimationType)).Cast<CustomerAnimation.AnimationType>()
+                    .Select(type => new CustomerAnimation.AnimationState { type = type, frames = new List<Texture> { new Texture2D(1, 1) } }).ToList(), atPhoneSprite = new Texture2D(1, 1) },
+            };
+            harry.atPhoneHarrySprite = Obj("HarryAtPhoneSprite", room);
+            Add<MeshRenderer>(harry.atPhoneHarrySprite);
         }
 
         // ---- Decorations: the set poster prefab (one a released set is made from it) ----
@@ -558,6 +630,15 @@ namespace Player
                 art.name = (string)card["image"];
                 EngineHost.RegisterAssets("CardArt/Production", art);
             }
+        }
+
+        // A notification circle with its number
+        static NotificationCircle NotiCircle(string name, GameObject parent)
+        {
+            var circle = Add<NotificationCircle>(UiObj(name, parent));
+            circle.number = UiObj("Number", circle.gameObject);
+            Add<TMPro.TextMeshProUGUI>(circle.number);
+            return circle;
         }
 
         // ---- Radio: the tracks of Music/MusicWeMade, blank clips ----
@@ -612,7 +693,7 @@ namespace Player
                 ("minAmbientCardPriceFluctuation", -0.05f), ("maxAmbientCardPriceFluctuation", 0.05f));
             balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 2),
                 ("baseBuyingCustomersQuiet", 2), ("baseBuyingCustomersMedium", 3), ("baseBuyingCustomersBusy", 5),
-                ("baseTalkingCustomersQuiet", 1), ("baseTalkingCustomersMedium", 1), ("baseTalkingCustomersBusy", 2));
+                ("baseTalkingCustomersQuiet", 0), ("baseTalkingCustomersMedium", 0), ("baseTalkingCustomersBusy", 0));
             balance.marketplaceValues = Entries(("chanceOfRareInStore", 0.1f), ("chanceOfUncommonInStore", 0.3f), ("listingPriceProportion", 1.1f),
                 ("shippingPerStore", 1f), ("processingFee", 0.5f), ("maxAdsToRemoveProportion", 0.5f), ("minAdsToRemoveProportion", 0.2f));
             balance.tournamentValues = Entries(("tournamentFee", 10f), ("nSetsForTournament", 2), ("tourneyRepPick", 5), ("tempPriceIncreaseForTournament", 0.2f),
