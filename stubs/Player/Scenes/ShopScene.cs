@@ -667,11 +667,12 @@ namespace Player
         static void ShopCalendar(GameObject managers)
         {
             var week = Manager<WeekManager>(managers);
-            string[] dayNames = { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
+            // The first turn is a Sunday (GetDayIndex(1) is 2), the week starts on Monday
+            string[] dayNames = { "Friday", "Saturday", "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday" };
             week.days = dayNames.Select((name, i) => new WeekManager.Day
             {
-                name = name, shortName = name.Substring(0, 3), weekStartDay = i == 0, declanVisitDay = i == 0,
-                traffic = i == 0 ? WeekManager.DayTraffic.Low : i < 5 ? WeekManager.DayTraffic.Medium : WeekManager.DayTraffic.High,
+                name = name, shortName = name.Substring(0, 3), weekStartDay = name == "Monday", declanVisitDay = name == "Monday",
+                traffic = name == "Monday" ? WeekManager.DayTraffic.Low : name.StartsWith("S") ? WeekManager.DayTraffic.High : WeekManager.DayTraffic.Medium,
             }).ToList();
             string[] monthNames = { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
             float[] rain = { 0.4f, 0.4f, 0.3f, 0.3f, 0.2f, 0.1f, 0.1f, 0.1f, 0.2f, 0.3f, 0.4f, 0.5f };
@@ -693,7 +694,7 @@ namespace Player
                 ("minAmbientCardPriceFluctuation", -0.05f), ("maxAmbientCardPriceFluctuation", 0.05f));
             balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 2),
                 ("baseBuyingCustomersQuiet", 2), ("baseBuyingCustomersMedium", 3), ("baseBuyingCustomersBusy", 5),
-                ("baseTalkingCustomersQuiet", 0), ("baseTalkingCustomersMedium", 0), ("baseTalkingCustomersBusy", 0));
+                ("baseTalkingCustomersQuiet", 0), ("baseTalkingCustomersMedium", 1), ("baseTalkingCustomersBusy", 2));
             balance.marketplaceValues = Entries(("chanceOfRareInStore", 0.1f), ("chanceOfUncommonInStore", 0.3f), ("listingPriceProportion", 1.1f),
                 ("shippingPerStore", 1f), ("processingFee", 0.5f), ("maxAdsToRemoveProportion", 0.5f), ("minAdsToRemoveProportion", 0.2f));
             balance.tournamentValues = Entries(("tournamentFee", 10f), ("nSetsForTournament", 2), ("tourneyRepPick", 5), ("tempPriceIncreaseForTournament", 0.2f),
