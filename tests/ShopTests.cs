@@ -61,6 +61,27 @@ namespace KardboardKings.Tests
             run.Run("point DoorMesh", "point Door", "click", "wait 5", "point NextDay", "click", "wait 10");
         }
 
+        // A save of the first day written by the game's own GameTurnManager, then set to the given turn and balance
+        static string SavedDay(int gameTurn, decimal balance, bool kingOfGames = false)
+        {
+            using var run = NewGame();
+            run.Run("wait 1");
+            UnityEngine.Object.FindObjectOfType<GameTurnManager>().SaveGameState();
+            SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
+            save.gameTurn = gameTurn;
+            save.balance = (float)balance;
+            save.calendarUnlocked = save.binderUnlocked = true;
+            save.kingOfGamesEnabled = kingOfGames;
+            SaveUtility.SaveGame(save);
+            return run.DataPath;
+        }
+
+        static int Minutes(string clock)
+        {
+            string[] time = clock.Replace("ClockTime: ", "").Split(':');
+            return int.Parse(time[0]) * 60 + int.Parse(time[1]);
+        }
+
         [Fact]
         public void ANewGameStartsWithTheStartingBalanceAndCardsAndTheFirstDayWaitsForGiuseppe()
         {
@@ -103,6 +124,69 @@ namespace KardboardKings.Tests
             Assert.Equal(3, save.gameTurn);
             Assert.Equal(20f, save.balance);
             Assert.Equal(11, save.ownedCards.Length);
+        }
+    
+
+        [Fact]
+        public void ContinueOpensTheSavedDayWithItsBalanceAndCards()
+        {
+            using var run = Continue(SavedDay(5, 37.5m));
+            run.Run("wait 2");
+            Assert.Equal(4, UnityEngine.Object.FindObjectOfType<GameTurnManager>().CurrentTurn);
+            Assert.Contains("BalanceText: @37.50", run.Run("show BalanceText"));
+            Assert.Equal(11, run.Run("show CollectionCards").Split("titleGO:").Length - 1);
+            run.Run("point EnterShop", "click", "wait 2");
+            Assert.NotEqual("ClockTime: 7:00", Clock(run));
+        }
+
+        [Fact]
+        public void SelectingTheClockBeforeNineSpeedsUpTheMorning()
+        {
+            using var run = Continue(SavedDay(5, 20m));
+            run.Run("wait 1", "point EnterShop", "click");
+            int start = Minutes(Clock(run));
+            run.Run("wait 2");
+            int slow = Minutes(Clock(run)) - start;
+            run.Run("point ClockMesh", "point Clock", "click");
+            start = Minutes(Clock(run));
+            run.Run("wait 2");
+            int fast = Minutes(Clock(run)) - start;
+            Assert.True(fast > 2 * slow, $"morning {slow} min, sped up {fast} min");
+        }
+
+        [Fact]
+        public void PointingAtEachStationFocusesItAndSelectingItOpensItsStateUntilTheExitButton()
+        {
+            using var run = Continue(SavedDay(5, 20m));
+            run.Run("wait 1", "point EnterShop", "click", "wait 1");
+            foreach ((string station, string state) in new[] { ("Laptop", "LaptopState"), ("Binder", "CardBinderState"), ("Calendar", "CalendarState"), ("Radio", "RadioState"), ("CardList", "MagazineState") })
+            {
+                run.Run("point " + station + "Mesh", "point " + station);
+                Assert.Contains("TooltipBodyText: " + station, run.Run("show Tooltip"));
+                run.Run("click", "wait 1");
+                Assert.Contains("ExitToRoom", run.Run("show " + state));
+                run.Run("point ExitToRoom", "click", "wait 1");
+                Assert.Equal("", run.Run("show " + state).Trim());
+            }
+        }
+
+        [Fact]
+        public void EscapePausesTheClockAndQuitToMenuLeavesWithoutSaving()
+        {
+            string dataPath = SavedDay(5, 20m);
+            using var run = Continue(dataPath);
+            run.Run("wait 1", "point EnterShop", "click", "wait 1", "key Escape", "wait 1");
+            Assert.Contains("Resume: Resume", run.Run("show PauseMenu"));
+            string paused = Clock(run);
+            run.Run("wait 2");
+            Assert.Equal(paused, Clock(run));
+
+            run.Run("point Resume", "click", "wait 2");
+            Assert.NotEqual(paused, Clock(run));
+
+            run.Run("key Escape", "wait 1", "point QuitToMenu", "click", "frames 3", "point ConfirmQuit", "click", "wait 2");
+            Assert.Contains("SwitchScene CALLED scene:MainMenu", run.Output);
+            Assert.Equal(5, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
         }
     }
 }
