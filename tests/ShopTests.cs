@@ -43,12 +43,12 @@ namespace KardboardKings.Tests
 
         static string Clock(GameRun run) => run.Run("show ClockTime").Trim();
 
-        // Waits for the evening (the door closed), up to a limit
+        // Waits for the evening (the door closed again after the day), up to a limit
         static bool WaitForEvening(GameRun run, int seconds)
         {
             for (int i = 0; i < seconds; i++)
             {
-                if (run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor"))
+                if (run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor") && Minutes(Clock(run)) > 17 * 60)
                 {
                     return true;
                 }
@@ -71,7 +71,8 @@ namespace KardboardKings.Tests
             save.gameTurn = gameTurn;
             save.balance = (float)balance;
             save.calendarUnlocked = save.binderUnlocked = true;
-            save.kingOfGamesEnabled = kingOfGames;
+            SceneCommunicatorUtility.kingOfGamesEnabled = kingOfGames;
+            save.currentTaxPeriod = kingOfGames ? new TaxManager.TaxPeriod { amount = 5m, turnDue = gameTurn } : null;
             SaveUtility.SaveGame(save);
             return run.DataPath;
         }
@@ -187,6 +188,28 @@ namespace KardboardKings.Tests
             run.Run("key Escape", "wait 1", "point QuitToMenu", "click", "frames 3", "point ConfirmQuit", "click", "wait 2");
             Assert.Contains("SwitchScene CALLED scene:MainMenu", run.Output);
             Assert.Equal(5, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
+        }
+    
+
+        // Turn 8's tomorrow is a quiet Monday: no customer stays to talk. The tax of 5 falls due on it.
+        [Fact]
+        public void InKingOfGamesTheNightRanksTheDayAndTheNextDayTakesTheTaxDue()
+        {
+            using var run = Continue(SavedDay(9, 20m, true), true);
+            run.Run("wait 1", "point EnterShop", "click");
+            string room = run.Run("show RoomState");
+            Assert.Contains("KingOfGamesCrown", room);
+            Assert.Contains("TaxAmount: 5", room);
+            Assert.Contains("TaxDue: 1 Day", room);
+            SpeedUpToday(10f);
+            Assert.True(WaitForEvening(run, 40));
+
+            run.Run("point DoorMesh", "point Door", "click", "wait 12");
+            Assert.Contains("FINAL SCORE : ", run.Output);
+            Assert.Contains("CurrentStreak: ", run.Run("show DailyRank"));
+            run.Run("point NextDay", "click", "wait 16");
+            Assert.Contains("BalanceText: @15.00", run.Run("show BalanceText"));
+            Assert.Contains("TaxDue: 4 Days", run.Run("show Tax"));
         }
     }
 }

@@ -365,7 +365,9 @@ namespace Player
         {
             var inventory = Manager<InventoryManager>(managers);
             inventory.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
-            inventory.balanceUiGo = UiObj("BalanceText", canvas);
+            GameObject balance = UiObj("Balance", canvas);
+            Add<UIElementAnimate>(balance);
+            inventory.balanceUiGo = UiObj("BalanceText", balance);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceUiGo);
             inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
@@ -494,6 +496,19 @@ namespace Player
                 "Price tags change what a card sells for.",
             };
 
+            // The changes of the owned cards' prices, each with the news that moved it
+            var prices = Manager<ChangeCardPriceManager>(managers);
+            prices.newsEventPrefab = Manager<NewsManager>(managers).twitterNewsEvent;
+            prices.newsEventParent = UiObj("PriceNews", summary.priceChangesGo).transform;
+            prices.scrollingSectionPositive = ScrollSection("PricesUp", summary.priceChangesGo);
+            prices.scrollingSectionNegative = ScrollSection("PricesDown", summary.priceChangesGo);
+            GameObject changed = UiObj("ChangedCard");
+            var element = Add<ChangedCardUIElement>(changed);
+            element.cardImage = CardUi(changed, managers).GetComponent<CardImageHandler>();
+            element.cardPrice = Add<CardPriceUiElement>(UiObj("CardPrice", changed));
+            element.cardPrice.price = Add<TMPro.TextMeshProUGUI>(UiObj("Price", element.cardPrice.gameObject));
+            prices.changedCardPrefab = Prefab(changed, managers);
+
             var next = Add<StartOfTurnNextButton>(UiObj("NextDay", night, false));
             next.canBeSelected = true;
             summary.nextButton = next.gameObject;
@@ -557,6 +572,14 @@ namespace Player
             ranking.currentStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("CurrentStreak", ranking.streakParent));
             ranking.longestStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("LongestStreak", ranking.streakParent));
             Manager<TurnSummaryManager>(managers).dailyRankParent = ranking.dailyRankParent;
+
+            // The tax owed and the days left to pay it, shown in the room
+            var tax = Manager<TaxManager>(managers);
+            GameObject taxUi = UiObj("Tax", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
+            tax.taxUiParent = taxUi.transform;
+            tax.taxAmountUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxAmount", taxUi));
+            tax.taxTimelimitUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxDue", taxUi));
+            Manager<KingOfGamesManager>(managers).crownImage = UiObj("KingOfGamesCrown", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
         }
 
         // ---- The collection: the owned cards' panel and its card tiles ----
@@ -630,6 +653,17 @@ namespace Player
                 art.name = (string)card["image"];
                 EngineHost.RegisterAssets("CardArt/Production", art);
             }
+        }
+
+        // A scrolling list: its container (ScrollContainerLogic), the scrolled grid, and the section its items go in
+        static Transform ScrollSection(string name, GameObject parent)
+        {
+            var scroll = Add<ScrollContainerLogic>(UiObj(name + "Scroll", parent));
+            scroll.scrollingSectionObject = UiObj(name + "Grid", scroll.gameObject);
+            GameObject section = UiObj(name, scroll.scrollingSectionObject);
+            scroll.gridLayoutObject = section;
+            Add<UnityEngine.UI.GridLayoutGroup>(section).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+            return section.transform;
         }
 
         // A notification circle with its number
