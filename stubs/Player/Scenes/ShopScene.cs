@@ -91,6 +91,7 @@ namespace Player
             ShopNews(managers, canvas);
             ShopLaptop(managers, states);
             ShopHarry(managers, room);
+            ShopBargainBin(managers, room);
             ShopCollection(managers, canvas);
             ShopKingOfGames(managers, states);
             ShopTags(managers, canvas);
@@ -610,6 +611,17 @@ namespace Player
             return card;
         }
 
+        // ---- The bargain bin (unlocked later; Giuseppe's bird stand stands there until then) ----
+        static void ShopBargainBin(GameObject managers, GameObject room)
+        {
+            var bin = Manager<BargainBinManager>(managers);
+            bin.bargainBinObject = Obj("BargainBin", room, false);
+            Add<BoxCollider>(bin.bargainBinObject);
+            bin.binSelectable = Add<BargainBinCollider>(bin.bargainBinObject);
+            bin.bargainBinObject.tag = "RoomObject";
+            bin.birdStand = Obj("BirdStand", room);
+        }
+
         // ---- Harry, Giuseppe's human helper: where he stands ----
         static void ShopHarry(GameObject managers, GameObject room)
         {
@@ -763,7 +775,8 @@ namespace Player
                             Type fieldType = field.FieldType;
                             if ((fieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(fieldType)) || fieldType.IsAbstract
                                 || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsNotSerialized
-                                || typeof(DirectionalSelectableForController).IsAssignableFrom(fieldType) || field.GetValue(behaviour) as UnityEngine.Object != null)
+                                || (typeof(DirectionalSelectableForController).IsAssignableFrom(fieldType) && behaviour is DirectionalSelectableForController)
+                                || field.GetValue(behaviour) as UnityEngine.Object != null)
                             {
                                 continue;
                             }
