@@ -56,9 +56,19 @@ namespace KardboardKings.Tests
             return false;
         }
 
+        // Selects the door, waits for the night summary's next button (the price changes take their time), then the next day
+        static void NightSummary(GameRun run)
+        {
+            run.Run("point DoorMesh", "point Door", "click");
+            for (int i = 0; i < 20 && !run.Run("wait 1", "show NextDay").Contains("NextDay"); i++)
+            {
+            }
+        }
+
         static void EndDay(GameRun run)
         {
-            run.Run("point DoorMesh", "point Door", "click", "wait 5", "point NextDay", "click", "wait 10");
+            NightSummary(run);
+            run.Run("point NextDay", "click", "wait 10");
         }
 
         // A save of the first day written by the game's own GameTurnManager, then set to the given turn and balance
@@ -115,7 +125,7 @@ namespace KardboardKings.Tests
             Assert.True(WaitForEvening(run, 30));
             Assert.DoesNotContain("OpenDoor", run.Run("show Room"));
 
-            run.Run("point DoorMesh", "point Door", "click", "wait 5");
+            NightSummary(run);
             Assert.Contains("Tip: ", run.Run("show DailyTip"));
             run.Run("point NextDay", "click", "wait 10");
             Assert.Contains("MiniNotification: Game saved...", run.Run("show MiniNotification"));
@@ -204,12 +214,43 @@ namespace KardboardKings.Tests
             SpeedUpToday(10f);
             Assert.True(WaitForEvening(run, 40));
 
-            run.Run("point DoorMesh", "point Door", "click", "wait 12");
+            NightSummary(run);
             Assert.Contains("FINAL SCORE : ", run.Output);
             Assert.Contains("CurrentStreak: ", run.Run("show DailyRank"));
             run.Run("point NextDay", "click", "wait 16");
             Assert.Contains("BalanceText: @15.00", run.Run("show BalanceText"));
             Assert.Contains("TaxDue: 4 Days", run.Run("show Tax"));
+        }
+    
+
+        // Turn 4's tomorrow is an average Thursday: one customer comes to talk, and waits to be served
+        [Fact]
+        public void TheEveningWaitsForTheLastCustomer()
+        {
+            using var run = Continue(SavedDay(5, 20m));
+            run.Run("wait 1", "point EnterShop", "click");
+            SpeedUpToday(10f);
+            run.Run("wait 14");
+            string timeUp = Clock(run);
+            run.Run("wait 2");
+            Assert.Equal(timeUp, Clock(run));
+            Assert.StartsWith("ClockTime: 17:", timeUp);
+            Assert.Contains("OpenDoor", run.Run("show OpenDoor"));
+            Assert.NotEmpty(UnityEngine.Object.FindObjectOfType<CustomerManager>().GetCustomersInStore());
+        }
+
+        // The night sets up the next day's weather from its month's chance of rain
+        [Fact]
+        public void ADayInAMonthThatAlwaysRainsShowsRain()
+        {
+            using var run = Continue(SavedDay(9, 20m));
+            run.Run("wait 1", "point EnterShop", "click");
+            Assert.Equal("", run.Run("show Rain").Trim());
+            UnityEngine.Object.FindObjectOfType<WeekManager>().months.ForEach(month => month.chanceOfRain = 1f);
+            SpeedUpToday(10f);
+            Assert.True(WaitForEvening(run, 40));
+            EndDay(run);
+            Assert.Equal("Rain", run.Run("show Rain").Trim());
         }
     }
 }
