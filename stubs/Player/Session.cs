@@ -23,6 +23,7 @@ namespace Player
             Directory.CreateDirectory(dataPath);
             EngineHost.Reset(dataPath);
             EngineHost.SceneBuilder = SceneBuilders.Build;
+            SceneBuilders.RegisterCardArt();
             EngineHost.LoadScene(scene);
             EngineHost.Frame();
         }
@@ -113,6 +114,7 @@ namespace Player
             else
             {
                 field.text = text;
+                field.onEndEdit.Invoke();
             }
             Frames(1);
         }

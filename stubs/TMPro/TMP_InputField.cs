@@ -1,4 +1,5 @@
-// Stand-in for TextMeshPro (TMPro): TMP_InputField (the Player types into it).
+// Stand-in for TextMeshPro (TMPro): TMP_InputField (the Player types into it; the inspector's end-of-edit listeners then run).
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace TMPro
@@ -6,5 +7,6 @@ namespace TMPro
     public class TMP_InputField : UIBehaviour
     {
         public string text = "";
+        public UnityEvent onEndEdit = new UnityEvent();
     }
 }

@@ -1,0 +1,45 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace KardboardKings.Tests
+{
+    public class DevToolsTests
+    {
+        [Fact]
+        public void CardEditorLoadsSavesAndPhotographsACardAndSetEditorSavesAFullNamedSet()
+        {
+            using var run = new GameRun("devTools");
+            Directory.CreateDirectory(Path.Combine(run.DataPath, "CardImages"));
+            run.Run("wait 1", "point CardCreationButton", "click", "point LoadCardButton", "click", "point CardTile(Clone)#1", "click");
+            Assert.Contains("CardNameField [Shadow Otter]", run.Run("show CardCreationUI"));
+
+            run.Run("point CardNameField", "type Shadow Otter Prime", "point SaveCardButton", "click", "point CardTile(Clone)#1", "click");
+            string saved = run.Run("show Canvas");
+            Assert.Contains("CardName: Shadow Otter Prime", saved);
+            Assert.Contains("SavingNotification", saved);
+            // Saving reloads the library from its data file, which the editor does not write.
+            run.Run("point LoadCardButton", "click", "point CardTile(Clone)#1", "click");
+            Assert.Contains("CardNameField [Shadow Otter]", run.Run("show CardCreationUI"));
+
+            Assert.Contains("Picture taken", run.Run("key LeftAlt"));
+            Assert.True(File.Exists(Path.Combine(run.DataPath, "CardImages", "Midnight Kings_Shadow Otter.png")));
+
+            run.Run("point BackButton", "click", "point SetCreationButton", "click", "wait 1", "point SaveSetButton", "click");
+            Assert.Contains("NotificationText: Set is missing cards", run.Run("show Notification"));
+            // The slots take a rare, four uncommons and seven commons, in the order they were made; each card comes from the list.
+            var rarities = new[] { Types.CardRarity.Rare }.Concat(Enumerable.Repeat(Types.CardRarity.Uncommon, 4)).Concat(Enumerable.Repeat(Types.CardRarity.Common, 7)).ToArray();
+            for (int slot = 0; slot < rarities.Length; slot++)
+            {
+                string[] names = run.Run("show CardCollectionGrid").Split('\n').Where(l => l.Contains("CardName: ")).Select(l => l.Split("CardName: ")[1].Trim()).ToArray();
+                int tile = System.Array.FindIndex(names, n => CardLibraryManager.GetAllCards().First(c => c.LocalisedName == n).rarity == rarities[slot]) + 1;
+                run.Run($"point CardTile(Clone)#{tile}", "down", $"point SetEditorCard(Clone)#{slot + 1}", "up", "frames 2");
+            }
+            Assert.Equal(12, run.Run("show SetCreationUI").Split('\n').Count(l => l.Contains("SlotCard")));
+            run.Run("point SaveSetButton", "click");
+            Assert.Contains("NotificationText: Enter a Set name to save", run.Run("show Notification"));
+            run.Run("point SetNameField", "type Dev Set", "point SaveSetButton", "click");
+            Assert.Contains("NotificationText: SAVED!", run.Run("show Notification"));
+        }
+    }
+}
