@@ -36,10 +36,18 @@ namespace KardboardKings.Tests
             return output.ToString().Substring(start);
         }
 
+        // The next run starts as a fresh launch: the game's static fields (the timers, the scene's managers...) back at their first values
         public void Dispose()
         {
             Console.SetOut(console);
             Console.SetError(errors);
+            foreach (Type type in typeof(ManagerUtility).Assembly.GetTypes())
+            {
+                if (!type.ContainsGenericParameters)
+                {
+                    type.TypeInitializer?.Invoke(null, null);
+                }
+            }
         }
     }
 }

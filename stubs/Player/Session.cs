@@ -23,7 +23,6 @@ namespace Player
             Directory.CreateDirectory(dataPath);
             EngineHost.Reset(dataPath);
             EngineHost.SceneBuilder = SceneBuilders.Build;
-            SceneBuilders.RegisterCardArt();
             EngineHost.LoadScene(scene);
             EngineHost.Frame();
         }
