@@ -41,5 +41,28 @@ namespace KardboardKings.Tests
             run.Run("point SetNameField", "type Dev Set", "point SaveSetButton", "click");
             Assert.Contains("NotificationText: SAVED!", run.Run("show Notification"));
         }
+
+        [Fact]
+        public void DebugKeysWorkInTheShopOnlyWithTheDebugFileInTheSaveFolder()
+        {
+            string dataPath;
+            using (var plain = new GameRun("cafeBaba"))
+            {
+                dataPath = plain.DataPath;
+                plain.Run("wait 1", "hold Alpha0");
+                Assert.Equal("", plain.Run("show DebugMenu"));
+                plain.Run("release Alpha0", "hold LeftAlt", "key Alpha4", "release LeftAlt");
+                Assert.Contains("BalanceText", plain.Run("show Canvas"));
+            }
+
+            File.WriteAllText(Path.Combine(dataPath, "debug.txt"), "");
+            using var run = new GameRun("cafeBaba", dataPath);
+            run.Run("wait 1", "hold Alpha0");
+            Assert.Contains("TurnNumber: Day 1", run.Run("show DebugMenu"));
+            run.Run("release Alpha0");
+            Assert.Equal("", run.Run("show DebugMenu"));
+            run.Run("hold LeftAlt", "key Alpha4", "release LeftAlt");
+            Assert.DoesNotContain("BalanceText", run.Run("show Canvas"));
+        }
     }
 }

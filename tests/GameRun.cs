@@ -43,9 +43,14 @@ namespace KardboardKings.Tests
             Console.SetError(errors);
             foreach (Type type in typeof(ManagerUtility).Assembly.GetTypes())
             {
-                if (!type.ContainsGenericParameters)
+                if (!type.ContainsGenericParameters && type.TypeInitializer != null)
                 {
-                    type.TypeInitializer?.Invoke(null, null);
+                    // Reflection runs a type initializer only once: a method of its own calls it again
+                    var rerun = new System.Reflection.Emit.DynamicMethod("Rerun", null, Type.EmptyTypes, type.Module, true);
+                    System.Reflection.Emit.ILGenerator il = rerun.GetILGenerator();
+                    il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+                    il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                    rerun.Invoke(null, null);
                 }
             }
         }

@@ -23,6 +23,7 @@ namespace Player
             Directory.CreateDirectory(dataPath);
             EngineHost.Reset(dataPath);
             EngineHost.SceneBuilder = SceneBuilders.Build;
+            SceneBuilders.ShopCardArt(); // the Addressables catalog's card art, whichever scene loads the card library first
             EngineHost.LoadScene(scene);
             EngineHost.Frame();
         }

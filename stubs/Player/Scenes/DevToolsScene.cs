@@ -74,7 +74,6 @@ namespace Player
             // The set editor starts a new set: the game's sets are larger than its 1 rare, 4 uncommon and 7 common slots.
             setCreation.textAccessor = ScriptableObject.CreateInstance<TextAccessor>();
             SetIconFolder();
-            ShopCardArt();
         }
 
         static BalanceUtility.GameBalanceEntry FloatEntry(string name, float value)

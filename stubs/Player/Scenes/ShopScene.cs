@@ -20,9 +20,9 @@ namespace Player
             typeof(BalanceUtility),
             typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
             typeof(RoomStateManager), typeof(DoorClockManager), typeof(AudioManager),
-            typeof(ControllerManager), typeof(InventoryManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
+            typeof(ControllerManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
-            typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(CustomerManager), typeof(ClearanceSaleManager),
+            typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(ClearanceSaleManager),
             typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager), typeof(TournamentManager),
             typeof(RankingManager), typeof(GuiseppeManager), typeof(ScreenSizeUtility), typeof(IslandRewardsManagers), typeof(AcceptedBountiesUiManager),
             typeof(RushHourManager), typeof(BeachSceneManager),
@@ -60,6 +60,8 @@ namespace Player
             core.AddComponent<InputManager>();
             core.AddComponent<CursorManager>();
             core.AddComponent<UIStateManager>();
+            core.AddComponent<InventoryManager>();
+            core.AddComponent<CustomerManager>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
             UIStateManager.UIState[] states = ShopStates(managers);
@@ -87,6 +89,7 @@ namespace Player
             ShopHarry(managers, room);
             ShopCollection(managers, canvas);
             ShopStatusUi(managers, canvas);
+            ShopDebug(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -385,7 +388,7 @@ namespace Player
         }
 
         // ---- Card art: a blank sprite for each card of the card list, under the label the library loads ----
-        static void ShopCardArt()
+        internal static void ShopCardArt()
         {
             if (AGUtils.LoadAddressablesAssetsSync<Sprite>("CardArt/Production").Count > 0)
             {
@@ -419,6 +422,16 @@ namespace Player
                     }
                 }
             }
+        }
+
+        // ---- Debug keys: the DebugManager, beside the managers it reaches through its parent; its menu shows the day ----
+        static void ShopDebug(GameObject managers, GameObject canvas)
+        {
+            var debug = Add<DebugManager>(Obj("DebugManager", Manager<UIStateManager>(managers).gameObject));
+            debug.debugMenu = UiObj("DebugMenu", canvas, false);
+            debug.turnNumber = Add<TMPro.TextMeshProUGUI>(UiObj("TurnNumber", debug.debugMenu));
+            debug.weatherManagers = Manager<WeatherManagers>(managers);
+            debug.uiObjectsToToggle = new List<GameObject> { Manager<InventoryManager>(managers).balanceUiGo, Manager<ReputationManager>(managers).reputationUiGo };
         }
 
         // ---- The calendar: the week's days, 28-day months with their chance of rain, the story's cutscenes ----
