@@ -51,8 +51,8 @@ namespace KardboardKings.Tests
                 dataPath = plain.DataPath;
                 plain.Run("wait 1", "hold Alpha0");
                 Assert.Equal("", plain.Run("show DebugMenu"));
-                plain.Run("release Alpha0", "hold LeftAlt", "key Alpha4", "release LeftAlt");
-                Assert.Contains("BalanceText", plain.Run("show Canvas"));
+                plain.Run("release Alpha0", "key Alpha5", "wait 1");
+                Assert.Contains("BalanceText: @20.00", plain.Run("show Balance"));
             }
 
             File.WriteAllText(Path.Combine(dataPath, "debug.txt"), "");
@@ -61,8 +61,12 @@ namespace KardboardKings.Tests
             Assert.Contains("TurnNumber: Day 1", run.Run("show DebugMenu"));
             run.Run("release Alpha0");
             Assert.Equal("", run.Run("show DebugMenu"));
+            run.Run("key Alpha5", "wait 1");
+            Assert.Contains("BalanceText: @28.70", run.Run("show Balance"));
+            run.Run("hold LeftShift", "key Alpha7", "release LeftShift");
+            Assert.Contains("DebugText: Now rendering: Kevin", run.Run("show DebugText"));
             run.Run("hold LeftAlt", "key Alpha4", "release LeftAlt");
-            Assert.DoesNotContain("BalanceText", run.Run("show Canvas"));
+            Assert.Equal("", run.Run("show Balance"));
         }
     }
 }

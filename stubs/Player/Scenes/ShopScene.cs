@@ -280,8 +280,11 @@ namespace Player
         {
             var inventory = Manager<InventoryManager>(managers);
             inventory.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
-            inventory.balanceUiGo = UiObj("BalanceText", canvas);
+            inventory.balanceUiGo = UiObj("BalanceText", UiObj("Balance", canvas));
             Add<TMPro.TextMeshProUGUI>(inventory.balanceUiGo);
+            Add<UIElementAnimate>(inventory.balanceUiGo.transform.parent.gameObject);
+            inventory.balanceBlip = Add<UIElementAnimate>(UiObj("BalanceBlip", canvas, false)).gameObject;
+            inventory.balanceDeltaTimerCurve = new AnimationCurve(new Keyframe(0f, 0.1f), new Keyframe(1f, 0.1f));
             inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
 
@@ -431,7 +434,14 @@ namespace Player
             debug.debugMenu = UiObj("DebugMenu", canvas, false);
             debug.turnNumber = Add<TMPro.TextMeshProUGUI>(UiObj("TurnNumber", debug.debugMenu));
             debug.weatherManagers = Manager<WeatherManagers>(managers);
-            debug.uiObjectsToToggle = new List<GameObject> { Manager<InventoryManager>(managers).balanceUiGo, Manager<ReputationManager>(managers).reputationUiGo };
+            debug.uiObjectsToToggle = new List<GameObject> { Manager<InventoryManager>(managers).balanceUiGo.transform.parent.gameObject, Manager<ReputationManager>(managers).reputationUiGo };
+
+            // The debug text, and the speakers' portraits that the debug keys step through
+            Manager<DebugTextManager>(managers).debugTextGO = UiObj("DebugText", canvas, false);
+            Add<TMPro.TextMeshProUGUI>(Manager<DebugTextManager>(managers).debugTextGO);
+            var npcs = Manager<NPCUtility>(managers);
+            Manager<DialogueRunner>(managers).characterPortraits = npcs.talkingNpcs.Concat(npcs.scheduledNpcs).Concat(npcs.taskBasedNpcs)
+                .Select(npc => new DialogueRunner.CharacterPortrait { characterName = npc.name, portrait = UiObj(npc.name + "Portrait", canvas, false) }).ToList();
         }
 
         // ---- The calendar: the week's days, 28-day months with their chance of rain, the story's cutscenes ----
