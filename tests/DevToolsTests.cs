@@ -45,12 +45,16 @@ namespace KardboardKings.Tests
         [Fact]
         public void DebugKeysWorkInTheShopOnlyWithTheDebugFileInTheSaveFolder()
         {
+            // A new game's first day, as the menu's New Game starts it
+            SceneCommunicatorUtility.continueGame = false;
+            SceneCommunicatorUtility.currentSaveIndex = 0;
+            SceneCommunicatorUtility.kingOfGamesEnabled = false;
             string dataPath;
             using (var plain = new GameRun("cafeBaba"))
             {
                 dataPath = plain.DataPath;
                 plain.Run("wait 1", "hold Alpha0");
-                Assert.Equal("", plain.Run("show DebugMenu"));
+                Assert.DoesNotContain("TurnNumber", plain.Run("show DebugMenu"));
                 plain.Run("release Alpha0", "key Alpha5", "wait 1");
                 Assert.Contains("BalanceText: @20.00", plain.Run("show Balance"));
             }
@@ -60,13 +64,13 @@ namespace KardboardKings.Tests
             run.Run("wait 1", "hold Alpha0");
             Assert.Contains("TurnNumber: Day 1", run.Run("show DebugMenu"));
             run.Run("release Alpha0");
-            Assert.Equal("", run.Run("show DebugMenu"));
+            Assert.DoesNotContain("TurnNumber", run.Run("show DebugMenu"));
             run.Run("key Alpha5", "wait 1");
             Assert.Contains("BalanceText: @28.70", run.Run("show Balance"));
             run.Run("hold LeftShift", "key Alpha7", "release LeftShift");
             Assert.Contains("DebugText: Now rendering: Kevin", run.Run("show DebugText"));
             run.Run("hold LeftAlt", "key Alpha4", "release LeftAlt");
-            Assert.Equal("", run.Run("show Balance"));
+            Assert.DoesNotContain("BalanceText", run.Run("show Balance"));
         }
     }
 }

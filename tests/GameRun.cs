@@ -20,6 +20,7 @@ namespace KardboardKings.Tests
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
             Console.SetOut(output);
             Console.SetError(output);
+            TimerUtility.ClearTimers(); // as a fresh launch: no timer left by an earlier run
             Session = new Player.Session(DataPath, scene);
         }
 
@@ -36,23 +37,10 @@ namespace KardboardKings.Tests
             return output.ToString().Substring(start);
         }
 
-        // The next run starts as a fresh launch: the game's static fields (the timers, the scene's managers...) back at their first values
         public void Dispose()
         {
             Console.SetOut(console);
             Console.SetError(errors);
-            foreach (Type type in typeof(ManagerUtility).Assembly.GetTypes())
-            {
-                if (!type.ContainsGenericParameters && type.TypeInitializer != null)
-                {
-                    // Reflection runs a type initializer only once: a method of its own calls it again
-                    var rerun = new System.Reflection.Emit.DynamicMethod("Rerun", null, Type.EmptyTypes, type.Module, true);
-                    System.Reflection.Emit.ILGenerator il = rerun.GetILGenerator();
-                    il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
-                    il.Emit(System.Reflection.Emit.OpCodes.Ret);
-                    rerun.Invoke(null, null);
-                }
-            }
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Player
             cutscene.loadingScreenParent = UiObj("LoadingScreen", canvas, false);
             cutscene.dialogueUi = dialogueUi.dialogueContainer.transform.parent.gameObject;
 
-            GameObject office = Obj("WarlockOffice"), beach = Obj("Beach"), clearance = Obj("ClearanceNight");
+            GameObject office = Obj("WarlockOffice"), beach = Obj("Beach"), clearance = Obj("ClearanceNightRoom");
             cutscene.cutsceneLocations = new List<CutsceneLocationData>
             {
                 new CutsceneLocationData { location = CutsceneLocation.WarlockOffice, locationObjectsToEnable = new List<GameObject> { office } },
@@ -63,7 +63,7 @@ namespace Player
                     CutsceneTalk(marlowe, "MarloweCeoMeeting", "Christopher Marlowe"), CutsceneEventAt(0.5f, cutscene.FinishCutscene)),
                 CutsceneOf(CutsceneManager.Cutscene.BeachScene, CutsceneLocation.Beach, "Muscle Beach", ""),
                 CutsceneCredits(managers, canvas, cutscene),
-                CutsceneClearanceNight(managers, canvas, clearance, cutscene),
+                CutsceneClearanceNight(managers, canvas, cutscene),
             };
         }
 
@@ -110,7 +110,9 @@ namespace Player
             credits.textAnimate.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(10f, 1f)) { postWrapMode = WrapMode.ClampForever };
             credits.creditsEntries = new List<CreditsManager.CreditsEntry>
             {
-                new CreditsManager.CreditsEntry { title = "Kardboard Kings", names = new List<string> { "MileRa", "Torralor" } },
+                new CreditsManager.CreditsEntry { title = "Made by", names = new List<string> { "Mile Ra" } },
+                new CreditsManager.CreditsEntry { title = "Published by", names = new List<string> { "Torralor" } },
+                new CreditsManager.CreditsEntry { title = "Thank you for playing!", names = new List<string>() },
             };
             GameObject choice = UiObj("CreditsChoice", credits.creditsParent, false);
             credits.continueKogButton = CutsceneChoiceButton("ContinueKingOfGames", "King of Games", choice, cutscene.BackToGameKog);
@@ -133,7 +135,7 @@ namespace Player
         }
 
         // The clearance night's crowd: the sold cards fly in, each pays out, and the exit circle ends the cutscene
-        static CutsceneData CutsceneClearanceNight(GameObject managers, GameObject canvas, GameObject clearance, CutsceneManager cutscene)
+        static CutsceneData CutsceneClearanceNight(GameObject managers, GameObject canvas, CutsceneManager cutscene)
         {
             var crowd = Manager<ClearanceNightAnimationManager>(managers);
             GameObject panel = UiObj("ClearanceNightPanel", canvas);
@@ -147,6 +149,10 @@ namespace Player
             crowd.exitCircleAnimation = Add<UIElementAnimate>(UiObj("ExitCircle", panel));
             crowd.exitCircleAnimation.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)) { postWrapMode = WrapMode.ClampForever };
             UnityEventTools.AddPersistentListener(crowd.exitCircleAnimation.onAnimationFinished = new UnityEngine.Events.UnityEvent(), cutscene.FinishCutscene);
+            crowd.cardPrefab = EngineHost.MakeAsset(UiObj("ClearanceCard"));
+            Add<UIElementAnimate>(crowd.cardPrefab).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f)) { postWrapMode = WrapMode.ClampForever };
+            CutsceneCardImage(crowd.cardPrefab);
+            crowd.spawnFrequencyCurve = new AnimationCurve(new Keyframe(0f, 0.3f), new Keyframe(5f, 0.1f));
             crowd.moneyPrefab = EngineHost.MakeAsset(UiObj("Money"));
             Add<UIElementAnimate>(crowd.moneyPrefab).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f)) { postWrapMode = WrapMode.ClampForever };
 
@@ -154,6 +160,29 @@ namespace Player
                 CutsceneEventAt(0f, crowd.SetupClearanceNight), CutsceneEventAt(1f, crowd.StartAnimating));
             data.objectsToEnable.Add(panel);
             return data;
+        }
+
+        // A card's face: the CardImageHandler with the parts it fills in
+        static void CutsceneCardImage(GameObject parent)
+        {
+            var card = Add<CardImageHandler>(UiObj("Card", parent));
+            foreach (string image in new[] { "cardArtGO", "powerGO", "abilityGO", "cardTemplateGO", "setIcon" })
+            {
+                Set(card, image, Add<UnityEngine.UI.Image>(UiObj(image.Replace("GO", ""), card.gameObject)));
+            }
+            foreach (string text in new[] { "titleGO", "artistNameGO", "descriptionGO", "setLetter", "colourName" })
+            {
+                Set(card, text, Add<TextMeshProUGUI>(UiObj(text.Replace("GO", ""), card.gameObject)));
+            }
+            foreach (string part in new[] { "cardArtResizeParent", "colourblindParent", "damageTexture", "nameTearImage", "shinyTexture", "trendingIndicator", "trendingFireParticles" })
+            {
+                Set(card, part, UiObj(part, card.gameObject, false));
+            }
+            card.cardArtRenderer = Add<TwoDCardArtRenderer>(UiObj("Art", card.gameObject));
+            card.cardArtRenderer.rt = card.cardArtRenderer.GetComponent<RectTransform>();
+            card.cardArtRenderer.image = Add<UnityEngine.UI.Image>(card.cardArtRenderer.gameObject);
+            card.cardArtRenderer.artOffset = card.cardArtRenderer.transform;
+            card.trendingMessage = Add<TextMeshProUGUI>(UiObj("TrendingMessage", card.gameObject));
         }
     }
 }
