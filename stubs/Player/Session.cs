@@ -113,6 +113,7 @@ namespace Player
             else
             {
                 field.text = text;
+                field.onEndEdit.Invoke();
             }
             Frames(1);
         }

@@ -20,9 +20,9 @@ namespace Player
             typeof(BalanceUtility),
             typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
             typeof(RoomStateManager), typeof(DoorClockManager), typeof(AudioManager),
-            typeof(ControllerManager), typeof(InventoryManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
+            typeof(ControllerManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
-            typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(CustomerManager), typeof(ClearanceSaleManager),
+            typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(ClearanceSaleManager),
             typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager),
             typeof(RankingManager), typeof(GuiseppeManager), typeof(ScreenSizeUtility), typeof(IslandRewardsManagers), typeof(AcceptedBountiesUiManager),
             typeof(RushHourManager), typeof(BeachSceneManager),
@@ -61,6 +61,8 @@ namespace Player
             core.AddComponent<InputManager>();
             core.AddComponent<CursorManager>();
             core.AddComponent<UIStateManager>();
+            core.AddComponent<InventoryManager>();
+            core.AddComponent<CustomerManager>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
             Obj("TournamentManager", core).AddComponent<TournamentManager>();
@@ -97,6 +99,7 @@ namespace Player
             ShopTags(managers, canvas);
             ShopNightSummary(managers, states);
             ShopStatusUi(managers, canvas);
+            ShopDebug(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -366,10 +369,11 @@ namespace Player
         {
             var inventory = Manager<InventoryManager>(managers);
             inventory.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
-            GameObject balance = UiObj("Balance", canvas);
-            Add<UIElementAnimate>(balance);
-            inventory.balanceUiGo = UiObj("BalanceText", balance);
+            inventory.balanceUiGo = UiObj("BalanceText", UiObj("Balance", canvas));
             Add<TMPro.TextMeshProUGUI>(inventory.balanceUiGo);
+            Add<UIElementAnimate>(inventory.balanceUiGo.transform.parent.gameObject);
+            inventory.balanceBlip = Add<UIElementAnimate>(UiObj("BalanceBlip", canvas, false)).gameObject;
+            inventory.balanceDeltaTimerCurve = new AnimationCurve(new Keyframe(0f, 0.1f), new Keyframe(1f, 0.1f));
             inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
 
@@ -707,6 +711,23 @@ namespace Player
                     }
                 }
             }
+        }
+
+        // ---- Debug keys: the DebugManager, beside the managers it reaches through its parent; its menu shows the day ----
+        static void ShopDebug(GameObject managers, GameObject canvas)
+        {
+            var debug = Add<DebugManager>(Obj("DebugManager", Manager<UIStateManager>(managers).gameObject));
+            debug.debugMenu = UiObj("DebugMenu", canvas, false);
+            debug.turnNumber = Add<TMPro.TextMeshProUGUI>(UiObj("TurnNumber", debug.debugMenu));
+            debug.weatherManagers = Manager<WeatherManagers>(managers);
+            debug.uiObjectsToToggle = new List<GameObject> { Manager<InventoryManager>(managers).balanceUiGo.transform.parent.gameObject, Manager<ReputationManager>(managers).reputationUiGo };
+
+            // The debug text, and the speakers' portraits that the debug keys step through
+            Manager<DebugTextManager>(managers).debugTextGO = UiObj("DebugText", canvas, false);
+            Add<TMPro.TextMeshProUGUI>(Manager<DebugTextManager>(managers).debugTextGO);
+            var npcs = Manager<NPCUtility>(managers);
+            Manager<DialogueRunner>(managers).characterPortraits = npcs.talkingNpcs.Concat(npcs.scheduledNpcs).Concat(npcs.taskBasedNpcs)
+                .Select(npc => new DialogueRunner.CharacterPortrait { characterName = npc.name, portrait = UiObj(npc.name + "Portrait", canvas, false) }).ToList();
         }
 
         // ---- The calendar: the week's days, 28-day months with their chance of rain, the story's cutscenes ----
