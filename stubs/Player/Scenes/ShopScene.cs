@@ -87,6 +87,7 @@ namespace Player
             ShopHarry(managers, room);
             ShopCollection(managers, canvas);
             ShopStatusUi(managers, canvas);
+            ShopSelling(managers, canvas, room);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -359,6 +360,154 @@ namespace Player
             handler.cardArtRenderer = Add<TwoDCardArtRenderer>(UiObj("Art", card));
             handler.cardArtRenderer.image = Add<UnityEngine.UI.Image>(handler.cardArtRenderer.gameObject);
             return card;
+        }
+
+        // ---- Selling: the sale stands, the price tags, the customers' way past the stands to the counter, the bargain bin ----
+        static void ShopSelling(GameObject managers, GameObject canvas, GameObject room)
+        {
+            ShopCollectionControls(managers, canvas);
+            ShopStands(managers, room);
+            ShopTags(managers, canvas);
+            ShopBargainBin(managers, room);
+            var cursor = Manager<CursorManager>(managers);
+            cursor.dragCardTile = CardUi(UiObj("DraggedCard", canvas), managers);
+            cursor.dragCardTile.SetActive(false);
+            cursor.cardHoverClone = Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
+            cursor.cardHoverClone.twoDcardElement = CardUi(cursor.cardHoverClone.gameObject, managers).GetComponent<CardImageHandler>();
+            Manager<CardsForSaleManager>(managers).hoverClone = cursor.cardHoverClone;
+            cursor.tooltipContainer = UiObj("Tooltip", canvas);
+            cursor.tooltipStatsNamesObject = UiObj("TooltipStatNames", cursor.tooltipContainer, false);
+            cursor.tooltipStatsValuesObject = UiObj("TooltipStatValues", cursor.tooltipContainer, false);
+            cursor.tooltipBodyTextObject = UiObj("TooltipBody", cursor.tooltipContainer, false);
+            cursor.tooltipTitleTextObject = UiObj("TooltipTitle", cursor.tooltipContainer, false);
+            foreach (GameObject text in new[] { cursor.tooltipStatsNamesObject, cursor.tooltipStatsValuesObject, cursor.tooltipBodyTextObject, cursor.tooltipTitleTextObject })
+            {
+                Add<TMPro.TextMeshProUGUI>(text);
+            }
+            cursor.focussedControllerImage = UiObj("FocussedControllerImage", canvas, false);
+            Add<UIElementAnimate>(cursor.focussedControllerImage);
+            cursor.dragTag = TagElement("DraggedTag", UiObj("DragTagSpot", canvas), false);
+            Manager<CancelDragIconManager>(managers).cancelIcon = UiObj("CancelDragIcon", canvas, false);
+            // A card priced at or below the median card of its rarity always sells, one at twice that never does
+            Manager<CustomerManager>(managers).chanceOfBuyingCardRelativeToPrice = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f), new Keyframe(2f, 0f));
+        }
+
+        // The collection's tab (shown while it is closed), its close button and its sort text
+        static void ShopCollectionControls(GameObject managers, GameObject canvas)
+        {
+            var owned = Manager<OwnedCardsUIManager>(managers);
+            owned.collectionAnchor = UiObj("CollectionAnchor", canvas, false);
+            Add<BoxCollider2D>(owned.collectionAnchor);
+            Add<OpenAnchorClickCollider>(owned.collectionAnchor).cardInventory = true;
+            owned.collectionAnchor.GetComponent<OpenAnchorClickCollider>().canBeSelected = true;
+            var tile = owned.cardTilePrefab.GetComponent<CardOwnedButton>();
+            tile.canBeSelected = true;
+            tile.smallCollider = Add<BoxCollider2D>(tile.gameObject);
+            tile.bigCollider = Add<BoxCollider2D>(tile.gameObject);
+            tile.focusAnimation.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+            owned.toggleOnOwnedCardsOpen = new List<GameObject> { owned.collectionAnchor };
+            GameObject close = UiObj("CloseCollection", owned.ownedCardsUI);
+            Add<BoxCollider2D>(close);
+            Add<CloseOwnedCardsButton>(close).canBeSelected = true;
+            owned.currentSortText = Add<TMPro.TextMeshProUGUI>(UiObj("SortText", owned.ownedCardsUI));
+        }
+
+        // Each stand on the counter (Stand1...) with its card, price, tag and remove button, and the waypoint where a customer looks at it
+        static void ShopStands(GameObject managers, GameObject room)
+        {
+            var forSale = Manager<CardsForSaleManager>(managers);
+            var customers = Manager<CustomerManager>(managers);
+            customers.cardsForSaleManager = forSale.gameObject;
+            Types.Waypoint aisle = customers.storeWaypoints.First(w => w.category == Types.WaypointCategory.None);
+            forSale.cardDisplays = new List<GameObject>();
+            for (int i = 1; i <= 3; i++)
+            {
+                GameObject stand = Obj("Stand" + i, room);
+                stand.tag = "RoomObject";
+                Add<BoxCollider>(stand);
+                var create = Add<CreateCardForSale>(stand);
+                create.cardObject = Obj("Card", stand, false);
+                var card = Add<WorldCardHandler>(create.cardObject);
+                card.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardName", create.cardObject));
+                create.priceText = Add<TMPro.TextMeshPro>(Obj("Price", stand));
+                create.tagObject = Obj("Tag", stand, false);
+                Add<WorldTagHandler>(create.tagObject).worldTag = Obj("TagSprite", create.tagObject);
+                Add<SpriteRenderer>(create.tagObject.GetComponent<WorldTagHandler>().worldTag);
+                create.removeButton = Obj("Stand" + i + "Remove", stand, false);
+                create.removeButton.tag = "RoomObject";
+                Add<BoxCollider>(create.removeButton);
+                Add<TMPro.TextMeshPro>(create.removeButton).text = "x";
+                var remove = Add<CardForSaleRemoveButton>(create.removeButton);
+                remove.cardForSaleManager = forSale.gameObject;
+                remove.parent = stand;
+                remove.worldColliderSelection = true;
+                create.dragText = Obj("DragText", stand, false);
+                create.canBeFocussedIndicator = Obj("CanBeFocussed", stand, false);
+                forSale.cardDisplays.Add(stand);
+
+                Transform spot = Obj("Waypoint" + stand.name, room).transform;
+                spot.position = new Vector3(i * 2f, 0f, 0f);
+                aisle.adjacentTransforms.Add(spot);
+                customers.storeWaypoints.Add(new Types.Waypoint { transform = spot, category = Types.WaypointCategory.None, cardDisplay = stand, adjacentTransforms = new List<Transform> { aisle.transform } });
+            }
+        }
+
+        // The tags (price modifier, effect, reputation) and the tag menu: one spot a tag, holding its element named after it
+        static void ShopTags(GameObject managers, GameObject canvas)
+        {
+            var tags = Manager<TagManager>(managers);
+            tags.tags = new List<Types.Tag>
+            {
+                new Types.Tag { name = "Bargain", priceModifier = 0.8f, effect = Types.TagEffect.AlwaysBuy, reputationAmount = 2, startingTag = true, discountText = "-20%", descriptionText = "" },
+                new Types.Tag { name = "Hot", priceModifier = 1.25f, effect = Types.TagEffect.CustomerAttractor, reputationAmount = 0, startingTag = true, discountText = "+25%", descriptionText = "" },
+                new Types.Tag { name = "Collector", priceModifier = 3f, effect = Types.TagEffect.CustomerCreator, reputationAmount = -2, startingTag = true, discountText = "+200%", descriptionText = "" },
+            };
+            tags.tagSprites = tags.tags.Select(t => Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero)).ToList();
+            tags.tagColours = tags.tags.Select(t => Color.white).ToList();
+            tags.tagMenuParent = UiObj("TagMenu", canvas, false);
+            tags.tagSpots = tags.tags.Select(t => { GameObject spot = UiObj("TagSpot", tags.tagMenuParent); TagElement(t.name + "Tag", spot, true); return spot; }).ToList();
+            tags.notiCircle = Add<NotificationCircle>(UiObj("TagsNotification", canvas));
+            tags.notiCircle.number = UiObj("Number", tags.notiCircle.gameObject);
+            Add<TMPro.TextMeshProUGUI>(tags.notiCircle.number);
+            tags.hoverCloseArea = Add<BoxCollider2D>(UiObj("TagsHoverClose", tags.tagMenuParent));
+            Add<HoverCloseAnchor>(tags.hoverCloseArea.gameObject);
+            tags.roomFocusManager = Manager<UIStateManager>(managers).roomManagers.GetComponent<RoomFocusManager>();
+            Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.RoomState].showTags = true;
+        }
+
+        // A tag's element: its icon (in an animated frame), name, count and discount
+        static GameObject TagElement(string name, GameObject parent, bool active)
+        {
+            GameObject go = UiObj(name, parent, active);
+            Add<BoxCollider2D>(go);
+            var element = Add<TagUIElement>(go);
+            element.canBeSelected = true;
+            Add<UIElementAnimate>(go);
+            element.sprite = Add<UnityEngine.UI.Image>(UiObj("Icon", go));
+            element.highlightSprite = Add<UnityEngine.UI.Image>(UiObj("Highlight", go));
+            element.name = Add<TMPro.TextMeshProUGUI>(UiObj("Name", go));
+            element.countText = Add<TMPro.TextMeshProUGUI>(UiObj("Count", go));
+            element.discount = Add<TMPro.TextMeshProUGUI>(UiObj("Discount", go));
+            element.tooltipStatNames = new List<string>();
+            element.tooltipStatValues = new List<string>();
+            element.tooltipText = "";
+            return go;
+        }
+
+        // The bargain bin by the counter (shown once unlocked; the bird's stand stands there before)
+        static void ShopBargainBin(GameObject managers, GameObject room)
+        {
+            var bin = Manager<BargainBinManager>(managers);
+            bin.bargainBinObject = Obj("BargainBinMesh", room, false);
+            GameObject collider = Obj("BargainBin", bin.bargainBinObject);
+            collider.tag = "RoomObject";
+            Add<BoxCollider>(collider);
+            var binCollider = Add<BargainBinCollider>(collider);
+            binCollider.highlightRing = Obj("HighlightRing", collider, false);
+            binCollider.highlightRingScaleUp = Add<WorldObjectAnimate>(binCollider.highlightRing);
+            bin.binSelectable = binCollider;
+            bin.birdStand = Obj("BirdStand", room);
+            bin.bargainBinCanBeFocussedIndicator = Obj("BargainBinCanBeFocussed", bin.bargainBinObject, false);
         }
 
         // ---- Harry, Giuseppe's human helper: where he stands ----
