@@ -390,6 +390,15 @@ namespace Player
             Manager<CancelDragIconManager>(managers).cancelIcon = UiObj("CancelDragIcon", canvas, false);
             // A card priced at or below the median card of its rarity always sells, one at twice that never does
             Manager<CustomerManager>(managers).chanceOfBuyingCardRelativeToPrice = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f), new Keyframe(2f, 0f));
+            // The buying customers carry the card and its tag to the counter
+            CustomerElements buyer = Manager<NPCUtility>(managers).generatedNpcPrefab.GetComponent<CustomerElements>();
+            Add<WorldCardHandler>(buyer.floatingCard);
+            Add<WorldTagHandler>(buyer.floatingTag).worldTag = Obj("TagSprite", buyer.floatingTag);
+            Add<SpriteRenderer>(buyer.floatingTag.GetComponent<WorldTagHandler>().worldTag);
+            BlankReferences(buyer.floatingCard, new List<MonoBehaviour> { buyer.floatingCard.GetComponent<WorldCardHandler>() }, SceneManagers(managers), true);
+            // The day's rank counts the customers left unserved
+            Manager<RankingManager>(managers).rankingMeasures = Enum.GetValues(typeof(RankingManager.RankingMeasureType)).Cast<RankingManager.RankingMeasureType>()
+                .Select(type => new RankingManager.RankingMeasure { measureType = type, multiplier = 1f, description = type.ToString() }).ToList();
         }
 
         // The collection's tab (shown while it is closed), its close button and its sort text
