@@ -17,7 +17,7 @@ namespace UnityEngine.Events
         public UnityAction call;
         public object[] arguments;
 
-        public void Invoke(params object[] arguments)
+        public void Invoke(params object[] eventArguments)
         {
             if (call != null)
             {
@@ -25,7 +25,7 @@ namespace UnityEngine.Events
             }
             else if (target != null)
             {
-                method.Invoke(target, this.arguments?.Length > 0 ? this.arguments : arguments.Length == 0 ? null : arguments);
+                method.Invoke(target, eventArguments.Length > 0 ? eventArguments : arguments);
             }
         }
     }
