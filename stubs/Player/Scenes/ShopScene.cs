@@ -527,7 +527,7 @@ namespace Player
         static void ShopSelling(GameObject managers, GameObject canvas, GameObject room)
         {
             ShopCollectionControls(managers, canvas);
-            ShopStands(managers, room);
+            ShopStands(managers);
             ShopTags(managers, canvas);
             ShopBargainBin(managers, room);
             var cursor = Manager<CursorManager>(managers);
@@ -536,17 +536,6 @@ namespace Player
             cursor.cardHoverClone = Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
             cursor.cardHoverClone.twoDcardElement = CardUi(cursor.cardHoverClone.gameObject, managers).GetComponent<CardImageHandler>();
             Manager<CardsForSaleManager>(managers).hoverClone = cursor.cardHoverClone;
-            cursor.tooltipContainer = UiObj("Tooltip", canvas);
-            cursor.tooltipStatsNamesObject = UiObj("TooltipStatNames", cursor.tooltipContainer, false);
-            cursor.tooltipStatsValuesObject = UiObj("TooltipStatValues", cursor.tooltipContainer, false);
-            cursor.tooltipBodyTextObject = UiObj("TooltipBody", cursor.tooltipContainer, false);
-            cursor.tooltipTitleTextObject = UiObj("TooltipTitle", cursor.tooltipContainer, false);
-            foreach (GameObject text in new[] { cursor.tooltipStatsNamesObject, cursor.tooltipStatsValuesObject, cursor.tooltipBodyTextObject, cursor.tooltipTitleTextObject })
-            {
-                Add<TMPro.TextMeshProUGUI>(text);
-            }
-            cursor.focussedControllerImage = UiObj("FocussedControllerImage", canvas, false);
-            Add<UIElementAnimate>(cursor.focussedControllerImage);
             cursor.dragTag = TagElement("DraggedTag", UiObj("DragTagSpot", canvas), false);
             Manager<CancelDragIconManager>(managers).cancelIcon = UiObj("CancelDragIcon", canvas, false);
             // A card priced at or below the median card of its rarity always sells, one at twice that never does
@@ -557,9 +546,6 @@ namespace Player
             Add<WorldTagHandler>(buyer.floatingTag).worldTag = Obj("TagSprite", buyer.floatingTag);
             Add<SpriteRenderer>(buyer.floatingTag.GetComponent<WorldTagHandler>().worldTag);
             BlankReferences(buyer.floatingCard, new List<MonoBehaviour> { buyer.floatingCard.GetComponent<WorldCardHandler>() }, SceneManagers(managers), true);
-            // The day's rank counts the customers left unserved
-            Manager<RankingManager>(managers).rankingMeasures = Enum.GetValues(typeof(RankingManager.RankingMeasureType)).Cast<RankingManager.RankingMeasureType>()
-                .Select(type => new RankingManager.RankingMeasure { measureType = type, multiplier = 1f, description = type.ToString() }).ToList();
         }
 
         // The collection's tab (shown while it is closed), its close button and its sort text
@@ -582,28 +568,20 @@ namespace Player
             owned.currentSortText = Add<TMPro.TextMeshProUGUI>(UiObj("SortText", owned.ownedCardsUI));
         }
 
-        // Each stand on the counter (Stand1...) with its card, price, tag and remove button, and the waypoint where a customer looks at it
-        static void ShopStands(GameObject managers, GameObject room)
+        // Each stand on the counter (Stand1...) gets its remove button, its tag's sprite, its drag hint and focus ring; a customer looks at it a few steps from the aisle
+        static void ShopStands(GameObject managers)
         {
             var forSale = Manager<CardsForSaleManager>(managers);
             var customers = Manager<CustomerManager>(managers);
-            customers.cardsForSaleManager = forSale.gameObject;
-            Types.Waypoint aisle = customers.storeWaypoints.First(w => w.category == Types.WaypointCategory.None);
-            forSale.cardDisplays = new List<GameObject>();
-            for (int i = 1; i <= 3; i++)
+            for (int i = 0; i < forSale.cardDisplays.Count; i++)
             {
-                GameObject stand = Obj("Stand" + i, room);
-                stand.tag = "RoomObject";
-                Add<BoxCollider>(stand);
-                var create = Add<CreateCardForSale>(stand);
-                create.cardObject = Obj("Card", stand, false);
-                var card = Add<WorldCardHandler>(create.cardObject);
-                card.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardName", create.cardObject));
-                create.priceText = Add<TMPro.TextMeshPro>(Obj("Price", stand));
-                create.tagObject = Obj("Tag", stand, false);
-                Add<WorldTagHandler>(create.tagObject).worldTag = Obj("TagSprite", create.tagObject);
-                Add<SpriteRenderer>(create.tagObject.GetComponent<WorldTagHandler>().worldTag);
-                create.removeButton = Obj("Stand" + i + "Remove", stand, false);
+                GameObject stand = forSale.cardDisplays[i];
+                stand.name = "Stand" + (i + 1);
+                var create = stand.GetComponent<CreateCardForSale>();
+                GameObject tagSprite = Obj("TagSprite", create.tagObject);
+                Add<SpriteRenderer>(tagSprite);
+                create.tagObject.GetComponent<WorldTagHandler>().worldTag = tagSprite;
+                create.removeButton = Obj(stand.name + "Remove", stand, false);
                 create.removeButton.tag = "RoomObject";
                 Add<BoxCollider>(create.removeButton);
                 Add<TMPro.TextMeshPro>(create.removeButton).text = "x";
@@ -613,12 +591,7 @@ namespace Player
                 remove.worldColliderSelection = true;
                 create.dragText = Obj("DragText", stand, false);
                 create.canBeFocussedIndicator = Obj("CanBeFocussed", stand, false);
-                forSale.cardDisplays.Add(stand);
-
-                Transform spot = Obj("Waypoint" + stand.name, room).transform;
-                spot.position = new Vector3(i * 2f, 0f, 0f);
-                aisle.adjacentTransforms.Add(spot);
-                customers.storeWaypoints.Add(new Types.Waypoint { transform = spot, category = Types.WaypointCategory.None, cardDisplay = stand, adjacentTransforms = new List<Transform> { aisle.transform } });
+                customers.storeWaypoints.First(w => w.cardDisplay == stand).transform.position = new Vector3(2f * (i + 1), 0f, 0f);
             }
         }
 
