@@ -60,5 +60,60 @@ namespace KardboardKings.Tests
             run.Run("point CloseCollection", "click");
             Assert.Contains("CollectionAnchor", run.Run("show CollectionAnchor"));
         }
+
+        static Types.PhysicalCard OnStand(int stand)
+        {
+            var forSale = ManagerUtility.GetManager<CardsForSaleManager>();
+            return forSale.GetListingDictionary()[forSale.cardDisplays[stand - 1]]?.card;
+        }
+
+        static string MarketPrice(Types.PhysicalCard card, float modifier = 1f)
+        {
+            decimal price = CardPriceManager.GetCardPrice(card.card.id, card.condition, card.shiny);
+            return ToTextUtilities.GetMoneyToString(Math.Round(price * (decimal)modifier * 20) / 20);
+        }
+
+        [Fact]
+        public void ACardDraggedOrRightClickedOntoAStandIsListedAtItsMarketPriceAndItsRemoveButtonTakesItBack()
+        {
+            using var run = Continue();
+            run.Run("point CollectionAnchor", "click");
+            string[] tiles = TileNames(run.Run("show CollectionCards"));
+            run.Run("point CardTile(Clone)#1", "down", "point Stand1", "up", "frames 1");
+            Types.PhysicalCard first = OnStand(1);
+            string stand = run.Run("show Stand1");
+            Assert.Contains("CardTitle: " + tiles[0], stand);
+            Assert.Contains("Price: " + MarketPrice(first), stand);
+
+            run.Run("point CollectionAnchor", "click", "point CardTile(Clone)#1", "rclick");
+            Types.PhysicalCard second = OnStand(2);
+            Assert.Contains("Price: " + MarketPrice(second), run.Run("show Stand2"));
+            string[] left = TileNames(run.Run("show CollectionCards"));
+            Assert.Equal(tiles.Length - 2, left.Length);
+
+            // A card dropped on a taken stand sends the one there back to the collection
+            run.Run("point CardTile(Clone)#1", "down", "point Stand1", "up", "frames 1");
+            Assert.NotSame(first, OnStand(1));
+            Assert.False(ManagerUtility.GetManager<CardsForSaleManager>().CardInListings(first));
+
+            run.Run("point Stand2Remove", "click");
+            Assert.Null(OnStand(2));
+            Assert.DoesNotContain("CardTitle", run.Run("show Stand2"));
+            run.Run("point CollectionAnchor", "click");
+            Assert.Equal(tiles.Length - 1, TileNames(run.Run("show CollectionCards")).Length);
+        }
+
+        [Fact]
+        public void ATagDroppedOnAListedStandPricesItsCardByTheTagRoundedToFiveCents()
+        {
+            using var run = Continue();
+            run.Run("point CollectionAnchor", "click", "point CardTile(Clone)#1", "rclick");
+            Types.PhysicalCard card = OnStand(1);
+            run.Run("hold A", "frames 1");
+            Assert.Contains("HotTag", run.Run("show TagMenu"));
+            run.Run("point HotTag", "down", "point Stand1", "up", "release A", "frames 1");
+            Assert.Contains("Price: " + MarketPrice(card, 1.25f), run.Run("show Stand1"));
+            Assert.Equal("Hot", ManagerUtility.GetManager<CardsForSaleManager>().GetCardListing(card).GetTag().name);
+        }
     }
 }
