@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace KardboardKings.Tests
@@ -14,7 +16,7 @@ namespace KardboardKings.Tests
             first.Run("wait 1");
             ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
             SaveUtility.SaveData data = SaveUtility.GetSavedData().saveSlots[0];
-            data.gameTurn = 2;
+            data.gameTurn = 6;
             data.collectionUnlocked = true;
             data.tagsUnlocked = true;
             data.nextDayForRushHour = 10;
@@ -24,7 +26,7 @@ namespace KardboardKings.Tests
         }
 
         // Continues the save into the shop, as the main menu's Continue does, and walks in
-        static GameRun Continue(Action<SaveUtility.SaveData> change = null)
+        internal static GameRun Continue(Action<SaveUtility.SaveData> change = null)
         {
             string dataPath = SavedShop(change ?? (data => { }));
             SceneCommunicatorUtility.continueGame = true;
@@ -114,6 +116,80 @@ namespace KardboardKings.Tests
             run.Run("point HotTag", "down", "point Stand1", "up", "release A", "frames 1");
             Assert.Contains("Price: " + MarketPrice(card, 1.25f), run.Run("show Stand1"));
             Assert.Equal("Hot", ManagerUtility.GetManager<CardsForSaleManager>().GetCardListing(card).GetTag().name);
+        }
+
+        // Rush hour falls today: its customers come in as the shop opens, before the day's others
+        static void RushHourToday(SaveUtility.SaveData data)
+        {
+            data.nextDayForRushHour = 5;
+        }
+
+        static List<Types.CustomerInStore> Customers()
+        {
+            return ManagerUtility.GetManager<CustomerManager>().GetCustomersInStore();
+        }
+
+        static void RunUntil(GameRun run, Func<bool> done)
+        {
+            for (int i = 0; i < 60 && !done(); i++)
+            {
+                run.Run("wait 1");
+            }
+            Assert.True(done());
+        }
+
+        // The card's price against the median card of its rarity, as a customer weighs it
+        static decimal PriceIndex(Types.PhysicalCard card)
+        {
+            return CardPriceManager.GetCardPrice(card.card.id, card.condition, card.shiny)
+                / CardPriceManager.GetCardPrice(CardLibraryManager.GetMedianCardByPrice(card.card.rarity).id, card.condition, card.shiny);
+        }
+
+        // Puts the collection's first card that fits on the next empty stand (right click), with a tag if given; returns it
+        static Types.PhysicalCard List(GameRun run, int stand, Func<Types.PhysicalCard, bool> fits, string tag = null)
+        {
+            run.Run("hold Q", "frames 1");
+            List<GameObject> tiles = EngineHost.SceneObjects().Where(o => o.activeInHierarchy && o.name == "CardTile(Clone)").ToList();
+            int tile = tiles.FindIndex(t => fits(t.GetComponentInChildren<CardImageHandler>().GetPhysicalCard())) + 1;
+            run.Run("point CardTile(Clone)#" + tile, "rclick", "release Q");
+            if (tag != null)
+            {
+                run.Run("hold A", "frames 1", "point " + tag + "Tag", "down", "point Stand" + stand, "up", "release A", "frames 1");
+            }
+            return OnStand(stand);
+        }
+
+        static Types.CustomerInStore AtCounter()
+        {
+            return Customers().FirstOrDefault(c => c.carryingCard != null && c.Routine == Types.CustomerRoutine.WaitingToBeServed && c.currentWaypoint.category == Types.WaypointCategory.Checkout);
+        }
+
+        [Fact]
+        public void ACustomerTakesTheCardFromItsStandToTheCounter()
+        {
+            using var run = Continue(RushHourToday);
+            Types.PhysicalCard card = List(run, 1, c => true);
+            run.Run("point Clock", "click");
+            RunUntil(run, () => Customers().Any(c => c.carryingCard != null));
+            Assert.DoesNotContain("CardTitle", run.Run("show Stand1"));
+            Assert.DoesNotContain(card, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards());
+            RunUntil(run, () => AtCounter() != null);
+            Assert.Contains("cardTitle: " + card.card.LocalisedName, run.Run("show Customer(Clone)"));
+        }
+
+        [Fact]
+        public void ACustomerLeavesACardPricedFarAboveTheMedianAndTakesOneTaggedAlwaysBuy()
+        {
+            using var run = Continue(RushHourToday);
+            // The first card of the day always sells: the customer creator tag sends the first customer to it
+            List(run, 1, c => true, "Crowd");
+            Types.PhysicalCard dear = List(run, 2, c => PriceIndex(c) * 3 >= 2, "Collector");
+            Types.PhysicalCard bargain = List(run, 3, c => true, "Bargain");
+            Assert.NotNull(dear);
+            run.Run("point Clock", "click");
+            RunUntil(run, () => OnStand(3) == null && run.Output.Contains("On second thought..."));
+            Assert.Same(dear, OnStand(2));
+            Assert.Contains(Customers(), c => c.carryingCard?.card == bargain);
         }
     }
 }

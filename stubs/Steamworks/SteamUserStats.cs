@@ -12,6 +12,7 @@ namespace Steamworks
         public static bool SetAchievement(string pchName)
         {
             achievements.Add(pchName);
+            System.Console.WriteLine("Steam achievement set: " + pchName);
             return true;
         }
 

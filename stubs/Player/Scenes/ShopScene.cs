@@ -540,7 +540,8 @@ namespace Player
             Manager<CancelDragIconManager>(managers).cancelIcon = UiObj("CancelDragIcon", canvas, false);
             // A card priced at or below the median card of its rarity always sells, one at twice that never does
             Manager<CustomerManager>(managers).chanceOfBuyingCardRelativeToPrice = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f), new Keyframe(2f, 0f));
-            // The buying customers carry the card and its tag to the counter
+            // The buying customers, enough for a busy day and its rush hour, carry the card and its tag to the counter
+            Manager<NPCUtility>(managers).nGeneratedNpcs = 16;
             CustomerElements buyer = Manager<NPCUtility>(managers).generatedNpcPrefab.GetComponent<CustomerElements>();
             Add<WorldCardHandler>(buyer.floatingCard);
             Add<WorldTagHandler>(buyer.floatingTag).worldTag = Obj("TagSprite", buyer.floatingTag);
@@ -603,7 +604,8 @@ namespace Player
             {
                 new Types.Tag { name = "Bargain", priceModifier = 0.8f, effect = Types.TagEffect.AlwaysBuy, reputationAmount = 2, startingTag = true, discountText = "-20%", descriptionText = "" },
                 new Types.Tag { name = "Hot", priceModifier = 1.25f, effect = Types.TagEffect.CustomerAttractor, reputationAmount = 0, startingTag = true, discountText = "+25%", descriptionText = "" },
-                new Types.Tag { name = "Collector", priceModifier = 3f, effect = Types.TagEffect.CustomerCreator, reputationAmount = -2, startingTag = true, discountText = "+200%", descriptionText = "" },
+                new Types.Tag { name = "Crowd", priceModifier = 1f, effect = Types.TagEffect.CustomerCreator, reputationAmount = 1, startingTag = true, discountText = "", descriptionText = "" },
+                new Types.Tag { name = "Collector", priceModifier = 3f, effect = Types.TagEffect.None, reputationAmount = -2, startingTag = true, discountText = "+200%", descriptionText = "" },
             };
             tags.tagSprites = tags.tags.Select(t => Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero)).ToList();
             tags.tagColours = tags.tags.Select(t => Color.white).ToList();
@@ -741,9 +743,9 @@ namespace Player
             balance.cardValues = Entries(("baseCommonPrice", 0.5f), ("baseUncommonPrice", 1.5f), ("baseRarePrice", 5f), ("shinyPriceModifier", 3f),
                 ("poorConditionPriceModifier", 0.5f), ("randomPriceModifier", 0.3f), ("chanceOfShiny", 5), ("chanceOfDamaged", 10),
                 ("minAmbientCardPriceFluctuation", -0.05f), ("maxAmbientCardPriceFluctuation", 0.05f));
-            balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 2),
+            balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 9),
                 ("baseBuyingCustomersQuiet", 2), ("baseBuyingCustomersMedium", 3), ("baseBuyingCustomersBusy", 5),
-                ("baseTalkingCustomersQuiet", 1), ("baseTalkingCustomersMedium", 1), ("baseTalkingCustomersBusy", 2));
+                ("baseTalkingCustomersQuiet", 0), ("baseTalkingCustomersMedium", 1), ("baseTalkingCustomersBusy", 2));
             balance.marketplaceValues = Entries(("chanceOfRareInStore", 0.1f), ("chanceOfUncommonInStore", 0.3f), ("listingPriceProportion", 1.1f),
                 ("shippingPerStore", 1f), ("processingFee", 0.5f), ("maxAdsToRemoveProportion", 0.5f), ("minAdsToRemoveProportion", 0.2f));
             balance.tournamentValues = Entries(("tournamentFee", 10f), ("nSetsForTournament", 2), ("tourneyRepPick", 5), ("tempPriceIncreaseForTournament", 0.2f),
