@@ -191,5 +191,46 @@ namespace KardboardKings.Tests
             Assert.Same(dear, OnStand(2));
             Assert.Contains(Customers(), c => c.carryingCard?.card == bargain);
         }
+
+        [Fact]
+        public void TheCustomerAtTheCounterPaysWithTaxOnAUsedCardNoneOnAMintOneAndTheTagsReputation()
+        {
+            SceneCommunicatorUtility.kingOfGamesEnabled = true; // King of Games mode taxes sales
+            try
+            {
+                using var run = Continue(data =>
+                {
+                    RushHourToday(data);
+                    Array.ForEach(data.ownedCards, c => c.mintCondition = true);
+                    data.ownedCards[0].mintCondition = false;
+                    data.ownedCards[0].purchasedAt = 0.05f;
+                });
+                Types.PhysicalCard used = List(run, 1, c => c.condition == Types.CardCondition.Used, "Crowd");
+                List(run, 2, c => c.condition == Types.CardCondition.Mint, "Bargain");
+                run.Run("point Clock", "click");
+                RunUntil(run, () => AtCounter() != null);
+                Types.CardStoreListing sold = AtCounter().carryingCard;
+                Assert.Same(used, sold.card);
+                decimal balance = ManagerUtility.GetManager<InventoryManager>().GetBalance();
+                decimal tax = ManagerUtility.GetManager<TaxManager>().CurrentTaxPeriod.amount;
+                int reputation = ManagerUtility.GetManager<ReputationManager>().GetReputation();
+
+                string paid = run.Run("point Customer", "click", "wait 1", "show BalanceText");
+                Assert.Contains("BalanceText: " + ToTextUtilities.GetMoneyToString(balance + sold.price), paid);
+                Assert.Equal(tax + Math.Round(sold.price * 0.1m * 20) / 20, ManagerUtility.GetManager<TaxManager>().CurrentTaxPeriod.amount);
+                Assert.True(ManagerUtility.GetManager<ReputationManager>().GetReputation() > reputation);
+                // Sold for over three times what it cost
+                Assert.Contains("Steam achievement set: ", paid);
+
+                RunUntil(run, () => AtCounter() != null);
+                tax = ManagerUtility.GetManager<TaxManager>().CurrentTaxPeriod.amount;
+                Assert.DoesNotContain("Steam achievement set: ", run.Run("point Customer", "click", "wait 1"));
+                Assert.Equal(tax, ManagerUtility.GetManager<TaxManager>().CurrentTaxPeriod.amount);
+            }
+            finally
+            {
+                SceneCommunicatorUtility.kingOfGamesEnabled = false;
+            }
+        }
     }
 }

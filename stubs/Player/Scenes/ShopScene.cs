@@ -530,6 +530,7 @@ namespace Player
             ShopStands(managers);
             ShopTags(managers, canvas);
             ShopBargainBin(managers, room);
+            ShopSaleUi(managers, canvas);
             var cursor = Manager<CursorManager>(managers);
             cursor.dragCardTile = CardUi(UiObj("DraggedCard", canvas), managers);
             cursor.dragCardTile.SetActive(false);
@@ -547,6 +548,23 @@ namespace Player
             Add<WorldTagHandler>(buyer.floatingTag).worldTag = Obj("TagSprite", buyer.floatingTag);
             Add<SpriteRenderer>(buyer.floatingTag.GetComponent<WorldTagHandler>().worldTag);
             BlankReferences(buyer.floatingCard, new List<MonoBehaviour> { buyer.floatingCard.GetComponent<WorldCardHandler>() }, SceneManagers(managers), true);
+        }
+
+        // What a sale animates: the balance's panel and blip, the reputation's particles and blip
+        static void ShopSaleUi(GameObject managers, GameObject canvas)
+        {
+            var inventory = Manager<InventoryManager>(managers);
+            GameObject balance = UiObj("Balance", canvas);
+            Add<UIElementAnimate>(balance);
+            inventory.balanceUiGo.transform.SetParent(balance.transform, false);
+            inventory.balanceBlip = UiObj("BalanceBlip", balance, false);
+            Add<UIElementAnimate>(inventory.balanceBlip);
+            inventory.endParticles = new List<GameObject>();
+            var reputation = Manager<ReputationManager>(managers);
+            reputation.repParticles = UiObj("ReputationParticles", canvas);
+            Add<ParticleSystem>(reputation.repParticles);
+            reputation.repBlip = UiObj("ReputationBlip", canvas, false);
+            Add<UIElementAnimate>(reputation.repBlip);
         }
 
         // The collection's tab (shown while it is closed), its close button and its sort text
