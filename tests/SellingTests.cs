@@ -129,11 +129,11 @@ namespace KardboardKings.Tests
             return ManagerUtility.GetManager<CustomerManager>().GetCustomersInStore();
         }
 
-        static void RunUntil(GameRun run, Func<bool> done)
+        static void RunUntil(GameRun run, Func<bool> done, string step = "wait 1")
         {
             for (int i = 0; i < 60 && !done(); i++)
             {
-                run.Run("wait 1");
+                run.Run(step);
             }
             Assert.True(done());
         }
@@ -231,6 +231,48 @@ namespace KardboardKings.Tests
             {
                 SceneCommunicatorUtility.kingOfGamesEnabled = false;
             }
+        }
+
+        [Fact]
+        public void ACardDroppedInTheUnlockedBargainBinIsGoneForTenCents()
+        {
+            using var run = Continue(data => data.bargainBinUnlocked = true);
+            Assert.DoesNotContain("BirdStand", run.Run("show Room"));
+            decimal balance = ManagerUtility.GetManager<InventoryManager>().GetBalance();
+            int cards = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count;
+            run.Run("point CollectionAnchor", "click");
+            Types.PhysicalCard card = EngineHost.SceneObjects().First(o => o.activeInHierarchy && o.name == "CardTile(Clone)").GetComponentInChildren<CardImageHandler>().GetPhysicalCard();
+            string binned = run.Run("point CardTile(Clone)#1", "down", "point BargainBin", "up", "wait 1", "show BalanceText");
+            Assert.Contains("BalanceText: " + ToTextUtilities.GetMoneyToString(balance + 0.10m), binned);
+            Assert.Equal(cards - 1, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count);
+            Assert.DoesNotContain(card, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards());
+        }
+
+        static bool Playing(string sound)
+        {
+            return ManagerUtility.GetManager<AudioManager>().globalSoundsSource.GetComponents<AudioSource>().Any(a => a.clip != null && a.clip.name == sound && a.isPlaying);
+        }
+
+        [Fact]
+        public void RushHourBringsCustomersInAtOpeningWalkingFasterUntilItEnds()
+        {
+            using var run = Continue(RushHourToday);
+            List(run, 1, c => true);
+            run.Run("point Clock", "click");
+            RunUntil(run, () => ManagerUtility.GetManager<RushHourManager>().RushHourEffectsActive);
+            Assert.True(Playing("RushHourStart") && Playing("Stampede"));
+            // The day's own customers come from half past nine
+            RunUntil(run, () => Customers().Any(c => c.Routine == Types.CustomerRoutine.Walking && c.currentWaypoint.category == Types.WaypointCategory.None), "frames 10");
+            Assert.True(ManagerUtility.GetManager<GameTurnManager>().GetCurrentTime() < 9.5f);
+            Types.CustomerInStore walker = Customers().First(c => c.Routine == Types.CustomerRoutine.Walking);
+            Vector3 from = walker.Model.transform.position;
+            run.Run("frames 1");
+            Assert.Equal(walker.npc.GetCurrentSpeed() * 1.4f / 60f, Vector3.Distance(from, walker.Model.transform.position), 3);
+            Assert.Contains("Text: RUSH HOUR!", run.Run("wait 1", "show GiuseppeSpeechBubble"));
+
+            run.Run("wait 15");
+            Assert.False(ManagerUtility.GetManager<RushHourManager>().RushHourEffectsActive);
+            Assert.False(Playing("Stampede"));
         }
     }
 }

@@ -550,7 +550,7 @@ namespace Player
             BlankReferences(buyer.floatingCard, new List<MonoBehaviour> { buyer.floatingCard.GetComponent<WorldCardHandler>() }, SceneManagers(managers), true);
         }
 
-        // What a sale animates: the balance's panel and blip, the reputation's particles and blip
+        // What a sale animates: the balance's panel and blip, the reputation's particles and blip; Giuseppe's speech bubble
         static void ShopSaleUi(GameObject managers, GameObject canvas)
         {
             var inventory = Manager<InventoryManager>(managers);
@@ -565,6 +565,10 @@ namespace Player
             Add<ParticleSystem>(reputation.repParticles);
             reputation.repBlip = UiObj("ReputationBlip", canvas, false);
             Add<UIElementAnimate>(reputation.repBlip);
+            // Giuseppe calls out rush hour
+            var giuseppe = Manager<GuiseppeManager>(managers);
+            giuseppe.giuseppeSpeechBubble = Add<NpcSpeechBubbleHandler>(Obj("GiuseppeSpeechBubble", giuseppe.guiseppeMesh, false));
+            giuseppe.giuseppeSpeechBubble.text = Add<TMPro.TextMeshPro>(Obj("Text", giuseppe.giuseppeSpeechBubble.gameObject));
         }
 
         // The collection's tab (shown while it is closed), its close button and its sort text
