@@ -12,6 +12,8 @@ namespace KardboardKings.Tests
     {
         static string SavedShop(Action<SaveUtility.SaveData> change)
         {
+            SceneCommunicatorUtility.currentSaveIndex = 0; // a new game in the first slot, as the main menu starts it
+            SceneCommunicatorUtility.continueGame = false;
             using var first = new GameRun("cafeBaba");
             first.Run("wait 1");
             ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
