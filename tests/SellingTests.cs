@@ -7,7 +7,8 @@ using Xunit;
 namespace KardboardKings.Tests
 {
     // Selling in the shop: the collection, the sale stands, the price tags, the customers, the counter, the bargain bin, rush hour.
-    // The runs continue a save of a first day (written by the game's own save) with the mechanics that later days unlock.
+    // The runs continue a save of a first day (written by the game's own save) moved on to the second Sunday (no chatty customer
+    // comes the day before the quiet Monday), with the mechanics that later days unlock.
     public class SellingTests
     {
         static string SavedShop(Action<SaveUtility.SaveData> change)
@@ -18,17 +19,18 @@ namespace KardboardKings.Tests
             first.Run("wait 1");
             ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
             SaveUtility.SaveData data = SaveUtility.GetSavedData().saveSlots[0];
-            data.gameTurn = 6;
+            data.gameTurn = 9;
             data.collectionUnlocked = true;
             data.tagsUnlocked = true;
-            data.nextDayForRushHour = 10;
+            data.nextDayForRushHour = 20;
+            data.ownedTags = data.ownedTags.Append(ManagerUtility.GetManager<TagManager>().tags.First(t => t.effect == Types.TagEffect.AlwaysBuy)).ToArray();
             change(data);
             SaveUtility.SaveGame(data);
             return first.DataPath;
         }
 
         // Continues the save into the shop, as the main menu's Continue does, and walks in
-        internal static GameRun Continue(Action<SaveUtility.SaveData> change = null)
+        static GameRun Continue(Action<SaveUtility.SaveData> change = null)
         {
             string dataPath = SavedShop(change ?? (data => { }));
             SceneCommunicatorUtility.continueGame = true;
@@ -123,7 +125,7 @@ namespace KardboardKings.Tests
         // Rush hour falls today: its customers come in as the shop opens, before the day's others
         static void RushHourToday(SaveUtility.SaveData data)
         {
-            data.nextDayForRushHour = 5;
+            data.nextDayForRushHour = 8;
         }
 
         static List<Types.CustomerInStore> Customers()
@@ -186,7 +188,7 @@ namespace KardboardKings.Tests
             // The first card of the day always sells: the customer creator tag sends the first customer to it
             List(run, 1, c => true, "Crowd");
             Types.PhysicalCard dear = List(run, 2, c => PriceIndex(c) * 3 >= 2, "Collector");
-            Types.PhysicalCard bargain = List(run, 3, c => true, "Bargain");
+            Types.PhysicalCard bargain = List(run, 3, c => true, "MustGo");
             Assert.NotNull(dear);
             run.Run("point Clock", "click");
             RunUntil(run, () => OnStand(3) == null && run.Output.Contains("On second thought..."));
@@ -208,7 +210,7 @@ namespace KardboardKings.Tests
                     data.ownedCards[0].purchasedAt = 0.05f;
                 });
                 Types.PhysicalCard used = List(run, 1, c => c.condition == Types.CardCondition.Used, "Crowd");
-                List(run, 2, c => c.condition == Types.CardCondition.Mint, "Bargain");
+                List(run, 2, c => c.condition == Types.CardCondition.Mint, "MustGo");
                 run.Run("point Clock", "click");
                 RunUntil(run, () => AtCounter() != null);
                 Types.CardStoreListing sold = AtCounter().carryingCard;

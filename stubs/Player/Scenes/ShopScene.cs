@@ -30,7 +30,7 @@ namespace Player
             typeof(CgiAirlineManager), typeof(CancelDragIconManager), typeof(RadioMusicManager), typeof(CutsceneScheduler),
             typeof(CgiLegendaryCardManager), typeof(PhoneManager), typeof(LetterManager), typeof(HarryManager),
             typeof(WeeklyGoalCreator), typeof(LightingManager), typeof(GameTipsManager), typeof(FailStateManager),
-            typeof(ControllerGravityManager), typeof(ColourblindManager), typeof(NotificationManager), typeof(CardBattleAnimator),
+            typeof(ControllerGravityManager), typeof(ColourblindManager), typeof(CardBattleAnimator),
             typeof(TrashManager), typeof(SelectTagUi), typeof(ScriptedEventManager), typeof(RoomBoundsManager), typeof(RenderTextureManager),
             typeof(LocalisedTMProUtility), typeof(GiuseppeTransformationManager), typeof(DebugTextManager), typeof(CardPriceChartManager),
             typeof(TimerUtility), typeof(WeatherManagers), typeof(SetPreviewManager), typeof(CardBattleManager),
@@ -64,6 +64,7 @@ namespace Player
             Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
             Obj("TournamentManager", core).AddComponent<TournamentManager>();
+            Obj("NotificationManager", core).AddComponent<NotificationManager>();
             UIStateManager.UIState[] states = ShopStates(managers);
             states[(int)UIStateManager.UIStateType.RoomState].ManagerObject.transform.SetParent(core.transform, false);
             states[(int)UIStateManager.UIStateType.ShopExteriorState].ManagerObject.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
@@ -90,8 +91,11 @@ namespace Player
             ShopNews(managers, canvas);
             ShopLaptop(managers, states);
             ShopHarry(managers, room);
+            ShopBargainBin(managers, room);
             ShopCollection(managers, canvas);
             ShopKingOfGames(managers, states);
+            ShopTags(managers, canvas);
+            ShopNightSummary(managers, states);
             ShopStatusUi(managers, canvas);
             ShopSelling(managers, canvas, room);
 
@@ -363,10 +367,17 @@ namespace Player
         {
             var inventory = Manager<InventoryManager>(managers);
             inventory.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
-            inventory.balanceUiGo = UiObj("BalanceText", canvas);
+            GameObject balance = UiObj("Balance", canvas);
+            Add<UIElementAnimate>(balance);
+            inventory.balanceUiGo = UiObj("BalanceText", balance);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceUiGo);
             inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
+
+            // The mini notification ("Game saved...")
+            var notifications = Manager<NotificationManager>(managers);
+            notifications.miniNotiText = UiObj("MiniNotification", canvas, false);
+            Add<TMPro.TextMeshProUGUI>(notifications.miniNotiText);
 
             var reputation = Manager<ReputationManager>(managers);
             reputation.reputationUiGo = UiObj("ReputationText", canvas);
@@ -379,9 +390,8 @@ namespace Player
             }).ToList();
 
             var bounties = Manager<BountyBoard>(managers);
-            bounties.bountyNotiCircle = UiObj("RequestsNotification", canvas);
-            Add<NotificationCircle>(bounties.bountyNotiCircle).number = UiObj("Number", bounties.bountyNotiCircle);
-            Add<TMPro.TextMeshProUGUI>(bounties.bountyNotiCircle.GetComponent<NotificationCircle>().number);
+            bounties.bountyNotiCircle = NotiCircle("RequestsNotification", canvas).gameObject;
+            Manager<AcceptedBountiesUiManager>(managers).bountyNotiCircle = bounties.bountyNotiCircle;
         }
 
         // ---- Market: the online shops, the news's price events ----
@@ -467,6 +477,77 @@ namespace Player
             return template;
         }
 
+        // ---- The night summary: the shop's front at night, then price changes, weekly goal, tip, rank, and the next button ----
+        static void ShopNightSummary(GameObject managers, UIStateManager.UIState[] states)
+        {
+            GameObject night = states[(int)UIStateManager.UIStateType.ShopExteriorState].UIObject;
+            var summary = Manager<TurnSummaryManager>(managers);
+            summary.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
+            summary.shopExterior = UiObj("ShopExterior", night, false);
+            summary.rainParent = UiObj("RainNapkins", summary.shopExterior);
+            summary.priceChangesGo = UiObj("PriceChanges", night, false);
+            summary.weeklyGoalGo = UiObj("WeeklyGoal", night, false);
+            summary.dailyTipGo = UiObj("DailyTip", night, false);
+            var tips = Manager<GameTipsManager>(managers);
+            tips.endOfDayTip = UiObj("Tip", summary.dailyTipGo);
+            Add<TMPro.TextMeshProUGUI>(tips.endOfDayTip);
+            tips.tips = new List<string>
+            {
+                "Customers buy cards priced near their market price.",
+                "Read the news: prices follow it.",
+                "Price tags change what a card sells for.",
+            };
+
+            // The changes of the owned cards' prices, each with the news that moved it
+            var prices = Manager<ChangeCardPriceManager>(managers);
+            prices.newsEventPrefab = Manager<NewsManager>(managers).twitterNewsEvent;
+            prices.newsEventParent = UiObj("PriceNews", summary.priceChangesGo).transform;
+            prices.scrollingSectionPositive = ScrollSection("PricesUp", summary.priceChangesGo);
+            prices.scrollingSectionNegative = ScrollSection("PricesDown", summary.priceChangesGo);
+            GameObject changed = UiObj("ChangedCard");
+            var element = Add<ChangedCardUIElement>(changed);
+            element.cardImage = CardUi(changed, managers).GetComponent<CardImageHandler>();
+            element.cardPrice = Add<CardPriceUiElement>(UiObj("CardPrice", changed));
+            element.cardPrice.price = Add<TMPro.TextMeshProUGUI>(UiObj("Price", element.cardPrice.gameObject));
+            prices.changedCardPrefab = Prefab(changed, managers);
+
+            var next = Add<StartOfTurnNextButton>(UiObj("NextDay", night, false));
+            next.canBeSelected = true;
+            summary.nextButton = next.gameObject;
+
+            // The reputation card that shows during the night's blackout
+            GameObject reputation = UiObj("ReputationCardHolder", Manager<ScreenBlackoutManager>(managers).blackoutObject);
+            summary.reputationCardParent = UiObj("ReputationCard", reputation, false);
+            Add<UIElementAnimate>(summary.reputationCardParent);
+            summary.reputationCardSecondRotationParent = UiObj("ReputationCardBack", summary.reputationCardParent);
+            Add<UIElementAnimate>(summary.reputationCardSecondRotationParent);
+            summary.reputationCardFirstSide = UiObj("ReputationFront", summary.reputationCardParent);
+            summary.reputationCardTextFirstSide = Add<TMPro.TextMeshProUGUI>(UiObj("ReputationFrontText", summary.reputationCardFirstSide));
+            summary.reputationCardSecondSide = UiObj("ReputationBack", summary.reputationCardSecondRotationParent, false);
+            summary.reputationCardTextSecondSide = Add<TMPro.TextMeshProUGUI>(UiObj("ReputationBackText", summary.reputationCardSecondSide));
+            Add<UIElementAnimate>(Manager<ScreenBlackoutManager>(managers).blackoutSecondaryTextGo);
+        }
+
+        // ---- Price tags: the tags the player can own, the tag menu and the requests' panel ----
+        static void ShopTags(GameObject managers, GameObject canvas)
+        {
+            var tags = Manager<TagManager>(managers);
+            tags.tags = new List<Types.Tag>
+            {
+                new Types.Tag { name = "Bargain", discountText = "-20%", descriptionText = "Sells at a discount", priceModifier = 0.8f, reputationAmount = 1, effect = Types.TagEffect.None, startingTag = true },
+                new Types.Tag { name = "Premium", discountText = "+20%", descriptionText = "Sells at a premium", priceModifier = 1.2f, reputationAmount = -1, effect = Types.TagEffect.None, startingTag = true },
+                new Types.Tag { name = "Must Go", discountText = "-50%", descriptionText = "Always sells", priceModifier = 0.5f, reputationAmount = 2, effect = Types.TagEffect.AlwaysBuy },
+            };
+            tags.tagMenuParent = UiObj("TagMenu", canvas, false);
+            tags.notiCircle = NotiCircle("TagsNotification", canvas);
+            tags.hoverCloseArea = Add<BoxCollider2D>(UiObj("TagHoverClose", tags.tagMenuParent));
+            Add<HoverCloseAnchor>(tags.hoverCloseArea.gameObject);
+
+            var requests = Manager<AcceptedBountiesUiManager>(managers);
+            requests.hoverCloseArea = Add<BoxCollider2D>(UiObj("RequestsHoverClose", canvas));
+            Add<HoverCloseAnchor>(requests.hoverCloseArea.gameObject);
+        }
+
         // ---- King of Games: the daily rank's measures and letters, shown in the night summary; the tax ----
         static void ShopKingOfGames(GameObject managers, UIStateManager.UIState[] states)
         {
@@ -493,6 +574,14 @@ namespace Player
             ranking.currentStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("CurrentStreak", ranking.streakParent));
             ranking.longestStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("LongestStreak", ranking.streakParent));
             Manager<TurnSummaryManager>(managers).dailyRankParent = ranking.dailyRankParent;
+
+            // The tax owed and the days left to pay it, shown in the room
+            var tax = Manager<TaxManager>(managers);
+            GameObject taxUi = UiObj("Tax", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
+            tax.taxUiParent = taxUi.transform;
+            tax.taxAmountUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxAmount", taxUi));
+            tax.taxTimelimitUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxDue", taxUi));
+            Manager<KingOfGamesManager>(managers).crownImage = UiObj("KingOfGamesCrown", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
         }
 
         // ---- The collection: the owned cards' panel and its card tiles ----
@@ -528,8 +617,7 @@ namespace Player
         {
             ShopCollectionControls(managers, canvas);
             ShopStands(managers);
-            ShopTags(managers, canvas);
-            ShopBargainBin(managers, room);
+            ShopTagMenu(managers);
             ShopSaleUi(managers, canvas);
             var cursor = Manager<CursorManager>(managers);
             cursor.dragCardTile = CardUi(UiObj("DraggedCard", canvas), managers);
@@ -618,26 +706,20 @@ namespace Player
             }
         }
 
-        // The tags (price modifier, effect, reputation) and the tag menu: one spot a tag, holding its element named after it
-        static void ShopTags(GameObject managers, GameObject canvas)
+        // The tags that bring customers (to a stand, or one more into the shop) and the collector's price; the tag menu: one spot
+        // a tag, holding its element named after it; the room shows the tags
+        static void ShopTagMenu(GameObject managers)
         {
             var tags = Manager<TagManager>(managers);
-            tags.tags = new List<Types.Tag>
+            tags.tags.AddRange(new[]
             {
-                new Types.Tag { name = "Bargain", priceModifier = 0.8f, effect = Types.TagEffect.AlwaysBuy, reputationAmount = 2, startingTag = true, discountText = "-20%", descriptionText = "" },
-                new Types.Tag { name = "Hot", priceModifier = 1.25f, effect = Types.TagEffect.CustomerAttractor, reputationAmount = 0, startingTag = true, discountText = "+25%", descriptionText = "" },
-                new Types.Tag { name = "Crowd", priceModifier = 1f, effect = Types.TagEffect.CustomerCreator, reputationAmount = 1, startingTag = true, discountText = "", descriptionText = "" },
-                new Types.Tag { name = "Collector", priceModifier = 3f, effect = Types.TagEffect.None, reputationAmount = -2, startingTag = true, discountText = "+200%", descriptionText = "" },
-            };
+                new Types.Tag { name = "Hot", priceModifier = 1.25f, effect = Types.TagEffect.CustomerAttractor, reputationAmount = 0, startingTag = true, discountText = "+25%", descriptionText = "Draws customers first" },
+                new Types.Tag { name = "Crowd", priceModifier = 1f, effect = Types.TagEffect.CustomerCreator, reputationAmount = 1, startingTag = true, discountText = "", descriptionText = "Brings one more customer" },
+                new Types.Tag { name = "Collector", priceModifier = 3f, effect = Types.TagEffect.None, reputationAmount = -2, startingTag = true, discountText = "+200%", descriptionText = "For collectors" },
+            });
             tags.tagSprites = tags.tags.Select(t => Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero)).ToList();
             tags.tagColours = tags.tags.Select(t => Color.white).ToList();
-            tags.tagMenuParent = UiObj("TagMenu", canvas, false);
-            tags.tagSpots = tags.tags.Select(t => { GameObject spot = UiObj("TagSpot", tags.tagMenuParent); TagElement(t.name + "Tag", spot, true); return spot; }).ToList();
-            tags.notiCircle = Add<NotificationCircle>(UiObj("TagsNotification", canvas));
-            tags.notiCircle.number = UiObj("Number", tags.notiCircle.gameObject);
-            Add<TMPro.TextMeshProUGUI>(tags.notiCircle.number);
-            tags.hoverCloseArea = Add<BoxCollider2D>(UiObj("TagsHoverClose", tags.tagMenuParent));
-            Add<HoverCloseAnchor>(tags.hoverCloseArea.gameObject);
+            tags.tagSpots = tags.tags.Select(t => { GameObject spot = UiObj("TagSpot", tags.tagMenuParent); TagElement(t.name.Replace(" ", "") + "Tag", spot, true); return spot; }).ToList();
             tags.roomFocusManager = Manager<UIStateManager>(managers).roomManagers.GetComponent<RoomFocusManager>();
             Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.RoomState].showTags = true;
         }
@@ -661,20 +743,15 @@ namespace Player
             return go;
         }
 
-        // The bargain bin by the counter (shown once unlocked; the bird's stand stands there before)
+        // ---- The bargain bin (unlocked later; Giuseppe's bird stand stands there until then) ----
         static void ShopBargainBin(GameObject managers, GameObject room)
         {
             var bin = Manager<BargainBinManager>(managers);
-            bin.bargainBinObject = Obj("BargainBinMesh", room, false);
-            GameObject collider = Obj("BargainBin", bin.bargainBinObject);
-            collider.tag = "RoomObject";
-            Add<BoxCollider>(collider);
-            var binCollider = Add<BargainBinCollider>(collider);
-            binCollider.highlightRing = Obj("HighlightRing", collider, false);
-            binCollider.highlightRingScaleUp = Add<WorldObjectAnimate>(binCollider.highlightRing);
-            bin.binSelectable = binCollider;
+            bin.bargainBinObject = Obj("BargainBin", room, false);
+            Add<BoxCollider>(bin.bargainBinObject);
+            bin.binSelectable = Add<BargainBinCollider>(bin.bargainBinObject);
+            bin.bargainBinObject.tag = "RoomObject";
             bin.birdStand = Obj("BirdStand", room);
-            bin.bargainBinCanBeFocussedIndicator = Obj("BargainBinCanBeFocussed", bin.bargainBinObject, false);
         }
 
         // ---- Harry, Giuseppe's human helper: where he stands ----
@@ -683,6 +760,13 @@ namespace Player
             var harry = Manager<HarryManager>(managers);
             harry.harryStates = Enum.GetValues(typeof(HarryManager.HarryState)).Cast<HarryManager.HarryState>()
                 .Select(state => new HarryManager.HarryStateMapping { state = state, harryGameobject = Obj("Harry" + state, room, false) }).ToList();
+            harry.costumes = new List<HarryManager.HarryCostume>
+            {
+                new HarryManager.HarryCostume { animationStates = Enum.GetValues(typeof(CustomerAnimation.AnimationType)).Cast<CustomerAnimation.AnimationType>()
+                    .Select(type => new CustomerAnimation.AnimationState { type = type, frames = new List<Texture> { new Texture2D(1, 1) } }).ToList(), atPhoneSprite = new Texture2D(1, 1) },
+            };
+            harry.atPhoneHarrySprite = Obj("HarryAtPhoneSprite", room);
+            Add<MeshRenderer>(harry.atPhoneHarrySprite);
         }
 
         // ---- Decorations: the set poster prefab (one a released set is made from it) ----
@@ -715,6 +799,26 @@ namespace Player
             }
         }
 
+        // A scrolling list: its container (ScrollContainerLogic), the scrolled grid, and the section its items go in
+        static Transform ScrollSection(string name, GameObject parent)
+        {
+            var scroll = Add<ScrollContainerLogic>(UiObj(name + "Scroll", parent));
+            scroll.scrollingSectionObject = UiObj(name + "Grid", scroll.gameObject);
+            GameObject section = UiObj(name, scroll.scrollingSectionObject);
+            scroll.gridLayoutObject = section;
+            Add<UnityEngine.UI.GridLayoutGroup>(section).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+            return section.transform;
+        }
+
+        // A notification circle with its number
+        static NotificationCircle NotiCircle(string name, GameObject parent)
+        {
+            var circle = Add<NotificationCircle>(UiObj(name, parent));
+            circle.number = UiObj("Number", circle.gameObject);
+            Add<TMPro.TextMeshProUGUI>(circle.number);
+            return circle;
+        }
+
         // ---- Radio: the tracks of Music/MusicWeMade, blank clips ----
         static void ShopRadio()
         {
@@ -741,11 +845,12 @@ namespace Player
         static void ShopCalendar(GameObject managers)
         {
             var week = Manager<WeekManager>(managers);
-            string[] dayNames = { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
+            // The first turn is a Sunday (GetDayIndex(1) is 2), the week starts on Monday
+            string[] dayNames = { "Friday", "Saturday", "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday" };
             week.days = dayNames.Select((name, i) => new WeekManager.Day
             {
-                name = name, shortName = name.Substring(0, 3), weekStartDay = i == 0, declanVisitDay = i == 0,
-                traffic = i == 0 ? WeekManager.DayTraffic.Low : i < 5 ? WeekManager.DayTraffic.Medium : WeekManager.DayTraffic.High,
+                name = name, shortName = name.Substring(0, 3), weekStartDay = name == "Monday", declanVisitDay = name == "Monday",
+                traffic = name == "Monday" ? WeekManager.DayTraffic.Low : name.StartsWith("S") ? WeekManager.DayTraffic.High : WeekManager.DayTraffic.Medium,
             }).ToList();
             string[] monthNames = { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
             float[] rain = { 0.4f, 0.4f, 0.3f, 0.3f, 0.2f, 0.1f, 0.1f, 0.1f, 0.2f, 0.3f, 0.4f, 0.5f };
@@ -802,7 +907,8 @@ namespace Player
                             Type fieldType = field.FieldType;
                             if ((fieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(fieldType)) || fieldType.IsAbstract
                                 || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsNotSerialized
-                                || typeof(DirectionalSelectableForController).IsAssignableFrom(fieldType) || field.GetValue(behaviour) as UnityEngine.Object != null)
+                                || (typeof(DirectionalSelectableForController).IsAssignableFrom(fieldType) && behaviour is DirectionalSelectableForController)
+                                || field.GetValue(behaviour) as UnityEngine.Object != null)
                             {
                                 continue;
                             }
