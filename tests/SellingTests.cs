@@ -191,7 +191,8 @@ namespace KardboardKings.Tests
             Types.PhysicalCard bargain = List(run, 3, c => true, "MustGo");
             Assert.NotNull(dear);
             run.Run("point Clock", "click");
-            RunUntil(run, () => OnStand(3) == null && run.Output.Contains("On second thought..."));
+            bool refused = false;
+            RunUntil(run, () => (refused |= run.Run("show TooExpensive").Contains("Text: On second thought...")) && OnStand(3) == null);
             Assert.Same(dear, OnStand(2));
             Assert.Contains(Customers(), c => c.carryingCard?.card == bargain);
         }
