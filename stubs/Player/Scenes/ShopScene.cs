@@ -97,7 +97,7 @@ namespace Player
             ShopTags(managers, canvas);
             ShopNightSummary(managers, states);
             ShopStatusUi(managers, canvas);
-            ShopSelling(managers, canvas, room);
+            ShopSelling(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -612,8 +612,8 @@ namespace Player
             return card;
         }
 
-        // ---- Selling: the sale stands, the price tags, the customers' way past the stands to the counter, the bargain bin ----
-        static void ShopSelling(GameObject managers, GameObject canvas, GameObject room)
+        // ---- Selling: the collection's controls, the sale stands, the price tags, the dragged card and tag, the buying customers ----
+        static void ShopSelling(GameObject managers, GameObject canvas)
         {
             ShopCollectionControls(managers, canvas);
             ShopStands(managers);
