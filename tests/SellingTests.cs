@@ -200,11 +200,13 @@ namespace KardboardKings.Tests
         [Fact]
         public void TheCustomerAtTheCounterPaysWithTaxOnAUsedCardNoneOnAMintOneAndTheTagsReputation()
         {
-            SceneCommunicatorUtility.kingOfGamesEnabled = true; // King of Games mode taxes sales
             try
             {
                 using var run = Continue(data =>
                 {
+                    // King of Games mode taxes sales: on in the save as the main menu's toggle turns it on, the tax due next week
+                    SceneCommunicatorUtility.kingOfGamesEnabled = true;
+                    data.currentTaxPeriod = new TaxManager.TaxPeriod { amount = 0m, turnDue = 15 };
                     RushHourToday(data);
                     Array.ForEach(data.ownedCards, c => c.mintCondition = true);
                     data.ownedCards[0].mintCondition = false;
