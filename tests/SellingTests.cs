@@ -155,6 +155,11 @@ namespace KardboardKings.Tests
             run.Run("hold Q", "frames 1");
             List<GameObject> tiles = EngineHost.SceneObjects().Where(o => o.activeInHierarchy && o.name == "CardTile(Clone)").ToList();
             int tile = tiles.FindIndex(t => fits(t.GetComponentInChildren<CardImageHandler>().GetPhysicalCard())) + 1;
+            if (tile == 0)
+            {
+                run.Run("release Q");
+                return null;
+            }
             run.Run("point CardTile(Clone)#" + tile, "rclick", "release Q");
             if (tag != null)
             {
@@ -184,17 +189,23 @@ namespace KardboardKings.Tests
         [Fact]
         public void ACustomerLeavesACardPricedFarAboveTheMedianAndTakesOneTaggedAlwaysBuy()
         {
-            using var run = Continue(RushHourToday);
+            using var run = Continue(data =>
+            {
+                RushHourToday(data);
+                data.cardPrices[data.ownedCards[0].cardId.ToString()] *= 20; // a card whose price soared
+            });
             // The first card of the day always sells: the customer creator tag sends the first customer to it
-            List(run, 1, c => true, "Crowd");
-            Types.PhysicalCard dear = List(run, 2, c => PriceIndex(c) * 3 >= 2, "Collector");
-            Types.PhysicalCard bargain = List(run, 3, c => true, "MustGo");
+            List(run, 1, c => PriceIndex(c) < 4, "Crowd");
+            // Still far above the median at half price: only the AlwaysBuy tag sells it
+            Types.PhysicalCard mustGo = List(run, 2, c => PriceIndex(c) / 2 >= 2, "MustGo");
+            Types.PhysicalCard dear = List(run, 3, c => PriceIndex(c) * 3 >= 2, "Collector");
+            Assert.NotNull(mustGo);
             Assert.NotNull(dear);
             run.Run("point Clock", "click");
             bool refused = false;
-            RunUntil(run, () => (refused |= run.Run("show TooExpensive").Contains("Text: On second thought...")) && OnStand(3) == null);
-            Assert.Same(dear, OnStand(2));
-            Assert.Contains(Customers(), c => c.carryingCard?.card == bargain);
+            RunUntil(run, () => (refused |= run.Run("show TooExpensive").Contains("Text: On second thought...")) && OnStand(2) == null);
+            Assert.Same(dear, OnStand(3));
+            Assert.Contains(Customers(), c => c.carryingCard?.card == mustGo);
         }
 
         [Fact]
