@@ -100,6 +100,7 @@ namespace Player
             ShopNightSummary(managers, states);
             ShopStatusUi(managers, canvas);
             ShopDebug(managers, canvas);
+            ShopSelling(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -372,7 +373,7 @@ namespace Player
             inventory.balanceUiGo = UiObj("BalanceText", UiObj("Balance", canvas));
             Add<TMPro.TextMeshProUGUI>(inventory.balanceUiGo);
             Add<UIElementAnimate>(inventory.balanceUiGo.transform.parent.gameObject);
-            inventory.balanceBlip = Add<UIElementAnimate>(UiObj("BalanceBlip", canvas, false)).gameObject;
+            inventory.balanceBlip = Add<UIElementAnimate>(UiObj("BalanceBlip", inventory.balanceUiGo.transform.parent.gameObject, false)).gameObject;
             inventory.balanceDeltaTimerCurve = new AnimationCurve(new Keyframe(0f, 0.1f), new Keyframe(1f, 0.1f));
             inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
@@ -615,6 +616,132 @@ namespace Player
             return card;
         }
 
+        // ---- Selling: the collection's controls, the sale stands, the price tags, the dragged card and tag, the buying customers ----
+        static void ShopSelling(GameObject managers, GameObject canvas)
+        {
+            ShopCollectionControls(managers, canvas);
+            ShopStands(managers);
+            ShopTagMenu(managers);
+            ShopSaleUi(managers, canvas);
+            var cursor = Manager<CursorManager>(managers);
+            cursor.dragCardTile = CardUi(UiObj("DraggedCard", canvas), managers);
+            cursor.dragCardTile.SetActive(false);
+            cursor.cardHoverClone = Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
+            cursor.cardHoverClone.twoDcardElement = CardUi(cursor.cardHoverClone.gameObject, managers).GetComponent<CardImageHandler>();
+            Manager<CardsForSaleManager>(managers).hoverClone = cursor.cardHoverClone;
+            cursor.dragTag = TagElement("DraggedTag", UiObj("DragTagSpot", canvas), false);
+            Manager<CancelDragIconManager>(managers).cancelIcon = UiObj("CancelDragIcon", canvas, false);
+            // A card priced at or below the median card of its rarity always sells, one at twice that never does
+            Manager<CustomerManager>(managers).chanceOfBuyingCardRelativeToPrice = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f), new Keyframe(2f, 0f));
+            // The buying customers, enough for a busy day and its rush hour, carry the card and its tag to the counter
+            Manager<NPCUtility>(managers).nGeneratedNpcs = 16;
+            CustomerElements buyer = Manager<NPCUtility>(managers).generatedNpcPrefab.GetComponent<CustomerElements>();
+            Add<WorldCardHandler>(buyer.floatingCard);
+            Add<WorldTagHandler>(buyer.floatingTag).worldTag = Obj("TagSprite", buyer.floatingTag);
+            Add<SpriteRenderer>(buyer.floatingTag.GetComponent<WorldTagHandler>().worldTag);
+            BlankReferences(buyer.floatingCard, new List<MonoBehaviour> { buyer.floatingCard.GetComponent<WorldCardHandler>() }, SceneManagers(managers), true);
+        }
+
+        // What a sale animates: the reputation's particles and blip; Giuseppe's speech bubble
+        static void ShopSaleUi(GameObject managers, GameObject canvas)
+        {
+            var inventory = Manager<InventoryManager>(managers);
+            inventory.endParticles = new List<GameObject>();
+            var reputation = Manager<ReputationManager>(managers);
+            reputation.repParticles = UiObj("ReputationParticles", canvas);
+            Add<ParticleSystem>(reputation.repParticles);
+            reputation.repBlip = UiObj("ReputationBlip", canvas, false);
+            Add<UIElementAnimate>(reputation.repBlip);
+            // Giuseppe calls out rush hour
+            var giuseppe = Manager<GuiseppeManager>(managers);
+            giuseppe.giuseppeSpeechBubble = Add<NpcSpeechBubbleHandler>(Obj("GiuseppeSpeechBubble", giuseppe.guiseppeMesh, false));
+            giuseppe.giuseppeSpeechBubble.text = Add<TMPro.TextMeshPro>(Obj("Text", giuseppe.giuseppeSpeechBubble.gameObject));
+        }
+
+        // The collection's tab (shown while it is closed), its close button and its sort text
+        static void ShopCollectionControls(GameObject managers, GameObject canvas)
+        {
+            var owned = Manager<OwnedCardsUIManager>(managers);
+            owned.collectionAnchor = UiObj("CollectionAnchor", canvas, false);
+            Add<BoxCollider2D>(owned.collectionAnchor);
+            Add<OpenAnchorClickCollider>(owned.collectionAnchor).cardInventory = true;
+            owned.collectionAnchor.GetComponent<OpenAnchorClickCollider>().canBeSelected = true;
+            var tile = owned.cardTilePrefab.GetComponent<CardOwnedButton>();
+            tile.canBeSelected = true;
+            tile.smallCollider = Add<BoxCollider2D>(tile.gameObject);
+            tile.bigCollider = Add<BoxCollider2D>(tile.gameObject);
+            tile.focusAnimation.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+            owned.toggleOnOwnedCardsOpen = new List<GameObject> { owned.collectionAnchor };
+            GameObject close = UiObj("CloseCollection", owned.ownedCardsUI);
+            Add<BoxCollider2D>(close);
+            Add<CloseOwnedCardsButton>(close).canBeSelected = true;
+            owned.currentSortText = Add<TMPro.TextMeshProUGUI>(UiObj("SortText", owned.ownedCardsUI));
+        }
+
+        // Each stand on the counter (Stand1...) gets its remove button, its tag's sprite, its drag hint and focus ring; a customer looks at it a few steps from the aisle
+        static void ShopStands(GameObject managers)
+        {
+            var forSale = Manager<CardsForSaleManager>(managers);
+            var customers = Manager<CustomerManager>(managers);
+            for (int i = 0; i < forSale.cardDisplays.Count; i++)
+            {
+                GameObject stand = forSale.cardDisplays[i];
+                stand.name = "Stand" + (i + 1);
+                var create = stand.GetComponent<CreateCardForSale>();
+                GameObject tagSprite = Obj("TagSprite", create.tagObject);
+                Add<SpriteRenderer>(tagSprite);
+                create.tagObject.GetComponent<WorldTagHandler>().worldTag = tagSprite;
+                create.removeButton = Obj(stand.name + "Remove", stand, false);
+                create.removeButton.tag = "RoomObject";
+                Add<BoxCollider>(create.removeButton);
+                Add<TMPro.TextMeshPro>(create.removeButton).text = "x";
+                var remove = Add<CardForSaleRemoveButton>(create.removeButton);
+                remove.cardForSaleManager = forSale.gameObject;
+                remove.parent = stand;
+                remove.worldColliderSelection = true;
+                create.dragText = Obj("DragText", stand, false);
+                create.canBeFocussedIndicator = Obj("CanBeFocussed", stand, false);
+                customers.storeWaypoints.First(w => w.cardDisplay == stand).transform.position = new Vector3(2f * (i + 1), 0f, 0f);
+            }
+        }
+
+        // The tags that bring customers (to a stand, or one more into the shop) and the collector's price; the tag menu: one spot
+        // a tag, holding its element named after it; the room shows the tags
+        static void ShopTagMenu(GameObject managers)
+        {
+            var tags = Manager<TagManager>(managers);
+            tags.tags.AddRange(new[]
+            {
+                new Types.Tag { name = "Hot", priceModifier = 1.25f, effect = Types.TagEffect.CustomerAttractor, reputationAmount = 0, startingTag = true, discountText = "+25%", descriptionText = "Draws customers first" },
+                new Types.Tag { name = "Crowd", priceModifier = 1f, effect = Types.TagEffect.CustomerCreator, reputationAmount = 1, startingTag = true, discountText = "", descriptionText = "Brings one more customer" },
+                new Types.Tag { name = "Collector", priceModifier = 3f, effect = Types.TagEffect.None, reputationAmount = -2, startingTag = true, discountText = "+200%", descriptionText = "For collectors" },
+            });
+            tags.tagSprites = tags.tags.Select(t => Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero)).ToList();
+            tags.tagColours = tags.tags.Select(t => Color.white).ToList();
+            tags.tagSpots = tags.tags.Select(t => { GameObject spot = UiObj("TagSpot", tags.tagMenuParent); TagElement(t.name.Replace(" ", "") + "Tag", spot, true); return spot; }).ToList();
+            tags.roomFocusManager = Manager<UIStateManager>(managers).roomManagers.GetComponent<RoomFocusManager>();
+            Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.RoomState].showTags = true;
+        }
+
+        // A tag's element: its icon (in an animated frame), name, count and discount
+        static GameObject TagElement(string name, GameObject parent, bool active)
+        {
+            GameObject go = UiObj(name, parent, active);
+            Add<BoxCollider2D>(go);
+            var element = Add<TagUIElement>(go);
+            element.canBeSelected = true;
+            Add<UIElementAnimate>(go);
+            element.sprite = Add<UnityEngine.UI.Image>(UiObj("Icon", go));
+            element.highlightSprite = Add<UnityEngine.UI.Image>(UiObj("Highlight", go));
+            element.name = Add<TMPro.TextMeshProUGUI>(UiObj("Name", go));
+            element.countText = Add<TMPro.TextMeshProUGUI>(UiObj("Count", go));
+            element.discount = Add<TMPro.TextMeshProUGUI>(UiObj("Discount", go));
+            element.tooltipStatNames = new List<string>();
+            element.tooltipStatValues = new List<string>();
+            element.tooltipText = "";
+            return go;
+        }
+
         // ---- The bargain bin (unlocked later; Giuseppe's bird stand stands there until then) ----
         static void ShopBargainBin(GameObject managers, GameObject room)
         {
@@ -759,7 +886,7 @@ namespace Player
             balance.cardValues = Entries(("baseCommonPrice", 0.5f), ("baseUncommonPrice", 1.5f), ("baseRarePrice", 5f), ("shinyPriceModifier", 3f),
                 ("poorConditionPriceModifier", 0.5f), ("randomPriceModifier", 0.3f), ("chanceOfShiny", 5), ("chanceOfDamaged", 10),
                 ("minAmbientCardPriceFluctuation", -0.05f), ("maxAmbientCardPriceFluctuation", 0.05f));
-            balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 2),
+            balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 9),
                 ("baseBuyingCustomersQuiet", 2), ("baseBuyingCustomersMedium", 3), ("baseBuyingCustomersBusy", 5),
                 ("baseTalkingCustomersQuiet", 0), ("baseTalkingCustomersMedium", 1), ("baseTalkingCustomersBusy", 2));
             balance.marketplaceValues = Entries(("chanceOfRareInStore", 0.1f), ("chanceOfUncommonInStore", 0.3f), ("listingPriceProportion", 1.1f),
