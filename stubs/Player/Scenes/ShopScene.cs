@@ -87,6 +87,7 @@ namespace Player
             ShopHarry(managers, room);
             ShopCollection(managers, canvas);
             ShopStatusUi(managers, canvas);
+            ShopMarketAndRoom(managers, canvas, room);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -403,6 +404,181 @@ namespace Player
         static void ShopRadio()
         {
             EngineHost.RegisterAssets("Music/MusicWeMade", new AudioClip { name = "Track1" }, new AudioClip { name = "Track2" });
+        }
+
+        // ---- Market information and the room: the news feed, the calendar's page, the magazine, the radio's dial ----
+        static void ShopMarketAndRoom(GameObject managers, GameObject canvas, GameObject room)
+        {
+            UIStateManager.UIState[] states = Manager<UIStateManager>(managers).states;
+            ShopTooltip(managers, canvas);
+            ShopNews(managers, canvas);
+            ShopCalendarPage(managers, states[(int)UIStateManager.UIStateType.CalendarState].UIObject);
+            ShopMagazine(managers, states[(int)UIStateManager.UIStateType.MagazineState].UIObject);
+            ShopRadioDial(managers, room);
+        }
+
+        static TMPro.TextMeshProUGUI Label(string name, GameObject parent)
+        {
+            return Add<TMPro.TextMeshProUGUI>(UiObj(name, parent));
+        }
+
+        // A prefab whose animations have the curve the inspector gave them
+        static GameObject AnimatedPrefab(GameObject root, GameObject managers)
+        {
+            GameObject prefab = Prefab(root, managers);
+            foreach (UIElementAnimate animate in prefab.GetComponentsInChildren<UIElementAnimate>())
+            {
+                animate.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+            }
+            return prefab;
+        }
+
+        // The cursor's tooltip: what a pointed-at thing says of itself
+        static void ShopTooltip(GameObject managers, GameObject canvas)
+        {
+            var cursor = Manager<CursorManager>(managers);
+            cursor.tooltipContainer = UiObj("Tooltip", canvas);
+            cursor.tooltipBodyContainerObject = UiObj("TooltipBody", cursor.tooltipContainer, false);
+            cursor.tooltipBodyTextObject = Label("TooltipText", cursor.tooltipBodyContainerObject).gameObject;
+            cursor.tooltipTitleContainerObject = UiObj("TooltipTitle", cursor.tooltipContainer, false);
+            cursor.tooltipTitleTextObject = Label("TooltipTitleText", cursor.tooltipTitleContainerObject).gameObject;
+            cursor.tooltipStatsNamesObject = Label("TooltipStatNames", cursor.tooltipBodyContainerObject).gameObject;
+            cursor.tooltipStatsValuesObject = Label("TooltipStatValues", cursor.tooltipBodyContainerObject).gameObject;
+            cursor.focussedControllerImage = UiObj("FocussedControllerImage", canvas, false);
+            Add<UIElementAnimate>(cursor.focussedControllerImage);
+        }
+
+        // The news feed: its panel and anchor, a post a price event, the news accounts
+        static void ShopNews(GameObject managers, GameObject canvas)
+        {
+            var news = Manager<NewsManager>(managers);
+            news.uiParent = UiObj("News", canvas, false);
+            news.anchor = UiObj("NewsAnchor", canvas, false);
+            Add<ZenneTix.OpenAnchorClickCollider>(news.anchor).news = true;
+            news.anchorToggler = news.anchor;
+            news.twitterEventsParent = Add<ScrollContainerLogic>(UiObj("NewsFeed", news.uiParent));
+            news.twitterEventsParent.scrollingSectionObject = news.twitterEventsParent.gridLayoutObject = UiObj("Posts", news.twitterEventsParent.gameObject);
+            Add<UnityEngine.UI.GridLayoutGroup>(news.twitterEventsParent.gridLayoutObject).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+
+            GameObject post = UiObj("NewsPost");
+            var handler = Add<ZenneTix.TwitterPriceEventHandler>(post);
+            handler.canBeSelected = true;
+            handler.accountImage = Add<UnityEngine.UI.Image>(UiObj("AccountImage", UiObj("AccountFrame", UiObj("AccountHeader", post))));
+            handler.accountTitle = Label("Account", post);
+            handler.eventText = Label("EventText", post);
+            handler.timeLeftText = Label("TimeLeft", post);
+            handler.polarityArrow = Add<UnityEngine.UI.Image>(UiObj("Arrow", UiObj("Polarity", post)));
+            GameObject symbol = UiObj("Symbol", post);
+            handler.setOrAbilityCircle = Add<UnityEngine.UI.Image>(UiObj("Circle", symbol));
+            handler.setOrAbilityImage = Add<UnityEngine.UI.Image>(UiObj("Ability", symbol));
+            handler.setLetterText = Label("SetLetter", symbol);
+            handler.animatedHand = UiObj("TapToReveal", post);
+            handler.twitterAnimations = new List<UIElementAnimate> { Add<UIElementAnimate>(UiObj("Reveal", post)) };
+            news.twitterNewsEvent = AnimatedPrefab(post, managers);
+
+            string[] accounts = { "Warlock News Network", "Warlock Street Journal", "Youngster Kevin", "Cardbet.com", "Mark Rosethorne" };
+            Manager<ChangeCardPriceManager>(managers).accountMapping = accounts.Select((name, i) => new Types.NewsAccount
+            {
+                category = (Types.NewsAccountCategory)i, accountTitle = name, accountName = "@" + name.Replace(" ", ""), accountImage = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero),
+            }).ToList();
+        }
+
+        // The calendar's page: the month's name, a day a square (its number, today's circle, past days' cross, four event icons), next and previous month
+        static void ShopCalendarPage(GameObject managers, GameObject ui)
+        {
+            var calendar = Manager<CalendarManager>(managers);
+            calendar.fullCalendar = UiObj("FullCalendar", ui);
+            Add<BasicTranslation>(calendar.fullCalendar);
+            calendar.fullCalendarDaysParent = UiObj("CalendarDays", calendar.fullCalendar);
+            calendar.monthName = Label("MonthName", calendar.fullCalendar);
+            calendar.nextMonthButton = CutsceneChoiceButton("NextMonth", ">", calendar.fullCalendar, calendar.NextMonth);
+            calendar.previousMonthButton = CutsceneChoiceButton("PreviousMonth", "<", calendar.fullCalendar, calendar.PreviousMonth);
+            calendar.lockedTournamentMessage = CalendarEventButton("Tournament", calendar.eventButtonsParent = UiObj("EventButtons", calendar.fullCalendar), out calendar.createTournamentButton);
+            calendar.lockedBoosterDraftMessage = CalendarEventButton("BoosterDraft", calendar.eventButtonsParent, out calendar.boosterDraftButton);
+            calendar.lockedClearanceSaleMessage = CalendarEventButton("ClearanceNight", calendar.eventButtonsParent, out calendar.clearanceSaleButton);
+            calendar.eventMapping = Enum.GetValues(typeof(Types.CalendarDayEventType)).Cast<Types.CalendarDayEventType>().Select(type => new Types.CalendaryDayEventMapping
+            {
+                type = type, tooltipText = type.ToString(), sprite = Sprite.Create(new Texture2D(1, 1) { name = type.ToString() }, new Rect(0f, 0f, 1f, 1f), Vector2.zero),
+            }).ToList();
+
+            GameObject day = UiObj("CalendarDay");
+            var handler = Add<CalendarDayHandler>(day);
+            handler.dayNumber = Label("DayNumber", day);
+            handler.circle = UiObj("Today", day);
+            handler.cross = UiObj("Past", day);
+            handler.dayCollider = UiObj("DayCollider", day);
+            Add<ZenneTix.CalendarDayCollider>(handler.dayCollider).canBeSelected = true;
+            handler.iconSpotsParent = UiObj("Icons", day);
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject icon = UiObj("CalendarIcon", handler.iconSpotsParent, false);
+                Add<UnityEngine.UI.Image>(icon);
+                Add<ZenneTix.CalendarIcon>(icon);
+                Add<UIElementAnimate>(icon).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+            }
+            calendar.calendarDayPrefab = AnimatedPrefab(day, managers);
+        }
+
+        // A store event's button on the calendar page, with its locked message (the booking itself is the store events' part)
+        static TMPro.TextMeshProUGUI CalendarEventButton(string name, GameObject parent, out GameObject button)
+        {
+            button = UiObj(name + "Button", parent, false);
+            Add<UIElementAnimate>(button);
+            return Label("LockedMessage", UiObj("Locked", button, false));
+        }
+
+        // The magazine: its cover, an editorial page, a page a released set, the banlist, a tab a section, page turns
+        static void ShopMagazine(GameObject managers, GameObject ui)
+        {
+            var magazine = Manager<MagazineManager>(managers);
+            GameObject book = UiObj("Magazine", ui);
+            magazine.pageParent = UiObj("Page", book).transform;
+            magazine.setPageParent = UiObj("Pages", book, false).transform;
+            magazine.topTabParent = UiObj("TopTabs", book).transform;
+            magazine.pageTexture = UiObj("PageTexture", book);
+            magazine.tabPrefab = CutsceneChoiceButton("Tab", "", UiObj("Tabs", book), () => { });
+            Add<UnityEngine.UI.Image>(magazine.tabPrefab);
+            magazine.tabColours = new List<Color> { Color.red, Color.green, Color.blue };
+            magazine.pageForwardButton = CutsceneChoiceButton("NextPage", ">", book, () => magazine.TurnPage(true)).GetComponent<ZenneTix.GenericUIButton>();
+            magazine.pageBackButton = CutsceneChoiceButton("PreviousPage", "<", book, () => magazine.TurnPage(false)).GetComponent<ZenneTix.GenericUIButton>();
+
+            GameObject cover = UiObj("Cover");
+            Label("CoverTitle", cover).text = "Kard Monthly";
+            magazine.magazineCoverPrefab = EngineHost.MakeAsset(cover);
+            GameObject editorial = UiObj("Editorial");
+            Label("EditorialText", editorial).text = "Card of the month";
+            CardUi(editorial, managers);
+            editorial = Prefab(editorial, managers);
+            magazine.magazineSections = new List<MagazineManager.MagazineSection>
+            {
+                new MagazineManager.MagazineSection { sectionTitle = "Editorial", sectionPages = new List<MagazineManager.MagazinePage> { new MagazineManager.MagazinePage { pagePrefab = editorial } } },
+                new MagazineManager.MagazineSection { sectionTitle = "Sets", sectionPages = new List<MagazineManager.MagazinePage>(), setSection = true },
+                new MagazineManager.MagazineSection { sectionTitle = "Banlist", sectionPages = new List<MagazineManager.MagazinePage>(), banlistSection = true },
+            };
+
+            GameObject setPage = UiObj("SetPage");
+            Label("SetName", setPage);
+            CardUi(setPage, managers);
+            magazine.specificSetPagePrefab = Prefab(setPage, managers);
+            GameObject banlistPage = UiObj("BanlistPage");
+            for (int i = 0; i < 4; i++)
+            {
+                CardUi(UiObj("BannedCard", banlistPage), managers);
+            }
+            magazine.banlistPagePrefab = Prefab(banlistPage, managers);
+        }
+
+        // The radio's dial, selected in the radio's view; the speaker the stations play from
+        static void ShopRadioDial(GameObject managers, GameObject room)
+        {
+            var radio = Manager<RadioMusicManager>(managers);
+            radio.radioAudioSource = Obj("RadioSpeaker", room);
+            radio.radioTuningClip = new AudioClip { name = "RadioTuning" };
+            radio.musicVolume = 0.6f;
+            radio.tuningVolume = 0.3f;
+            GameObject dial = Obj("RadioDial", room);
+            Add<BoxCollider>(dial);
+            Add<RadioCollider>(dial).worldColliderSelection = true;
         }
 
         // Blanks that the code reads a component from
