@@ -348,6 +348,8 @@ namespace Player
             var button = Add<CardOwnedButton>(tile);
             button.cardUiElement = CardUi(tile, managers);
             button.tile = UiObj("Tile", tile);
+            button.smallCollider = Add<BoxCollider2D>(tile);
+            button.bigCollider = Add<BoxCollider2D>(tile);
             Add<UnityEngine.UI.Image>(button.tile);
             owned.cardTilePrefab = Prefab(tile, managers);
         }
@@ -415,6 +417,7 @@ namespace Player
             ShopCalendarPage(managers, states[(int)UIStateManager.UIStateType.CalendarState].UIObject);
             ShopMagazine(managers, states[(int)UIStateManager.UIStateType.MagazineState].UIObject);
             ShopRadioDial(managers, room);
+            ShopBinder(managers, room);
         }
 
         static TMPro.TextMeshProUGUI Label(string name, GameObject parent)
@@ -426,9 +429,13 @@ namespace Player
         static GameObject AnimatedPrefab(GameObject root, GameObject managers)
         {
             GameObject prefab = Prefab(root, managers);
-            foreach (UIElementAnimate animate in prefab.GetComponentsInChildren<UIElementAnimate>())
+            foreach (MonoBehaviour behaviour in prefab.GetComponentsInChildren<MonoBehaviour>())
             {
-                animate.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+                FieldInfo curve = behaviour.GetType().GetField("curve");
+                if (curve?.FieldType == typeof(AnimationCurve))
+                {
+                    curve.SetValue(behaviour, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
+                }
             }
             return prefab;
         }
@@ -527,6 +534,61 @@ namespace Player
             return Label("LockedMessage", UiObj("Locked", button, false));
         }
 
+        // The binder: its cover, a page a released set (a slot a card, by rarity) and the legendaries' page, set switching, the zoom
+        static void ShopBinder(GameObject managers, GameObject room)
+        {
+            var binder = Manager<CardBinderManager>(managers);
+            GameObject book = Obj("BinderBook", room);
+            binder.binderPageSpawnPoint = Obj("BinderPages", book).transform;
+            binder.binderFront = Obj("BinderCover", book);
+            Add<BinderPageHandler>(binder.binderFront).rotationPoints = new List<WorldObjectAnimate> { Add<WorldObjectAnimate>(Obj("CoverHinge", binder.binderFront)) };
+            binder.nextSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("NextSet", ">", book, () => binder.SwitchSet(true)));
+            binder.previousSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("PreviousSet", "<", book, () => binder.SwitchSet(false)));
+            binder.fovAnimator = Add<FovAnimator>(Obj("BinderCamera", book));
+            binder.fovAnimator.animatedCamera = Add<Camera>(binder.fovAnimator.gameObject);
+            binder.fovAnimator.defaultFov = 60f;
+            binder.fovAnimator.fovOffset = -10f;
+            binder.binderPagePrefab = BinderPage(managers, 4, 8, 14, 0);
+            binder.legendaryBinderPagePrefab = BinderPage(managers, 0, 0, 0, 6);
+        }
+
+        static GameObject BinderPage(GameObject managers, int rares, int uncommons, int commons, int legendaries)
+        {
+            GameObject page = Obj("BinderPage");
+            var handler = Add<BinderPageHandler>(page);
+            handler.setName = Add<TMPro.TextMeshPro>(Obj("SetName", page));
+            handler.setCollected = Add<TMPro.TextMeshPro>(Obj("SetCollected", page));
+            handler.setDiscovered = Add<TMPro.TextMeshPro>(Obj("SetDiscovered", page));
+            handler.rotationPoints = new List<WorldObjectAnimate> { Add<WorldObjectAnimate>(Obj("PageHinge", page)) };
+            handler.rareCards = BinderSlots(handler, "RareSlot", rares);
+            handler.uncommonCards = BinderSlots(handler, "UncommonSlot", uncommons);
+            handler.commonCards = BinderSlots(handler, "CommonSlot", commons);
+            handler.legendaryCards = BinderSlots(handler, "LegendarySlot", legendaries);
+            return AnimatedPrefab(page, managers);
+        }
+
+        static List<GameObject> BinderSlots(BinderPageHandler page, string name, int count)
+        {
+            return Enumerable.Range(0, count).Select(i =>
+            {
+                GameObject slot = Obj(name, page.gameObject);
+                slot.tag = "3DMouseHover";
+                Add<BoxCollider>(slot);
+                var handler = Add<CardInBinderHandler>(slot);
+                handler.binderPageHandler = page;
+                handler.cardFront = Obj("CardFront", slot);
+                handler.whiteout = Obj("Whiteout", slot);
+                handler.heavyWhiteout = Obj("HeavyWhiteout", slot);
+                var card = Add<WorldCardHandler>(slot);
+                card.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", handler.cardFront));
+                card.physicalArtRenderer = Add<PhysicalArtRenderer>(handler.cardFront);
+                card.physicalArtRenderer.cardArt = Add<MeshRenderer>(handler.cardFront);
+                card.shinyMaterial = Obj("Shiny", handler.cardFront);
+                card.damageTextureFront = Obj("Damaged", handler.cardFront);
+                return slot;
+            }).ToList();
+        }
+
         // The magazine: its cover, an editorial page, a page a released set, the banlist, a tab a section, page turns
         static void ShopMagazine(GameObject managers, GameObject ui)
         {
@@ -577,6 +639,7 @@ namespace Player
             radio.musicVolume = 0.6f;
             radio.tuningVolume = 0.3f;
             GameObject dial = Obj("RadioDial", room);
+            dial.tag = "3DMouseHover";
             Add<BoxCollider>(dial);
             Add<RadioCollider>(dial).worldColliderSelection = true;
         }
