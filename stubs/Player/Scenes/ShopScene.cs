@@ -418,6 +418,7 @@ namespace Player
             ShopMagazine(managers, states[(int)UIStateManager.UIStateType.MagazineState].UIObject);
             ShopRadioDial(managers, room);
             ShopBinder(managers, room);
+            ShopCardPreview(managers, canvas);
         }
 
         static TMPro.TextMeshProUGUI Label(string name, GameObject parent)
@@ -532,6 +533,46 @@ namespace Player
             button = UiObj(name + "Button", parent, false);
             Add<UIElementAnimate>(button);
             return Label("LockedMessage", UiObj("Locked", button, false));
+        }
+
+        // A hovered card's preview (the card, its market price) and, once selected, its price chart: a point a day, the axes' ticks
+        static void ShopCardPreview(GameObject managers, GameObject canvas)
+        {
+            var tile = Manager<OwnedCardsUIManager>(managers).cardTilePrefab.GetComponent<CardOwnedButton>();
+            tile.showTooltipInfo = true;
+            tile.canBeSelected = true;
+            tile.focusAnimation.curve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.1f, 1.1f));
+            var preview = Add<CardHoverCloneHandler>(UiObj("CardPreview", canvas));
+            Manager<CursorManager>(managers).cardHoverClone = preview;
+            preview.parentContainer = UiObj("PreviewContainer", preview.gameObject, false);
+            preview.twoDcardElement = CardUi(UiObj("PreviewCard", preview.parentContainer), managers).GetComponent<CardImageHandler>();
+            preview.cardPrice = Add<CardPriceUiElement>(UiObj("PreviewPrice", preview.parentContainer));
+            preview.cardPrice.price = Label("MarketPrice", preview.cardPrice.gameObject);
+            preview.cardPrice.purchasedPrice = Label("PurchasedPrice", preview.cardPrice.gameObject);
+            preview.threeDCard = Add<WorldCardHandler>(UiObj("PreviewCard3D", preview.parentContainer, false));
+            preview.threeDCard.physicalArtRenderer = Add<PhysicalArtRenderer>(preview.threeDCard.gameObject);
+            preview.threeDCard.physicalArtRenderer.cardArt = Add<MeshRenderer>(preview.threeDCard.gameObject);
+            preview.threeDCard.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", preview.threeDCard.gameObject));
+            preview.chartParent = UiObj("PriceChart", preview.parentContainer, false);
+
+            var chart = Manager<CardPriceChartManager>(managers);
+            chart.bottomLeftChartPoint = UiObj("ChartBottomLeft", preview.chartParent);
+            chart.topRightChartPoint = UiObj("ChartTopRight", preview.chartParent);
+            chart.topRightChartPoint.transform.localPosition = new Vector3(280f, 140f, 0f);
+            chart.pointMask = (RectTransform)UiObj("ChartMask", preview.chartParent).transform;
+            chart.chartPointParent = UiObj("PricePoints", chart.pointMask.gameObject).transform;
+            chart.chartXAxisTickParent = UiObj("DayTicks", preview.chartParent).transform;
+            chart.chartYAxisTickParent = UiObj("PriceTicks", preview.chartParent).transform;
+            GameObject tick = UiObj("Tick");
+            Label("TickLabel", tick);
+            chart.chartXAxisTickPrefab = chart.chartYAxisTickPrefab = EngineHost.MakeAsset(tick);
+            GameObject point = UiObj("PricePoint");
+            var handler = Add<PricePointHandler>(point);
+            handler.linePivot = (RectTransform)UiObj("LinePivot", point).transform;
+            handler.lineSprite = (RectTransform)UiObj("Line", handler.linePivot.gameObject).transform;
+            Add<UnityEngine.UI.Image>(handler.lineSprite.gameObject);
+            handler.point = UiObj("PriceEvent", point, false);
+            chart.chartPointPrefab = Prefab(point, managers);
         }
 
         // The binder: its cover, a page a released set (a slot a card, by rarity) and the legendaries' page, set switching, the zoom
