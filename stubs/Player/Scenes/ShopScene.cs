@@ -419,6 +419,7 @@ namespace Player
             ShopRadioDial(managers, room);
             ShopBinder(managers, room);
             ShopCardPreview(managers, canvas);
+            ShopDecorationMode(managers, canvas, room, states[(int)UIStateManager.UIStateType.EditDecorationsState].UIObject);
         }
 
         static TMPro.TextMeshProUGUI Label(string name, GameObject parent)
@@ -573,6 +574,86 @@ namespace Player
             Add<UnityEngine.UI.Image>(handler.lineSprite.gameObject);
             handler.point = UiObj("PriceEvent", point, false);
             chart.chartPointPrefab = Prefab(point, managers);
+        }
+
+        // Decoration mode: its button, the room's spots (small, big, poster) with their remove colliders, the floor, rug, wall and curtain
+        // switches, the selector, and a few decorations of each category (the defaults and some to start with owned, the rest to acquire)
+        static void ShopDecorationMode(GameObject managers, GameObject canvas, GameObject room, GameObject ui)
+        {
+            var decorations = Manager<DecorationManager>(managers);
+            Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.RoomState].showDecorationAndMagazineButtons = true;
+            decorations.decorationModeButton = UiObj("DecorationMode", canvas, false);
+            Add<DecorationModeButton>(decorations.decorationModeButton).canBeSelected = true;
+            Add<UIElementAnimate>(decorations.decorationModeButton);
+            GameObject decor = Obj("Decor", room);
+            GameObject floor = Obj("Floor", decor), rug = Obj("Rug", decor);
+            decorations.wallSegments = new List<GameObject> { Obj("Wall", decor) };
+            decorations.curtains = new List<GameObject> { Obj("Curtains", decor) };
+            decorations.smallSingleCurtains = new List<GameObject>();
+            decorations.largeSingleCurtains = new List<GameObject>();
+            foreach (GameObject go in decorations.wallSegments.Concat(decorations.curtains))
+            {
+                Add<MeshRenderer>(go).material = new Material();
+            }
+            decorations.defaultWallTexture = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            decorations.decorations = new List<Types.Decoration>
+            {
+                Decoration("Wooden Floor", Types.DecorationCategory.Floor, floor, true), Decoration("Tiled Floor", Types.DecorationCategory.Floor, floor, false, true),
+                Decoration("Plain Rug", Types.DecorationCategory.FloorCovering, rug, true), Decoration("Round Rug", Types.DecorationCategory.FloorCovering, rug, false, true),
+                Decoration("White Wall", Types.DecorationCategory.Wall, null, true), Decoration("Blue Wall", Types.DecorationCategory.Wall, null, false, true),
+                Decoration("Plain Curtains", Types.DecorationCategory.Curtain, null, true), Decoration("Lace Curtains", Types.DecorationCategory.Curtain, null, false, true),
+                Decoration("Cactus", Types.DecorationCategory.SmallDecoration, null, false, true), Decoration("Trophy", Types.DecorationCategory.SmallDecoration, null),
+                Decoration("Arcade Machine", Types.DecorationCategory.BigDecoration, null), Decoration("Dragon Poster", Types.DecorationCategory.Poster, null),
+            };
+
+            decorations.decorationSpotsParent = Obj("DecorationSpots", decor);
+            foreach (var (name, category) in new[] { ("SmallSpot", Types.DecorationCategory.SmallDecoration), ("BigSpot", Types.DecorationCategory.BigDecoration), ("PosterSpot", Types.DecorationCategory.Poster) })
+            {
+                GameObject spot = Obj(name, decorations.decorationSpotsParent);
+                spot.tag = "3DMouseHover";
+                Add<BoxCollider>(spot);
+                var collider = Add<DecorationSpotCollider>(spot);
+                collider.category = category;
+                collider.worldColliderSelection = true;
+                collider.decorParent = Obj("Placed", spot);
+                collider.highlightMesh = Obj("Highlight", spot, false);
+                collider.selectionMesh = Obj("Selection", spot, false);
+                GameObject remove = Obj("RemoveDecoration", spot);
+                remove.tag = "3DMouseHover";
+                Add<BoxCollider>(remove);
+                Add<DecorationRemoveFromSpotCollider>(remove).worldColliderSelection = true;
+            }
+            decorations.decorationSwitches = new[] { Types.DecorationCategory.Floor, Types.DecorationCategory.FloorCovering, Types.DecorationCategory.Wall, Types.DecorationCategory.Curtain }.Select(category =>
+            {
+                var button = Add<DecorationSwitchCollider>(UiObj(category + "Switch", ui));
+                button.category = category;
+                button.canBeSelected = true;
+                return button;
+            }).ToList();
+
+            decorations.decorationSelectorParent = UiObj("DecorationSelector", ui, false);
+            var scroll = Add<ScrollContainerLogic>(UiObj("SelectorScroll", decorations.decorationSelectorParent));
+            scroll.scrollingSectionObject = scroll.gridLayoutObject = decorations.decorationSelectorScrollingSection = UiObj("Decorations", UiObj("Viewport", scroll.gameObject));
+            Add<UnityEngine.UI.GridLayoutGroup>(scroll.gridLayoutObject).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+            decorations.decorationSelectorRemoveButton = CutsceneChoiceButton("RemoveFromSpot", "Remove", decorations.decorationSelectorParent, decorations.RemoveDecorationFromCurrentSpot);
+            GameObject choice = UiObj("DecorationChoice");
+            var selector = Add<DecorationSelector>(choice);
+            selector.canBeSelected = true;
+            selector.decorationImage = Add<UnityEngine.UI.Image>(choice);
+            selector.highlightImage = Add<UnityEngine.UI.Image>(UiObj("Highlight", choice));
+            decorations.decorationSelectorPrefab = Prefab(choice, managers);
+        }
+
+        static Types.Decoration Decoration(string name, Types.DecorationCategory category, GameObject parent, bool isDefault = false, bool startOwned = false)
+        {
+            GameObject prefab = parent == null ? EngineHost.MakeAsset(Obj(name.Replace(" ", ""))) : Obj(name.Replace(" ", ""), parent, isDefault);
+            var curtain = new Material();
+            curtain.SetTexture("Texture2D_d505fa92349f41bf9925018199b8f06f", new Texture2D(1, 1) { name = name });
+            return new Types.Decoration
+            {
+                name = name, category = category, description = "", prefab = prefab, defaultForCategory = isDefault, startWithDecoration = startOwned, curtainMaterial = curtain,
+                wallColour = name.StartsWith("Blue") ? Color.blue : Color.white, image = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0f, 0f, 1f, 1f), Vector2.zero),
+            };
         }
 
         // The binder: its cover, a page a released set (a slot a card, by rarity) and the legendaries' page, set switching, the zoom
