@@ -654,8 +654,6 @@ namespace Player
         static void ShopMarketAndRoom(GameObject managers, GameObject canvas, GameObject room)
         {
             UIStateManager.UIState[] states = Manager<UIStateManager>(managers).states;
-            ShopTooltip(managers, canvas);
-            ShopNews(managers, canvas);
             ShopCalendarPage(managers, states[(int)UIStateManager.UIStateType.CalendarState].UIObject);
             ShopMagazine(managers, states[(int)UIStateManager.UIStateType.MagazineState].UIObject);
             ShopRadioDial(managers, room);
@@ -684,62 +682,10 @@ namespace Player
             return prefab;
         }
 
-        // The cursor's tooltip: what a pointed-at thing says of itself
-        static void ShopTooltip(GameObject managers, GameObject canvas)
-        {
-            var cursor = Manager<CursorManager>(managers);
-            cursor.tooltipContainer = UiObj("Tooltip", canvas);
-            cursor.tooltipBodyContainerObject = UiObj("TooltipBody", cursor.tooltipContainer, false);
-            cursor.tooltipBodyTextObject = Label("TooltipText", cursor.tooltipBodyContainerObject).gameObject;
-            cursor.tooltipTitleContainerObject = UiObj("TooltipTitle", cursor.tooltipContainer, false);
-            cursor.tooltipTitleTextObject = Label("TooltipTitleText", cursor.tooltipTitleContainerObject).gameObject;
-            cursor.tooltipStatsNamesObject = Label("TooltipStatNames", cursor.tooltipBodyContainerObject).gameObject;
-            cursor.tooltipStatsValuesObject = Label("TooltipStatValues", cursor.tooltipBodyContainerObject).gameObject;
-            cursor.focussedControllerImage = UiObj("FocussedControllerImage", canvas, false);
-            Add<UIElementAnimate>(cursor.focussedControllerImage);
-        }
-
-        // The news feed: its panel and anchor, a post a price event, the news accounts
-        static void ShopNews(GameObject managers, GameObject canvas)
-        {
-            var news = Manager<NewsManager>(managers);
-            news.uiParent = UiObj("News", canvas, false);
-            news.anchor = UiObj("NewsAnchor", canvas, false);
-            Add<ZenneTix.OpenAnchorClickCollider>(news.anchor).news = true;
-            news.anchorToggler = news.anchor;
-            news.twitterEventsParent = Add<ScrollContainerLogic>(UiObj("NewsFeed", news.uiParent));
-            news.twitterEventsParent.scrollingSectionObject = news.twitterEventsParent.gridLayoutObject = UiObj("Posts", news.twitterEventsParent.gameObject);
-            Add<UnityEngine.UI.GridLayoutGroup>(news.twitterEventsParent.gridLayoutObject).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
-
-            GameObject post = UiObj("NewsPost");
-            var handler = Add<ZenneTix.TwitterPriceEventHandler>(post);
-            handler.canBeSelected = true;
-            handler.accountImage = Add<UnityEngine.UI.Image>(UiObj("AccountImage", UiObj("AccountFrame", UiObj("AccountHeader", post))));
-            handler.accountTitle = Label("Account", post);
-            handler.eventText = Label("EventText", post);
-            handler.timeLeftText = Label("TimeLeft", post);
-            handler.polarityArrow = Add<UnityEngine.UI.Image>(UiObj("Arrow", UiObj("Polarity", post)));
-            GameObject symbol = UiObj("Symbol", post);
-            handler.setOrAbilityCircle = Add<UnityEngine.UI.Image>(UiObj("Circle", symbol));
-            handler.setOrAbilityImage = Add<UnityEngine.UI.Image>(UiObj("Ability", symbol));
-            handler.setLetterText = Label("SetLetter", symbol);
-            handler.animatedHand = UiObj("TapToReveal", post);
-            handler.twitterAnimations = new List<UIElementAnimate> { Add<UIElementAnimate>(UiObj("Reveal", post)) };
-            news.twitterNewsEvent = AnimatedPrefab(post, managers);
-
-            string[] accounts = { "Warlock News Network", "Warlock Street Journal", "Youngster Kevin", "Cardbet.com", "Mark Rosethorne" };
-            Manager<ChangeCardPriceManager>(managers).accountMapping = accounts.Select((name, i) => new Types.NewsAccount
-            {
-                category = (Types.NewsAccountCategory)i, accountTitle = name, accountName = "@" + name.Replace(" ", ""), accountImage = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero),
-            }).ToList();
-        }
-
         // The calendar's page: the month's name, a day a square (its number, today's circle, past days' cross, four event icons), next and previous month
         static void ShopCalendarPage(GameObject managers, GameObject ui)
         {
             var calendar = Manager<CalendarManager>(managers);
-            calendar.fullCalendar = UiObj("FullCalendar", ui);
-            Add<BasicTranslation>(calendar.fullCalendar);
             calendar.fullCalendarDaysParent = UiObj("CalendarDays", calendar.fullCalendar);
             calendar.monthName = Label("MonthName", calendar.fullCalendar);
             calendar.nextMonthButton = CutsceneChoiceButton("NextMonth", ">", calendar.fullCalendar, calendar.NextMonth);
