@@ -1,0 +1,243 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Types;
+
+namespace KardboardKings.Tests
+{
+    // The shop's market information and its room: the news, price events, a card's preview and chart, the magazine, the calendar,
+    // the binder, decoration mode and the radio, each driven through the cafeBaba builder with the Player's commands.
+    public class MarketAndRoomTests
+    {
+        // A new game's first morning: into the shop from its front
+        static GameRun Shop()
+        {
+            var run = new GameRun("cafeBaba");
+            run.Run("wait 2", "point EnterShop", "click", "wait 1");
+            return run;
+        }
+
+        // Giuseppe's welcome, clicked through: the news opens up
+        static GameRun ShopAfterWelcome()
+        {
+            GameRun run = Shop();
+            run.Run("wait 6", "point Giuseppe", "click", "wait 3");
+            Continue(run, 2);
+            return run;
+        }
+
+        // The news read, the laptop visited and Giuseppe's second lesson clicked through: the collection and the calendar open up
+        static GameRun ShopAfterTutorial()
+        {
+            GameRun run = ShopAfterWelcome();
+            run.Run("hold S", "frames 2", "point NewsPost(Clone)", "click", "release S", "wait 1", "point Laptop", "click", "wait 2",
+                "point ExitToRoom", "click", "wait 2", "point Giuseppe", "click", "wait 3");
+            Continue(run, 2);
+            return run;
+        }
+
+        static void Continue(GameRun run, int lines)
+        {
+            for (int i = 0; i < lines; i++)
+            {
+                run.Run("point BalanceText", "point Continue", "click", "wait 2");
+            }
+        }
+
+        // The name the Player points at this object by: its name and its place among the active objects of that name
+        static string Nth(GameObject target)
+        {
+            return target.name + "#" + (EngineHost.SceneObjects().Where(g => g.activeInHierarchy && g.name == target.name).ToList().IndexOf(target) + 1);
+        }
+
+        [Fact]
+        public void TheNewsShowsTheDaysPriceEventAndSelectingItRevealsIt()
+        {
+            using GameRun run = ShopAfterWelcome();
+            var prices = ManagerUtility.GetManager<ChangeCardPriceManager>();
+            GlobalEvent news = prices.GetPhoneEvents().Single();
+            Assert.False(news.seen);
+
+            string feed = run.Run("hold S", "frames 2", "show News");
+            Assert.Contains("EventText: " + news.eventText, feed);
+            run.Run("point NewsPost(Clone)", "click", "release S");
+            Assert.True(news.seen);
+            Assert.Equal(1, prices.NSeenEvents);
+        }
+
+        [Fact]
+        public void AnEventMovesThePricesOfTheCardsItNamesAndTheOthersOnlyDrift()
+        {
+            using GameRun run = Shop();
+            var prices = ManagerUtility.GetManager<ChangeCardPriceManager>();
+            int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
+            GlobalEventTemplate template = prices.globalEventTemplates.First(t => t.category == GlobalEventCategory.PriceChanges && t.nColoursToSelect > 0);
+            GlobalEvent colourEvent = GlobalEventManager.GenerateGlobalEventFromTemplate(template, turn, 0, prices.OngoingEvents);
+            colourEvent.turnNumber = turn;
+            prices.OngoingEvents = new System.Collections.Generic.List<GlobalEvent> { colourEvent };
+            var released = CardLibraryManager.GetReleasedCards();
+            var before = released.ToDictionary(c => c.id, c => CardPriceManager.GetCardPrice(c.id));
+
+            prices.GlobalEventPriceChanges();
+
+            Assert.NotEmpty(colourEvent.priceChanges);
+            foreach (Card card in released)
+            {
+                EventPriceChange change = colourEvent.priceChanges.FirstOrDefault(p => p.card.id == card.id);
+                decimal after = CardPriceManager.GetCardPrice(card.id);
+                if (change != null)
+                {
+                    // a price event moves a card by its proportion of its rarity's base price
+                    decimal basePrice = (decimal)BalanceUtility.GetFloatValue("base" + card.rarity + "Price");
+                    Assert.True(System.Math.Abs(before[card.id] + ((decimal)change.amount - 1m) * basePrice - after) <= 0.05m, card.name + " did not move by its event");
+                    Assert.True(after > before[card.id]);
+                }
+                else
+                {
+                    Assert.True(System.Math.Abs(after - before[card.id]) <= 0.05m, card.name + " moved by more than the drift");
+                }
+            }
+            Assert.Contains(colourEvent, prices.GetPastPhoneEventsEvents());
+        }
+
+        [Fact]
+        public void HoveringACardShowsItsPreviewAndSelectingItItsPriceChart()
+        {
+            using GameRun run = ShopAfterTutorial();
+            run.Run("hold Q", "frames 2");
+            GameObject tile = EngineHost.SceneObjects().First(g => g.activeInHierarchy && g.GetComponent<CardOwnedButton>() != null);
+            PhysicalCard card = tile.GetComponent<CardOwnedButton>().cardUiElement.GetComponent<CardImageHandler>().GetPhysicalCard();
+
+            string preview = run.Run("point " + Nth(tile), "show CardPreview");
+            Assert.Contains("CardTitle: " + card.card.name, preview);
+            Assert.Contains("MarketPrice: " + ToTextUtilities.GetMoneyToString(CardPriceManager.GetCardPrice(card), false, true), preview);
+
+            string chart = run.Run("click", "show PriceChart");
+            Assert.Equal(CardDisplayManager.turnsToRender + 1, chart.Split('\n').Count(l => l.Trim() == "PricePoint(Clone)"));
+            Assert.Contains("TickLabel: Today", chart);
+        }
+
+        [Fact]
+        public void TheMagazineShowsItsCoverThenTurnsToItsSectionsPages()
+        {
+            using GameRun run = Shop();
+            string cover = run.Run("point CardList", "click", "wait 1", "show MagazineState");
+            Assert.Contains("CoverTitle: Kard Monthly", cover);
+            Assert.Contains("Tab(Clone): Sets", cover);
+            Assert.DoesNotContain("Tab(Clone): Banlist", cover);
+
+            Assert.Contains("EditorialText", run.Run("point NextPage", "click", "show Page"));
+            string sets = run.Run("point Tab(Clone)#2", "click", "show Page");
+            Assert.Contains("SetName: " + CardLibraryManager.GetReleasedSets()[0].name, sets);
+            Assert.Contains("EditorialText", run.Run("point PreviousPage", "click", "show Page"));
+        }
+
+        [Fact]
+        public void TheCalendarMarksTheMonthsEventsAndMovesBetweenMonths()
+        {
+            using GameRun run = ShopAfterTutorial();
+            string january = run.Run("point Calendar", "click", "wait 1", "show CalendarState");
+            Assert.Contains("MonthName: January", january);
+            Assert.Equal(28, january.Split('\n').Count(l => l.Trim() == "CalendarDay(Clone)"));
+            Assert.Contains("NextMonth", january);
+            Assert.DoesNotContain("PreviousMonth", january);
+
+            // The news read on day 1 is marked two days after it, its tooltip its calendar text
+            GlobalEvent news = ManagerUtility.GetManager<ChangeCardPriceManager>().GetPhoneEvents().Single();
+            GameObject icon = EngineHost.SceneObjects().First(g => g.activeInHierarchy && g.name == "CalendarIcon"
+                && g.GetComponent<ZenneTix.CalendarIcon>().tooltipText == news.calendarText);
+            Assert.Contains("TooltipBodyText: " + news.calendarText, run.Run("point " + Nth(icon), "wait 0.5", "show Tooltip"));
+
+            string february = run.Run("point NextMonth", "click", "show CalendarState");
+            Assert.Contains("MonthName: February", february);
+            Assert.Contains("PreviousMonth", february);
+            Assert.Contains("MonthName: January", run.Run("point PreviousMonth", "click", "show CalendarState"));
+        }
+
+        [Fact]
+        public void DroppingAMintCardOfTheOpenSetInTheBinderPlacesIt()
+        {
+            using GameRun run = ShopAfterTutorial();
+            ManagerUtility.GetManager<CardBinderManager>().BinderUnlocked = true; // as Giuseppe's binder lesson does
+            var inventory = ManagerUtility.GetManager<InventoryManager>();
+            PhysicalCard card = inventory.GetPlayerCards().First(c => c.condition == CardCondition.Mint);
+            run.Run("point Binder", "click", "wait 1");
+            var binder = ManagerUtility.GetManager<CardBinderManager>();
+            int sets = CardLibraryManager.GetReleasedSets().Count;
+            int page = CardLibraryManager.GetReleasedSets().FindIndex(s => s.id == CardLibraryManager.GetSetForCard(card.card).id);
+            for (int i = 0; i < sets + 1 - page; i++)
+            {
+                run.Run("point PreviousSet", "click");
+            }
+            Assert.Equal(CardLibraryManager.GetSetForCard(card.card).id, binder.CurrentSetPage.id);
+
+            run.Run("hold Q", "frames 2");
+            GameObject tile = EngineHost.SceneObjects().First(g => g.activeInHierarchy && g.GetComponent<CardOwnedButton>()?.cardUiElement.GetComponent<CardImageHandler>().GetPhysicalCard() == card);
+            GameObject slot = binder.renderedCards.First(c => c.GetComponent<WorldCardHandler>().GetCard()?.id == card.card.id || c.GetComponent<WorldCardHandler>().GetPhysicalCard()?.card.id == card.card.id).gameObject;
+            string page1 = run.Run("point " + Nth(tile), "down", "wait 0.5", "point " + Nth(slot), "up", "release Q", "wait 1", "show BinderPages");
+
+            Assert.Contains(card, inventory.GetBinderCards());
+            Assert.DoesNotContain(card, inventory.GetPlayerCards());
+            Assert.Contains("1/26 Cards Collected", page1);
+        }
+
+        [Fact]
+        public void TheBinderRefusesAUsedCardAndTakesAShinyCopyForAPlainOne()
+        {
+            using GameRun run = ShopAfterTutorial();
+            ManagerUtility.GetManager<CardBinderManager>().BinderUnlocked = true;
+            run.Run("point Binder", "click", "wait 1");
+            var inventory = ManagerUtility.GetManager<InventoryManager>();
+            CardInBinderHandler slot = ManagerUtility.GetManager<CardBinderManager>().renderedCards.First(c => c.GetComponent<WorldCardHandler>().GetCard() != null);
+            Card card = slot.GetComponent<WorldCardHandler>().GetCard();
+            PhysicalCard used = CardLibraryManager.GeneratePhysicalCard(card, CardCondition.Used, 1m, false, false);
+            PhysicalCard plain = CardLibraryManager.GeneratePhysicalCard(card, CardCondition.Mint, 1m, false, false);
+            PhysicalCard shiny = CardLibraryManager.GeneratePhysicalCard(card, CardCondition.Mint, 1m, false, true);
+
+            slot.TryAddCardToBinder(used);
+            Assert.DoesNotContain(used, inventory.GetBinderCards());
+            slot.TryAddCardToBinder(plain);
+            Assert.Contains(plain, inventory.GetBinderCards());
+            slot.TryAddCardToBinder(shiny);
+            Assert.Contains(shiny, inventory.GetBinderCards());
+            Assert.DoesNotContain(plain, inventory.GetBinderCards());
+            Assert.Contains(plain, inventory.GetPlayerCards());
+        }
+
+        [Fact]
+        public void DecorationModePlacesSwitchesAndRemovesDecorationsOfEachSpotsCategory()
+        {
+            using GameRun run = Shop();
+            var decorations = ManagerUtility.GetManager<DecorationManager>();
+            decorations.SetDecorationsUnlocked(true); // as Declan's first reward does
+            run.Run("point DecorationMode", "click", "wait 1");
+            Assert.Equal(UIStateManager.UIStateType.EditDecorationsState, ManagerUtility.GetManager<UIStateManager>().GetCurrentState());
+
+            // A small spot's selector holds only the owned small decorations: the poster and the arcade machine are not offered there
+            string selector = run.Run("point SmallSpot", "click", "show DecorationSelector");
+            Assert.Equal(new[] { "Cactus" }, EngineHost.SceneObjects().Where(g => g.activeInHierarchy && g.GetComponent<ZenneTix.DecorationSelector>() != null)
+                .Select(g => g.GetComponent<ZenneTix.DecorationSelector>().GetDecoration().name));
+            Assert.Contains("RemoveFromSpot", selector);
+
+            Assert.Contains("Cactus(Clone)", run.Run("point DecorationChoice(Clone)", "click", "show SmallSpot"));
+            string floor = run.Run("point FloorSwitch", "click", "point DecorationChoice(Clone)#2", "click", "show Floor");
+            Assert.Contains("TiledFloor", floor);
+            Assert.DoesNotContain("WoodenFloor", floor);
+            Assert.DoesNotContain("Cactus(Clone)", run.Run("point RemoveDecoration", "click", "show SmallSpot"));
+            Assert.False(decorations.decorations.First(d => d.name == "Cactus").GetInRoom());
+        }
+
+        [Fact]
+        public void ASelectedRadioSwitchesToAnotherStation()
+        {
+            using GameRun run = Shop();
+            GameObject speaker = EngineHost.SceneObjects().First(g => g.name == "RadioSpeaker");
+            AudioSource Playing() => speaker.GetComponents<AudioSource>().Single(s => s.isPlaying && s.volume > 0f && !s.loop);
+            AudioSource before = Playing();
+
+            run.Run("point RadioDial", "click", "wait 2");
+            Assert.NotSame(before, Playing());
+            Assert.NotNull(Playing().clip);
+        }
+    }
+}
