@@ -228,6 +228,27 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
+        public void AClaimedDecorationIsOwnedAndOfferedOnItsSpot()
+        {
+            using GameRun run = Shop();
+            var decorations = ManagerUtility.GetManager<DecorationManager>();
+            decorations.SetDecorationsUnlocked(true);
+            Types.Decoration arcade = decorations.decorations.First(d => d.name == "Arcade Machine");
+            Assert.Contains(decorations.MarketplaceDecorations, l => l.decoration.id == arcade.Id); // on sale in the decoration shop
+            Assert.DoesNotContain("Highlight", run.Run("point DecorationMode", "click", "wait 1", "show BigSpot"));
+
+            // claimed as a parcel from the decoration shop, Declan's reward or the Queen's letter claim it
+            decorations.ClaimDecoration(arcade, true);
+            run.Run("point DecorationMode", "click", "wait 1");
+            Assert.Equal(UIStateManager.UIStateType.RoomState, ManagerUtility.GetManager<UIStateManager>().GetCurrentState());
+            Assert.Contains("Highlight", run.Run("point DecorationMode", "click", "wait 1", "show BigSpot"));
+            run.Run("point BigSpot", "click");
+            Assert.True(arcade.GetOwned());
+            Assert.Equal(new[] { "Arcade Machine" }, EngineHost.SceneObjects().Where(g => g.activeInHierarchy && g.GetComponent<ZenneTix.DecorationSelector>() != null)
+                .Select(g => g.GetComponent<ZenneTix.DecorationSelector>().GetDecoration().name));
+        }
+
+        [Fact]
         public void ASelectedRadioSwitchesToAnotherStation()
         {
             using GameRun run = Shop();

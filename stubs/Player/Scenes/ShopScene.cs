@@ -796,6 +796,7 @@ namespace Player
         {
             var decorations = Manager<DecorationManager>(managers);
             Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.RoomState].showDecorationAndMagazineButtons = true;
+            Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.EditDecorationsState].showDecorationAndMagazineButtons = true;
             decorations.decorationModeButton = UiObj("DecorationMode", canvas, false);
             Add<DecorationModeButton>(decorations.decorationModeButton).canBeSelected = true;
             Add<UIElementAnimate>(decorations.decorationModeButton);
