@@ -9,9 +9,11 @@ namespace KardboardKings.Tests
     // the binder, decoration mode and the radio, each driven through the cafeBaba builder with the Player's commands.
     public class MarketAndRoomTests
     {
-        // A new game's first morning: into the shop from its front
+        // A new game's first morning, as the main menu's New Game starts it: into the shop from its front
         static GameRun Shop()
         {
+            SceneCommunicatorUtility.continueGame = false;
+            SceneCommunicatorUtility.kingOfGamesEnabled = false;
             var run = new GameRun("cafeBaba");
             run.Run("wait 2", "point EnterShop", "click", "wait 1");
             return run;
@@ -252,13 +254,11 @@ namespace KardboardKings.Tests
         public void ASelectedRadioSwitchesToAnotherStation()
         {
             using GameRun run = Shop();
-            GameObject speaker = EngineHost.SceneObjects().First(g => g.name == "RadioSpeaker");
-            AudioSource Playing() => speaker.GetComponents<AudioSource>().Single(s => s.isPlaying && s.volume > 0f && !s.loop);
-            AudioSource before = Playing();
-
-            run.Run("point RadioDial", "click", "wait 2");
-            Assert.NotSame(before, Playing());
-            Assert.NotNull(Playing().clip);
+            string before = run.Run("show RadioSpeaker");
+            string after = run.Run("point RadioDial", "click", "wait 2", "show RadioSpeaker");
+            Assert.Contains("(playing Track", before);
+            Assert.Contains("(playing Track", after);
+            Assert.NotEqual(before, after);
         }
     }
 }

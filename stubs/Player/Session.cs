@@ -148,6 +148,10 @@ namespace Player
             {
                 output.Append(" [").Append(input.text).Append(']');
             }
+            foreach (AudioSource source in transform.GetComponents<AudioSource>().Where(s => s.isPlaying && s.volume > 0f && !s.loop && s.clip != null))
+            {
+                output.Append(" (playing ").Append(source.clip.name).Append(')');
+            }
             output.AppendLine();
             foreach (Transform child in transform)
             {

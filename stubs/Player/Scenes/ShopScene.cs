@@ -972,6 +972,7 @@ namespace Player
         {
             var radio = Manager<RadioMusicManager>(managers);
             radio.radioAudioSource = Obj("RadioSpeaker", room);
+            EngineHost.RegisterAssets("Music/MusicWeMade", new AudioClip { name = "Track3" });
             radio.radioTuningClip = new AudioClip { name = "RadioTuning" };
             radio.musicVolume = 0.6f;
             radio.tuningVolume = 0.3f;
