@@ -103,6 +103,33 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
+        public void ABanEventBansItsCardAtNightAndTheMagazineListsIt()
+        {
+            using GameRun run = Shop();
+            var prices = ManagerUtility.GetManager<ChangeCardPriceManager>();
+            int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
+            GlobalEventTemplate template = prices.globalEventTemplates.First(t => t.CardsBeingAddedToBanList());
+            GlobalEvent ban = GlobalEventManager.GenerateGlobalEventFromTemplate(template, turn, prices.globalEventTemplates.IndexOf(template), prices.OngoingEvents);
+            ban.turnNumber = turn;
+            prices.OngoingEvents = new System.Collections.Generic.List<GlobalEvent> { ban };
+            Card banned = ban.specificCardsAffected.Single();
+            Assert.Contains(banned.name, ban.eventText);
+            try
+            {
+                prices.GlobalEventPriceChanges();
+                Assert.Equal(new[] { banned.id }, BanlistUtility.Banlist);
+
+                string magazine = run.Run("point CardList", "click", "wait 1", "show Tabs");
+                Assert.Contains("Tab(Clone): Banlist", magazine);
+                Assert.Contains("titleGO: " + banned.name, run.Run("point Tab(Clone)#3", "click", "show Page"));
+            }
+            finally
+            {
+                BanlistUtility.LoadBanlist(new int[0]);
+            }
+        }
+
+        [Fact]
         public void HoveringACardShowsItsPreviewAndSelectingItItsPriceChart()
         {
             using GameRun run = ShopAfterTutorial();

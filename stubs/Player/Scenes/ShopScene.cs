@@ -661,6 +661,20 @@ namespace Player
             ShopCardPreview(managers, canvas);
             ShopDecorationMode(managers, canvas, room, states[(int)UIStateManager.UIStateType.EditDecorationsState].UIObject);
             ShopPriceChanges(managers);
+            ShopMoreNewsEvents(managers);
+        }
+
+        // The kinds of price event the shop's templates don't roll yet: a ban and an unban, an ability in demand, a pro tournament, a domino
+        static void ShopMoreNewsEvents(GameObject managers)
+        {
+            Manager<ChangeCardPriceManager>(managers).globalEventTemplates.AddRange(new[]
+            {
+                NewsEvent(Types.GlobalEventCategory.BanList, Types.NewsAccountCategory.WarlockStreetJournal, "{card1} is banned from tournaments", 0.5f, 0.7f, template => template.nSpecificCardsToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.BanList, Types.NewsAccountCategory.WarlockStreetJournal, "{card1} is back in tournaments", 1.3f, 1.6f, template => template.nSpecificCardsToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.PriceChanges, Types.NewsAccountCategory.MarkRosethorne, "{ability1} decks are in demand", 1.1f, 1.3f, template => template.nAbilitiesToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.ProTournament, Types.NewsAccountCategory.Cardbet, "Pro tournament this week", 1.1f, 1.3f, template => { }),
+                NewsEvent(Types.GlobalEventCategory.DominoEvent, Types.NewsAccountCategory.YoungsterKevin, "{ability1} decks are winning everything", 1.2f, 1.4f, template => template.nAbilitiesToSelect = 2),
+            });
         }
 
         static TMPro.TextMeshProUGUI Label(string name, GameObject parent)
@@ -689,14 +703,15 @@ namespace Player
             var calendar = Manager<CalendarManager>(managers);
             calendar.fullCalendarDaysParent = UiObj("CalendarDays", calendar.fullCalendar);
             calendar.monthName = Label("MonthName", calendar.fullCalendar);
-            calendar.nextMonthButton = CutsceneChoiceButton("NextMonth", ">", calendar.fullCalendar, calendar.NextMonth);
-            calendar.previousMonthButton = CutsceneChoiceButton("PreviousMonth", "<", calendar.fullCalendar, calendar.PreviousMonth);
+            calendar.nextMonthButton = CutsceneChoiceButton("NextMonth", "Next month", calendar.fullCalendar, calendar.NextMonth);
+            calendar.previousMonthButton = CutsceneChoiceButton("PreviousMonth", "Previous month", calendar.fullCalendar, calendar.PreviousMonth);
             calendar.lockedTournamentMessage = CalendarEventButton("Tournament", calendar.eventButtonsParent = UiObj("EventButtons", calendar.fullCalendar), out calendar.createTournamentButton);
             calendar.lockedBoosterDraftMessage = CalendarEventButton("BoosterDraft", calendar.eventButtonsParent, out calendar.boosterDraftButton);
             calendar.lockedClearanceSaleMessage = CalendarEventButton("ClearanceNight", calendar.eventButtonsParent, out calendar.clearanceSaleButton);
+            string[] tooltips = { "Parcel arrives", "Declan visits", "Set release", "Tournament", "Price rise", "Booster Draft", "Clearance Night", "Price fall", "Tax due", "Flights to Card Game Island" };
             calendar.eventMapping = Enum.GetValues(typeof(Types.CalendarDayEventType)).Cast<Types.CalendarDayEventType>().Select(type => new Types.CalendaryDayEventMapping
             {
-                type = type, tooltipText = type.ToString(), sprite = Sprite.Create(new Texture2D(1, 1) { name = type.ToString() }, new Rect(0f, 0f, 1f, 1f), Vector2.zero),
+                type = type, tooltipText = tooltips[(int)type], sprite = Sprite.Create(new Texture2D(1, 1) { name = type.ToString() }, new Rect(0f, 0f, 1f, 1f), Vector2.zero),
             }).ToList();
 
             GameObject day = UiObj("CalendarDay");
@@ -879,8 +894,8 @@ namespace Player
             binder.binderPageSpawnPoint = Obj("BinderPages", book).transform;
             binder.binderFront = Obj("BinderCover", book);
             Add<BinderPageHandler>(binder.binderFront).rotationPoints = new List<WorldObjectAnimate> { Add<WorldObjectAnimate>(Obj("CoverHinge", binder.binderFront)) };
-            binder.nextSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("NextSet", ">", book, () => binder.SwitchSet(true)));
-            binder.previousSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("PreviousSet", "<", book, () => binder.SwitchSet(false)));
+            binder.nextSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("NextSet", "Next set", book, () => binder.SwitchSet(true)));
+            binder.previousSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("PreviousSet", "Previous set", book, () => binder.SwitchSet(false)));
             binder.fovAnimator = Add<FovAnimator>(Obj("BinderCamera", book));
             binder.fovAnimator.animatedCamera = Add<Camera>(binder.fovAnimator.gameObject);
             binder.fovAnimator.defaultFov = 60f;
@@ -938,8 +953,8 @@ namespace Player
             magazine.tabPrefab = CutsceneChoiceButton("Tab", "", UiObj("Tabs", book), () => { });
             Add<UnityEngine.UI.Image>(magazine.tabPrefab);
             magazine.tabColours = new List<Color> { Color.red, Color.green, Color.blue };
-            magazine.pageForwardButton = CutsceneChoiceButton("NextPage", ">", book, () => magazine.TurnPage(true)).GetComponent<ZenneTix.GenericUIButton>();
-            magazine.pageBackButton = CutsceneChoiceButton("PreviousPage", "<", book, () => magazine.TurnPage(false)).GetComponent<ZenneTix.GenericUIButton>();
+            magazine.pageForwardButton = CutsceneChoiceButton("NextPage", "Next page", book, () => magazine.TurnPage(true)).GetComponent<ZenneTix.GenericUIButton>();
+            magazine.pageBackButton = CutsceneChoiceButton("PreviousPage", "Previous page", book, () => magazine.TurnPage(false)).GetComponent<ZenneTix.GenericUIButton>();
 
             GameObject cover = UiObj("Cover");
             Label("CoverTitle", cover).text = "Kard Monthly";
