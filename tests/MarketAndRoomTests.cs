@@ -233,6 +233,12 @@ namespace KardboardKings.Tests
             Assert.Contains(plain, inventory.GetPlayerCards());
         }
 
+        // The decorations the open selector offers
+        static string[] Offered(DecorationManager decorations)
+        {
+            return decorations.decorationSelectorScrollingSection.GetComponentsInChildren<ZenneTix.DecorationSelector>().Select(s => s.GetDecoration().name).ToArray();
+        }
+
         [Fact]
         public void DecorationModePlacesSwitchesAndRemovesDecorationsOfEachSpotsCategory()
         {
@@ -244,8 +250,7 @@ namespace KardboardKings.Tests
 
             // A small spot's selector holds only the owned small decorations: the poster and the arcade machine are not offered there
             string selector = run.Run("point SmallSpot", "click", "show DecorationSelector");
-            Assert.Equal(new[] { "Cactus" }, EngineHost.SceneObjects().Where(g => g.activeInHierarchy && g.GetComponent<ZenneTix.DecorationSelector>() != null)
-                .Select(g => g.GetComponent<ZenneTix.DecorationSelector>().GetDecoration().name));
+            Assert.Equal(new[] { "Cactus" }, Offered(decorations));
             Assert.Contains("RemoveFromSpot", selector);
 
             Assert.Contains("Cactus(Clone)", run.Run("point DecorationChoice(Clone)", "click", "show SmallSpot"));
@@ -273,8 +278,7 @@ namespace KardboardKings.Tests
             Assert.Contains("Highlight", run.Run("point DecorationMode", "click", "wait 1", "show BigSpot"));
             run.Run("point BigSpot", "click");
             Assert.True(arcade.GetOwned());
-            Assert.Equal(new[] { "Arcade Machine" }, EngineHost.SceneObjects().Where(g => g.activeInHierarchy && g.GetComponent<ZenneTix.DecorationSelector>() != null)
-                .Select(g => g.GetComponent<ZenneTix.DecorationSelector>().GetDecoration().name));
+            Assert.Equal(new[] { "Arcade Machine" }, Offered(decorations));
         }
 
         [Fact]

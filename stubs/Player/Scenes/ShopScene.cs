@@ -706,7 +706,6 @@ namespace Player
             ShopBinder(managers, room);
             ShopCardPreview(managers, canvas);
             ShopDecorationMode(managers, canvas, room, states[(int)UIStateManager.UIStateType.EditDecorationsState].UIObject);
-            ShopPriceChanges(managers);
             ShopMoreNewsEvents(managers);
         }
 
@@ -784,31 +783,6 @@ namespace Player
             button = UiObj(name + "Button", parent, false);
             Add<UIElementAnimate>(button);
             return Label("LockedMessage", UiObj("Locked", button, false));
-        }
-
-        // The night summary's price changes: the day's news post, then the player's cards whose price rose or fell, each with its old and new price
-        static void ShopPriceChanges(GameObject managers)
-        {
-            var prices = Manager<ChangeCardPriceManager>(managers);
-            GameObject summary = Manager<TurnSummaryManager>(managers).priceChangesGo;
-            prices.newsEventParent = UiObj("PriceNews", summary).transform;
-            prices.newsEventPrefab = Manager<NewsManager>(managers).twitterNewsEvent;
-            foreach (string side in new[] { "PricesUp", "PricesDown" })
-            {
-                var scroll = Add<ScrollContainerLogic>(UiObj(side, summary));
-                scroll.scrollingSectionObject = scroll.gridLayoutObject = UiObj("Cards", UiObj("Viewport", scroll.gameObject));
-                Add<UnityEngine.UI.GridLayoutGroup>(scroll.gridLayoutObject).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
-                Set(prices, side == "PricesUp" ? "scrollingSectionPositive" : "scrollingSectionNegative", scroll.gridLayoutObject.transform);
-            }
-            GameObject changed = UiObj("ChangedCard");
-            var element = Add<KkUtilities.ChangedCardUIElement>(changed);
-            element.cardImage = CardUi(changed, managers).GetComponent<CardImageHandler>();
-            element.cardPrice = Add<CardPriceUiElement>(UiObj("Price", changed));
-            element.cardPrice.price = Label("NewPrice", element.cardPrice.gameObject);
-            element.cardPrice.purchasedPrice = Label("OldPrice", element.cardPrice.gameObject);
-            element.priceUpIndicator = UiObj("PriceUp", changed);
-            element.priceDownIndicator = UiObj("PriceDown", changed);
-            prices.changedCardPrefab = Prefab(changed, managers);
         }
 
         // A hovered card's preview (the card, its market price) and, once selected, its price chart: a point a day, the axes' ticks
