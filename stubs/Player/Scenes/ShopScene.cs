@@ -696,7 +696,7 @@ namespace Player
             EngineHost.RegisterAssets("Music/MusicWeMade", new AudioClip { name = "Track1" }, new AudioClip { name = "Track2" });
         }
 
-        // ---- Market information and the room: the news feed, the calendar's page, the magazine, the radio's dial ----
+        // ---- Market information and the room: the calendar's page, the magazine, the radio's dial, the binder, a card's preview and price chart, decoration mode, price events ----
         static void ShopMarketAndRoom(GameObject managers, GameObject canvas, GameObject room)
         {
             UIStateManager.UIState[] states = Manager<UIStateManager>(managers).states;
