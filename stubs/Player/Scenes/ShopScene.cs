@@ -707,6 +707,17 @@ namespace Player
             ShopCardPreview(managers, canvas);
             ShopDecorationMode(managers, canvas, room, states[(int)UIStateManager.UIStateType.EditDecorationsState].UIObject);
             ShopMoreNewsEvents(managers);
+            ShopNewsAnchor(managers);
+        }
+
+        // The news's anchor, clicked to open the feed, and the feed's hover area, which closes it once the cursor leaves
+        static void ShopNewsAnchor(GameObject managers)
+        {
+            var news = Manager<NewsManager>(managers);
+            var anchor = Add<OpenAnchorClickCollider>(news.anchor);
+            anchor.news = true;
+            anchor.canBeSelected = true;
+            Add<HoverCloseAnchor>(UiObj("NewsHoverClose", news.uiParent)).twitter = true;
         }
 
         // The kinds of price event the shop's templates don't roll yet: a ban and an unban, an ability in demand, a pro tournament, a domino
@@ -973,6 +984,9 @@ namespace Player
             magazine.tabPrefab = CutsceneChoiceButton("Tab", "", UiObj("Tabs", book), () => { });
             Add<UnityEngine.UI.Image>(magazine.tabPrefab);
             magazine.tabColours = new List<Color> { Color.red, Color.green, Color.blue };
+            magazine.magazineButton = CutsceneChoiceButton("MagazineButton", "Magazine", ui.transform.parent.gameObject, Manager<UIStateManager>(managers).SwitchToMagazine);
+            magazine.magazineButton.SetActive(false);
+            magazine.magazineButtonAnimator = Add<UIElementAnimate>(magazine.magazineButton);
             magazine.pageForwardButton = CutsceneChoiceButton("NextPage", "Next page", book, () => magazine.TurnPage(true)).GetComponent<ZenneTix.GenericUIButton>();
             magazine.pageBackButton = CutsceneChoiceButton("PreviousPage", "Previous page", book, () => magazine.TurnPage(false)).GetComponent<ZenneTix.GenericUIButton>();
 
