@@ -14,6 +14,7 @@ namespace KardboardKings.Tests
         {
             SceneCommunicatorUtility.continueGame = false;
             SceneCommunicatorUtility.kingOfGamesEnabled = false;
+            BanlistUtility.LoadBanlist(new int[0]); // as a fresh launch: no card banned by an earlier run's nights
             var run = new GameRun("cafeBaba");
             run.Run("wait 2", "point EnterShop", "click", "wait 1");
             return run;

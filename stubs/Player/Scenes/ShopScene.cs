@@ -710,14 +710,13 @@ namespace Player
             ShopNewsAnchor(managers);
         }
 
-        // The news's anchor, clicked to open the feed, and the feed's hover area, which closes it once the cursor leaves
+        // The news's anchor: clicked, it opens the feed
         static void ShopNewsAnchor(GameObject managers)
         {
             var news = Manager<NewsManager>(managers);
             var anchor = Add<OpenAnchorClickCollider>(news.anchor);
             anchor.news = true;
             anchor.canBeSelected = true;
-            Add<HoverCloseAnchor>(UiObj("NewsHoverClose", news.uiParent)).twitter = true;
         }
 
         // The kinds of price event the shop's templates don't roll yet: a ban and an unban, an ability in demand, a pro tournament, a domino
