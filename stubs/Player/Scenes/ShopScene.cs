@@ -101,6 +101,7 @@ namespace Player
             ShopStatusUi(managers, canvas);
             ShopDebug(managers, canvas);
             ShopSelling(managers, canvas);
+            ShopMarketAndRoom(managers, canvas, room);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -602,6 +603,8 @@ namespace Player
             var button = Add<CardOwnedButton>(tile);
             button.cardUiElement = CardUi(tile, managers);
             button.tile = UiObj("Tile", tile);
+            button.smallCollider = Add<BoxCollider2D>(tile);
+            button.bigCollider = Add<BoxCollider2D>(tile);
             Add<UnityEngine.UI.Image>(button.tile);
             owned.cardTilePrefab = Prefab(tile, managers);
         }
@@ -666,11 +669,6 @@ namespace Player
             Add<BoxCollider2D>(owned.collectionAnchor);
             Add<OpenAnchorClickCollider>(owned.collectionAnchor).cardInventory = true;
             owned.collectionAnchor.GetComponent<OpenAnchorClickCollider>().canBeSelected = true;
-            var tile = owned.cardTilePrefab.GetComponent<CardOwnedButton>();
-            tile.canBeSelected = true;
-            tile.smallCollider = Add<BoxCollider2D>(tile.gameObject);
-            tile.bigCollider = Add<BoxCollider2D>(tile.gameObject);
-            tile.focusAnimation.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
             owned.toggleOnOwnedCardsOpen = new List<GameObject> { owned.collectionAnchor };
             GameObject close = UiObj("CloseCollection", owned.ownedCardsUI);
             Add<BoxCollider2D>(close);
@@ -822,6 +820,340 @@ namespace Player
         static void ShopRadio()
         {
             EngineHost.RegisterAssets("Music/MusicWeMade", new AudioClip { name = "Track1" }, new AudioClip { name = "Track2" });
+        }
+
+        // ---- Market information and the room: the calendar's page, the magazine, the radio's dial, the binder, a card's preview and price chart, decoration mode, price events ----
+        static void ShopMarketAndRoom(GameObject managers, GameObject canvas, GameObject room)
+        {
+            UIStateManager.UIState[] states = Manager<UIStateManager>(managers).states;
+            ShopCalendarPage(managers);
+            ShopMagazine(managers, states[(int)UIStateManager.UIStateType.MagazineState].UIObject);
+            ShopRadioDial(managers, room);
+            ShopBinder(managers, room);
+            ShopCardPreview(managers, canvas);
+            ShopDecorationMode(managers, canvas, room, states[(int)UIStateManager.UIStateType.EditDecorationsState].UIObject);
+            ShopMoreNewsEvents(managers);
+            ShopNewsAnchor(managers);
+        }
+
+        // The news's anchor: clicked, it opens the feed
+        static void ShopNewsAnchor(GameObject managers)
+        {
+            var news = Manager<NewsManager>(managers);
+            var anchor = Add<OpenAnchorClickCollider>(news.anchor);
+            anchor.news = true;
+            anchor.canBeSelected = true;
+        }
+
+        // The kinds of price event the shop's templates don't roll yet: a ban and an unban, an ability in demand, a pro tournament, a domino
+        static void ShopMoreNewsEvents(GameObject managers)
+        {
+            Manager<ChangeCardPriceManager>(managers).globalEventTemplates.AddRange(new[]
+            {
+                NewsEvent(Types.GlobalEventCategory.BanList, Types.NewsAccountCategory.WarlockStreetJournal, "{card1} is banned from tournaments", 0.5f, 0.7f, template => template.nSpecificCardsToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.BanList, Types.NewsAccountCategory.WarlockStreetJournal, "{card1} is back in tournaments", 1.3f, 1.6f, template => template.nSpecificCardsToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.PriceChanges, Types.NewsAccountCategory.MarkRosethorne, "{ability1} decks are in demand", 1.1f, 1.3f, template => template.nAbilitiesToSelect = 1),
+                NewsEvent(Types.GlobalEventCategory.ProTournament, Types.NewsAccountCategory.Cardbet, "Pro tournament this week", 1.1f, 1.3f, template => { }),
+                NewsEvent(Types.GlobalEventCategory.DominoEvent, Types.NewsAccountCategory.YoungsterKevin, "{ability1} decks are winning everything", 1.2f, 1.4f, template => template.nAbilitiesToSelect = 2),
+            });
+        }
+
+        static TMPro.TextMeshProUGUI Label(string name, GameObject parent)
+        {
+            return Add<TMPro.TextMeshProUGUI>(UiObj(name, parent));
+        }
+
+        // A prefab whose animations have the curve the inspector gave them
+        static GameObject AnimatedPrefab(GameObject root, GameObject managers)
+        {
+            GameObject prefab = Prefab(root, managers);
+            foreach (MonoBehaviour behaviour in prefab.GetComponentsInChildren<MonoBehaviour>())
+            {
+                FieldInfo curve = behaviour.GetType().GetField("curve");
+                if (curve?.FieldType == typeof(AnimationCurve))
+                {
+                    curve.SetValue(behaviour, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
+                }
+            }
+            return prefab;
+        }
+
+        // The calendar's page: the month's name, a day a square (its number, today's circle, past days' cross, four event icons), next and previous month
+        static void ShopCalendarPage(GameObject managers)
+        {
+            var calendar = Manager<CalendarManager>(managers);
+            calendar.fullCalendarDaysParent = UiObj("CalendarDays", calendar.fullCalendar);
+            calendar.monthName = Label("MonthName", calendar.fullCalendar);
+            calendar.nextMonthButton = CutsceneChoiceButton("NextMonth", "Next month", calendar.fullCalendar, calendar.NextMonth);
+            calendar.previousMonthButton = CutsceneChoiceButton("PreviousMonth", "Previous month", calendar.fullCalendar, calendar.PreviousMonth);
+            calendar.lockedTournamentMessage = CalendarEventButton("Tournament", calendar.eventButtonsParent = UiObj("EventButtons", calendar.fullCalendar), out calendar.createTournamentButton);
+            calendar.lockedBoosterDraftMessage = CalendarEventButton("BoosterDraft", calendar.eventButtonsParent, out calendar.boosterDraftButton);
+            calendar.lockedClearanceSaleMessage = CalendarEventButton("ClearanceNight", calendar.eventButtonsParent, out calendar.clearanceSaleButton);
+            string[] tooltips = { "Parcel arrives", "Declan visits", "Set release", "Tournament", "Price rise", "Booster Draft", "Clearance Night", "Price fall", "Tax due", "Flights to Card Game Island" };
+            calendar.eventMapping = Enum.GetValues(typeof(Types.CalendarDayEventType)).Cast<Types.CalendarDayEventType>().Select(type => new Types.CalendaryDayEventMapping
+            {
+                type = type, tooltipText = tooltips[(int)type], sprite = Sprite.Create(new Texture2D(1, 1) { name = type.ToString() }, new Rect(0f, 0f, 1f, 1f), Vector2.zero),
+            }).ToList();
+
+            GameObject day = UiObj("CalendarDay");
+            var handler = Add<CalendarDayHandler>(day);
+            handler.dayNumber = Label("DayNumber", day);
+            handler.circle = UiObj("Today", day);
+            handler.cross = UiObj("Past", day);
+            handler.dayCollider = UiObj("DayCollider", day);
+            Add<ZenneTix.CalendarDayCollider>(handler.dayCollider).canBeSelected = true;
+            handler.iconSpotsParent = UiObj("Icons", day);
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject icon = UiObj("CalendarIcon", handler.iconSpotsParent, false);
+                Add<UnityEngine.UI.Image>(icon);
+                Add<ZenneTix.CalendarIcon>(icon);
+                Add<UIElementAnimate>(icon).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+            }
+            calendar.calendarDayPrefab = AnimatedPrefab(day, managers);
+        }
+
+        // A store event's button on the calendar page, with its locked message (the booking itself is the store events' part)
+        static TMPro.TextMeshProUGUI CalendarEventButton(string name, GameObject parent, out GameObject button)
+        {
+            button = UiObj(name + "Button", parent, false);
+            Add<UIElementAnimate>(button);
+            return Label("LockedMessage", UiObj("Locked", button, false));
+        }
+
+        // A hovered card's preview (the card, its market price) and, once selected, its price chart: a point a day, the axes' ticks
+        static void ShopCardPreview(GameObject managers, GameObject canvas)
+        {
+            var tile = Manager<OwnedCardsUIManager>(managers).cardTilePrefab.GetComponent<CardOwnedButton>();
+            tile.showTooltipInfo = true;
+            tile.canBeSelected = true;
+            tile.focusAnimation.curve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.1f, 1.1f));
+            var preview = Add<CardHoverCloneHandler>(UiObj("CardPreview", canvas));
+            Manager<CursorManager>(managers).cardHoverClone = preview;
+            preview.parentContainer = UiObj("PreviewContainer", preview.gameObject, false);
+            preview.twoDcardElement = CardUi(UiObj("PreviewCard", preview.parentContainer), managers).GetComponent<CardImageHandler>();
+            preview.cardPrice = Add<CardPriceUiElement>(UiObj("PreviewPrice", preview.parentContainer));
+            preview.cardPrice.price = Label("MarketPrice", preview.cardPrice.gameObject);
+            preview.cardPrice.purchasedPrice = Label("PurchasedPrice", preview.cardPrice.gameObject);
+            preview.threeDCard = Add<WorldCardHandler>(UiObj("PreviewCard3D", preview.parentContainer, false));
+            preview.threeDCard.physicalArtRenderer = Add<PhysicalArtRenderer>(preview.threeDCard.gameObject);
+            preview.threeDCard.physicalArtRenderer.cardArt = Add<MeshRenderer>(preview.threeDCard.gameObject);
+            preview.threeDCard.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", preview.threeDCard.gameObject));
+            preview.chartParent = UiObj("PriceChart", preview.parentContainer, false);
+
+            var chart = Manager<CardPriceChartManager>(managers);
+            chart.bottomLeftChartPoint = UiObj("ChartBottomLeft", preview.chartParent);
+            chart.topRightChartPoint = UiObj("ChartTopRight", preview.chartParent);
+            chart.topRightChartPoint.transform.localPosition = new Vector3(280f, 140f, 0f);
+            chart.pointMask = (RectTransform)UiObj("ChartMask", preview.chartParent).transform;
+            chart.chartPointParent = UiObj("PricePoints", chart.pointMask.gameObject).transform;
+            chart.chartXAxisTickParent = UiObj("DayTicks", preview.chartParent).transform;
+            chart.chartYAxisTickParent = UiObj("PriceTicks", preview.chartParent).transform;
+            GameObject tick = UiObj("Tick");
+            Label("TickLabel", tick);
+            chart.chartXAxisTickPrefab = chart.chartYAxisTickPrefab = EngineHost.MakeAsset(tick);
+            GameObject point = UiObj("PricePoint");
+            var handler = Add<PricePointHandler>(point);
+            handler.linePivot = (RectTransform)UiObj("LinePivot", point).transform;
+            handler.lineSprite = (RectTransform)UiObj("Line", handler.linePivot.gameObject).transform;
+            Add<UnityEngine.UI.Image>(handler.lineSprite.gameObject);
+            handler.point = UiObj("PriceEvent", point, false);
+            chart.chartPointPrefab = Prefab(point, managers);
+        }
+
+        // Decoration mode: its button, the room's spots (small, big, poster) with their remove colliders, the floor, rug, wall and curtain
+        // switches, the selector, and a few decorations of each category (the defaults and some to start with owned, the rest to acquire)
+        static void ShopDecorationMode(GameObject managers, GameObject canvas, GameObject room, GameObject ui)
+        {
+            var decorations = Manager<DecorationManager>(managers);
+            Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.RoomState].showDecorationAndMagazineButtons = true;
+            Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.EditDecorationsState].showDecorationAndMagazineButtons = true;
+            decorations.decorationModeButton = UiObj("DecorationMode", canvas, false);
+            Add<DecorationModeButton>(decorations.decorationModeButton).canBeSelected = true;
+            Add<UIElementAnimate>(decorations.decorationModeButton);
+            GameObject decor = Obj("Decor", room);
+            GameObject floor = Obj("Floor", decor), rug = Obj("Rug", decor);
+            decorations.wallSegments = new List<GameObject> { Obj("Wall", decor) };
+            decorations.curtains = new List<GameObject> { Obj("Curtains", decor) };
+            decorations.smallSingleCurtains = new List<GameObject>();
+            decorations.largeSingleCurtains = new List<GameObject>();
+            foreach (GameObject go in decorations.wallSegments.Concat(decorations.curtains))
+            {
+                Add<MeshRenderer>(go).material = new Material();
+            }
+            decorations.defaultWallTexture = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            decorations.decorations = new List<Types.Decoration>
+            {
+                Decoration("Wooden Floor", Types.DecorationCategory.Floor, floor, true), Decoration("Tiled Floor", Types.DecorationCategory.Floor, floor, false, true),
+                Decoration("Plain Rug", Types.DecorationCategory.FloorCovering, rug, true), Decoration("Round Rug", Types.DecorationCategory.FloorCovering, rug, false, true),
+                Decoration("White Wall", Types.DecorationCategory.Wall, null, true), Decoration("Blue Wall", Types.DecorationCategory.Wall, null, false, true),
+                Decoration("Plain Curtains", Types.DecorationCategory.Curtain, null, true), Decoration("Lace Curtains", Types.DecorationCategory.Curtain, null, false, true),
+                Decoration("Cactus", Types.DecorationCategory.SmallDecoration, null, false, true), Decoration("Trophy", Types.DecorationCategory.SmallDecoration, null),
+                Decoration("Arcade Machine", Types.DecorationCategory.BigDecoration, null), Decoration("Dragon Poster", Types.DecorationCategory.Poster, null),
+            };
+
+            decorations.decorationSpotsParent = Obj("DecorationSpots", decor);
+            foreach (var (name, category) in new[] { ("SmallSpot", Types.DecorationCategory.SmallDecoration), ("BigSpot", Types.DecorationCategory.BigDecoration), ("PosterSpot", Types.DecorationCategory.Poster) })
+            {
+                GameObject spot = Obj(name, decorations.decorationSpotsParent);
+                spot.tag = "3DMouseHover";
+                Add<BoxCollider>(spot);
+                var collider = Add<DecorationSpotCollider>(spot);
+                collider.category = category;
+                collider.worldColliderSelection = true;
+                collider.decorParent = Obj("Placed", spot);
+                collider.highlightMesh = Obj("Highlight", spot, false);
+                collider.selectionMesh = Obj("Selection", spot, false);
+                GameObject remove = Obj("RemoveDecoration", spot);
+                remove.tag = "3DMouseHover";
+                Add<BoxCollider>(remove);
+                Add<DecorationRemoveFromSpotCollider>(remove).worldColliderSelection = true;
+            }
+            decorations.decorationSwitches = new[] { Types.DecorationCategory.Floor, Types.DecorationCategory.FloorCovering, Types.DecorationCategory.Wall, Types.DecorationCategory.Curtain }.Select(category =>
+            {
+                var button = Add<DecorationSwitchCollider>(UiObj(category + "Switch", ui));
+                button.category = category;
+                button.canBeSelected = true;
+                return button;
+            }).ToList();
+
+            decorations.decorationSelectorParent = UiObj("DecorationSelector", ui, false);
+            var scroll = Add<ScrollContainerLogic>(UiObj("SelectorScroll", decorations.decorationSelectorParent));
+            scroll.scrollingSectionObject = scroll.gridLayoutObject = decorations.decorationSelectorScrollingSection = UiObj("Decorations", UiObj("Viewport", scroll.gameObject));
+            Add<UnityEngine.UI.GridLayoutGroup>(scroll.gridLayoutObject).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+            decorations.decorationSelectorRemoveButton = CutsceneChoiceButton("RemoveFromSpot", "Remove", decorations.decorationSelectorParent, decorations.RemoveDecorationFromCurrentSpot);
+            GameObject choice = UiObj("DecorationChoice");
+            var selector = Add<DecorationSelector>(choice);
+            selector.canBeSelected = true;
+            selector.decorationImage = Add<UnityEngine.UI.Image>(choice);
+            selector.highlightImage = Add<UnityEngine.UI.Image>(UiObj("Highlight", choice));
+            decorations.decorationSelectorPrefab = Prefab(choice, managers);
+        }
+
+        static Types.Decoration Decoration(string name, Types.DecorationCategory category, GameObject parent, bool isDefault = false, bool startOwned = false)
+        {
+            GameObject prefab = parent == null ? EngineHost.MakeAsset(Obj(name.Replace(" ", ""))) : Obj(name.Replace(" ", ""), parent, isDefault);
+            var curtain = new Material();
+            curtain.SetTexture("Texture2D_d505fa92349f41bf9925018199b8f06f", new Texture2D(1, 1) { name = name });
+            return new Types.Decoration
+            {
+                name = name, category = category, description = "", prefab = prefab, defaultForCategory = isDefault, startWithDecoration = startOwned, curtainMaterial = curtain,
+                wallColour = name.StartsWith("Blue") ? Color.blue : Color.white, image = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0f, 0f, 1f, 1f), Vector2.zero),
+            };
+        }
+
+        // The binder: its cover, a page a released set (a slot a card, by rarity) and the legendaries' page, set switching, the zoom
+        static void ShopBinder(GameObject managers, GameObject room)
+        {
+            var binder = Manager<CardBinderManager>(managers);
+            GameObject book = Obj("BinderBook", room);
+            binder.binderPageSpawnPoint = Obj("BinderPages", book).transform;
+            binder.binderFront = Obj("BinderCover", book);
+            Add<BinderPageHandler>(binder.binderFront).rotationPoints = new List<WorldObjectAnimate> { Add<WorldObjectAnimate>(Obj("CoverHinge", binder.binderFront)) };
+            binder.nextSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("NextSet", "Next set", book, () => binder.SwitchSet(true)));
+            binder.previousSetButton = Add<UnityEngine.UI.Image>(CutsceneChoiceButton("PreviousSet", "Previous set", book, () => binder.SwitchSet(false)));
+            binder.fovAnimator = Add<FovAnimator>(Obj("BinderCamera", book));
+            binder.fovAnimator.animatedCamera = Add<Camera>(binder.fovAnimator.gameObject);
+            binder.fovAnimator.defaultFov = 60f;
+            binder.fovAnimator.fovOffset = -10f;
+            binder.binderPagePrefab = BinderPage(managers, 4, 8, 14, 0);
+            binder.legendaryBinderPagePrefab = BinderPage(managers, 0, 0, 0, 6);
+        }
+
+        static GameObject BinderPage(GameObject managers, int rares, int uncommons, int commons, int legendaries)
+        {
+            GameObject page = Obj("BinderPage");
+            var handler = Add<BinderPageHandler>(page);
+            handler.setName = Add<TMPro.TextMeshPro>(Obj("SetName", page));
+            handler.setCollected = Add<TMPro.TextMeshPro>(Obj("SetCollected", page));
+            handler.setDiscovered = Add<TMPro.TextMeshPro>(Obj("SetDiscovered", page));
+            handler.rotationPoints = new List<WorldObjectAnimate> { Add<WorldObjectAnimate>(Obj("PageHinge", page)) };
+            handler.rareCards = BinderSlots(handler, "RareSlot", rares);
+            handler.uncommonCards = BinderSlots(handler, "UncommonSlot", uncommons);
+            handler.commonCards = BinderSlots(handler, "CommonSlot", commons);
+            handler.legendaryCards = BinderSlots(handler, "LegendarySlot", legendaries);
+            return AnimatedPrefab(page, managers);
+        }
+
+        static List<GameObject> BinderSlots(BinderPageHandler page, string name, int count)
+        {
+            return Enumerable.Range(0, count).Select(i =>
+            {
+                GameObject slot = Obj(name, page.gameObject);
+                slot.tag = "3DMouseHover";
+                Add<BoxCollider>(slot);
+                var handler = Add<CardInBinderHandler>(slot);
+                handler.binderPageHandler = page;
+                handler.cardFront = Obj("CardFront", slot);
+                handler.whiteout = Obj("Whiteout", slot);
+                handler.heavyWhiteout = Obj("HeavyWhiteout", slot);
+                var card = Add<WorldCardHandler>(slot);
+                card.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", handler.cardFront));
+                card.physicalArtRenderer = Add<PhysicalArtRenderer>(handler.cardFront);
+                card.physicalArtRenderer.cardArt = Add<MeshRenderer>(handler.cardFront);
+                card.shinyMaterial = Obj("Shiny", handler.cardFront);
+                card.damageTextureFront = Obj("Damaged", handler.cardFront);
+                return slot;
+            }).ToList();
+        }
+
+        // The magazine: its cover, an editorial page, a page a released set, the banlist, a tab a section, page turns
+        static void ShopMagazine(GameObject managers, GameObject ui)
+        {
+            var magazine = Manager<MagazineManager>(managers);
+            GameObject book = UiObj("Magazine", ui);
+            magazine.pageParent = UiObj("Page", book).transform;
+            magazine.setPageParent = UiObj("Pages", book, false).transform;
+            magazine.topTabParent = UiObj("TopTabs", book).transform;
+            magazine.pageTexture = UiObj("PageTexture", book);
+            magazine.tabPrefab = CutsceneChoiceButton("Tab", "", UiObj("Tabs", book), () => { });
+            Add<UnityEngine.UI.Image>(magazine.tabPrefab);
+            magazine.tabColours = new List<Color> { Color.red, Color.green, Color.blue };
+            magazine.magazineButton = CutsceneChoiceButton("MagazineButton", "Magazine", ui.transform.parent.gameObject, Manager<UIStateManager>(managers).SwitchToMagazine);
+            magazine.magazineButton.SetActive(false);
+            magazine.magazineButtonAnimator = Add<UIElementAnimate>(magazine.magazineButton);
+            magazine.pageForwardButton = CutsceneChoiceButton("NextPage", "Next page", book, () => magazine.TurnPage(true)).GetComponent<ZenneTix.GenericUIButton>();
+            magazine.pageBackButton = CutsceneChoiceButton("PreviousPage", "Previous page", book, () => magazine.TurnPage(false)).GetComponent<ZenneTix.GenericUIButton>();
+
+            GameObject cover = UiObj("Cover");
+            Label("CoverTitle", cover).text = "Kard Monthly";
+            magazine.magazineCoverPrefab = EngineHost.MakeAsset(cover);
+            GameObject editorial = UiObj("Editorial");
+            Label("EditorialText", editorial).text = "Card of the month";
+            CardUi(editorial, managers);
+            editorial = Prefab(editorial, managers);
+            magazine.magazineSections = new List<MagazineManager.MagazineSection>
+            {
+                new MagazineManager.MagazineSection { sectionTitle = "Editorial", sectionPages = new List<MagazineManager.MagazinePage> { new MagazineManager.MagazinePage { pagePrefab = editorial } } },
+                new MagazineManager.MagazineSection { sectionTitle = "Sets", sectionPages = new List<MagazineManager.MagazinePage>(), setSection = true },
+                new MagazineManager.MagazineSection { sectionTitle = "Banlist", sectionPages = new List<MagazineManager.MagazinePage>(), banlistSection = true },
+            };
+
+            GameObject setPage = UiObj("SetPage");
+            Label("SetName", setPage);
+            CardUi(setPage, managers);
+            magazine.specificSetPagePrefab = Prefab(setPage, managers);
+            GameObject banlistPage = UiObj("BanlistPage");
+            for (int i = 0; i < 4; i++)
+            {
+                CardUi(UiObj("BannedCard", banlistPage), managers);
+            }
+            magazine.banlistPagePrefab = Prefab(banlistPage, managers);
+        }
+
+        // The radio's dial, selected in the radio's view; the speaker the stations play from
+        static void ShopRadioDial(GameObject managers, GameObject room)
+        {
+            var radio = Manager<RadioMusicManager>(managers);
+            radio.radioAudioSource = Obj("RadioSpeaker", room);
+            EngineHost.RegisterAssets("Music/MusicWeMade", new AudioClip { name = "Track3" });
+            radio.radioTuningClip = new AudioClip { name = "RadioTuning" };
+            radio.musicVolume = 0.6f;
+            radio.tuningVolume = 0.3f;
+            GameObject dial = Obj("RadioDial", room);
+            dial.tag = "3DMouseHover";
+            Add<BoxCollider>(dial);
+            Add<RadioCollider>(dial).worldColliderSelection = true;
         }
 
         // Blanks that the code reads a component from
