@@ -55,8 +55,9 @@ namespace KardboardKings.Tests
                 dataPath = plain.DataPath;
                 plain.Run("wait 1", "hold Alpha0");
                 Assert.DoesNotContain("TurnNumber", plain.Run("show DebugMenu"));
-                plain.Run("release Alpha0", "key Alpha5", "wait 1");
+                plain.Run("release Alpha0", "key Alpha5", "key Alpha6", "wait 1");
                 Assert.Contains("BalanceText: @20.00", plain.Run("show Balance"));
+                Assert.DoesNotContain("Customer(Clone)", plain.Run("show"));
             }
 
             File.WriteAllText(Path.Combine(dataPath, "debug.txt"), "");
@@ -67,7 +68,10 @@ namespace KardboardKings.Tests
             Assert.DoesNotContain("TurnNumber", run.Run("show DebugMenu"));
             run.Run("key Alpha5", "wait 1");
             Assert.Contains("BalanceText: @28.70", run.Run("show Balance"));
-            run.Run("hold LeftShift", "key Alpha7", "release LeftShift");
+            run.Run("key Alpha6", "wait 1");
+            Assert.Contains("Customer(Clone)", run.Run("show"));
+            Assert.Contains("Null NPC created for BuyCard customer", run.Run("hold LeftShift", "key Alpha8"));
+            run.Run("key Alpha7", "release LeftShift");
             Assert.Contains("DebugText: Now rendering: Kevin", run.Run("show DebugText"));
             run.Run("hold LeftAlt", "key Alpha4", "release LeftAlt");
             Assert.DoesNotContain("BalanceText", run.Run("show Balance"));
