@@ -43,12 +43,12 @@ namespace KardboardKings.Tests
 
         static string Clock(GameRun run) => run.Run("show ClockTime").Trim();
 
-        // Waits for the evening (the door closed), up to a limit
+        // Waits for the evening (the door closed again after the day), up to a limit
         static bool WaitForEvening(GameRun run, int seconds)
         {
             for (int i = 0; i < seconds; i++)
             {
-                if (run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor"))
+                if (run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor") && Minutes(Clock(run)) > 17 * 60)
                 {
                     return true;
                 }
@@ -56,9 +56,19 @@ namespace KardboardKings.Tests
             return false;
         }
 
+        // Selects the door, waits for the night summary's next button (the price changes take their time), then the next day
+        static void NightSummary(GameRun run)
+        {
+            run.Run("point DoorMesh", "point Door", "click");
+            for (int i = 0; i < 20 && !run.Run("wait 1", "show NextDay").Contains("NextDay"); i++)
+            {
+            }
+        }
+
         static void EndDay(GameRun run)
         {
-            run.Run("point DoorMesh", "point Door", "click", "wait 5", "point NextDay", "click", "wait 10");
+            NightSummary(run);
+            run.Run("point NextDay", "click", "wait 10");
         }
 
         // A save of the first day written by the game's own GameTurnManager, then set to the given turn and balance
@@ -71,7 +81,8 @@ namespace KardboardKings.Tests
             save.gameTurn = gameTurn;
             save.balance = (float)balance;
             save.calendarUnlocked = save.binderUnlocked = true;
-            save.kingOfGamesEnabled = kingOfGames;
+            SceneCommunicatorUtility.kingOfGamesEnabled = kingOfGames;
+            save.currentTaxPeriod = kingOfGames ? new TaxManager.TaxPeriod { amount = 5m, turnDue = gameTurn } : null;
             SaveUtility.SaveGame(save);
             return run.DataPath;
         }
@@ -114,7 +125,7 @@ namespace KardboardKings.Tests
             Assert.True(WaitForEvening(run, 30));
             Assert.DoesNotContain("OpenDoor", run.Run("show Room"));
 
-            run.Run("point DoorMesh", "point Door", "click", "wait 5");
+            NightSummary(run);
             Assert.Contains("Tip: ", run.Run("show DailyTip"));
             run.Run("point NextDay", "click", "wait 10");
             Assert.Contains("MiniNotification: Game saved...", run.Run("show MiniNotification"));
@@ -187,6 +198,59 @@ namespace KardboardKings.Tests
             run.Run("key Escape", "wait 1", "point QuitToMenu", "click", "frames 3", "point ConfirmQuit", "click", "wait 2");
             Assert.Contains("SwitchScene CALLED scene:MainMenu", run.Output);
             Assert.Equal(5, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
+        }
+    
+
+        // Turn 8's tomorrow is a quiet Monday: no customer stays to talk. The tax of 5 falls due on it.
+        [Fact]
+        public void InKingOfGamesTheNightRanksTheDayAndTheNextDayTakesTheTaxDue()
+        {
+            using var run = Continue(SavedDay(9, 20m, true), true);
+            run.Run("wait 1", "point EnterShop", "click");
+            string room = run.Run("show RoomState");
+            Assert.Contains("KingOfGamesCrown", room);
+            Assert.Contains("TaxAmount: 5", room);
+            Assert.Contains("TaxDue: 1 Day", room);
+            SpeedUpToday(10f);
+            Assert.True(WaitForEvening(run, 40));
+
+            NightSummary(run);
+            Assert.Contains("FINAL SCORE : ", run.Output);
+            Assert.Contains("CurrentStreak: ", run.Run("show DailyRank"));
+            run.Run("point NextDay", "click", "wait 16");
+            Assert.Contains("BalanceText: @15.00", run.Run("show BalanceText"));
+            Assert.Contains("TaxDue: 4 Days", run.Run("show Tax"));
+        }
+    
+
+        // Turn 4's tomorrow is an average Thursday: one customer comes to talk, and waits to be served
+        [Fact]
+        public void TheEveningWaitsForTheLastCustomer()
+        {
+            using var run = Continue(SavedDay(5, 20m));
+            run.Run("wait 1", "point EnterShop", "click");
+            SpeedUpToday(10f);
+            run.Run("wait 14");
+            string timeUp = Clock(run);
+            run.Run("wait 2");
+            Assert.Equal(timeUp, Clock(run));
+            Assert.StartsWith("ClockTime: 17:", timeUp);
+            Assert.Contains("OpenDoor", run.Run("show OpenDoor"));
+            Assert.NotEmpty(UnityEngine.Object.FindObjectOfType<CustomerManager>().GetCustomersInStore());
+        }
+
+        // The night sets up the next day's weather from its month's chance of rain
+        [Fact]
+        public void ADayInAMonthThatAlwaysRainsShowsRain()
+        {
+            using var run = Continue(SavedDay(9, 20m));
+            run.Run("wait 1", "point EnterShop", "click");
+            Assert.Equal("", run.Run("show Rain").Trim());
+            UnityEngine.Object.FindObjectOfType<WeekManager>().months.ForEach(month => month.chanceOfRain = 1f);
+            SpeedUpToday(10f);
+            Assert.True(WaitForEvening(run, 40));
+            EndDay(run);
+            Assert.Equal("Rain", run.Run("show Rain").Trim());
         }
     }
 }
