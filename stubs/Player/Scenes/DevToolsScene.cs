@@ -39,11 +39,8 @@ namespace Player
             devToolsManager.textAccessor = TextAccessor();
             devToolsManager.utilities = Manager<BalanceUtility>(managers).gameObject;
             // The card prices the dev tools give every card read these balance entries.
-            Manager<BalanceUtility>(managers).cardValues = new System.Collections.Generic.List<BalanceUtility.GameBalanceEntry>
-            {
-                FloatEntry("baseCommonPrice", 0.25f), FloatEntry("baseUncommonPrice", 1f), FloatEntry("baseRarePrice", 5f),
-                FloatEntry("randomPriceModifier", 0.1f), FloatEntry("poorConditionPriceModifier", 0.5f), FloatEntry("shinyPriceModifier", 2f),
-            };
+            Manager<BalanceUtility>(managers).cardValues = Entries(("baseCommonPrice", 0.5f), ("baseUncommonPrice", 1.5f), ("baseRarePrice", 5f),
+                ("randomPriceModifier", 0.3f), ("poorConditionPriceModifier", 0.5f), ("shinyPriceModifier", 3f));
 
             devToolsManager.menuUI = UiObj("Menu", canvas);
             MenuButton("CardCreationButton", devToolsManager.menuUI, devToolsManager.GoToCardCreation);
@@ -74,11 +71,6 @@ namespace Player
             // The set editor starts a new set: the game's sets are larger than its 1 rare, 4 uncommon and 7 common slots.
             setCreation.textAccessor = ScriptableObject.CreateInstance<TextAccessor>();
             SetIconFolder();
-        }
-
-        static BalanceUtility.GameBalanceEntry FloatEntry(string name, float value)
-        {
-            return new BalanceUtility.GameBalanceEntry { name = name, type = BalanceUtility.GameBalanceValueType.Float, floatValue = value, description = "", stringValue = "" };
         }
 
         static GenericUIButton MenuButton(string name, GameObject parent, UnityAction onSelect)
