@@ -71,6 +71,9 @@ namespace KardboardKings.Tests
             run.Run("key Alpha6", "wait 1");
             Assert.Contains("Customer(Clone)", run.Run("show"));
             Assert.Contains("Null NPC created for BuyCard customer", run.Run("hold LeftShift", "key Alpha8"));
+            bool raining = run.Run("show Rain").Split('\n').Contains("Rain");
+            run.Run("key Alpha4");
+            Assert.NotEqual(raining, run.Run("show Rain").Split('\n').Contains("Rain"));
             run.Run("key Alpha7", "release LeftShift");
             Assert.Contains("DebugText: Now rendering: Kevin", run.Run("show DebugText"));
             run.Run("hold LeftAlt", "key Alpha4", "release LeftAlt");
