@@ -70,7 +70,8 @@ namespace KardboardKings.Tests
             Assert.Contains("BalanceText: @28.70", run.Run("show Balance"));
             run.Run("key Alpha6", "wait 1");
             Assert.Contains("Customer(Clone)", run.Run("show"));
-            Assert.Contains("Null NPC created for BuyCard customer", run.Run("hold LeftShift", "key Alpha8"));
+            run.Run("hold LeftShift", "key Alpha8");
+            Assert.True(ManagerUtility.GetManager<RushHourManager>().RushHourEffectsActive);
             bool raining = run.Run("show Rain").Split('\n').Contains("Rain");
             run.Run("key Alpha4");
             Assert.NotEqual(raining, run.Run("show Rain").Split('\n').Contains("Rain"));
