@@ -87,6 +87,8 @@ namespace Player
             ShopHarry(managers, room);
             ShopCollection(managers, canvas);
             ShopStatusUi(managers, canvas);
+            ShopEventBooking(managers, states);
+            ShopCursorTooltip(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -523,6 +525,135 @@ namespace Player
         {
             BlankReferences(root, root.GetComponentsInChildren<MonoBehaviour>().ToList(), SceneManagers(managers), true);
             return EngineHost.MakeAsset(root);
+        }
+
+        // ---- What paying for an event touches: the balance's panel animation and the day rank's measures; and the cursor's
+        // tooltip (its texts) and the controller cursor's focus image, which every button of the shop touches ----
+        static void ShopCursorTooltip(GameObject managers, GameObject canvas)
+        {
+            var inventory = Manager<InventoryManager>(managers);
+            if (inventory.balanceUiGo.transform.parent.GetComponent<UIElementAnimate>() == null)
+            {
+                GameObject balance = UiObj("Balance", canvas);
+                Add<UIElementAnimate>(balance);
+                inventory.balanceUiGo.transform.SetParent(balance.transform, false);
+            }
+            var ranking = Manager<RankingManager>(managers);
+            if (ranking.rankingMeasures.Count == 0)
+            {
+                float[] multipliers = { -5f, 1f, 1f, 5f };
+                ranking.rankingMeasures = Enum.GetValues(typeof(RankingManager.RankingMeasureType)).Cast<RankingManager.RankingMeasureType>()
+                    .Select(type => new RankingManager.RankingMeasure { measureType = type, multiplier = multipliers[(int)type], description = type.ToString() }).ToList();
+            }
+            var cursor = Manager<CursorManager>(managers);
+            if (cursor.tooltipBodyTextObject != null)
+            {
+                return;
+            }
+            cursor.tooltipContainer = UiObj("Tooltip", canvas);
+            cursor.tooltipBodyContainerObject = UiObj("TooltipBody", cursor.tooltipContainer, false);
+            cursor.tooltipBodyTextObject = UiObj("TooltipText", cursor.tooltipBodyContainerObject);
+            cursor.tooltipTitleContainerObject = UiObj("TooltipTitle", cursor.tooltipContainer, false);
+            cursor.tooltipTitleTextObject = UiObj("TooltipTitleText", cursor.tooltipTitleContainerObject);
+            cursor.tooltipStatsNamesObject = UiObj("TooltipStatNames", cursor.tooltipBodyContainerObject, false);
+            cursor.tooltipStatsValuesObject = UiObj("TooltipStatValues", cursor.tooltipBodyContainerObject, false);
+            foreach (GameObject text in new[] { cursor.tooltipBodyTextObject, cursor.tooltipTitleTextObject, cursor.tooltipStatsNamesObject, cursor.tooltipStatsValuesObject })
+            {
+                Add<TMPro.TextMeshProUGUI>(text);
+            }
+            cursor.focussedControllerImage = UiObj("ControllerFocus", cursor.controllerCursorObject, false);
+            Add<UIElementAnimate>(cursor.focussedControllerImage);
+        }
+
+        // ---- Store events: the calendar's booking of a tournament, a booster draft or a clearance night ----
+        static void ShopEventBooking(GameObject managers, UIStateManager.UIState[] states)
+        {
+            var calendar = states[(int)UIStateManager.UIStateType.CalendarState].ManagerObject.GetComponent<CalendarManager>();
+            GameObject ui = states[(int)UIStateManager.UIStateType.CalendarState].UIObject;
+            if (calendar.fullCalendar == null)
+            {
+                calendar.fullCalendar = UiObj("FullCalendar", ui);
+                Add<BasicTranslation>(calendar.fullCalendar);
+                calendar.fullCalendarDaysParent = UiObj("CalendarDays", calendar.fullCalendar);
+                calendar.calendarDayPrefab = CalendarDayPrefab(managers);
+                calendar.eventMapping = Enum.GetValues(typeof(Types.CalendarDayEventType)).Cast<Types.CalendarDayEventType>()
+                    .Select(type => new Types.CalendaryDayEventMapping { type = type, tooltipText = type.ToString(), sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToList();
+            }
+            calendar.notificationText = Add<TMPro.TextMeshProUGUI>(UiObj("NotificationText", UiObj("CalendarNotification", ui)));
+
+            // Each event's button (its lock message inside) starts the choice of a day
+            calendar.eventButtonsParent = UiObj("EventButtons", ui);
+            (calendar.createTournamentButton, calendar.lockedTournamentMessage, calendar.tournamentPlanText) = EventButton(calendar.eventButtonsParent, "PlanTournament", calendar.StartTournamentDaySelection);
+            (calendar.boosterDraftButton, calendar.lockedBoosterDraftMessage, calendar.boosterDraftPlanText) = EventButton(calendar.eventButtonsParent, "PlanBoosterDraft", calendar.StartBoosterDraftDaySelection);
+            (calendar.clearanceSaleButton, calendar.lockedClearanceSaleMessage, calendar.clearanceNightPlanText) = EventButton(calendar.eventButtonsParent, "PlanClearanceNight", calendar.StartClearanceDaySelection);
+
+            // The tournament's sets (one selector a released set), its fee and the confirm button
+            calendar.tournamentDialogueParent = UiObj("TournamentSets", ui, false);
+            calendar.setSelectionDialogTitle = Add<TMPro.TextMeshProUGUI>(UiObj("Title", calendar.tournamentDialogueParent));
+            calendar.setSelectionDialogSubTitle = Add<TMPro.TextMeshProUGUI>(UiObj("SubTitle", calendar.tournamentDialogueParent));
+            GameObject scroll = UiObj("SetList", calendar.tournamentDialogueParent);
+            var scrollLogic = Add<ScrollContainerLogic>(scroll);
+            scrollLogic.scrollingSectionObject = UiObj("SetListView", scroll);
+            calendar.setNameScrollingSection = scrollLogic.gridLayoutObject = UiObj("Sets", scrollLogic.scrollingSectionObject);
+            calendar.nSetsSelectedText = Add<TMPro.TextMeshProUGUI>(UiObj("SetsSelected", calendar.tournamentDialogueParent));
+            calendar.nSetsSelectedHighlight = UiObj("SetsMissing", calendar.nSetsSelectedText.gameObject, false);
+            calendar.tournamentFeeText = Add<TMPro.TextMeshProUGUI>(UiObj("Fee", calendar.tournamentDialogueParent));
+            Add<UIElementAnimate>(calendar.tournamentFeeText.gameObject);
+            CutsceneChoiceButton("ConfirmTournament", "Confirm", calendar.tournamentDialogueParent, calendar.TryCreateNewEvent);
+
+            GameObject selector = UiObj("SetSelector");
+            var setName = Add<SetNameSelector>(selector);
+            setName.canBeSelected = true;
+            setName.highlightRing = UiObj("Selected", selector, false);
+            setName.setText = Add<TMPro.TextMeshProUGUI>(UiObj("SetName", selector));
+            setName.setLetter = Add<TMPro.TextMeshProUGUI>(UiObj("SetLetter", selector));
+            setName.setImage = Add<UnityEngine.UI.Image>(UiObj("SetIcon", selector));
+            calendar.setNameSelectionPrefab = Prefab(selector, managers);
+
+            // The booster draft's set and price, and its confirm button
+            calendar.boosterDraftDialogueParent = UiObj("BoosterDraftBooking", ui, false);
+            calendar.boosterDraftSetName = Add<TMPro.TextMeshProUGUI>(UiObj("DraftSet", calendar.boosterDraftDialogueParent));
+            calendar.boosterDraftNonDiscountPrice = Add<TMPro.TextMeshProUGUI>(UiObj("DraftPrice", calendar.boosterDraftDialogueParent));
+            calendar.boosterDraftDialogueDiscount = UiObj("DraftDiscount", calendar.boosterDraftDialogueParent);
+            calendar.boosterDraftDiscountPrice = Add<TMPro.TextMeshProUGUI>(UiObj("DiscountPrice", calendar.boosterDraftDialogueDiscount));
+            CutsceneChoiceButton("ConfirmBoosterDraft", "Confirm", calendar.boosterDraftDialogueParent, calendar.TryCreateNewEvent);
+
+        }
+
+        static (GameObject, TMPro.TextMeshProUGUI, TMPro.TextMeshProUGUI) EventButton(GameObject parent, string name, UnityEngine.Events.UnityAction call)
+        {
+            var button = Add<GenericUIButton>(UiObj(name, parent)).gameObject;
+            button.GetComponent<GenericUIButton>().canBeSelected = true;
+            UnityEventTools.AddPersistentListener(button.GetComponent<GenericUIButton>().selectEvent, call);
+            Add<TMPro.TextMeshProUGUI>(button);
+            Add<UIElementAnimate>(button);
+            var locked = Add<TMPro.TextMeshProUGUI>(UiObj("LockedMessage", UiObj("Locked", button, false)));
+            return (button, locked, button.GetComponent<TMPro.TextMeshProUGUI>());
+        }
+
+        // A day of the calendar: its number, marks, event icons and (on a day offered for an event) the collider that books it
+        static GameObject CalendarDayPrefab(GameObject managers)
+        {
+            GameObject day = UiObj("CalendarDay");
+            var handler = Add<CalendarDayHandler>(day);
+            handler.dayNumber = Add<TMPro.TextMeshProUGUI>(UiObj("DayNumber", day));
+            handler.cross = UiObj("Past", day, false);
+            handler.circle = UiObj("Today", day, false);
+            handler.iconSpotsParent = UiObj("Events", day);
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject spot = UiObj("EventIcon", handler.iconSpotsParent, false);
+                Add<UnityEngine.UI.Image>(spot);
+                Add<CalendarIcon>(spot);
+                Add<UIElementAnimate>(spot).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+            }
+            handler.dayCollider = UiObj("BookDay", day, false);
+            var collider = Add<CalendarDayCollider>(handler.dayCollider);
+            collider.canBeSelected = true;
+            collider.highlight = Add<UnityEngine.UI.Image>(UiObj("Highlight", handler.dayCollider));
+            collider.clearanceSaleElements = UiObj("ClearanceSale", handler.dayCollider, false);
+            collider.claranceSaleCardCount = Add<TMPro.TextMeshProUGUI>(UiObj("CardsSold", collider.clearanceSaleElements));
+            return Prefab(day, managers);
         }
     }
 }
