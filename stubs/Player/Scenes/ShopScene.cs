@@ -94,7 +94,7 @@ namespace Player
             ShopKingOfGames(managers, states);
             ShopStatusUi(managers, canvas);
             ShopEventBooking(managers, states);
-            ShopCursorTooltip(managers, canvas);
+            ShopBalancePanel(managers, canvas);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -689,9 +689,8 @@ namespace Player
             return EngineHost.MakeAsset(root);
         }
 
-        // ---- What paying for an event touches: the balance's panel animation and the day rank's measures; and the cursor's
-        // tooltip (its texts) and the controller cursor's focus image, which every button of the shop touches ----
-        static void ShopCursorTooltip(GameObject managers, GameObject canvas)
+        // ---- Paying for an event: the balance's panel animates the change ----
+        static void ShopBalancePanel(GameObject managers, GameObject canvas)
         {
             var inventory = Manager<InventoryManager>(managers);
             if (inventory.balanceUiGo.transform.parent.GetComponent<UIElementAnimate>() == null)
@@ -700,31 +699,6 @@ namespace Player
                 Add<UIElementAnimate>(balance);
                 inventory.balanceUiGo.transform.SetParent(balance.transform, false);
             }
-            var ranking = Manager<RankingManager>(managers);
-            if (ranking.rankingMeasures.Count == 0)
-            {
-                float[] multipliers = { -5f, 1f, 1f, 5f };
-                ranking.rankingMeasures = Enum.GetValues(typeof(RankingManager.RankingMeasureType)).Cast<RankingManager.RankingMeasureType>()
-                    .Select(type => new RankingManager.RankingMeasure { measureType = type, multiplier = multipliers[(int)type], description = type.ToString() }).ToList();
-            }
-            var cursor = Manager<CursorManager>(managers);
-            if (cursor.tooltipBodyTextObject != null)
-            {
-                return;
-            }
-            cursor.tooltipContainer = UiObj("Tooltip", canvas);
-            cursor.tooltipBodyContainerObject = UiObj("TooltipBody", cursor.tooltipContainer, false);
-            cursor.tooltipBodyTextObject = UiObj("TooltipText", cursor.tooltipBodyContainerObject);
-            cursor.tooltipTitleContainerObject = UiObj("TooltipTitle", cursor.tooltipContainer, false);
-            cursor.tooltipTitleTextObject = UiObj("TooltipTitleText", cursor.tooltipTitleContainerObject);
-            cursor.tooltipStatsNamesObject = UiObj("TooltipStatNames", cursor.tooltipBodyContainerObject, false);
-            cursor.tooltipStatsValuesObject = UiObj("TooltipStatValues", cursor.tooltipBodyContainerObject, false);
-            foreach (GameObject text in new[] { cursor.tooltipBodyTextObject, cursor.tooltipTitleTextObject, cursor.tooltipStatsNamesObject, cursor.tooltipStatsValuesObject })
-            {
-                Add<TMPro.TextMeshProUGUI>(text);
-            }
-            cursor.focussedControllerImage = UiObj("ControllerFocus", cursor.controllerCursorObject, false);
-            Add<UIElementAnimate>(cursor.focussedControllerImage);
         }
 
         // ---- Store events: the calendar's booking of a tournament, a booster draft or a clearance night ----
@@ -732,10 +706,8 @@ namespace Player
         {
             var calendar = states[(int)UIStateManager.UIStateType.CalendarState].ManagerObject.GetComponent<CalendarManager>();
             GameObject ui = states[(int)UIStateManager.UIStateType.CalendarState].UIObject;
-            if (calendar.fullCalendar == null)
+            if (calendar.calendarDayPrefab == null)
             {
-                calendar.fullCalendar = UiObj("FullCalendar", ui);
-                Add<BasicTranslation>(calendar.fullCalendar);
                 calendar.fullCalendarDaysParent = UiObj("CalendarDays", calendar.fullCalendar);
                 calendar.calendarDayPrefab = CalendarDayPrefab(managers);
                 calendar.eventMapping = Enum.GetValues(typeof(Types.CalendarDayEventType)).Cast<Types.CalendarDayEventType>()
