@@ -33,12 +33,10 @@ namespace KardboardKings.Tests
             return new GameRun("cafeBaba", dataPath);
         }
 
-        // The day's first state left for the room (as the morning's start does), then the calendar opened
+        // Into the shop from its front, then the calendar opened
         static void OpenCalendar(GameRun run)
         {
-            run.Run("wait 3");
-            ManagerUtility.GetManager<UIStateManager>().SwitchState(UIStateManager.UIStateType.RoomState);
-            run.Run("wait 1", "point Calendar", "click", "wait 1");
+            run.Run("wait 3", "point EnterShop", "click", "wait 1", "point Calendar", "click", "wait 1");
         }
 
         [Fact]
