@@ -178,6 +178,11 @@ namespace UnityEngine
         // OnDisable for enabled scripts under go; their coroutines end.
         private static void Deactivate(GameObject go)
         {
+            // A collider switched off leaves the cursor's contact: switched on again, it enters anew
+            if (ReferenceEquals(go, overlapTarget))
+            {
+                overlapTarget = null;
+            }
             foreach (Component c in go.components.ToArray())
             {
                 if (c is MonoBehaviour behaviour)

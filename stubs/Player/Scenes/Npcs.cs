@@ -25,13 +25,29 @@ namespace Player
             sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = 1.1f, rangeMax = 1.3f, potentialCardRarities = new List<Types.CardRarity>() });
             CustomerDialogue keiDialogue = Npc("Kei", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             keiDialogue.potentialEvents.Add(sellOffer);
+            keiDialogue.potentialEvents.Add(NpcEvent(kei, "KeiTrade", DialogueEndSpecialEvent.None, Outcome("KeiTradeAccept", "theirCard", "card"))
+                .With(CardVariable("card", true), CardVariable("theirCard", false)));
+            keiDialogue.potentialEvents.Add(BuyOffer(kei, "KeiBuyOffer", "KeiBuyAccept"));
+            // Kei's legendary trade, forced once enough trades are done and the player holds a valuable card
+            keiDialogue.specificEvents.Add(NpcEvent(kei, "KeiLegendaryTrade", DialogueEndSpecialEvent.None, Outcome("KeiLegendaryTradeAccept", "legendary", "card"))
+                .With(new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = "card", cardFromPlayersInventory = true, mostExpensiveCardFromPlayersInventory = true, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" },
+                    new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = "legendary", legendaryCard = true, legendaryUnlockCondition = Types.LegendaryCardUnlock.MakeLotsOfTradesAndHaveAValuableCard, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" }));
             keiDialogue.flavourEvents.Add(NpcEvent(kei, "KeiFlavour"));
             keiDialogue.boosterDraftStartEvents.Add(NpcEvent(kei, "KeiDraftStart"));
             keiDialogue.boosterDraftEndEvents.Add(NpcEvent(kei, "KeiDraftEnd"));
             CustomerDialogue kevinDialogue = Npc("Kevin", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             kevinDialogue.potentialEvents.Add(NpcEvent(kevin, "KevinChat", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "KevinChatKind", playerGainVariables = new List<string>(), playerLossVariables = new List<string>(), hearts = 1 }));
             kevinDialogue.flavourEvents.Add(NpcEvent(kevin, "KevinFlavour"));
-            Npc("Piccolo", npcs.talkingNpcs).GetComponent<CustomerDialogue>().flavourEvents.Add(NpcEvent(piccolo, "PiccoloFlavour"));
+            kevinDialogue.potentialEvents.Add(NpcEvent(kevin, "KevinDeckBet", DialogueEndSpecialEvent.DeckComparison));
+            kevinDialogue.potentialEvents.Add(BuyOffer(kevin, "KevinBuyOffer", "KevinBuyAccept"));
+            DeckBetEnds(kevin, kevinDialogue);
+            CustomerDialogue piccoloDialogue = Npc("Piccolo", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
+            piccoloDialogue.flavourEvents.Add(NpcEvent(piccolo, "PiccoloFlavour"));
+            piccoloDialogue.potentialEvents.Add(NpcEvent(piccolo, "PiccoloDeckBet", DialogueEndSpecialEvent.DeckComparison));
+            piccoloDialogue.potentialEvents.Add(NpcEvent(piccolo, "PiccoloSellOffer", DialogueEndSpecialEvent.None, Outcome("PiccoloSellAccept", "price", "card"))
+                .With(CardVariable("card", true), PriceVariable(1.1f, 1.5f)));
+            piccoloDialogue.potentialEvents.Add(NpcEvent(piccolo, "PiccoloChat", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "PiccoloChatKind", playerGainVariables = new List<string>(), playerLossVariables = new List<string>(), hearts = 1 }));
+            DeckBetEnds(piccolo, piccoloDialogue);
 
             GameObject giuseppeNpc = Npc("Giuseppe Facing Right", npcs.scheduledNpcs);
             giuseppeNpc.GetComponent<CustomerDialogue>().specificEvents.Add(NpcEvent(giuseppe, "IslandFailStart"));
@@ -50,6 +66,11 @@ namespace Player
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoalFail", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoalPass", DialogueEndSpecialEvent.GoToSeasonReward));
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanBargainBin", DialogueEndSpecialEvent.UnlockBargainBin));
+            // What follows a goal's choice, the tags' choice and the reward's claim
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanTags", DialogueEndSpecialEvent.GoToTagSelection));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoodbye"));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanGoodbyeNoPaintbrush"));
+            declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanSelectSeasonReward.Start", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
 
             npcs.generatedNpcPrefab = NpcPrefab("Customer");
             npcs.generatedNpcNames = new List<string> { "Ava", "Ben", "Cal", "Dot" };
@@ -59,6 +80,43 @@ namespace Player
             };
             npcs.nGeneratedNpcs = 4;
             return npcs;
+        }
+
+        static DialogueOutcome Outcome(string node, string gain, string loss)
+        {
+            return new DialogueOutcome { nodeName = node, playerGainVariables = new List<string> { gain }, playerLossVariables = new List<string> { loss }, hearts = 1 };
+        }
+
+        // A card of the player's inventory, or a random released one
+        static DialogueVariableTemplates CardVariable(string name, bool players)
+        {
+            return new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = name, cardFromPlayersInventory = players, randomReleasedCard = !players, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" };
+        }
+
+        static DialogueVariableTemplates PriceVariable(float min, float max)
+        {
+            return new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = min, rangeMax = max, potentialCardRarities = new List<Types.CardRarity>() };
+        }
+
+        // The customer sells the player a card below its market price
+        static DialogueEventTemplate BuyOffer(YarnProgram script, string node, string acceptNode)
+        {
+            return NpcEvent(script, node, DialogueEndSpecialEvent.None, Outcome(acceptNode, "card", "price")).With(CardVariable("card", false), PriceVariable(0.6f, 0.8f));
+        }
+
+        // What follows the deck bet: the prize for the right deck, the stake lost on the wrong one
+        static void DeckBetEnds(YarnProgram script, CustomerDialogue dialogue)
+        {
+            var prize = new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyFixed, variableName = "prize", fixedAmount = 5f, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" };
+            var stake = new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyFixed, variableName = "stake", fixedAmount = 2f, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" };
+            dialogue.specificEvents.Add(NpcEvent(script, "DeckCompareCorrect", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "DeckCompareCorrect", playerGainVariables = new List<string> { "prize" }, playerLossVariables = new List<string>(), hearts = 1 }).With(prize));
+            dialogue.specificEvents.Add(NpcEvent(script, "DeckCompareIncorrect", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "DeckCompareIncorrect", playerGainVariables = new List<string>(), playerLossVariables = new List<string> { "stake" } }).With(stake));
+        }
+
+        static DialogueEventTemplate With(this DialogueEventTemplate template, params DialogueVariableTemplates[] variables)
+        {
+            template.dialogueVariables.AddRange(variables);
+            return template;
         }
 
         static GameObject Npc(string name, List<NPCUtility.NPC> list)

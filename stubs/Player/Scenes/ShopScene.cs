@@ -87,6 +87,7 @@ namespace Player
             ShopHarry(managers, room);
             ShopCollection(managers, canvas);
             ShopStatusUi(managers, canvas);
+            ShopNpcDialogues(managers, room, states);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -439,6 +440,184 @@ namespace Player
             {
                 new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 32, cutscene = CutsceneManager.Cutscene.EndCredits },
             };
+        }
+
+        // ---- NPCs and dialogue: Giuseppe's later scripts, the deck bet, Declan's goals, tags and rewards, the legendaries ----
+        static void ShopNpcDialogues(GameObject managers, GameObject room, UIStateManager.UIState[] states)
+        {
+            ShopGiuseppeLater(managers, room);
+            ShopDeckComparison(managers, states[(int)UIStateManager.UIStateType.DeckComparisonState]);
+            ShopWeeklyGoals(managers, states);
+            ShopLegendaries(managers, room, states[(int)UIStateManager.UIStateType.ClaimLegendaryState].UIObject);
+        }
+
+        // Giuseppe on his perch answers a click; after day 1 his scripts unlock the shop's features one by one, and on weekends
+        // the human Giuseppe stands at the counter
+        static void ShopGiuseppeLater(GameObject managers, GameObject room)
+        {
+            var giuseppe = Manager<GuiseppeManager>(managers);
+            GameObject collider = Obj("Giuseppe", giuseppe.guiseppeMesh);
+            collider.tag = "RoomObject";
+            giuseppe.giuseppeCollider = Add<BoxCollider>(collider);
+            var guiseppeCollider = Add<GuiseppeCollider>(collider);
+            guiseppeCollider.guiseppeManager = giuseppe;
+            guiseppeCollider.worldColliderSelection = true;
+            Add<BasicScaleAnimate>(giuseppe.guiseppeMesh);
+            giuseppe.GetComponent<ScriptedNpcSchedule>().scripts.AddRange(new[]
+            {
+                GiuseppeScript(2, 8f, "GiuseppeBinderTip", CustomerDialogue.DialogueEndSpecialEvent.BinderTutorial),
+                GiuseppeScript(3, 8f, "GiuseppeRequestsTip", CustomerDialogue.DialogueEndSpecialEvent.UnlockRequests),
+                GiuseppeScript(4, 8f, "GiuseppeTournamentTip", CustomerDialogue.DialogueEndSpecialEvent.UnlockTournaments),
+                GiuseppeScript(5, 8f, "GiuseppeTrendingTip", CustomerDialogue.DialogueEndSpecialEvent.TrendingTutorial),
+            });
+            foreach (Types.NpcScript script in giuseppe.GetComponent<ScriptedNpcSchedule>().scripts.Where(s => s.day > 1))
+            {
+                script.dialogueEvent.potentialYarnScripts = new List<YarnProgram> { Yarn("Giuseppe") };
+            }
+            Manager<GiuseppeHumanManager>(managers).giuseppeAtCounter = Obj("GiuseppeAtCounter", room, false);
+        }
+
+        // The two decks of a bet or a tournament round: each deck's cards by colour, name, power, ability, winning banner and reasons
+        static void ShopDeckComparison(GameObject managers, UIStateManager.UIState state)
+        {
+            var comparison = state.ManagerObject.GetComponent<DeckComparisonManager>();
+            comparison.textAccessor = Manager<GameStateManager>(managers).textAccessor;
+            comparison.objectsToDisable = new List<GameObject>();
+            comparison.physicalCardPrefab = Prefab(WorldCard("DeckCard"), managers);
+            for (int deck = 1; deck <= 2; deck++)
+            {
+                GameObject parent = UiObj("Deck" + deck, state.UIObject);
+                GameObject Text(string name) { GameObject text = UiObj("Deck" + deck + name, parent); Add<TMPro.TextMeshProUGUI>(text); return text; }
+                var spots = Enumerable.Range(0, 5).Select(i => Obj("ColourSpot" + i, parent)).ToList();
+                GameObject type = Text("Type");
+                Add<GenericUIButton>(type);
+                GameObject banner = UiObj("Deck" + deck + "WinningBanner", parent, false);
+                GameObject winningText = UiObj("Deck" + deck + "WinningText", banner);
+                Add<TMPro.TextMeshProUGUI>(winningText);
+                GameObject explanation = UiObj("Deck" + deck + "Explanation", banner);
+                Add<TMPro.TextMeshProUGUI>(explanation);
+                var pick = Add<ZenneTix.SelectDeckToWinButton>(UiObj("PickDeck" + deck, parent));
+                pick.deckNumber = deck;
+                pick.canBeSelected = true;
+                pick.deckHighlight = UiObj("Highlight", pick.gameObject, false);
+                Set(comparison, "cardColourSpotsDeck" + deck, spots);
+                Set(comparison, "deck" + deck + "Name", Text("Name"));
+                Set(comparison, "deck" + deck + "Power", Text("Power"));
+                Set(comparison, "deck" + deck + "Type", type);
+                Set(comparison, "deck" + deck + "WinningBanner", banner);
+                Set(comparison, "deck" + deck + "WinningText", winningText);
+                Set(comparison, "deck" + deck + "Explanation", explanation);
+                Set(comparison, "deck" + deck + "YourPick", UiObj("Deck" + deck + "YourPick", parent, false));
+            }
+        }
+
+        // A card in the world: its frame, texts, art and the legendary overlay
+        static GameObject WorldCard(string name)
+        {
+            GameObject card = Obj(name);
+            var handler = Add<WorldCardHandler>(card);
+            handler.cardFrame = Add<MeshRenderer>(Obj("Frame", card));
+            handler.cardFrameTransparent = Add<MeshRenderer>(Obj("FrameTransparent", card));
+            handler.physicalArtRenderer = Add<PhysicalArtRenderer>(Obj("Art", card));
+            handler.physicalArtRenderer.cardArt = Add<MeshRenderer>(handler.physicalArtRenderer.gameObject);
+            handler.legendaryCardBackground = Obj("LegendaryBackground", card);
+            Add<MeshRenderer>(handler.legendaryCardBackground);
+            handler.legendaryCardName = Obj("LegendaryName", card);
+            Add<TMPro.TextMeshPro>(handler.legendaryCardName);
+            handler.legendaryCardOverlay = Obj("LegendaryOverlay", card, false);
+            handler.legendaryParticles = new List<GameObject> { Obj("LegendaryParticles", card, false) };
+            return card;
+        }
+
+        // Declan's weekly goals: the two goals offered, their buttons, the tags offered with them, and the reward's claim button
+        static void ShopWeeklyGoals(GameObject managers, UIStateManager.UIState[] states)
+        {
+            var creator = Manager<WeeklyGoalCreator>(managers);
+            creator.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
+            creator.decorationManager = Manager<DecorationManager>(managers).gameObject;
+            GameObject goalsUi = states[(int)UIStateManager.UIStateType.SelectSeasonGoalState].UIObject;
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject goal = UiObj("SeasonGoal" + i, goalsUi);
+                var button = Add<ZenneTix.SeasonGoalButton>(goal);
+                button.seasonGoalIndex = i;
+                button.canBeSelected = true;
+                button.seasonGoalCreatorManager = creator.gameObject;
+                creator.goalDescriptions.Add(UiObj("GoalDescription", goal));
+                Add<TMPro.TextMeshProUGUI>(creator.goalDescriptions[i]);
+                creator.declanIcons.Add(UiObj("DeclanIcon", goal, false));
+                creator.seasonRewardImages.Add(UiObj("RewardImage", goal, false));
+                Add<UnityEngine.UI.Image>(creator.seasonRewardImages[i]);
+                creator.seasonBoosterRewards.Add(Booster(goal));
+                creator.seasonRewardTitles.Add(UiObj("RewardTitle", goal));
+                Add<TMPro.TextMeshProUGUI>(creator.seasonRewardTitles[i]);
+            }
+
+            var selectTags = Manager<SelectTagUi>(managers);
+            GameObject tagsUi = states[(int)UIStateManager.UIStateType.SelectTagsState].UIObject;
+            for (int i = 0; i < 3; i++)
+            {
+                int index = i;
+                var element = Add<ZenneTix.TagUIElement>(UiObj("TagChoice" + i, tagsUi));
+                element.canBeSelected = true;
+                element.name = Add<TMPro.TextMeshProUGUI>(UiObj("TagName", element.gameObject));
+                element.countText = Add<TMPro.TextMeshProUGUI>(UiObj("TagCount", element.gameObject));
+                UnityEventTools.AddPersistentListener(element.selectEvent, () => selectTags.SelectTagElement(index));
+                selectTags.tagElements.Add(element);
+            }
+
+            GameObject rewardUi = states[(int)UIStateManager.UIStateType.SelectDecorationState].UIObject;
+            var claim = Add<ZenneTix.ClaimDecorationButton>(UiObj("ClaimReward", rewardUi));
+            claim.canBeSelected = true;
+            claim.decorationManager = Manager<DecorationManager>(managers).gameObject;
+            Manager<DecorationManager>(managers).claimDecorationButton = claim;
+            var goals = Manager<GoalManager>(managers);
+            goals.claimDecorationButton = claim;
+            goals.decorationTitle = UiObj("RewardTitle", rewardUi);
+            Add<TMPro.TextMeshProUGUI>(goals.decorationTitle);
+            goals.decorationImage = UiObj("RewardDecoration", rewardUi, false);
+            Add<UnityEngine.UI.Image>(goals.decorationImage);
+            goals.boosterImage = Booster(rewardUi).gameObject;
+        }
+
+        static BoosterUIElementHandler Booster(GameObject parent)
+        {
+            var booster = Add<BoosterUIElementHandler>(UiObj("RewardBooster", parent, false));
+            booster.boosterName = Add<TMPro.TextMeshProUGUI>(UiObj("BoosterName", booster.gameObject));
+            booster.artRenderer = Add<TwoDCardArtRenderer>(UiObj("BoosterArt", booster.gameObject));
+            booster.artRenderer.image = Add<UnityEngine.UI.Image>(booster.artRenderer.gameObject);
+            booster.elementsToRecolourBase = new List<UnityEngine.UI.Image>();
+            booster.elementsToRecolourBrighter = new List<UnityEngine.UI.Image>();
+            return booster;
+        }
+
+        // The six legendary cards, each with its unlock condition, their places in the room, and the unlock screen's card
+        static void ShopLegendaries(GameObject managers, GameObject room, GameObject claimUi)
+        {
+            var legendaries = Manager<LegendaryCardManager>(managers);
+            string[] names = { "The Phantom Mask", "Gustaf's Stamp", "The Golden Frame", "The Midas Coin", "The Fair Trader", "The Kind Heart" };
+            legendaries.legendaryCards = names.Select((name, i) => new Types.LegendaryCard { name = name, unlockCondition = (Types.LegendaryCardUnlock)i }).ToList();
+            legendaries.legendaryCardMaterialMappings = legendaries.legendaryCards.Select(l => new LegendaryCardManager.LegendaryCardMaterialMapping { legendaryCardUnlock = l.unlockCondition, material = new Material() }).ToList();
+            legendaries.roomLegendaryParent = Obj("RoomLegendaries", room);
+            legendaries.roomLegendaries = names.Select(name => Prefab(WorldCard(name), managers)).Select(prefab =>
+            {
+                GameObject card = UnityEngine.Object.Instantiate(prefab);
+                card.transform.SetParent(legendaries.roomLegendaryParent.transform, false);
+                card.GetComponent<WorldCardHandler>().legendaryShinyLayer = Obj("ShinyLayer", card, false);
+                return card.GetComponent<WorldCardHandler>();
+            }).ToList();
+
+            GameObject claimCard = WorldCard("LegendaryCard");
+            var collider = Add<WorldCollider>(claimCard);
+            collider.worldColliderSelection = true;
+            claimCard.tag = "RoomObject";
+            Add<BoxCollider>(claimCard);
+            Add<BasicTranslation>(claimCard);
+            Add<BasicTranslation>(claimCard);
+            legendaries.legendaryCardToClaimPrefab = Prefab(claimCard, managers);
+            legendaries.legendaryCardClaimStartPosition = Obj("ClaimStart", claimUi).transform;
+            legendaries.legendaryCardClaimRestPosition = Obj("ClaimRest", claimUi).transform;
+            legendaries.legendaryCardClaimFlyOffPosition = Obj("ClaimFlyOff", claimUi).transform;
         }
 
         // ---- Balance: the inspector's GameBalanceEntry lists, every key the code asks for ----
