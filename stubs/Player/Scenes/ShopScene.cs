@@ -532,8 +532,22 @@ namespace Player
         // Declan's weekly goals: the two goals offered, their buttons, the tags offered with them, and the reward's claim button
         static void ShopWeeklyGoals(GameObject managers, UIStateManager.UIState[] states)
         {
+            // Both read the day from GameTurnManager on their parent
             var creator = Manager<WeeklyGoalCreator>(managers);
+            var goals = Manager<GoalManager>(managers);
             creator.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
+            goals.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
+
+            // The week's goal in the room: its description, days left, progress bar and completion tick
+            goals.seasonGoalUIParent = UiObj("WeeklyGoal", states[0].UIObject);
+            goals.seasonGoalDescriptions.Add(UiObj("WeeklyGoalDescription", goals.seasonGoalUIParent));
+            goals.seasonGoalTimes.Add(UiObj("WeeklyGoalDaysLeft", goals.seasonGoalUIParent));
+            goals.seasonGoalDescriptions.Concat(goals.seasonGoalTimes).ToList().ForEach(text => Add<TMPro.TextMeshProUGUI>(text));
+            goals.progressBarMaxWidths.Add(UiObj("WeeklyGoalProgressMax", goals.seasonGoalUIParent).GetComponent<RectTransform>());
+            goals.progressBars.Add(UiObj("WeeklyGoalProgress", goals.seasonGoalUIParent).GetComponent<RectTransform>());
+            Add<UnityEngine.UI.Image>(goals.progressBars[0].gameObject);
+            goals.seasonGoalTick = UiObj("WeeklyGoalComplete", goals.seasonGoalUIParent, false);
+            goals.goalShake = Add<UIElementAnimate>(goals.seasonGoalUIParent);
             creator.decorationManager = Manager<DecorationManager>(managers).gameObject;
             GameObject goalsUi = states[(int)UIStateManager.UIStateType.SelectSeasonGoalState].UIObject;
             for (int i = 0; i < 2; i++)
@@ -571,7 +585,6 @@ namespace Player
             claim.canBeSelected = true;
             claim.decorationManager = Manager<DecorationManager>(managers).gameObject;
             Manager<DecorationManager>(managers).claimDecorationButton = claim;
-            var goals = Manager<GoalManager>(managers);
             goals.claimDecorationButton = claim;
             goals.decorationTitle = UiObj("RewardTitle", rewardUi);
             Add<TMPro.TextMeshProUGUI>(goals.decorationTitle);
