@@ -22,7 +22,7 @@ namespace Player
             var sellOffer = NpcEvent(kei, "KeiSellOffer", DialogueEndSpecialEvent.None,
                 new DialogueOutcome { nodeName = "KeiSellAccept", playerGainVariables = new List<string> { "price" }, playerLossVariables = new List<string> { "card" }, hearts = 1 });
             sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = "card", cardFromPlayersInventory = true, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" });
-            sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = 1.1f, rangeMax = 1.3f, potentialCardRarities = new List<Types.CardRarity>() });
+            sellOffer.dialogueVariables.Add(new DialogueVariableTemplates { variableType = DialogueVariableType.MoneyRangeOfMarketPrice, variableName = "price", relativeVariable = "card", rangeMin = 1.2f, rangeMax = 1.5f, potentialCardRarities = new List<Types.CardRarity>() });
             CustomerDialogue keiDialogue = Npc("Kei", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             keiDialogue.potentialEvents.Add(sellOffer);
             keiDialogue.potentialEvents.Add(NpcEvent(kei, "KeiTrade", DialogueEndSpecialEvent.None, Outcome("KeiTradeAccept", "theirCard", "card"))
@@ -32,9 +32,12 @@ namespace Player
             keiDialogue.specificEvents.Add(NpcEvent(kei, "KeiLegendaryTrade", DialogueEndSpecialEvent.None, Outcome("KeiLegendaryTradeAccept", "legendary", "card"))
                 .With(new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = "card", cardFromPlayersInventory = true, mostExpensiveCardFromPlayersInventory = true, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" },
                     new DialogueVariableTemplates { variableType = DialogueVariableType.Card, variableName = "legendary", legendaryCard = true, legendaryUnlockCondition = Types.LegendaryCardUnlock.MakeLotsOfTradesAndHaveAValuableCard, potentialCardRarities = new List<Types.CardRarity>(), relativeVariable = "" }));
+            keiDialogue.potentialEvents.Add(NpcEvent(kei, "KeiDeckBet", DialogueEndSpecialEvent.DeckComparison));
             keiDialogue.flavourEvents.Add(NpcEvent(kei, "KeiFlavour"));
             keiDialogue.boosterDraftStartEvents.Add(NpcEvent(kei, "KeiDraftStart"));
             keiDialogue.boosterDraftEndEvents.Add(NpcEvent(kei, "KeiDraftEnd"));
+            keiDialogue.specificEvents.Add(NpcEvent(kei, "DeckCompareCorrect"));
+            keiDialogue.specificEvents.Add(NpcEvent(kei, "DeckCompareIncorrect"));
             CustomerDialogue kevinDialogue = Npc("Kevin", npcs.talkingNpcs).GetComponent<CustomerDialogue>();
             kevinDialogue.potentialEvents.Add(NpcEvent(kevin, "KevinChat", DialogueEndSpecialEvent.None, new DialogueOutcome { nodeName = "KevinChatKind", playerGainVariables = new List<string>(), playerLossVariables = new List<string>(), hearts = 1 }));
             kevinDialogue.flavourEvents.Add(NpcEvent(kevin, "KevinFlavour"));
@@ -60,6 +63,7 @@ namespace Player
             CustomerDialogue postieDialogue = Npc("Postie Gustaf", npcs.taskBasedNpcs).GetComponent<CustomerDialogue>();
             postieDialogue.potentialEvents.Add(NpcEvent(postie, "PostieDelivery", DialogueEndSpecialEvent.Mail));
             postieDialogue.flavourEvents.Add(NpcEvent(postie, "PostieFlavour"));
+            postieDialogue.specificEvents.Add(NpcEvent(postie, "GustafChatHEnd1"));
             // Declan's specific events in the order of CustomerDialogue.SpecificEvent
             CustomerDialogue declanDialogue = Npc("Declan O'Regan", npcs.taskBasedNpcs).GetComponent<CustomerDialogue>();
             declanDialogue.specificEvents.Add(NpcEvent(declan, "DeclanCounterInspection", DialogueEndSpecialEvent.GoToWeeklyGoalSelection));
@@ -173,6 +177,7 @@ namespace Player
             elements.heart = Obj("Heart", npc, false);
             elements.speechBubble = Obj("SpeechBubble", npc, false);
             elements.floatingCard = Obj("FloatingCard", npc, false);
+            elements.cardScaleUpAnim = NpcAnimate<WorldObjectAnimate>(elements.floatingCard);
             elements.floatingTag = Obj("FloatingTag", npc, false);
             elements.reputationIndicator = Obj("ReputationIndicator", npc, false);
             elements.tooExpensive = Add<NpcSpeechBubbleHandler>(Obj("TooExpensive", npc));
