@@ -19,7 +19,7 @@ namespace Player
         {
             typeof(BalanceUtility),
             typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
-            typeof(RoomStateManager), typeof(DoorClockManager), typeof(AudioManager),
+            typeof(DoorClockManager), typeof(AudioManager),
             typeof(ControllerManager), typeof(InventoryManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(CustomerManager), typeof(ClearanceSaleManager),
@@ -41,7 +41,7 @@ namespace Player
         // The room's sits under the object of the managers it reaches through its parent; the night summary's under GameTurnManager's.
         static readonly Dictionary<UIStateManager.UIStateType, Type[]> stateManagers = new Dictionary<UIStateManager.UIStateType, Type[]>
         {
-            { UIStateManager.UIStateType.RoomState, new[] { typeof(RoomFocusManager) } },
+            { UIStateManager.UIStateType.RoomState, new[] { typeof(RoomFocusManager), typeof(RoomStateManager) } },
             { UIStateManager.UIStateType.LaptopState, new[] { typeof(LaptopUIManager), typeof(MarketplaceManager) } },
             { UIStateManager.UIStateType.MailState, new[] { typeof(MailManager) } },
             { UIStateManager.UIStateType.CardBinderState, new[] { typeof(CardBinderManager) } },
@@ -95,6 +95,7 @@ namespace Player
             ShopStatusUi(managers, canvas);
             ShopEventBooking(managers, states);
             ShopBalancePanel(managers, canvas);
+            ShopStoreNights(managers, room);
             ShopNpcDialogues(managers, room, states);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
@@ -206,7 +207,7 @@ namespace Player
             turns.marketplaceGO = Manager<MarketplaceManager>(managers).gameObject;
             turns.bountyManagersGo = Manager<BountyBoard>(managers).gameObject;
             turns.roomFocusObject = focus.gameObject;
-            turns.roomManager = Manager<RoomStateManager>(managers).gameObject;
+            turns.roomManager = focus.gameObject;
             turns.phone = focussables[5].objectMesh;
             Manager<BountyBoard>(managers).phone = focussables[5].colliderObject;
             Manager<BountyBoard>(managers).phoneHandset = Obj("PhoneHandset", focussables[5].objectMesh);
@@ -873,9 +874,120 @@ namespace Player
             return EngineHost.MakeAsset(root);
         }
 
-        // ---- Paying for an event: the balance's panel animates the change ----
+        // ---- Store events' nights: the tournament, the set-release parties and the story's scheduled cutscenes ----
+        static void ShopStoreNights(GameObject managers, GameObject room)
+        {
+            ShopTournamentNight(managers, room);
+            ShopSetReleaseParty(managers, room);
+            Manager<CutsceneScheduler>(managers).cutsceneSchedule.InsertRange(0, new[]
+            {
+                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 16, cutscene = CutsceneManager.Cutscene.MarlowePhantomMaskMeeting },
+                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 24, cutscene = CutsceneManager.Cutscene.MarloweCeoMeeting },
+            });
+        }
+
+        // Giuseppe hosts the rounds from the table, Harry's scripts introduce them; each round's two contestants face each other,
+        // their decks are viewed and a winner picked, then their battle plays
+        static void ShopTournamentNight(GameObject managers, GameObject room)
+        {
+            var tournament = Manager<GameStateManager>(managers).GetComponentInChildren<TournamentManager>();
+            var rooms = Manager<GameStateManager>(managers).GetComponentInChildren<RoomStateManager>();
+            GameObject table = Obj("TournamentTable", room);
+            rooms.tournamentStartPoints = SpawnPoints("TournamentSeat", table, 4);
+            rooms.tournamentGamePoints = SpawnPoints("TournamentPlace", table, 4);
+            rooms.finalBattleContestantPoints = SpawnPoints("FinalBattlePlace", table, 2);
+            (tournament.contestant1Name, tournament.contestant1PickText, tournament.contestant1RepText) = Contestant(table, 1);
+            (tournament.contestant2Name, tournament.contestant2PickText, tournament.contestant2RepText) = Contestant(table, 2);
+            tournament.vsText = Obj("Versus", table, false);
+            Add<TMPro.TextMeshPro>(tournament.vsText).text = "VS";
+            tournament.battleText = Obj("Battle", table, false);
+            Add<TMPro.TextMeshPro>(tournament.battleText).text = "Battle...";
+            tournament.startText = Obj("Start", table, false);
+            Add<TMPro.TextMeshPro>(tournament.startText).text = "Start!";
+            tournament.battleBackground = Obj("BattleBackground", table);
+            Add<MeshRenderer>(tournament.battleBackground);
+            Add<MaterialAnimator>(tournament.battleBackground);
+
+            tournament.viewDecksCollider = Obj("ViewDecks", table, false);
+            var viewDecks = Add<WorldCollider>(tournament.viewDecksCollider);
+            viewDecks.worldColliderSelection = true;
+            UnityEventTools.AddPersistentListener(viewDecks.selectEvent = new UnityEngine.Events.UnityEvent(), tournament.ViewCompetitorsDecks);
+            GameObject host = Obj("GiuseppeHost", table, false);
+            var hostCollider = Add<GuiseppeCollider>(host);
+            hostCollider.guiseppeManager = Manager<GuiseppeManager>(managers);
+            hostCollider.worldColliderSelection = true;
+            tournament.dialogueColliderObjects = new List<GameObject> { host };
+            foreach (GameObject collider in new[] { tournament.viewDecksCollider, host })
+            {
+                collider.tag = "RoomObject";
+                Add<BoxCollider>(collider);
+            }
+
+            YarnProgram rounds = Yarn("Tournament");
+            Manager<HarryManager>(managers).scripts.AddRange(new[] { "TournamentStart", "TournamentRound2Intro", "TournamentRound3Intro", "TournamentWinnerRevealed" }
+                .Select(node => new Types.NpcScript { dialogueEvent = NpcEvent(rounds, node, CustomerDialogue.DialogueEndSpecialEvent.TournamentScript) }));
+        }
+
+        static (TMPro.TextMeshPro, GameObject, GameObject) Contestant(GameObject table, int number)
+        {
+            GameObject contestant = Obj("Contestant" + number, table, false);
+            var name = Add<TMPro.TextMeshPro>(Obj("Contestant" + number + "Name", contestant));
+            GameObject rep = Obj("Contestant" + number + "Rep", table, false);
+            Add<TMPro.TextMeshPro>(Obj("RepGained", rep));
+            GameObject pick = Obj("Contestant" + number + "YourPick", table, false);
+            Add<TMPro.TextMeshPro>(pick).text = "Your pick";
+            return (name, pick, rep);
+        }
+
+        static List<SetReleaseManagers.PartySpawnPoint> SpawnPoints(string name, GameObject parent, int count)
+        {
+            return Enumerable.Range(0, count).Select(i => new SetReleaseManagers.PartySpawnPoint { point = Obj(name + i, parent), facingForward = true }).ToList();
+        }
+
+        // The release nights (the first unreleased set of the set order each) and the party: two groups of guests, the first Kei and
+        // Kevin, whose talk is started by pointing at them; filler guests and a few walking around the floor's middle
+        static void ShopSetReleaseParty(GameObject managers, GameObject room)
+        {
+            var releases = Manager<SetReleaseManagers>(managers);
+            var rooms = Manager<GameStateManager>(managers).GetComponentInChildren<RoomStateManager>();
+            YarnProgram party = Yarn("SetReleaseParty");
+            releases.setReleases = new[] { 12, 19, 26 }.Select(day => new SetReleaseManagers.SetRelease
+            {
+                day = day,
+                dialogues = new List<SetReleaseManagers.SetReleaseDialogue>
+                {
+                    new SetReleaseManagers.SetReleaseDialogue { primaryNpcName = "Kei", otherNpcNames = new List<string> { "Kevin" }, script = new Types.NpcScript { dialogueEvent = NpcEvent(party, "PartyKei") } },
+                },
+            }).ToList();
+            releases.setReleaseMessages = new List<string> { "{setName} is amazing!", "I need the whole of {setName}!" };
+            rooms.partyObjects = Obj("PartyDecorations", room, false);
+            rooms.setReleaseExitDoor = Obj("PartyExitDoor", room, false);
+            rooms.regularExitDoor = Obj("ExitDoor", room);
+            GameObject floor = Obj("PartyFloor", room);
+            rooms.partySpawnAreas = Enumerable.Range(0, 2).Select(i =>
+            {
+                GameObject area = Obj("PartyGroup" + i, floor);
+                GameObject talk = Obj("PartyTalk", area, false);
+                talk.tag = "RoomObject";
+                Add<BoxCollider>(talk);
+                Add<PartyDialogueCollider>(talk).worldColliderSelection = true;
+                return new SetReleaseManagers.PartySpawnArea { spawnPoints = SpawnPoints("PartyGuest", area, 2), empty = true, dialogueIndex = -1, dialogueCollider = talk };
+            }).ToList();
+            foreach (Types.Waypoint waypoint in Manager<CustomerManager>(managers).storeWaypoints.Where(w => w.category == Types.WaypointCategory.None))
+            {
+                waypoint.suitableForSetRelease = true;
+            }
+        }
+
+        // ---- Paying for an event and gaining reputation at one: the balance's panel animates the change, the reputation's particles burst ----
         static void ShopBalancePanel(GameObject managers, GameObject canvas)
         {
+            var reputation = Manager<ReputationManager>(managers);
+            if (reputation.repParticles == null)
+            {
+                reputation.repParticles = UiObj("RepParticles", canvas);
+                Add<ParticleSystem>(reputation.repParticles);
+            }
             var inventory = Manager<InventoryManager>(managers);
             if (inventory.balanceUiGo.transform.parent.GetComponent<UIElementAnimate>() == null)
             {
