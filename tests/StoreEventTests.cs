@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 namespace KardboardKings.Tests
@@ -14,6 +16,7 @@ namespace KardboardKings.Tests
         {
             string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
             SceneCommunicatorUtility.currentSaveIndex = 0;
+            SceneCommunicatorUtility.continueGame = false;
             using (var first = new GameRun("cafeBaba", dataPath))
             {
                 // Day 1 stands still for Giuseppe's tutorial, before the news that later days' saves list
@@ -30,6 +33,7 @@ namespace KardboardKings.Tests
             set?.Invoke(save);
             SaveUtility.SaveGame(save);
             SceneCommunicatorUtility.continueGame = true;
+            PlayerPrefs.SetInt(PlayerOptionsManager.PlayerOption.TextSpeed.ToString(), 2);
             return new GameRun("cafeBaba", dataPath);
         }
 
@@ -63,6 +67,153 @@ namespace KardboardKings.Tests
                 Assert.Contains("SetsSelected: 2/2 Sets selected", calendar);
                 Assert.DoesNotContain("already booked", calendar);
                 Assert.Contains("BalanceText: @5.00", poor.Run("show BalanceText"));
+            }
+        }
+
+        // The evening's door, then the night summary's next button
+        static string Night(GameRun run)
+        {
+            run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            ManagerUtility.GetManager<AudioManager>().PlayGlobalSound("Crickets");
+            ManagerUtility.GetManager<AudioManager>().PlayGlobalSound("Waves");
+            var summary = ManagerUtility.GetManager<TurnSummaryManager>();
+            summary.state = TurnSummaryManager.StartOfTurnState.StartNextTurn;
+            summary.NextSummaryState(false);
+            return run.Run("wait 1");
+        }
+
+        static void TournamentTonight(SaveUtility.SaveData save)
+        {
+            save.upcomingTournament = new Types.Tournament { turnNumber = save.gameTurn - 1, legalSets = CardLibraryManager.GlobalSetList.GetRange(0, 2) };
+        }
+
+        // Clicks through the dialogue box until it closes
+        static void TalkThrough(GameRun run)
+        {
+            for (int line = 0; line < 8 && run.Run("show Dialogue") != ""; line++)
+            {
+                run.Run("point Continue", "click", "wait 0.5");
+            }
+        }
+
+        [Fact]
+        public void TheTournamentNightRunsThreeRoundsAndOnlyARightPickGainsReputation()
+        {
+            using var run = Shop(10, TournamentTonight);
+            Night(run);
+            run.Run("wait 3");
+            Assert.Contains("Kei(Clone)", run.Run("show TournamentSeat3"));
+            var reputation = ManagerUtility.GetManager<ReputationManager>();
+            for (int round = 1; round <= 3; round++)
+            {
+                run.Run("point GiuseppeHost", "click", "wait 0.5");
+                TalkThrough(run);
+                if (run.Run("show ViewDecks") != "")
+                {
+                    run.Run("point ViewDecks", "click", "wait 0.5");
+                }
+                Assert.Contains("PickDeck1", run.Run("show DeckComparisonState"));
+                int before = reputation.GetReputation();
+                run.Run("point PickDeck1", "click", "wait 7");
+                string table = run.Run("show TournamentTable");
+                bool pickWon = table.Contains("Contestant1Name: Winner!");
+                Assert.True(pickWon || table.Contains("Contestant2Name: Winner!"));
+                Assert.Equal(pickWon, table.Contains("RepGained: +5"));
+                Assert.Equal(before + (pickWon ? 5 : 0), reputation.GetReputation());
+            }
+
+            run.Run("point GiuseppeHost", "click", "wait 1");
+            Assert.Contains("Line: We have a champion!", run.Run("show Dialogue"));
+        }
+
+        // A clearance night sells the cheapest cards, as many as the day booked, then the crowd's cutscene plays and the shop goes on the next day
+        [Fact]
+        public void AClearanceNightSellsTheCheapestCardsThenPlaysItsCutscene()
+        {
+            using (var booking = Shop(10))
+            {
+                OpenCalendar(booking);
+                booking.Run("point PlanClearanceNight", "click");
+                Assert.Contains("CardsSold: x5", booking.Run("show BookDay"));
+                booking.Run("point BookDay", "click", "wait 1");
+                Assert.Contains("LockedMessage: Clearance night already booked in", booking.Run("show PlanClearanceNight"));
+            }
+
+            using var run = Shop(10, save => { save.upcomingClearanceSaleTurn = 9; save.upcomingClearanceSaleNCards = 5; });
+            run.Run("wait 1");
+            List<Types.PhysicalCard> cards = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards();
+            List<string> cheapest = cards.OrderBy(card => CardPriceManager.GetCardPrice(card)).Take(5).Select(card => card.serialNumber).ToList();
+            Night(run);
+            string crowd = run.Run("wait 3", "show ClearanceNightPanel");
+            Assert.Contains("SwitchScene CALLED scene:Cutscene", run.Output);
+            Assert.Contains("RepCount: +2 Rep!", crowd);
+            Assert.Contains("SwitchScene CALLED scene:CafeBaba", run.Run("wait 15"));
+            SaveUtility.SaveData saved = SaveUtility.GetSavedData().saveSlots[0];
+            Assert.Equal(11, saved.gameTurn);
+            Assert.Equal(102.5f, saved.balance);
+            Assert.Equal(82, saved.reputation);
+            Assert.Equal(cards.Count - 5, saved.ownedCards.Length);
+            Assert.DoesNotContain(saved.ownedCards, card => cheapest.Contains(card.serialNumber));
+        }
+
+        // On a release day the night is the party: the guests come, the set is released, talking to Kei and Kevin runs their dialogue
+        [Fact]
+        public void AReleaseDayNightIsThePartyThatReleasesTheNextSet()
+        {
+            using var run = Shop(13);
+            Night(run);
+            run.Run("wait 3");
+            string party = run.Run("show PartyGroup1");
+            Assert.Contains("Kei(Clone)", party);
+            Assert.Contains("Kevin(Clone)", party);
+            Assert.Contains("MiniNotification: Shadow Circus has been released!", run.Run("show MiniNotification"));
+            Assert.Contains(CardLibraryManager.GetReleasedSets(), set => set.name == "Shadow Circus");
+
+            run.Run("point PartyTalk", "click", "wait 1");
+            Assert.Contains("Line: Kevin and I queued all afternoon for the new set!", run.Run("show Dialogue"));
+            run.Run("point Option0", "click", "wait 1");
+            Assert.Contains("Line: We will. I'm opening my first booster right now!", run.Run("show Dialogue"));
+            Assert.Equal("", run.Run("show PartyTalk"));
+        }
+
+        // A story day's night saves and plays its cutscene, which goes back to the shop on the next day
+        [Fact]
+        public void AScheduledDayPlaysItsCutsceneAfterSaving()
+        {
+            using var run = Shop(17);
+            Night(run);
+            run.Run("wait 1");
+            Assert.Contains("SwitchScene CALLED scene:Cutscene", run.Output);
+            Assert.Equal(CutsceneManager.Cutscene.MarlowePhantomMaskMeeting, SceneCommunicatorUtility.cutsceneToLoad);
+            Assert.Equal(18, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
+            Assert.Contains("Line: The Phantom Mask has been selling cards", run.Run("wait 2", "show Dialogue"));
+            run.Run("point Option0", "click", "wait 1", "point Continue", "click", "wait 4");
+            Assert.Contains("SwitchScene CALLED scene:CafeBaba", run.Output);
+        }
+
+        // Two nights on one day: the set release comes before a tournament, a tournament before a clearance night, a clearance night before a story cutscene
+        [Fact]
+        public void TheNightsOfOneDayComeInTheirOrder()
+        {
+            using (var run = Shop(13, TournamentTonight))
+            {
+                Night(run);
+                run.Run("wait 3");
+                Assert.Contains("Kei(Clone)", run.Run("show PartyGroup1"));
+                Assert.DoesNotContain("Clone", run.Run("show TournamentSeat0"));
+            }
+            using (var run = Shop(10, save => { TournamentTonight(save); save.upcomingClearanceSaleTurn = 9; save.upcomingClearanceSaleNCards = 5; }))
+            {
+                Night(run);
+                run.Run("wait 3");
+                Assert.Contains("Clone", run.Run("show TournamentSeat0"));
+                Assert.DoesNotContain("SwitchScene CALLED scene:Cutscene", run.Output);
+            }
+            using (var run = Shop(17, save => { save.upcomingClearanceSaleTurn = 16; save.upcomingClearanceSaleNCards = 5; }))
+            {
+                Night(run);
+                run.Run("wait 1");
+                Assert.Equal(CutsceneManager.Cutscene.ClearanceNight, SceneCommunicatorUtility.cutsceneToLoad);
             }
         }
     }

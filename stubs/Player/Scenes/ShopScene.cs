@@ -94,7 +94,7 @@ namespace Player
             ShopKingOfGames(managers, states);
             ShopStatusUi(managers, canvas);
             ShopEventBooking(managers, states);
-            ShopBalancePanel(managers, canvas);
+            ShopEventFeedback(managers, canvas);
             ShopStoreNights(managers, room);
             ShopNpcDialogues(managers, room, states);
 
@@ -973,15 +973,25 @@ namespace Player
                 Add<PartyDialogueCollider>(talk).worldColliderSelection = true;
                 return new SetReleaseManagers.PartySpawnArea { spawnPoints = SpawnPoints("PartyGuest", area, 2), empty = true, dialogueIndex = -1, dialogueCollider = talk };
             }).ToList();
+            foreach (NPCUtility.NPC guest in Manager<NPCUtility>(managers).taskBasedNpcs)
+            {
+                guest.partyGoer = true;
+            }
             foreach (Types.Waypoint waypoint in Manager<CustomerManager>(managers).storeWaypoints.Where(w => w.category == Types.WaypointCategory.None))
             {
                 waypoint.suitableForSetRelease = true;
             }
         }
 
-        // ---- Paying for an event and gaining reputation at one: the balance's panel animates the change, the reputation's particles burst ----
-        static void ShopBalancePanel(GameObject managers, GameObject canvas)
+        // ---- What an event's night shows: the balance's panel animates a fee, the reputation's particles burst, a released set's mini notification ----
+        static void ShopEventFeedback(GameObject managers, GameObject canvas)
         {
+            var notifications = Manager<NotificationManager>(managers);
+            if (notifications.miniNotiText == null)
+            {
+                notifications.miniNotiText = UiObj("MiniNotification", canvas, false);
+                Add<TMPro.TextMeshProUGUI>(notifications.miniNotiText);
+            }
             var reputation = Manager<ReputationManager>(managers);
             if (reputation.repParticles == null)
             {
