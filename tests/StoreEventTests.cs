@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,10 +18,7 @@ namespace KardboardKings.Tests
             SceneCommunicatorUtility.continueGame = false;
             using (var first = new GameRun("cafeBaba", dataPath))
             {
-                // Day 1 stands still for Giuseppe's tutorial, before the news that later days' saves list
                 first.Run("wait 1");
-                typeof(ChangeCardPriceManager).GetField("availableGlobalEventTemplates", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .SetValue(ManagerUtility.GetManager<ChangeCardPriceManager>(), new List<Types.GlobalEventTemplate>());
                 ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
             }
             SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
@@ -70,27 +66,31 @@ namespace KardboardKings.Tests
             }
         }
 
-        // The evening's door, then the night summary's next button
+        // The day run fast (the game's own DaySpeedOverride for today; a shop of no reputation draws few customers) to its evening, then the door and the night summary's next button
         static string Night(GameRun run)
         {
             run.Run("wait 3", "point EnterShop", "click", "wait 1");
-            ManagerUtility.GetManager<AudioManager>().PlayGlobalSound("Crickets");
-            ManagerUtility.GetManager<AudioManager>().PlayGlobalSound("Waves");
-            var summary = ManagerUtility.GetManager<TurnSummaryManager>();
-            summary.state = TurnSummaryManager.StartOfTurnState.StartNextTurn;
-            summary.NextSummaryState(false);
-            return run.Run("wait 1");
+            var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
+            int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
+            days.daySpeedOverrides.Add(new Types.DaySpeedOverride { turn = turn, daySpeedMultiplier = 10f, description = "" });
+            days.CheckDaySpeedOverride(turn);
+            for (int second = 0; second < 40 && ManagerUtility.GetManager<GameTurnManager>().turnState != GameTurnManager.TurnState.Evening; second++)
+            {
+                run.Run("wait 1");
+            }
+            return run.Run("point DoorMesh", "point Door", "click", "wait 12", "point NextDay", "click", "wait 1");
         }
 
         static void TournamentTonight(SaveUtility.SaveData save)
         {
+            save.reputation = 0;
             save.upcomingTournament = new Types.Tournament { turnNumber = save.gameTurn - 1, legalSets = CardLibraryManager.GlobalSetList.GetRange(0, 2) };
         }
 
         // Clicks through the dialogue box until it closes
         static void TalkThrough(GameRun run)
         {
-            for (int line = 0; line < 8 && run.Run("show Dialogue") != ""; line++)
+            for (int line = 0; line < 8 && run.Run("show Dialogue").Contains("Line:"); line++)
             {
                 run.Run("point Continue", "click", "wait 0.5");
             }
@@ -99,7 +99,7 @@ namespace KardboardKings.Tests
         [Fact]
         public void TheTournamentNightRunsThreeRoundsAndOnlyARightPickGainsReputation()
         {
-            using var run = Shop(10, TournamentTonight);
+            using var run = Shop(9, TournamentTonight);
             Night(run);
             run.Run("wait 3");
             Assert.Contains("Kei(Clone)", run.Run("show TournamentSeat3"));
@@ -139,7 +139,7 @@ namespace KardboardKings.Tests
                 Assert.Contains("LockedMessage: Clearance night already booked in", booking.Run("show PlanClearanceNight"));
             }
 
-            using var run = Shop(10, save => { save.upcomingClearanceSaleTurn = 9; save.upcomingClearanceSaleNCards = 5; });
+            using var run = Shop(9, save => { save.reputation = 0; save.upcomingClearanceSaleTurn = 8; save.upcomingClearanceSaleNCards = 5; });
             run.Run("wait 1");
             List<Types.PhysicalCard> cards = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards();
             List<string> cheapest = cards.OrderBy(card => CardPriceManager.GetCardPrice(card)).Take(5).Select(card => card.serialNumber).ToList();
@@ -149,9 +149,9 @@ namespace KardboardKings.Tests
             Assert.Contains("RepCount: +2 Rep!", crowd);
             Assert.Contains("SwitchScene CALLED scene:CafeBaba", run.Run("wait 15"));
             SaveUtility.SaveData saved = SaveUtility.GetSavedData().saveSlots[0];
-            Assert.Equal(11, saved.gameTurn);
+            Assert.Equal(10, saved.gameTurn);
             Assert.Equal(102.5f, saved.balance);
-            Assert.Equal(82, saved.reputation);
+            Assert.Equal(2, saved.reputation);
             Assert.Equal(cards.Count - 5, saved.ownedCards.Length);
             Assert.DoesNotContain(saved.ownedCards, card => cheapest.Contains(card.serialNumber));
         }
@@ -160,7 +160,7 @@ namespace KardboardKings.Tests
         [Fact]
         public void AReleaseDayNightIsThePartyThatReleasesTheNextSet()
         {
-            using var run = Shop(13);
+            using var run = Shop(16, save => save.reputation = 0);
             Night(run);
             run.Run("wait 3");
             string party = run.Run("show PartyGroup1");
@@ -173,19 +173,19 @@ namespace KardboardKings.Tests
             Assert.Contains("Line: Kevin and I queued all afternoon for the new set!", run.Run("show Dialogue"));
             run.Run("point Option0", "click", "wait 1");
             Assert.Contains("Line: We will. I'm opening my first booster right now!", run.Run("show Dialogue"));
-            Assert.Equal("", run.Run("show PartyTalk"));
+            Assert.DoesNotContain("PartyTalk", run.Run("show PartyGroup1"));
         }
 
         // A story day's night saves and plays its cutscene, which goes back to the shop on the next day
         [Fact]
         public void AScheduledDayPlaysItsCutsceneAfterSaving()
         {
-            using var run = Shop(17);
+            using var run = Shop(23, save => save.reputation = 0);
             Night(run);
             run.Run("wait 1");
             Assert.Contains("SwitchScene CALLED scene:Cutscene", run.Output);
             Assert.Equal(CutsceneManager.Cutscene.MarlowePhantomMaskMeeting, SceneCommunicatorUtility.cutsceneToLoad);
-            Assert.Equal(18, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
+            Assert.Equal(24, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
             Assert.Contains("Line: The Phantom Mask has been selling cards", run.Run("wait 2", "show Dialogue"));
             run.Run("point Option0", "click", "wait 1", "point Continue", "click", "wait 4");
             Assert.Contains("SwitchScene CALLED scene:CafeBaba", run.Output);
@@ -195,21 +195,21 @@ namespace KardboardKings.Tests
         [Fact]
         public void TheNightsOfOneDayComeInTheirOrder()
         {
-            using (var run = Shop(13, TournamentTonight))
+            using (var run = Shop(16, TournamentTonight))
             {
                 Night(run);
                 run.Run("wait 3");
                 Assert.Contains("Kei(Clone)", run.Run("show PartyGroup1"));
                 Assert.DoesNotContain("Clone", run.Run("show TournamentSeat0"));
             }
-            using (var run = Shop(10, save => { TournamentTonight(save); save.upcomingClearanceSaleTurn = 9; save.upcomingClearanceSaleNCards = 5; }))
+            using (var run = Shop(9, save => { TournamentTonight(save); save.upcomingClearanceSaleTurn = 8; save.upcomingClearanceSaleNCards = 5; }))
             {
                 Night(run);
                 run.Run("wait 3");
                 Assert.Contains("Clone", run.Run("show TournamentSeat0"));
                 Assert.DoesNotContain("SwitchScene CALLED scene:Cutscene", run.Output);
             }
-            using (var run = Shop(17, save => { save.upcomingClearanceSaleTurn = 16; save.upcomingClearanceSaleNCards = 5; }))
+            using (var run = Shop(23, save => { save.reputation = 0; save.upcomingClearanceSaleTurn = 22; save.upcomingClearanceSaleNCards = 5; }))
             {
                 Night(run);
                 run.Run("wait 1");

@@ -1010,8 +1010,8 @@ namespace Player
             ShopSetReleaseParty(managers, room);
             Manager<CutsceneScheduler>(managers).cutsceneSchedule.InsertRange(0, new[]
             {
-                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 16, cutscene = CutsceneManager.Cutscene.MarlowePhantomMaskMeeting },
-                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 24, cutscene = CutsceneManager.Cutscene.MarloweCeoMeeting },
+                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 22, cutscene = CutsceneManager.Cutscene.MarlowePhantomMaskMeeting },
+                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 36, cutscene = CutsceneManager.Cutscene.MarloweCeoMeeting },
             });
         }
 
@@ -1080,7 +1080,7 @@ namespace Player
             var releases = Manager<SetReleaseManagers>(managers);
             var rooms = Manager<GameStateManager>(managers).GetComponentInChildren<RoomStateManager>();
             YarnProgram party = Yarn("SetReleaseParty");
-            releases.setReleases = new[] { 12, 19, 26 }.Select(day => new SetReleaseManagers.SetRelease
+            releases.setReleases = new[] { 15, 29, 43 }.Select(day => new SetReleaseManagers.SetRelease
             {
                 day = day,
                 dialogues = new List<SetReleaseManagers.SetReleaseDialogue>
