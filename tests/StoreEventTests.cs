@@ -124,6 +124,11 @@ namespace KardboardKings.Tests
 
             run.Run("point GiuseppeHost", "click", "wait 1");
             Assert.Contains("Line: We have a champion!", run.Run("show Dialogue"));
+            TalkThrough(run);
+            run.Run("wait 8");
+            Assert.Equal(9, ManagerUtility.GetManager<GameTurnManager>().CurrentTurn);
+            Assert.Equal(10, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
+            Assert.DoesNotContain("Clone", run.Run("show TournamentTable"));
         }
 
         // A clearance night sells the cheapest cards, as many as the day booked, then the crowd's cutscene plays and the shop goes on the next day
@@ -174,6 +179,10 @@ namespace KardboardKings.Tests
             run.Run("point Option0", "click", "wait 1");
             Assert.Contains("Line: We will. I'm opening my first booster right now!", run.Run("show Dialogue"));
             Assert.DoesNotContain("PartyTalk", run.Run("show PartyGroup1"));
+            TalkThrough(run);
+            run.Run("wait 8");
+            Assert.Equal(16, ManagerUtility.GetManager<GameTurnManager>().CurrentTurn);
+            Assert.DoesNotContain("Clone", run.Run("show PartyFloor"));
         }
 
         // A story day's night saves and plays its cutscene, which goes back to the shop on the next day
