@@ -1008,6 +1008,7 @@ namespace Player
         {
             ShopTournamentNight(managers, room);
             ShopSetReleaseParty(managers, room);
+            ShopBoosterDraftNight(managers, room);
             Manager<CutsceneScheduler>(managers).cutsceneSchedule.InsertRange(0, new[]
             {
                 new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 22, cutscene = CutsceneManager.Cutscene.MarlowePhantomMaskMeeting },
@@ -1109,6 +1110,64 @@ namespace Player
             foreach (Types.Waypoint waypoint in Manager<CustomerManager>(managers).storeWaypoints.Where(w => w.category == Types.WaypointCategory.None))
             {
                 waypoint.suitableForSetRelease = true;
+            }
+        }
+
+        // The draft's table: three guests' seats, the twelve boosters laid out (each picked by pointing at it), the piles they go to,
+        // and the table's collider that starts the guests' talk; guests without draft talk of their own say the general lines, and
+        // a draft talk ends back at the table
+        static void ShopBoosterDraftNight(GameObject managers, GameObject room)
+        {
+            var draft = Manager<BoosterDraftManager>(managers);
+            var rooms = Manager<GameStateManager>(managers).GetComponentInChildren<RoomStateManager>();
+            GameObject table = Obj("DraftTable", room);
+            rooms.boosterDraftSpawnPoints = SpawnPoints("DraftSeat", table, 3);
+            rooms.boostersForDraftParent = Obj("DraftBoosters", table, false);
+            rooms.boosterDraftCollider = Obj("StartDraft", table, false);
+            rooms.boosterDraftCollider.tag = "3DMouseHover";
+            Add<BoxCollider>(rooms.boosterDraftCollider);
+            var start = Add<WorldCollider>(rooms.boosterDraftCollider);
+            start.worldColliderSelection = true;
+            UnityEventTools.AddPersistentListener(start.selectEvent = new UnityEngine.Events.UnityEvent(), draft.NextBoosterDraftStep);
+            draft.playerRecievalPoint = Obj("PlayerPile", table).transform;
+            draft.otherRecievalPoints = Enumerable.Range(0, 3).Select(i => Obj("GuestPile" + i, table).transform).ToList();
+            GameObject hand = Obj("NpcHand");
+            Add<BasicTranslation>(hand).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f));
+            draft.npcHand = EngineHost.MakeAsset(hand);
+            draft.boosterObjects = Enumerable.Range(0, 12).Select(i =>
+            {
+                GameObject spot = Obj("DraftBoosterSpot", rooms.boostersForDraftParent, false);
+                Add<BasicTranslation>(spot);
+                GameObject booster = Obj("DraftBooster", spot);
+                booster.tag = "3DMouseHover";
+                Add<BoxCollider>(booster);
+                var physical = Add<PhysicalBoosterHandler>(booster);
+                physical.boosterName = Add<TMPro.TextMeshPro>(Obj("BoosterName", booster));
+                physical.boosterArt = Add<PhysicalArtRenderer>(Obj("BoosterArt", booster));
+                physical.boosterArt.cardArt = Add<MeshRenderer>(physical.boosterArt.gameObject);
+                physical.boosterArt.transformToCheckForParralax = booster.transform;
+                var pick = Add<DraftBoosterHandler>(booster);
+                pick.boosterObject = spot;
+                pick.worldColliderSelection = true;
+                return spot;
+            }).ToList();
+
+            YarnProgram talk = Yarn("BoosterDraft");
+            foreach (NPCUtility.NPC guest in Manager<NPCUtility>(managers).talkingNpcs)
+            {
+                var dialogue = guest.prefab.GetComponent<CustomerDialogue>();
+                if (dialogue.boosterDraftStartEvents.Count == 0)
+                {
+                    dialogue.boosterDraftStartEvents.Add(NpcEvent(talk, "DraftStartChat"));
+                }
+                if (dialogue.boosterDraftEndEvents.Count == 0)
+                {
+                    dialogue.boosterDraftEndEvents.Add(NpcEvent(talk, "DraftEndChat"));
+                }
+                foreach (CustomerDialogue.DialogueEventTemplate draftTalk in dialogue.boosterDraftStartEvents.Concat(dialogue.boosterDraftEndEvents))
+                {
+                    draftTalk.dialogueEndSpecialEvent = CustomerDialogue.DialogueEndSpecialEvent.BoosterDraftDialogue;
+                }
             }
         }
 
