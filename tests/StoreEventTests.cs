@@ -147,7 +147,8 @@ namespace KardboardKings.Tests
             using var run = Shop(9, save => { save.reputation = 0; save.upcomingClearanceSaleTurn = 8; save.upcomingClearanceSaleNCards = 5; });
             run.Run("wait 1");
             List<Types.PhysicalCard> cards = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards();
-            List<string> cheapest = cards.OrderBy(card => CardPriceManager.GetCardPrice(card)).Take(5).Select(card => card.serialNumber).ToList();
+            List<string> kept = cards.OrderBy(card => CardPriceManager.GetCardPrice(card)).Skip(5).Select(card => new SaveUtility.SavedPhysicalCard(card))
+                .Select(card => $"{card.cardId} {card.mintCondition} {card.shiny}").OrderBy(card => card).ToList();
             Night(run);
             string crowd = run.Run("wait 3", "show ClearanceNightPanel");
             Assert.Contains("SwitchScene CALLED scene:Cutscene", run.Output);
@@ -157,8 +158,7 @@ namespace KardboardKings.Tests
             Assert.Equal(10, saved.gameTurn);
             Assert.Equal(102.5f, saved.balance);
             Assert.Equal(2, saved.reputation);
-            Assert.Equal(cards.Count - 5, saved.ownedCards.Length);
-            Assert.DoesNotContain(saved.ownedCards, card => cheapest.Contains(card.serialNumber));
+            Assert.Equal(kept, saved.ownedCards.Select(card => $"{card.cardId} {card.mintCondition} {card.shiny}").OrderBy(card => card));
         }
 
         // On a release day the night is the party: the guests come, the set is released, talking to Kei and Kevin runs their dialogue
@@ -224,6 +224,17 @@ namespace KardboardKings.Tests
                 run.Run("wait 1");
                 Assert.Equal(CutsceneManager.Cutscene.ClearanceNight, SceneCommunicatorUtility.cutsceneToLoad);
             }
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            using var run = Shop(9, save => { save.reputation = 0; save.upcomingBoosterDraftTurn = 8; save.upcomingBoosterDraftSet = CardLibraryManager.GlobalSetList[2]; });
+            string o = Night(run);
+            o += run.Run("wait 3", "show DraftTable", "point StartDraft", "click", "wait 1", "show Dialogue");
+            for (int i = 0; i < 3; i++) { TalkThrough(run); o += run.Run("wait 1", "show Dialogue"); }
+            o += run.Run("wait 1", "show DraftTable", "point DraftBooster", "click", "wait 3", "show Canvas");
+            File.WriteAllText("/tmp/kk13a/out.txt", o + "\n-----\n" + run.Output);
         }
     }
 }

@@ -1171,27 +1171,14 @@ namespace Player
             }
         }
 
-        // ---- What an event's night shows: the balance's panel animates a fee, the reputation's particles burst, a released set's mini notification ----
+        // ---- A right pick's reputation: the reputation's particles burst ----
         static void ShopEventFeedback(GameObject managers, GameObject canvas)
         {
-            var notifications = Manager<NotificationManager>(managers);
-            if (notifications.miniNotiText == null)
-            {
-                notifications.miniNotiText = UiObj("MiniNotification", canvas, false);
-                Add<TMPro.TextMeshProUGUI>(notifications.miniNotiText);
-            }
             var reputation = Manager<ReputationManager>(managers);
             if (reputation.repParticles == null)
             {
                 reputation.repParticles = UiObj("RepParticles", canvas);
                 Add<ParticleSystem>(reputation.repParticles);
-            }
-            var inventory = Manager<InventoryManager>(managers);
-            if (inventory.balanceUiGo.transform.parent.GetComponent<UIElementAnimate>() == null)
-            {
-                GameObject balance = UiObj("Balance", canvas);
-                Add<UIElementAnimate>(balance);
-                inventory.balanceUiGo.transform.SetParent(balance.transform, false);
             }
         }
 
