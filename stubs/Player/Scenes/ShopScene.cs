@@ -96,6 +96,11 @@ namespace Player
             ShopTags(managers, canvas);
             ShopNightSummary(managers, states);
             ShopStatusUi(managers, canvas);
+            ShopBuying(managers, canvas, states);
+            ShopMail(managers, states);
+            ShopLetters(managers, states);
+            ShopRequests(managers, canvas);
+            ShopPhoneCalls(managers);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -681,6 +686,269 @@ namespace Player
             {
                 new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 32, cutscene = CutsceneManager.Cutscene.EndCredits },
             };
+        }
+
+        // ---- Buying stock: the laptop's shop pages, cart and checkout ----
+        static void ShopBuying(GameObject managers, GameObject canvas, UIStateManager.UIState[] states)
+        {
+            GameObject screen = states[(int)UIStateManager.UIStateType.LaptopState].UIObject;
+            var laptop = Manager<LaptopUIManager>(managers);
+            var market = Manager<MarketplaceManager>(managers);
+            var cursor = Manager<CursorManager>(managers);
+            cursor.cardHoverClone ??= Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
+            laptop.hoverCloneParent = cursor.cardHoverClone.gameObject;
+            // Each shop's delivery time; the decoration and airline shops list no cards
+            market.shops.ForEach(shop => shop.minTimeToDeliver = shop.cardRange == Types.MarketplaceShop.CardRange.Latest ? 2 : 1);
+            market.shops.FindAll(shop => shop.decorationShop || shop.airlineShop).ForEach(shop => shop.minAds = shop.maxAds = 0);
+
+            // The balance flashes in its frame as money is spent or comes in
+            var inventory = Manager<InventoryManager>(managers);
+            GameObject balance = UiObj("Balance", canvas);
+            Add<UIElementAnimate>(balance);
+            inventory.balanceUiGo.transform.SetParent(balance.transform, false);
+            inventory.balanceBlip = UiObj("BalanceBlip", balance, false);
+            Add<UIElementAnimate>(inventory.balanceBlip);
+            laptop.backToMenuButton = LaptopButton("BackToHome", screen, laptop.BackToHome).gameObject;
+            LaptopButton("CloseLaptop", screen, laptop.BackButtonPressed);
+            LaptopButton("Checkout", screen, laptop.GoToCheckout);
+
+            laptop.shopPageParent = UiObj("ShopPage", screen, false);
+            laptop.currentShopName = Add<TMPro.TextMeshProUGUI>(UiObj("ShopName", laptop.shopPageParent));
+            laptop.currentShopDeliveryTime = Add<TMPro.TextMeshProUGUI>(UiObj("DeliveryTime", laptop.shopPageParent));
+            GameObject discount = UiObj("BulkDiscount", laptop.shopPageParent);
+            Add<UIElementAnimate>(discount);
+            laptop.discountStaticText = Add<TMPro.TextMeshProUGUI>(UiObj("DiscountLabel", discount));
+            laptop.currentShopDiscount = Add<TMPro.TextMeshProUGUI>(UiObj("Discount", discount));
+            laptop.shopPageScrollContainer = LaptopScroll("Listings", laptop.shopPageParent, out laptop.shopPageScrollParent);
+
+            laptop.checkoutPageParent = UiObj("CheckoutPage", screen, false);
+            laptop.checkoutPageItemsInCartParent = UiObj("ItemsInCart", laptop.checkoutPageParent);
+            laptop.checkoutPageScrollContainer = LaptopScroll("CartItems", laptop.checkoutPageItemsInCartParent, out laptop.checkoutScrollParent);
+            laptop.processingFeeText = Add<TMPro.TextMeshProUGUI>(UiObj("ProcessingFee", laptop.checkoutPageItemsInCartParent));
+            laptop.totalCostText = Add<TMPro.TextMeshProUGUI>(UiObj("TotalCost", laptop.checkoutPageItemsInCartParent));
+            laptop.checkoutButton = LaptopButton("Pay", laptop.checkoutPageItemsInCartParent, market.CheckoutCurrentCart);
+            laptop.checkoutPageNoItemsInCartParent = UiObj("NoItemsInCart", laptop.checkoutPageParent);
+            laptop.checkoutPageNoItemsInCartText = Add<TMPro.TextMeshProUGUI>(UiObj("NoItemsText", laptop.checkoutPageNoItemsInCartParent));
+            laptop.successfulCheckoutParent = UiObj("CheckoutSucceeded", screen, false);
+            laptop.successfulCheckoutText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", laptop.successfulCheckoutParent));
+            laptop.failedCheckoutParent = UiObj("CheckoutFailed", screen, false);
+            laptop.failedCheckoutMessage = Add<TMPro.TextMeshProUGUI>(UiObj("Message", laptop.failedCheckoutParent));
+
+            // A listing: what it sells (a card, a booster, a decoration, the airline ticket), its price and its cart button
+            GameObject listing = UiObj("Listing");
+            var collider = Add<ShopCardCollider>(listing);
+            collider.canBeSelected = true;
+            collider.price = Add<CardPriceUiElement>(UiObj("Price", listing));
+            collider.price.price = Add<TMPro.TextMeshProUGUI>(UiObj("Amount", collider.price.gameObject));
+            collider.price.parentTransform = collider.price.GetComponent<RectTransform>();
+            collider.cartButton = Add<CartButton>(UiObj("CartButton", listing));
+            collider.cartButton.backgroundImages = new List<UnityEngine.UI.Image> { Add<UnityEngine.UI.Image>(UiObj("Back", collider.cartButton.gameObject)), Add<UnityEngine.UI.Image>(UiObj("Front", collider.cartButton.gameObject)) };
+            collider.cartButton.tickImage = UiObj("InCart", collider.cartButton.gameObject, false);
+            collider.daysLeft = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("DaysLeft", listing)));
+            collider.inCollection = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("InCollection", listing)));
+            collider.discount = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("Discount", listing)));
+            collider.cardImage = UiObj("CardImage", listing);
+            CardUi(collider.cardImage, managers);
+            collider.boosterImage = UiObj("BoosterImage", listing);
+            var booster = Add<BoosterUIElementHandler>(collider.boosterImage);
+            booster.boosterName = Add<TMPro.TextMeshProUGUI>(UiObj("BoosterName", collider.boosterImage));
+            booster.artRenderer = Add<TwoDCardArtRenderer>(UiObj("Art", collider.boosterImage));
+            booster.artRenderer.image = Add<UnityEngine.UI.Image>(booster.artRenderer.gameObject);
+            booster.elementsToRecolourBase = new List<UnityEngine.UI.Image>();
+            booster.elementsToRecolourBrighter = new List<UnityEngine.UI.Image>();
+            collider.airlineParent = UiObj("AirlineTicket", listing);
+            Add<TMPro.TextMeshProUGUI>(UiObj("Text", collider.airlineParent)).text = "Card Game Island Ticket";
+            laptop.cardListingPrefab = Prefab(listing, managers);
+
+            // The cart's lines: a shop's name, then each item with its price (selecting one takes it out of the cart)
+            GameObject shopLine = UiObj("CartShop");
+            var shopHandler = Add<CheckoutShopHandler>(shopLine);
+            shopHandler.shopName = Add<TMPro.TextMeshProUGUI>(UiObj("ShopName", shopLine));
+            shopHandler.shopDiscount = Add<TMPro.TextMeshProUGUI>(UiObj("Discount", shopLine));
+            laptop.shopNameCheckoutPrefab = Prefab(shopLine, managers);
+            GameObject itemLine = UiObj("CartItem");
+            var item = Add<CardNameUIElement>(itemLine);
+            item.canBeSelected = true;
+            item.text = UiObj("Name", itemLine);
+            Add<TMPro.TextMeshProUGUI>(item.text);
+            item.price = Add<TMPro.TextMeshProUGUI>(UiObj("Price", itemLine));
+            item.cartRemovalButton = Add<GenericUIButton>(UiObj("Remove", itemLine));
+            item.cartRemovalButton.canBeSelected = true;
+            laptop.cardNameCheckoutPrefab = Prefab(itemLine, managers);
+        }
+
+        // ---- Parcels and letters: the mail's spots, the letter (or box) that is opened, the cards and boosters inside ----
+        static void ShopMail(GameObject managers, UIStateManager.UIState[] states)
+        {
+            GameObject core = Manager<GameStateManager>(managers).gameObject;
+            var mail = Manager<MailManager>(managers);
+            mail.transform.SetParent(core.transform, false);
+            mail.mainManagerGo = core;
+            GameObject spots = Obj("MailSpots", states[(int)UIStateManager.UIStateType.MailState].UIObject);
+            mail.renderSpots = Enumerable.Range(0, 11).Select(i => Obj("MailSpot" + i, spots)).ToList();
+            mail.overflowSpot = mail.renderSpots[4].transform;
+            mail.letterMaterials = new List<Material> { new Material { name = "Letter" } };
+
+            GameObject letter = MailObject("Letter");
+            var collision = Add<LetterCollision>(letter);
+            collision.openingParticlesParent = Obj("OpeningParticles", letter, false);
+            collision.dragRing = Obj("DragRing", letter);
+            collision.dragArrow = Obj("DragArrow", letter, false);
+            collision.letterMesh = Obj("LetterMesh", letter);
+            Add<MeshRenderer>(collision.letterMesh);
+            collision.boxMesh = Obj("BoxMesh", letter, false);
+            collision.boxFront = Obj("BoxFront", collision.boxMesh);
+            Add<WorldObjectAnimate>(collision.boxFront);
+            collision.fromCgiElements = new List<GameObject>();
+            collision.maxParticleMovement = 0.5f;
+            mail.letterPrefab = Prefab(letter, managers);
+
+            // A card (or tag, or decoration) of the parcel: selected, it flies off into the collection
+            GameObject card = MailObject("MailCard");
+            Add<AmbientRotation>(card);
+            var item = Add<MailItem>(card);
+            UnityEventTools.AddPersistentListener(card.GetComponent<BasicTranslation>().onTranslationFinished, item.CardInPlace);
+            var worldCard = Add<WorldCardHandler>(card);
+            worldCard.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", card));
+            item.cardComponents = new List<GameObject> { worldCard.cardTitle.gameObject };
+            item.tagComponents = new List<GameObject> { Obj("Tag", card) };
+            Add<WorldTagHandler>(item.tagComponents[0]).worldTag = Obj("TagSprite", item.tagComponents[0]);
+            Add<SpriteRenderer>(item.tagComponents[0].GetComponent<WorldTagHandler>().worldTag);
+            item.decorationComponents = new List<GameObject> { Obj("Decoration", card) };
+            Add<WorldDecorationHandler>(item.decorationComponents[0]);
+            mail.cardPrefab = Prefab(card, managers);
+
+            // A booster: held and pulled down, it opens
+            GameObject booster = MailObject("MailBooster");
+            var mailBooster = Add<MailBooster>(booster);
+            mailBooster.toggleOnScreenTranslation = booster.GetComponent<BasicTranslation>();
+            mailBooster.dashedCircle = Obj("DashedCircle", booster);
+            mailBooster.arrow = Obj("Arrow", booster, false);
+            mailBooster.openBoosterTop = Obj("BoosterTop", booster, false);
+            var boosterHandler = Add<PhysicalBoosterHandler>(booster);
+            boosterHandler.boosterName = Add<TMPro.TextMeshPro>(Obj("BoosterName", booster));
+            boosterHandler.baseColourObjects = new List<MeshRenderer>();
+            boosterHandler.lighterColourObjects = new List<MeshRenderer>();
+            mail.boosterUiPrefab = Prefab(booster, managers);
+        }
+
+        // A thing of the mail the player points at: its collider, its flight in and its sway
+        static GameObject MailObject(string name)
+        {
+            GameObject go = Obj(name);
+            go.tag = "RoomObject";
+            Add<BoxCollider>(go);
+            Add<BasicTranslation>(go);
+            Add<AmbientRotation>(go);
+            return go;
+        }
+
+        // ---- Handwritten letters: the letter's page, and the letters that come on their turn ----
+        static void ShopLetters(GameObject managers, UIStateManager.UIState[] states)
+        {
+            var letters = Manager<LetterManager>(managers);
+            GameObject page = UiObj("LetterPage", states[(int)UIStateManager.UIStateType.LetterState].UIObject);
+            letters.defaultLetterParent = UiObj("DefaultLetter", page);
+            letters.letterBody = Add<TMPro.TextMeshProUGUI>(UiObj("LetterBody", page));
+            letters.letterSigniature = Add<TMPro.TextMeshProUGUI>(UiObj("LetterSignature", page));
+            Add<ExitToRoomButton>(UiObj("CloseLetter", page)).canBeSelected = true;
+            states[(int)UIStateManager.UIStateType.LetterState].ManagerObject = letters.gameObject;
+            var bounties = Manager<BountyBoard>(managers);
+            letters.handwrittenLetters = new List<Types.HandwrittenLetter>
+            {
+                new Types.HandwrittenLetter { turnToArrive = 2, arriveAtStartOfTurn = true, letterMessage = "Dear shopkeeper,<n>The card club has heard of your shop. From tomorrow on, collectors will phone you with their requests.", letterSigniature = "The card club",
+                    eventsAfterLetterClose = new List<BetterEventEntry> { new BetterEventEntry((Action)(() => bounties.RequestsUnlocked = true)) }, toEnableForLetter = new List<GameObject>() },
+                new Types.HandwrittenLetter { turnToArrive = 3, arriveInMail = true, letterMessage = "To the new card shop,<n>I hear you sell the finest cards in town. I will come and see for myself.", letterSigniature = "A collector",
+                    eventsAfterLetterClose = new List<BetterEventEntry>(), toEnableForLetter = new List<GameObject>() },
+            };
+        }
+
+        // ---- Requests: the phone's request slip, the requests panel (W or its anchor) with a card drop on each request ----
+        static void ShopRequests(GameObject managers, GameObject canvas)
+        {
+            var bounties = Manager<BountyBoard>(managers);
+            var phone = Manager<PhoneManager>(managers);
+            phone.phoneHandset = bounties.phoneHandset;
+            GameObject slip = Obj("RequestSlip");
+            Add<BasicTranslation>(slip).destroyOnEnd = true;
+            phone.physicalBountyObject = EngineHost.MakeAsset(slip);
+            bounties.requestsAnchor = UiObj("RequestsAnchor", canvas, false);
+            var anchor = Add<OpenAnchorClickCollider>(bounties.requestsAnchor);
+            anchor.canBeSelected = true;
+            anchor.bounties = true;
+
+            var panel = Manager<AcceptedBountiesUiManager>(managers);
+            panel.bountyBoard = bounties.gameObject;
+            panel.bountiesUI = UiObj("Requests", canvas, false);
+            panel.hoverCloseArea = Add<BoxCollider2D>(UiObj("RequestsHoverClose", panel.bountiesUI));
+            Add<HoverCloseAnchor>(panel.hoverCloseArea.gameObject).bounties = true;
+            panel.bountiesScrollingSection = UiObj("RequestList", UiObj("Section", UiObj("RequestsScroll", panel.bountiesUI)));
+            panel.hoverOpenSections = new List<GameObject>();
+
+            GameObject request = UiObj("Request");
+            var handler = Add<AttributeBountyUIHandler>(request);
+            handler.reward = UiObj("Reward", request);
+            Add<TMPro.TextMeshProUGUI>(handler.reward);
+            handler.timeLimit = UiObj("DaysLeft", request);
+            Add<TMPro.TextMeshProUGUI>(handler.timeLimit);
+            GameObject lines = UiObj("Attributes", request);
+            handler.descriptiveLine = UiObj("Line", lines);
+            Add<TMPro.TextMeshProUGUI>(handler.descriptiveLine);
+            Add<UnityEngine.UI.Image>(UiObj("AbilityIcon", handler.descriptiveLine, false));
+            handler.largeDescriptiveLine = UiObj("LargeLine", lines);
+            Add<TMPro.TextMeshProUGUI>(handler.largeDescriptiveLine);
+            Add<UnityEngine.UI.Image>(UiObj("Icon", handler.largeDescriptiveLine, false));
+            Add<TMPro.TextMeshProUGUI>(UiObj("SetLetter", handler.largeDescriptiveLine, false));
+            handler.repModText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("RepChange", request, false)));
+            handler.animatedCard = UiObj("AnimatedCard", request, false);
+            Add<UIElementAnimate>(handler.animatedCard);
+            CardUi(handler.animatedCard, managers);
+            handler.completeTick = UiObj("Complete", request, false);
+            handler.legitimateCardObjects = new List<GameObject> { UiObj("CardFits", request, false) };
+            handler.illegitimateCardObjects = new List<GameObject> { UiObj("CardDoesNotFit", request, false) };
+            panel.attributeBounty = Prefab(request, managers);
+        }
+
+        // ---- Phone calls: the scripted calls of their days, and the rescue call of a stuck shop (a care package follows) ----
+        static void ShopPhoneCalls(GameObject managers)
+        {
+            YarnProgram calls = Yarn("PhoneCalls");
+            Manager<DayEventManager>(managers).phoneCallSchedule.scripts = new List<Types.NpcScript>
+            {
+                PhoneCall(calls, 3, 10f, "PhoneCallSupplier", CustomerDialogue.DialogueEndSpecialEvent.RecieveFailStateCarePackage),
+            };
+            var failState = Manager<FailStateManager>(managers);
+            failState.failStateScript = PhoneCall(calls, 0, 9.5f, "PhoneCallCarePackage", CustomerDialogue.DialogueEndSpecialEvent.RecieveFailStateCarePackage);
+            failState.failStateBalance = 2f;
+            failState.nBoostersInCarePackage = 2;
+        }
+
+        static Types.NpcScript PhoneCall(YarnProgram script, int day, float time, string node, CustomerDialogue.DialogueEndSpecialEvent end)
+        {
+            return new Types.NpcScript
+            {
+                day = day, timeToVisit = time,
+                dialogueEvent = new CustomerDialogue.DialogueEventTemplate { startingNode = node, dialogueEndSpecialEvent = end, potentialYarnScripts = new List<YarnProgram> { script },
+                    outcomes = new List<CustomerDialogue.DialogueOutcome>(), dialogueVariables = new List<CustomerDialogue.DialogueVariableTemplates>() },
+            };
+        }
+
+        static GenericUIButton LaptopButton(string name, GameObject parent, UnityEngine.Events.UnityAction call)
+        {
+            var button = Add<GenericUIButton>(UiObj(name, parent));
+            button.canBeSelected = true;
+            UnityEventTools.AddPersistentListener(button.selectEvent, call);
+            return button;
+        }
+
+        static ScrollContainerLogic LaptopScroll(string name, GameObject parent, out GameObject items)
+        {
+            var scroll = Add<ScrollContainerLogic>(UiObj(name, parent));
+            items = UiObj("Items", scroll.gameObject);
+            scroll.scrollingSectionObject = items;
+            scroll.gridLayoutObject = items;
+            Add<UnityEngine.UI.GridLayoutGroup>(items).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+            return scroll;
         }
 
         // ---- Balance: the inspector's GameBalanceEntry lists, every key the code asks for ----
