@@ -40,6 +40,7 @@ namespace Player
                 case "frames": Frames(int.Parse(argument)); break;
                 case "wait": Frames((int)Math.Ceiling(float.Parse(argument, CultureInfo.InvariantCulture) * FramesPerSecond)); break;
                 case "point": Point(argument); break;
+                case "move": EngineHost.MousePosition = new Vector3(float.Parse(argument.Split(' ')[0], CultureInfo.InvariantCulture), float.Parse(argument.Split(' ')[1], CultureInfo.InvariantCulture), 0f); Frames(1); break;
                 case "click": Click(0); break;
                 case "rclick": Click(1); break;
                 case "down": EngineHost.SetMouseButton(0, true); Frames(1); break;

@@ -807,6 +807,7 @@ namespace Player
             GameObject card = MailObject("MailCard");
             Add<AmbientRotation>(card);
             var item = Add<MailItem>(card);
+            item.selectedAnimationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.33f, 1f));
             UnityEventTools.AddPersistentListener(card.GetComponent<BasicTranslation>().onTranslationFinished, item.CardInPlace);
             var worldCard = Add<WorldCardHandler>(card);
             worldCard.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", card));
@@ -830,13 +831,20 @@ namespace Player
             boosterHandler.baseColourObjects = new List<MeshRenderer>();
             boosterHandler.lighterColourObjects = new List<MeshRenderer>();
             mail.boosterUiPrefab = Prefab(booster, managers);
+
+            // The legendary cards the mail checks for (a booster's last card, a letter's legendary), each still locked
+            var legendaries = Manager<LegendaryCardManager>(managers);
+            legendaries.legendaryCards = Enum.GetValues(typeof(Types.LegendaryCardUnlock)).Cast<Types.LegendaryCardUnlock>()
+                .Select(unlock => new Types.LegendaryCard { name = "Legendary " + unlock, unlockCondition = unlock }).ToList();
+            legendaries.roomLegendaryParent = Obj("RoomLegendaries");
+            legendaries.roomLegendaries = legendaries.legendaryCards.Select(l => Add<WorldCardHandler>(Obj("RoomLegendary", legendaries.roomLegendaryParent))).ToList();
         }
 
         // A thing of the mail the player points at: its collider, its flight in and its sway
         static GameObject MailObject(string name)
         {
             GameObject go = Obj(name);
-            go.tag = "RoomObject";
+            go.tag = "3DMouseHover";
             Add<BoxCollider>(go);
             Add<BasicTranslation>(go);
             Add<AmbientRotation>(go);
