@@ -147,8 +147,6 @@ namespace KardboardKings.Tests
             using var run = Shop(9, save => { save.reputation = 0; save.upcomingClearanceSaleTurn = 8; save.upcomingClearanceSaleNCards = 5; });
             run.Run("wait 1");
             List<Types.PhysicalCard> cards = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards();
-            List<string> kept = cards.OrderBy(card => CardPriceManager.GetCardPrice(card)).Skip(5).Select(card => new SaveUtility.SavedPhysicalCard(card))
-                .Select(card => $"{card.cardId} {card.mintCondition} {card.shiny}").OrderBy(card => card).ToList();
             Night(run);
             string crowd = run.Run("wait 3", "show ClearanceNightPanel");
             Assert.Contains("SwitchScene CALLED scene:Cutscene", run.Output);
@@ -158,7 +156,10 @@ namespace KardboardKings.Tests
             Assert.Equal(10, saved.gameTurn);
             Assert.Equal(102.5f, saved.balance);
             Assert.Equal(2, saved.reputation);
-            Assert.Equal(kept, saved.ownedCards.Select(card => $"{card.cardId} {card.mintCondition} {card.shiny}").OrderBy(card => card));
+            // At the night's prices, the cards kept are the dearest
+            string Key(SaveUtility.SavedPhysicalCard card) => $"{card.cardId} {card.mintCondition} {card.shiny}";
+            var price = cards.GroupBy(card => Key(new SaveUtility.SavedPhysicalCard(card))).ToDictionary(group => group.Key, group => CardPriceManager.GetCardPrice(group.First()));
+            Assert.Equal(cards.Select(card => price[Key(new SaveUtility.SavedPhysicalCard(card))]).OrderBy(p => p).Skip(5), saved.ownedCards.Select(card => price[Key(card)]).OrderBy(p => p));
         }
 
         // On a release day the night is the party: the guests come, the set is released, talking to Kei and Kevin runs their dialogue
@@ -226,15 +227,39 @@ namespace KardboardKings.Tests
             }
         }
 
+        // A draft is booked (at the discount, for the set to be released) and paid; its night deals twelve boosters of the draft's set
+        // between the player and three guests, whose talk starts it; the picked booster goes to be opened, each guest takes one
         [Fact]
-        public void Explore()
+        public void ABoosterDraftIsBookedAndPaidAndItsNightDealsTheBoosters()
         {
+            using (var booking = Shop(10))
+            {
+                OpenCalendar(booking);
+                booking.Run("point PlanBoosterDraft", "click", "point BookDay", "click", "wait 0.5");
+                Assert.Contains("DraftSet: Set: Shadow Circus", booking.Run("show BoosterDraftBooking"));
+                booking.Run("point ConfirmBoosterDraft", "click", "wait 1");
+                Assert.Contains("LockedMessage: Booster draft already booked in", booking.Run("show PlanBoosterDraft"));
+                Assert.Contains("BalanceText: @60.00", booking.Run("show BalanceText"));
+            }
+
             using var run = Shop(9, save => { save.reputation = 0; save.upcomingBoosterDraftTurn = 8; save.upcomingBoosterDraftSet = CardLibraryManager.GlobalSetList[2]; });
-            string o = Night(run);
-            o += run.Run("wait 3", "show DraftTable", "point StartDraft", "click", "wait 1", "show Dialogue");
-            for (int i = 0; i < 3; i++) { TalkThrough(run); o += run.Run("wait 1", "show Dialogue"); }
-            o += run.Run("wait 1", "show DraftTable", "point DraftBooster", "click", "wait 3", "show Canvas");
-            File.WriteAllText("/tmp/kk13a/out.txt", o + "\n-----\n" + run.Output);
+            Night(run);
+            run.Run("wait 3");
+            string table = run.Run("show DraftTable");
+            Assert.Equal(12, table.Split("BoosterName: Sun Spirits").Length - 1);
+            Assert.Equal(3, table.Split("(Clone)").Length - 1);
+
+            run.Run("point StartDraft", "click", "wait 1");
+            Assert.Contains("Line: ", run.Run("show Dialogue"));
+            for (int guest = 0; guest < 3; guest++)
+            {
+                TalkThrough(run);
+                run.Run("wait 1");
+            }
+            Assert.Contains("BoosterDraftSelectionState", run.Run("show Canvas"));
+            run.Run("point DraftBooster", "click", "wait 3");
+            Assert.Contains("OpenBoosterState", run.Run("show Canvas"));
+            Assert.Equal(8, run.Run("show DraftBoosters").Split("DraftBooster\n").Length - 1);
         }
     }
 }
