@@ -201,6 +201,20 @@ namespace KardboardKings.Tests
             Assert.Contains("SwitchScene CALLED scene:CafeBaba", run.Output);
         }
 
+        // A day that gained enough reputation, long enough after the last beach day, ends on the beach with its matching node
+        [Fact]
+        public void ADayOfGreatReputationEndsOnTheBeach()
+        {
+            using var run = Shop(9, save => { save.reputation = 0; save.daysSinceBeachScene = 4; });
+            run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            ManagerUtility.GetManager<ReputationManager>().AddReputation(10);
+            Night(run);
+            run.Run("wait 1");
+            Assert.Equal(CutsceneManager.Cutscene.BeachScene, SceneCommunicatorUtility.cutsceneToLoad);
+            Assert.Equal(BeachSceneManager.BeachSceneType.GainRep, SceneCommunicatorUtility.beachSceneType);
+            Assert.Contains("Line: Everyone in town", run.Run("wait 2", "show Dialogue"));
+        }
+
         // Two nights on one day: the set release comes before a tournament, a tournament before a clearance night, a clearance night before a story cutscene
         [Fact]
         public void TheNightsOfOneDayComeInTheirOrder()
