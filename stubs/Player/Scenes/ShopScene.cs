@@ -1508,7 +1508,6 @@ namespace Player
             calendar.boosterDraftDialogueDiscount = UiObj("DraftDiscount", calendar.boosterDraftDialogueParent);
             calendar.boosterDraftDiscountPrice = Add<TMPro.TextMeshProUGUI>(UiObj("DiscountPrice", calendar.boosterDraftDialogueDiscount));
             CutsceneChoiceButton("ConfirmBoosterDraft", "Confirm", calendar.boosterDraftDialogueParent, calendar.TryCreateNewEvent);
-
         }
 
         static (GameObject, TMPro.TextMeshProUGUI, TMPro.TextMeshProUGUI) EventButton(GameObject parent, string name, UnityEngine.Events.UnityAction call)
@@ -1531,6 +1530,8 @@ namespace Player
             handler.cross = UiObj("Past", day, false);
             handler.circle = UiObj("Today", day, false);
             handler.iconSpotsParent = UiObj("Events", day);
+            handler.kogRankParent = UiObj("KingOfGamesRank", day, false);
+            handler.kogRankLetter = Add<UnityEngine.UI.Image>(UiObj("RankLetter", handler.kogRankParent));
             for (int i = 0; i < 4; i++)
             {
                 GameObject spot = UiObj("EventIcon", handler.iconSpotsParent, false);
