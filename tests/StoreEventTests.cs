@@ -45,19 +45,19 @@ namespace KardboardKings.Tests
             using (var run = Shop(10))
             {
                 OpenCalendar(run);
-                run.Run("point PlanTournament", "click", "point BookDay", "click", "point SetSelector(Clone)", "click", "point ConfirmTournament", "click");
+                run.Run("point TournamentButton", "click", "point DayCollider", "click", "point SetSelector(Clone)", "click", "point ConfirmTournament", "click");
                 Assert.Contains("SetsSelected: 1/2 Sets selected", run.Run("show TournamentSets"));
                 Assert.Contains("SetsMissing", run.Run("show TournamentSets"));
 
                 run.Run("point SetSelector(Clone)#2", "click", "point ConfirmTournament", "click", "wait 1");
-                Assert.Contains("LockedMessage: Tournament already booked in", run.Run("show PlanTournament"));
+                Assert.Contains("LockedMessage: Tournament already booked in", run.Run("show TournamentButton"));
                 Assert.Contains("BalanceText: @90.00", run.Run("show BalanceText"));
             }
 
             using (var poor = Shop(10, save => save.balance = 5f))
             {
                 OpenCalendar(poor);
-                poor.Run("point PlanTournament", "click", "point BookDay", "click", "point SetSelector(Clone)", "click", "point SetSelector(Clone)#2", "click",
+                poor.Run("point TournamentButton", "click", "point DayCollider", "click", "point SetSelector(Clone)", "click", "point SetSelector(Clone)#2", "click",
                     "point ConfirmTournament", "click", "wait 1");
                 string calendar = poor.Run("show CalendarState");
                 Assert.Contains("SetsSelected: 2/2 Sets selected", calendar);
@@ -138,10 +138,10 @@ namespace KardboardKings.Tests
             using (var booking = Shop(10))
             {
                 OpenCalendar(booking);
-                booking.Run("point PlanClearanceNight", "click");
-                Assert.Contains("CardsSold: x5", booking.Run("show BookDay"));
-                booking.Run("point BookDay", "click", "wait 1");
-                Assert.Contains("LockedMessage: Clearance night already booked in", booking.Run("show PlanClearanceNight"));
+                booking.Run("point ClearanceNightButton", "click");
+                Assert.Contains("CardsSold: x5", booking.Run("show DayCollider"));
+                booking.Run("point DayCollider", "click", "wait 1");
+                Assert.Contains("LockedMessage: Clearance night already booked in", booking.Run("show ClearanceNightButton"));
             }
 
             using var run = Shop(9, save => { save.reputation = 0; save.upcomingClearanceSaleTurn = 8; save.upcomingClearanceSaleNCards = 5; });
@@ -249,10 +249,10 @@ namespace KardboardKings.Tests
             using (var booking = Shop(10))
             {
                 OpenCalendar(booking);
-                booking.Run("point PlanBoosterDraft", "click", "point BookDay", "click", "wait 0.5");
+                booking.Run("point BoosterDraftButton", "click", "point DayCollider", "click", "wait 0.5");
                 Assert.Contains("DraftSet: Set: Shadow Circus", booking.Run("show BoosterDraftBooking"));
                 booking.Run("point ConfirmBoosterDraft", "click", "wait 1");
-                Assert.Contains("LockedMessage: Booster draft already booked in", booking.Run("show PlanBoosterDraft"));
+                Assert.Contains("LockedMessage: Booster draft already booked in", booking.Run("show BoosterDraftButton"));
                 Assert.Contains("BalanceText: @60.00", booking.Run("show BalanceText"));
             }
 
