@@ -8,14 +8,20 @@ using Xunit;
 namespace KardboardKings.Tests
 {
     // The store's events: booked in the calendar, run on their night.
-    public class StoreEventTests
+    public class StoreEventTests : IDisposable
     {
+        // A release night's set stays released for the next game, unless the menu locks the sets again as it does before a game
+        public void Dispose()
+        {
+            CardLibraryManager.LockAllSets();
+        }
+
         // A game saved on the given day with the store's events unlocked (written by the game itself, then changed as a later day would have it)
         static GameRun Shop(int turn, Action<SaveUtility.SaveData> set = null)
         {
             string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
             SceneCommunicatorUtility.currentSaveIndex = 0;
-            SceneCommunicatorUtility.continueGame = false;
+            SceneCommunicatorUtility.continueGame = SceneCommunicatorUtility.kingOfGamesEnabled = false;
             using (var first = new GameRun("cafeBaba", dataPath))
             {
                 first.Run("wait 1");
