@@ -19,7 +19,7 @@ namespace Player
         {
             typeof(BalanceUtility),
             typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
-            typeof(RoomStateManager), typeof(DoorClockManager), typeof(AudioManager),
+            typeof(DoorClockManager), typeof(AudioManager),
             typeof(ControllerManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(ClearanceSaleManager),
@@ -41,7 +41,7 @@ namespace Player
         // The room's sits under the object of the managers it reaches through its parent; the night summary's under GameTurnManager's.
         static readonly Dictionary<UIStateManager.UIStateType, Type[]> stateManagers = new Dictionary<UIStateManager.UIStateType, Type[]>
         {
-            { UIStateManager.UIStateType.RoomState, new[] { typeof(RoomFocusManager) } },
+            { UIStateManager.UIStateType.RoomState, new[] { typeof(RoomFocusManager), typeof(RoomStateManager) } },
             { UIStateManager.UIStateType.LaptopState, new[] { typeof(LaptopUIManager), typeof(MarketplaceManager) } },
             { UIStateManager.UIStateType.MailState, new[] { typeof(MailManager) } },
             { UIStateManager.UIStateType.CardBinderState, new[] { typeof(CardBinderManager) } },
@@ -102,6 +102,15 @@ namespace Player
             ShopDebug(managers, canvas);
             ShopSelling(managers, canvas);
             ShopMarketAndRoom(managers, canvas, room);
+            ShopEventBooking(managers, states);
+            ShopEventFeedback(managers, canvas);
+            ShopStoreNights(managers, room);
+            ShopNpcDialogues(managers, room, states);
+            ShopBuying(managers, canvas, states);
+            ShopMail(managers, states);
+            ShopLetters(managers, states);
+            ShopRequests(managers, canvas);
+            ShopPhoneCalls(managers);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -212,7 +221,7 @@ namespace Player
             turns.marketplaceGO = Manager<MarketplaceManager>(managers).gameObject;
             turns.bountyManagersGo = Manager<BountyBoard>(managers).gameObject;
             turns.roomFocusObject = focus.gameObject;
-            turns.roomManager = Manager<RoomStateManager>(managers).gameObject;
+            turns.roomManager = focus.gameObject;
             turns.phone = focussables[5].objectMesh;
             Manager<BountyBoard>(managers).phone = focussables[5].colliderObject;
             Manager<BountyBoard>(managers).phoneHandset = Obj("PhoneHandset", focussables[5].objectMesh);
@@ -1210,6 +1219,460 @@ namespace Player
             };
         }
 
+        // ---- NPCs and dialogue: Giuseppe's later scripts, the deck bet, Declan's goals, tags and rewards, the legendaries ----
+        static void ShopNpcDialogues(GameObject managers, GameObject room, UIStateManager.UIState[] states)
+        {
+            ShopGiuseppeLater(managers, room);
+            ShopDeckComparison(managers, states[(int)UIStateManager.UIStateType.DeckComparisonState]);
+            ShopWeeklyGoals(managers, states);
+            ShopLegendaries(managers, room, states[(int)UIStateManager.UIStateType.ClaimLegendaryState].UIObject);
+        }
+
+        // After day 1 Giuseppe's scripts unlock the shop's features one by one, and on weekends the human Giuseppe stands at the counter
+        static void ShopGiuseppeLater(GameObject managers, GameObject room)
+        {
+            var giuseppe = Manager<GuiseppeManager>(managers);
+            giuseppe.GetComponent<ScriptedNpcSchedule>().scripts.AddRange(new[]
+            {
+                GiuseppeScript(2, 8f, "GiuseppeBinderTip", CustomerDialogue.DialogueEndSpecialEvent.BinderTutorial),
+                GiuseppeScript(3, 8f, "GiuseppeRequestsTip", CustomerDialogue.DialogueEndSpecialEvent.UnlockRequests),
+                GiuseppeScript(4, 8f, "GiuseppeTournamentTip", CustomerDialogue.DialogueEndSpecialEvent.UnlockTournaments),
+                GiuseppeScript(5, 8f, "GiuseppeTrendingTip", CustomerDialogue.DialogueEndSpecialEvent.TrendingTutorial),
+            });
+            foreach (Types.NpcScript script in giuseppe.GetComponent<ScriptedNpcSchedule>().scripts.Where(s => s.day > 1))
+            {
+                script.dialogueEvent.potentialYarnScripts = new List<YarnProgram> { Yarn("Giuseppe") };
+            }
+            Manager<GiuseppeHumanManager>(managers).giuseppeAtCounter = Obj("GiuseppeAtCounter", room, false);
+        }
+
+        // The two decks of a bet or a tournament round: each deck's cards by colour, name, power, ability, winning banner and reasons
+        static void ShopDeckComparison(GameObject managers, UIStateManager.UIState state)
+        {
+            var comparison = state.ManagerObject.GetComponent<DeckComparisonManager>();
+            comparison.textAccessor = Manager<GameStateManager>(managers).textAccessor;
+            comparison.objectsToDisable = new List<GameObject>();
+            comparison.physicalCardPrefab = Prefab(WorldCard("DeckCard"), managers);
+            for (int deck = 1; deck <= 2; deck++)
+            {
+                GameObject parent = UiObj("Deck" + deck, state.UIObject);
+                GameObject Text(string name) { GameObject text = UiObj("Deck" + deck + name, parent); Add<TMPro.TextMeshProUGUI>(text); return text; }
+                var spots = Enumerable.Range(0, 5).Select(i => Obj("ColourSpot" + i, parent)).ToList();
+                GameObject type = Text("Type");
+                Add<GenericUIButton>(type);
+                GameObject banner = UiObj("Deck" + deck + "WinningBanner", parent, false);
+                GameObject winningText = UiObj("Deck" + deck + "WinningText", banner);
+                Add<TMPro.TextMeshProUGUI>(winningText);
+                GameObject explanation = UiObj("Deck" + deck + "Explanation", banner);
+                Add<TMPro.TextMeshProUGUI>(explanation);
+                var pick = Add<ZenneTix.SelectDeckToWinButton>(UiObj("PickDeck" + deck, parent));
+                pick.deckNumber = deck;
+                pick.canBeSelected = true;
+                pick.deckHighlight = UiObj("Highlight", pick.gameObject, false);
+                Set(comparison, "cardColourSpotsDeck" + deck, spots);
+                Set(comparison, "deck" + deck + "Name", Text("Name"));
+                Set(comparison, "deck" + deck + "Power", Text("Power"));
+                Set(comparison, "deck" + deck + "Type", type);
+                Set(comparison, "deck" + deck + "WinningBanner", banner);
+                Set(comparison, "deck" + deck + "WinningText", winningText);
+                Set(comparison, "deck" + deck + "Explanation", explanation);
+                Set(comparison, "deck" + deck + "YourPick", UiObj("Deck" + deck + "YourPick", parent, false));
+            }
+        }
+
+        // A card in the world: its frame, texts, art and the legendary overlay
+        static GameObject WorldCard(string name)
+        {
+            GameObject card = Obj(name);
+            var handler = Add<WorldCardHandler>(card);
+            handler.cardFrame = Add<MeshRenderer>(Obj("Frame", card));
+            handler.cardFrameTransparent = Add<MeshRenderer>(Obj("FrameTransparent", card));
+            handler.physicalArtRenderer = Add<PhysicalArtRenderer>(Obj("Art", card));
+            handler.physicalArtRenderer.cardArt = Add<MeshRenderer>(handler.physicalArtRenderer.gameObject);
+            handler.legendaryCardBackground = Obj("LegendaryBackground", card);
+            Add<MeshRenderer>(handler.legendaryCardBackground);
+            handler.legendaryCardName = Obj("LegendaryName", card);
+            Add<TMPro.TextMeshPro>(handler.legendaryCardName);
+            handler.legendaryCardOverlay = Obj("LegendaryOverlay", card, false);
+            handler.legendaryParticles = new List<GameObject> { Obj("LegendaryParticles", card, false) };
+            return card;
+        }
+
+        // Declan's weekly goals: the two goals offered, their buttons, the tags offered with them, and the reward's claim button
+        static void ShopWeeklyGoals(GameObject managers, UIStateManager.UIState[] states)
+        {
+            // Both read the day from GameTurnManager on their parent
+            var creator = Manager<WeeklyGoalCreator>(managers);
+            var goals = Manager<GoalManager>(managers);
+            creator.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
+            goals.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
+
+            // The week's goal in the room: its description, days left, progress bar and completion tick
+            goals.seasonGoalUIParent = UiObj("WeeklyGoal", states[0].UIObject);
+            goals.seasonGoalDescriptions.Add(UiObj("WeeklyGoalDescription", goals.seasonGoalUIParent));
+            goals.seasonGoalTimes.Add(UiObj("WeeklyGoalDaysLeft", goals.seasonGoalUIParent));
+            goals.seasonGoalDescriptions.Concat(goals.seasonGoalTimes).ToList().ForEach(text => Add<TMPro.TextMeshProUGUI>(text));
+            goals.progressBarMaxWidths.Add(UiObj("WeeklyGoalProgressMax", goals.seasonGoalUIParent).GetComponent<RectTransform>());
+            goals.progressBars.Add(UiObj("WeeklyGoalProgress", goals.seasonGoalUIParent).GetComponent<RectTransform>());
+            Add<UnityEngine.UI.Image>(goals.progressBars[0].gameObject);
+            goals.seasonGoalTick = UiObj("WeeklyGoalComplete", goals.seasonGoalUIParent, false);
+            goals.goalShake = Add<UIElementAnimate>(goals.seasonGoalUIParent);
+            creator.decorationManager = Manager<DecorationManager>(managers).gameObject;
+            GameObject goalsUi = states[(int)UIStateManager.UIStateType.SelectSeasonGoalState].UIObject;
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject goal = UiObj("SeasonGoal" + i, goalsUi);
+                var button = Add<ZenneTix.SeasonGoalButton>(goal);
+                button.seasonGoalIndex = i;
+                button.canBeSelected = true;
+                button.seasonGoalCreatorManager = creator.gameObject;
+                creator.goalDescriptions.Add(UiObj("GoalDescription", goal));
+                Add<TMPro.TextMeshProUGUI>(creator.goalDescriptions[i]);
+                creator.declanIcons.Add(UiObj("DeclanIcon", goal, false));
+                creator.seasonRewardImages.Add(UiObj("RewardImage", goal, false));
+                Add<UnityEngine.UI.Image>(creator.seasonRewardImages[i]);
+                creator.seasonBoosterRewards.Add(Booster(goal));
+                creator.seasonRewardTitles.Add(UiObj("RewardTitle", goal));
+                Add<TMPro.TextMeshProUGUI>(creator.seasonRewardTitles[i]);
+            }
+
+            var selectTags = Manager<SelectTagUi>(managers);
+            GameObject tagsUi = states[(int)UIStateManager.UIStateType.SelectTagsState].UIObject;
+            for (int i = 0; i < 3; i++)
+            {
+                int index = i;
+                var element = Add<ZenneTix.TagUIElement>(UiObj("TagChoice" + i, tagsUi));
+                element.canBeSelected = true;
+                element.name = Add<TMPro.TextMeshProUGUI>(UiObj("TagName", element.gameObject));
+                element.countText = Add<TMPro.TextMeshProUGUI>(UiObj("TagCount", element.gameObject));
+                UnityEventTools.AddPersistentListener(element.selectEvent, () => selectTags.SelectTagElement(index));
+                selectTags.tagElements.Add(element);
+            }
+
+            GameObject rewardUi = states[(int)UIStateManager.UIStateType.SelectDecorationState].UIObject;
+            var claim = Add<ZenneTix.ClaimDecorationButton>(UiObj("ClaimReward", rewardUi));
+            claim.canBeSelected = true;
+            claim.decorationManager = Manager<DecorationManager>(managers).gameObject;
+            Manager<DecorationManager>(managers).claimDecorationButton = claim;
+            goals.claimDecorationButton = claim;
+            goals.decorationTitle = UiObj("RewardTitle", rewardUi);
+            Add<TMPro.TextMeshProUGUI>(goals.decorationTitle);
+            goals.decorationImage = UiObj("RewardDecoration", rewardUi, false);
+            Add<UnityEngine.UI.Image>(goals.decorationImage);
+            goals.boosterImage = Booster(rewardUi).gameObject;
+        }
+
+        static BoosterUIElementHandler Booster(GameObject parent)
+        {
+            var booster = Add<BoosterUIElementHandler>(UiObj("RewardBooster", parent, false));
+            booster.boosterName = Add<TMPro.TextMeshProUGUI>(UiObj("BoosterName", booster.gameObject));
+            booster.artRenderer = Add<TwoDCardArtRenderer>(UiObj("BoosterArt", booster.gameObject));
+            booster.artRenderer.image = Add<UnityEngine.UI.Image>(booster.artRenderer.gameObject);
+            booster.elementsToRecolourBase = new List<UnityEngine.UI.Image>();
+            booster.elementsToRecolourBrighter = new List<UnityEngine.UI.Image>();
+            return booster;
+        }
+
+        // The six legendary cards, each with its unlock condition, their places in the room, and the unlock screen's card
+        static void ShopLegendaries(GameObject managers, GameObject room, GameObject claimUi)
+        {
+            var legendaries = Manager<LegendaryCardManager>(managers);
+            string[] names = { "The Phantom Mask", "Gustaf's Stamp", "The Golden Frame", "The Midas Coin", "The Fair Trader", "The Kind Heart" };
+            legendaries.legendaryCards = names.Select((name, i) => new Types.LegendaryCard { name = name, unlockCondition = (Types.LegendaryCardUnlock)i }).ToList();
+            legendaries.legendaryCardMaterialMappings = legendaries.legendaryCards.Select(l => new LegendaryCardManager.LegendaryCardMaterialMapping { legendaryCardUnlock = l.unlockCondition, material = new Material() }).ToList();
+            legendaries.roomLegendaryParent = Obj("RoomLegendaries", room);
+            legendaries.roomLegendaries = names.Select(name => Prefab(WorldCard(name), managers)).Select(prefab =>
+            {
+                GameObject card = UnityEngine.Object.Instantiate(prefab);
+                card.transform.SetParent(legendaries.roomLegendaryParent.transform, false);
+                card.GetComponent<WorldCardHandler>().legendaryShinyLayer = Obj("ShinyLayer", card, false);
+                return card.GetComponent<WorldCardHandler>();
+            }).ToList();
+
+            GameObject claimCard = WorldCard("LegendaryCard");
+            var collider = Add<WorldCollider>(claimCard);
+            collider.worldColliderSelection = true;
+            claimCard.tag = "RoomObject";
+            Add<BoxCollider>(claimCard);
+            Add<BasicTranslation>(claimCard);
+            Add<BasicTranslation>(claimCard);
+            legendaries.legendaryCardToClaimPrefab = Prefab(claimCard, managers);
+            legendaries.legendaryCardClaimStartPosition = Obj("ClaimStart", claimUi).transform;
+            legendaries.legendaryCardClaimRestPosition = Obj("ClaimRest", claimUi).transform;
+            legendaries.legendaryCardClaimFlyOffPosition = Obj("ClaimFlyOff", claimUi).transform;
+        }
+
+        // ---- Buying stock: the laptop's shop pages, cart and checkout ----
+        static void ShopBuying(GameObject managers, GameObject canvas, UIStateManager.UIState[] states)
+        {
+            GameObject screen = states[(int)UIStateManager.UIStateType.LaptopState].UIObject;
+            var laptop = Manager<LaptopUIManager>(managers);
+            var market = Manager<MarketplaceManager>(managers);
+            var cursor = Manager<CursorManager>(managers);
+            cursor.cardHoverClone ??= Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
+            laptop.hoverCloneParent = cursor.cardHoverClone.gameObject;
+            // Each shop's delivery time; the decoration and airline shops list no cards
+            market.shops.ForEach(shop => shop.minTimeToDeliver = shop.cardRange == Types.MarketplaceShop.CardRange.Latest ? 2 : 1);
+            market.shops.FindAll(shop => shop.decorationShop || shop.airlineShop).ForEach(shop => shop.minAds = shop.maxAds = 0);
+
+            // The balance flashes in its frame as money is spent or comes in
+            var inventory = Manager<InventoryManager>(managers);
+            GameObject balance = UiObj("Balance", canvas);
+            Add<UIElementAnimate>(balance);
+            inventory.balanceUiGo.transform.SetParent(balance.transform, false);
+            inventory.balanceBlip = UiObj("BalanceBlip", balance, false);
+            Add<UIElementAnimate>(inventory.balanceBlip);
+            laptop.backToMenuButton = LaptopButton("BackToHome", screen, laptop.BackToHome).gameObject;
+            LaptopButton("CloseLaptop", screen, laptop.BackButtonPressed);
+            LaptopButton("Checkout", screen, laptop.GoToCheckout);
+
+            laptop.shopPageParent = UiObj("ShopPage", screen, false);
+            laptop.currentShopName = Add<TMPro.TextMeshProUGUI>(UiObj("ShopName", laptop.shopPageParent));
+            laptop.currentShopDeliveryTime = Add<TMPro.TextMeshProUGUI>(UiObj("DeliveryTime", laptop.shopPageParent));
+            GameObject discount = UiObj("BulkDiscount", laptop.shopPageParent);
+            Add<UIElementAnimate>(discount);
+            laptop.discountStaticText = Add<TMPro.TextMeshProUGUI>(UiObj("DiscountLabel", discount));
+            laptop.currentShopDiscount = Add<TMPro.TextMeshProUGUI>(UiObj("Discount", discount));
+            laptop.shopPageScrollContainer = LaptopScroll("Listings", laptop.shopPageParent, out laptop.shopPageScrollParent);
+
+            laptop.checkoutPageParent = UiObj("CheckoutPage", screen, false);
+            laptop.checkoutPageItemsInCartParent = UiObj("ItemsInCart", laptop.checkoutPageParent);
+            laptop.checkoutPageScrollContainer = LaptopScroll("CartItems", laptop.checkoutPageItemsInCartParent, out laptop.checkoutScrollParent);
+            laptop.processingFeeText = Add<TMPro.TextMeshProUGUI>(UiObj("ProcessingFee", laptop.checkoutPageItemsInCartParent));
+            laptop.totalCostText = Add<TMPro.TextMeshProUGUI>(UiObj("TotalCost", laptop.checkoutPageItemsInCartParent));
+            laptop.checkoutButton = LaptopButton("Pay", laptop.checkoutPageItemsInCartParent, market.CheckoutCurrentCart);
+            laptop.checkoutPageNoItemsInCartParent = UiObj("NoItemsInCart", laptop.checkoutPageParent);
+            laptop.checkoutPageNoItemsInCartText = Add<TMPro.TextMeshProUGUI>(UiObj("NoItemsText", laptop.checkoutPageNoItemsInCartParent));
+            laptop.successfulCheckoutParent = UiObj("CheckoutSucceeded", screen, false);
+            laptop.successfulCheckoutText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", laptop.successfulCheckoutParent));
+            laptop.failedCheckoutParent = UiObj("CheckoutFailed", screen, false);
+            laptop.failedCheckoutMessage = Add<TMPro.TextMeshProUGUI>(UiObj("Message", laptop.failedCheckoutParent));
+
+            // A listing: what it sells (a card, a booster, a decoration, the airline ticket), its price and its cart button
+            GameObject listing = UiObj("Listing");
+            var collider = Add<ShopCardCollider>(listing);
+            collider.canBeSelected = true;
+            collider.price = Add<CardPriceUiElement>(UiObj("Price", listing));
+            collider.price.price = Add<TMPro.TextMeshProUGUI>(UiObj("Amount", collider.price.gameObject));
+            collider.price.parentTransform = collider.price.GetComponent<RectTransform>();
+            collider.cartButton = Add<CartButton>(UiObj("CartButton", listing));
+            collider.cartButton.backgroundImages = new List<UnityEngine.UI.Image> { Add<UnityEngine.UI.Image>(UiObj("Back", collider.cartButton.gameObject)), Add<UnityEngine.UI.Image>(UiObj("Front", collider.cartButton.gameObject)) };
+            collider.cartButton.tickImage = UiObj("InCart", collider.cartButton.gameObject, false);
+            collider.daysLeft = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("DaysLeft", listing)));
+            collider.inCollection = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("InCollection", listing)));
+            collider.discount = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("Discount", listing)));
+            collider.cardImage = UiObj("CardImage", listing);
+            CardUi(collider.cardImage, managers);
+            collider.boosterImage = UiObj("BoosterImage", listing);
+            var booster = Add<BoosterUIElementHandler>(collider.boosterImage);
+            booster.boosterName = Add<TMPro.TextMeshProUGUI>(UiObj("BoosterName", collider.boosterImage));
+            booster.artRenderer = Add<TwoDCardArtRenderer>(UiObj("Art", collider.boosterImage));
+            booster.artRenderer.image = Add<UnityEngine.UI.Image>(booster.artRenderer.gameObject);
+            booster.elementsToRecolourBase = new List<UnityEngine.UI.Image>();
+            booster.elementsToRecolourBrighter = new List<UnityEngine.UI.Image>();
+            collider.airlineParent = UiObj("AirlineTicket", listing);
+            Add<TMPro.TextMeshProUGUI>(UiObj("Text", collider.airlineParent)).text = "Card Game Island Ticket";
+            laptop.cardListingPrefab = Prefab(listing, managers);
+
+            // The cart's lines: a shop's name, then each item with its price (selecting one takes it out of the cart)
+            GameObject shopLine = UiObj("CartShop");
+            var shopHandler = Add<CheckoutShopHandler>(shopLine);
+            shopHandler.shopName = Add<TMPro.TextMeshProUGUI>(UiObj("ShopName", shopLine));
+            shopHandler.shopDiscount = Add<TMPro.TextMeshProUGUI>(UiObj("Discount", shopLine));
+            laptop.shopNameCheckoutPrefab = Prefab(shopLine, managers);
+            GameObject itemLine = UiObj("CartItem");
+            var item = Add<CardNameUIElement>(itemLine);
+            item.canBeSelected = true;
+            item.text = UiObj("Name", itemLine);
+            Add<TMPro.TextMeshProUGUI>(item.text);
+            item.price = Add<TMPro.TextMeshProUGUI>(UiObj("Price", itemLine));
+            item.cartRemovalButton = Add<GenericUIButton>(UiObj("Remove", itemLine));
+            item.cartRemovalButton.canBeSelected = true;
+            laptop.cardNameCheckoutPrefab = Prefab(itemLine, managers);
+        }
+
+        // ---- Parcels and letters: the mail's spots, the letter (or box) that is opened, the cards and boosters inside ----
+        static void ShopMail(GameObject managers, UIStateManager.UIState[] states)
+        {
+            GameObject core = Manager<GameStateManager>(managers).gameObject;
+            var mail = Manager<MailManager>(managers);
+            mail.transform.SetParent(core.transform, false);
+            mail.mainManagerGo = core;
+            GameObject spots = Obj("MailSpots", states[(int)UIStateManager.UIStateType.MailState].UIObject);
+            mail.renderSpots = Enumerable.Range(0, 11).Select(i => Obj("MailSpot" + i, spots)).ToList();
+            mail.overflowSpot = mail.renderSpots[4].transform;
+            mail.letterMaterials = new List<Material> { new Material { name = "Letter" } };
+
+            GameObject letter = MailObject("Letter");
+            var collision = Add<LetterCollision>(letter);
+            collision.openingParticlesParent = Obj("OpeningParticles", letter, false);
+            collision.dragRing = Obj("DragRing", letter);
+            collision.dragArrow = Obj("DragArrow", letter, false);
+            collision.letterMesh = Obj("LetterMesh", letter);
+            Add<MeshRenderer>(collision.letterMesh);
+            collision.boxMesh = Obj("BoxMesh", letter, false);
+            collision.boxFront = Obj("BoxFront", collision.boxMesh);
+            Add<WorldObjectAnimate>(collision.boxFront);
+            collision.fromCgiElements = new List<GameObject>();
+            collision.maxParticleMovement = 0.5f;
+            mail.letterPrefab = Prefab(letter, managers);
+
+            // A card (or tag, or decoration) of the parcel: selected, it flies off into the collection
+            GameObject card = MailObject("MailCard");
+            Add<AmbientRotation>(card);
+            var item = Add<MailItem>(card);
+            item.selectedAnimationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.33f, 1f));
+            UnityEventTools.AddPersistentListener(card.GetComponent<BasicTranslation>().onTranslationFinished, item.CardInPlace);
+            var worldCard = Add<WorldCardHandler>(card);
+            worldCard.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", card));
+            item.cardComponents = new List<GameObject> { worldCard.cardTitle.gameObject };
+            item.tagComponents = new List<GameObject> { Obj("Tag", card) };
+            Add<WorldTagHandler>(item.tagComponents[0]).worldTag = Obj("TagSprite", item.tagComponents[0]);
+            Add<SpriteRenderer>(item.tagComponents[0].GetComponent<WorldTagHandler>().worldTag);
+            item.decorationComponents = new List<GameObject> { Obj("Decoration", card) };
+            Add<WorldDecorationHandler>(item.decorationComponents[0]);
+            mail.cardPrefab = Prefab(card, managers);
+
+            // A booster: held and pulled down, it opens
+            GameObject booster = MailObject("MailBooster");
+            var mailBooster = Add<MailBooster>(booster);
+            mailBooster.toggleOnScreenTranslation = booster.GetComponent<BasicTranslation>();
+            mailBooster.dashedCircle = Obj("DashedCircle", booster);
+            mailBooster.arrow = Obj("Arrow", booster, false);
+            mailBooster.openBoosterTop = Obj("BoosterTop", booster, false);
+            var boosterHandler = Add<PhysicalBoosterHandler>(booster);
+            boosterHandler.boosterName = Add<TMPro.TextMeshPro>(Obj("BoosterName", booster));
+            boosterHandler.baseColourObjects = new List<MeshRenderer>();
+            boosterHandler.lighterColourObjects = new List<MeshRenderer>();
+            mail.boosterUiPrefab = Prefab(booster, managers);
+
+            // The legendary cards the mail checks for (a booster's last card, a letter's legendary), each still locked
+            var legendaries = Manager<LegendaryCardManager>(managers);
+            legendaries.legendaryCards = Enum.GetValues(typeof(Types.LegendaryCardUnlock)).Cast<Types.LegendaryCardUnlock>()
+                .Select(unlock => new Types.LegendaryCard { name = "Legendary " + unlock, unlockCondition = unlock }).ToList();
+            legendaries.roomLegendaryParent = Obj("RoomLegendaries");
+            legendaries.roomLegendaries = legendaries.legendaryCards.Select(l => Add<WorldCardHandler>(Obj("RoomLegendary", legendaries.roomLegendaryParent))).ToList();
+        }
+
+        // A thing of the mail the player points at: its collider, its flight in and its sway
+        static GameObject MailObject(string name)
+        {
+            GameObject go = Obj(name);
+            go.tag = "3DMouseHover";
+            Add<BoxCollider>(go);
+            Add<BasicTranslation>(go);
+            Add<AmbientRotation>(go);
+            return go;
+        }
+
+        // ---- Handwritten letters: the letter's page, and the letters that come on their turn ----
+        static void ShopLetters(GameObject managers, UIStateManager.UIState[] states)
+        {
+            var letters = Manager<LetterManager>(managers);
+            GameObject page = UiObj("LetterPage", states[(int)UIStateManager.UIStateType.LetterState].UIObject);
+            letters.defaultLetterParent = UiObj("DefaultLetter", page);
+            letters.letterBody = Add<TMPro.TextMeshProUGUI>(UiObj("LetterBody", page));
+            letters.letterSigniature = Add<TMPro.TextMeshProUGUI>(UiObj("LetterSignature", page));
+            Add<ExitToRoomButton>(UiObj("CloseLetter", page)).canBeSelected = true;
+            states[(int)UIStateManager.UIStateType.LetterState].ManagerObject = letters.gameObject;
+            var bounties = Manager<BountyBoard>(managers);
+            letters.handwrittenLetters = new List<Types.HandwrittenLetter>
+            {
+                new Types.HandwrittenLetter { turnToArrive = 2, arriveAtStartOfTurn = true, letterMessage = "Dear shopkeeper,<n>The card club has heard of your shop. From tomorrow on, collectors will phone you with their requests.", letterSigniature = "The card club",
+                    eventsAfterLetterClose = new List<BetterEventEntry> { new BetterEventEntry((Action)(() => bounties.RequestsUnlocked = true)) }, toEnableForLetter = new List<GameObject>() },
+                new Types.HandwrittenLetter { turnToArrive = 3, arriveInMail = true, letterMessage = "To the new card shop,<n>I hear you sell the finest cards in town. I will come and see for myself.", letterSigniature = "A collector",
+                    eventsAfterLetterClose = new List<BetterEventEntry>(), toEnableForLetter = new List<GameObject>() },
+            };
+        }
+
+        // ---- Requests: the phone's request slip, the requests panel (W or its anchor) with a card drop on each request ----
+        static void ShopRequests(GameObject managers, GameObject canvas)
+        {
+            var bounties = Manager<BountyBoard>(managers);
+            var phone = Manager<PhoneManager>(managers);
+            phone.phoneHandset = bounties.phoneHandset;
+            GameObject slip = Obj("RequestSlip");
+            Add<BasicTranslation>(slip).destroyOnEnd = true;
+            phone.physicalBountyObject = EngineHost.MakeAsset(slip);
+            bounties.requestsAnchor = UiObj("RequestsAnchor", canvas, false);
+            var anchor = Add<OpenAnchorClickCollider>(bounties.requestsAnchor);
+            anchor.canBeSelected = true;
+            anchor.bounties = true;
+
+            var panel = Manager<AcceptedBountiesUiManager>(managers);
+            panel.bountyBoard = bounties.gameObject;
+            panel.bountiesUI = UiObj("Requests", canvas, false);
+            panel.hoverCloseArea = Add<BoxCollider2D>(UiObj("RequestsHoverClose", panel.bountiesUI));
+            Add<HoverCloseAnchor>(panel.hoverCloseArea.gameObject).bounties = true;
+            panel.bountiesScrollingSection = UiObj("RequestList", UiObj("Section", UiObj("RequestsScroll", panel.bountiesUI)));
+            panel.hoverOpenSections = new List<GameObject>();
+
+            GameObject request = UiObj("Request");
+            var handler = Add<AttributeBountyUIHandler>(request);
+            handler.reward = UiObj("Reward", request);
+            Add<TMPro.TextMeshProUGUI>(handler.reward);
+            handler.timeLimit = UiObj("DaysLeft", request);
+            Add<TMPro.TextMeshProUGUI>(handler.timeLimit);
+            GameObject lines = UiObj("Attributes", request);
+            handler.descriptiveLine = UiObj("Line", lines);
+            Add<TMPro.TextMeshProUGUI>(handler.descriptiveLine);
+            Add<UnityEngine.UI.Image>(UiObj("AbilityIcon", handler.descriptiveLine, false));
+            handler.largeDescriptiveLine = UiObj("LargeLine", lines);
+            Add<TMPro.TextMeshProUGUI>(handler.largeDescriptiveLine);
+            Add<UnityEngine.UI.Image>(UiObj("Icon", handler.largeDescriptiveLine, false));
+            Add<TMPro.TextMeshProUGUI>(UiObj("SetLetter", handler.largeDescriptiveLine, false));
+            handler.repModText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("RepChange", request, false)));
+            handler.animatedCard = UiObj("AnimatedCard", request, false);
+            Add<UIElementAnimate>(handler.animatedCard);
+            CardUi(handler.animatedCard, managers);
+            handler.completeTick = UiObj("Complete", request, false);
+            handler.legitimateCardObjects = new List<GameObject> { UiObj("CardFits", request, false) };
+            handler.illegitimateCardObjects = new List<GameObject> { UiObj("CardDoesNotFit", request, false) };
+            panel.attributeBounty = Prefab(request, managers);
+        }
+
+        // ---- Phone calls: the scripted calls of their days, and the rescue call of a stuck shop (a care package follows) ----
+        static void ShopPhoneCalls(GameObject managers)
+        {
+            YarnProgram calls = Yarn("PhoneCalls");
+            Manager<DayEventManager>(managers).phoneCallSchedule.scripts = new List<Types.NpcScript>
+            {
+                PhoneCall(calls, 3, 10f, "PhoneCallSupplier", CustomerDialogue.DialogueEndSpecialEvent.RecieveFailStateCarePackage),
+            };
+            var failState = Manager<FailStateManager>(managers);
+            failState.failStateScript = PhoneCall(calls, 0, 9.5f, "PhoneCallCarePackage", CustomerDialogue.DialogueEndSpecialEvent.RecieveFailStateCarePackage);
+            failState.failStateBalance = 2f;
+            failState.nBoostersInCarePackage = 2;
+        }
+
+        static Types.NpcScript PhoneCall(YarnProgram script, int day, float time, string node, CustomerDialogue.DialogueEndSpecialEvent end)
+        {
+            return new Types.NpcScript
+            {
+                day = day, timeToVisit = time,
+                dialogueEvent = new CustomerDialogue.DialogueEventTemplate { startingNode = node, dialogueEndSpecialEvent = end, potentialYarnScripts = new List<YarnProgram> { script },
+                    outcomes = new List<CustomerDialogue.DialogueOutcome>(), dialogueVariables = new List<CustomerDialogue.DialogueVariableTemplates>() },
+            };
+        }
+
+        static GenericUIButton LaptopButton(string name, GameObject parent, UnityEngine.Events.UnityAction call)
+        {
+            var button = Add<GenericUIButton>(UiObj(name, parent));
+            button.canBeSelected = true;
+            UnityEventTools.AddPersistentListener(button.selectEvent, call);
+            return button;
+        }
+
+        static ScrollContainerLogic LaptopScroll(string name, GameObject parent, out GameObject items)
+        {
+            var scroll = Add<ScrollContainerLogic>(UiObj(name, parent));
+            items = UiObj("Items", scroll.gameObject);
+            scroll.scrollingSectionObject = items;
+            scroll.gridLayoutObject = items;
+            Add<UnityEngine.UI.GridLayoutGroup>(items).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+            return scroll;
+        }
+
         // ---- Balance: the inspector's GameBalanceEntry lists, every key the code asks for ----
         static void ShopBalance(GameObject managers)
         {
@@ -1294,6 +1757,289 @@ namespace Player
             BlankReferences(root, root.GetComponentsInChildren<MonoBehaviour>().ToList(), SceneManagers(managers), true);
             GiveCurvesKeys(root.GetComponentsInChildren<Transform>().Select(t => t.gameObject));
             return EngineHost.MakeAsset(root);
+        }
+
+        // ---- Store events' nights: the tournament, the set-release parties and the story's scheduled cutscenes ----
+        static void ShopStoreNights(GameObject managers, GameObject room)
+        {
+            ShopTournamentNight(managers, room);
+            ShopSetReleaseParty(managers, room);
+            ShopBoosterDraftNight(managers, room);
+            Manager<CutsceneScheduler>(managers).cutsceneSchedule.InsertRange(0, new[]
+            {
+                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 22, cutscene = CutsceneManager.Cutscene.MarlowePhantomMaskMeeting },
+                new CutsceneScheduler.CutsceneScheduleEntry { dayNumber = 36, cutscene = CutsceneManager.Cutscene.MarloweCeoMeeting },
+            });
+        }
+
+        // Giuseppe hosts the rounds from the table, Harry's scripts introduce them; each round's two contestants face each other,
+        // their decks are viewed and a winner picked, then their battle plays
+        static void ShopTournamentNight(GameObject managers, GameObject room)
+        {
+            var tournament = Manager<GameStateManager>(managers).GetComponentInChildren<TournamentManager>();
+            var rooms = Manager<GameStateManager>(managers).GetComponentInChildren<RoomStateManager>();
+            GameObject table = Obj("TournamentTable", room);
+            rooms.tournamentStartPoints = SpawnPoints("TournamentSeat", table, 4);
+            rooms.tournamentGamePoints = SpawnPoints("TournamentPlace", table, 4);
+            rooms.finalBattleContestantPoints = SpawnPoints("FinalBattlePlace", table, 2);
+            (tournament.contestant1Name, tournament.contestant1PickText, tournament.contestant1RepText) = Contestant(table, 1);
+            (tournament.contestant2Name, tournament.contestant2PickText, tournament.contestant2RepText) = Contestant(table, 2);
+            tournament.vsText = Obj("Versus", table, false);
+            Add<TMPro.TextMeshPro>(tournament.vsText).text = "VS";
+            tournament.battleText = Obj("Battle", table, false);
+            Add<TMPro.TextMeshPro>(tournament.battleText).text = "Battle...";
+            tournament.startText = Obj("Start", table, false);
+            Add<TMPro.TextMeshPro>(tournament.startText).text = "Start!";
+            tournament.battleBackground = Obj("BattleBackground", table);
+            Add<MeshRenderer>(tournament.battleBackground);
+            Add<MaterialAnimator>(tournament.battleBackground);
+
+            tournament.viewDecksCollider = Obj("ViewDecks", table, false);
+            var viewDecks = Add<WorldCollider>(tournament.viewDecksCollider);
+            viewDecks.worldColliderSelection = true;
+            UnityEventTools.AddPersistentListener(viewDecks.selectEvent = new UnityEngine.Events.UnityEvent(), tournament.ViewCompetitorsDecks);
+            GameObject host = Obj("GiuseppeHost", table, false);
+            var hostCollider = Add<GuiseppeCollider>(host);
+            hostCollider.guiseppeManager = Manager<GuiseppeManager>(managers);
+            hostCollider.worldColliderSelection = true;
+            tournament.dialogueColliderObjects = new List<GameObject> { host };
+            foreach (GameObject collider in new[] { tournament.viewDecksCollider, host })
+            {
+                collider.tag = "RoomObject";
+                Add<BoxCollider>(collider);
+            }
+
+            YarnProgram rounds = Yarn("Tournament");
+            Manager<HarryManager>(managers).scripts.AddRange(new[] { "TournamentStart", "TournamentRound2Intro", "TournamentRound3Intro", "TournamentWinnerRevealed" }
+                .Select(node => new Types.NpcScript { dialogueEvent = NpcEvent(rounds, node, CustomerDialogue.DialogueEndSpecialEvent.TournamentScript) }));
+        }
+
+        static (TMPro.TextMeshPro, GameObject, GameObject) Contestant(GameObject table, int number)
+        {
+            GameObject contestant = Obj("Contestant" + number, table, false);
+            var name = Add<TMPro.TextMeshPro>(Obj("Contestant" + number + "Name", contestant));
+            GameObject rep = Obj("Contestant" + number + "Rep", table, false);
+            Add<TMPro.TextMeshPro>(Obj("RepGained", rep));
+            GameObject pick = Obj("Contestant" + number + "YourPick", table, false);
+            Add<TMPro.TextMeshPro>(pick).text = "Your pick";
+            return (name, pick, rep);
+        }
+
+        static List<SetReleaseManagers.PartySpawnPoint> SpawnPoints(string name, GameObject parent, int count)
+        {
+            return Enumerable.Range(0, count).Select(i => new SetReleaseManagers.PartySpawnPoint { point = Obj(name + i, parent), facingForward = true }).ToList();
+        }
+
+        // The release nights (the first unreleased set of the set order each) and the party: two groups of guests, the first Kei and
+        // Kevin, whose talk is started by pointing at them; filler guests and a few walking around the floor's middle
+        static void ShopSetReleaseParty(GameObject managers, GameObject room)
+        {
+            var releases = Manager<SetReleaseManagers>(managers);
+            var rooms = Manager<GameStateManager>(managers).GetComponentInChildren<RoomStateManager>();
+            YarnProgram party = Yarn("SetReleaseParty");
+            releases.setReleases = new[] { 15, 29, 43 }.Select(day => new SetReleaseManagers.SetRelease
+            {
+                day = day,
+                dialogues = new List<SetReleaseManagers.SetReleaseDialogue>
+                {
+                    new SetReleaseManagers.SetReleaseDialogue { primaryNpcName = "Kei", otherNpcNames = new List<string> { "Kevin" }, script = new Types.NpcScript { dialogueEvent = NpcEvent(party, "PartyKei") } },
+                },
+            }).ToList();
+            releases.setReleaseMessages = new List<string> { "{setName} is amazing!", "I need the whole of {setName}!" };
+            rooms.partyObjects = Obj("PartyDecorations", room, false);
+            rooms.setReleaseExitDoor = Obj("PartyExitDoor", room, false);
+            rooms.regularExitDoor = Obj("ExitDoor", room);
+            GameObject floor = Obj("PartyFloor", room);
+            rooms.partySpawnAreas = Enumerable.Range(0, 2).Select(i =>
+            {
+                GameObject area = Obj("PartyGroup" + i, floor);
+                GameObject talk = Obj("PartyTalk", area, false);
+                talk.tag = "RoomObject";
+                Add<BoxCollider>(talk);
+                Add<PartyDialogueCollider>(talk).worldColliderSelection = true;
+                return new SetReleaseManagers.PartySpawnArea { spawnPoints = SpawnPoints("PartyGuest", area, 2), empty = true, dialogueIndex = -1, dialogueCollider = talk };
+            }).ToList();
+            foreach (NPCUtility.NPC guest in Manager<NPCUtility>(managers).taskBasedNpcs)
+            {
+                guest.partyGoer = true;
+            }
+            foreach (Types.Waypoint waypoint in Manager<CustomerManager>(managers).storeWaypoints.Where(w => w.category == Types.WaypointCategory.None))
+            {
+                waypoint.suitableForSetRelease = true;
+            }
+        }
+
+        // The draft's table: three guests' seats, the twelve boosters laid out (each picked by pointing at it), the piles they go to,
+        // and the table's collider that starts the guests' talk; guests without draft talk of their own say the general lines, and
+        // a draft talk ends back at the table
+        static void ShopBoosterDraftNight(GameObject managers, GameObject room)
+        {
+            var draft = Manager<BoosterDraftManager>(managers);
+            var rooms = Manager<GameStateManager>(managers).GetComponentInChildren<RoomStateManager>();
+            GameObject table = Obj("DraftTable", room);
+            rooms.boosterDraftSpawnPoints = SpawnPoints("DraftSeat", table, 3);
+            rooms.boostersForDraftParent = Obj("DraftBoosters", table, false);
+            rooms.boosterDraftCollider = Obj("StartDraft", table, false);
+            rooms.boosterDraftCollider.tag = "3DMouseHover";
+            Add<BoxCollider>(rooms.boosterDraftCollider);
+            var start = Add<WorldCollider>(rooms.boosterDraftCollider);
+            start.worldColliderSelection = true;
+            UnityEventTools.AddPersistentListener(start.selectEvent = new UnityEngine.Events.UnityEvent(), draft.NextBoosterDraftStep);
+            draft.playerRecievalPoint = Obj("PlayerPile", table).transform;
+            draft.otherRecievalPoints = Enumerable.Range(0, 3).Select(i => Obj("GuestPile" + i, table).transform).ToList();
+            GameObject hand = Obj("NpcHand");
+            Add<BasicTranslation>(hand).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f));
+            draft.npcHand = EngineHost.MakeAsset(hand);
+            draft.boosterObjects = Enumerable.Range(0, 12).Select(i =>
+            {
+                GameObject spot = Obj("DraftBoosterSpot", rooms.boostersForDraftParent, false);
+                Add<BasicTranslation>(spot);
+                GameObject booster = Obj("DraftBooster", spot);
+                booster.tag = "3DMouseHover";
+                Add<BoxCollider>(booster);
+                var physical = Add<PhysicalBoosterHandler>(booster);
+                physical.boosterName = Add<TMPro.TextMeshPro>(Obj("BoosterName", booster));
+                physical.boosterArt = Add<PhysicalArtRenderer>(Obj("BoosterArt", booster));
+                physical.boosterArt.cardArt = Add<MeshRenderer>(physical.boosterArt.gameObject);
+                physical.boosterArt.transformToCheckForParralax = booster.transform;
+                var pick = Add<DraftBoosterHandler>(booster);
+                pick.boosterObject = spot;
+                pick.worldColliderSelection = true;
+                return spot;
+            }).ToList();
+
+            YarnProgram talk = Yarn("BoosterDraft");
+            foreach (NPCUtility.NPC guest in Manager<NPCUtility>(managers).talkingNpcs)
+            {
+                var dialogue = guest.prefab.GetComponent<CustomerDialogue>();
+                if (dialogue.boosterDraftStartEvents.Count == 0)
+                {
+                    dialogue.boosterDraftStartEvents.Add(NpcEvent(talk, "DraftStartChat"));
+                }
+                if (dialogue.boosterDraftEndEvents.Count == 0)
+                {
+                    dialogue.boosterDraftEndEvents.Add(NpcEvent(talk, "DraftEndChat"));
+                }
+                foreach (CustomerDialogue.DialogueEventTemplate draftTalk in dialogue.boosterDraftStartEvents.Concat(dialogue.boosterDraftEndEvents))
+                {
+                    draftTalk.dialogueEndSpecialEvent = CustomerDialogue.DialogueEndSpecialEvent.BoosterDraftDialogue;
+                }
+            }
+        }
+
+        // ---- A right pick's reputation: the reputation's particles burst ----
+        static void ShopEventFeedback(GameObject managers, GameObject canvas)
+        {
+            var reputation = Manager<ReputationManager>(managers);
+            if (reputation.repParticles == null)
+            {
+                reputation.repParticles = UiObj("RepParticles", canvas);
+                Add<ParticleSystem>(reputation.repParticles);
+            }
+        }
+
+        // ---- Store events: the calendar's booking of a tournament, a booster draft or a clearance night ----
+        static void ShopEventBooking(GameObject managers, UIStateManager.UIState[] states)
+        {
+            var calendar = states[(int)UIStateManager.UIStateType.CalendarState].ManagerObject.GetComponent<CalendarManager>();
+            GameObject ui = states[(int)UIStateManager.UIStateType.CalendarState].UIObject;
+            if (calendar.calendarDayPrefab == null)
+            {
+                calendar.fullCalendarDaysParent = UiObj("CalendarDays", calendar.fullCalendar);
+                calendar.calendarDayPrefab = CalendarDayPrefab(managers);
+                calendar.eventMapping = Enum.GetValues(typeof(Types.CalendarDayEventType)).Cast<Types.CalendarDayEventType>()
+                    .Select(type => new Types.CalendaryDayEventMapping { type = type, tooltipText = type.ToString(), sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToList();
+            }
+            // A day's collider is on only while the day is offered for an event; offered for a clearance night, it shows how many cards it would sell
+            var dayCollider = calendar.calendarDayPrefab.GetComponent<CalendarDayHandler>().dayCollider.GetComponent<CalendarDayCollider>();
+            dayCollider.gameObject.SetActive(false);
+            dayCollider.clearanceSaleElements = UiObj("ClearanceSale", dayCollider.gameObject, false);
+            dayCollider.claranceSaleCardCount = Add<TMPro.TextMeshProUGUI>(UiObj("CardsSold", dayCollider.clearanceSaleElements));
+            calendar.notificationText = Add<TMPro.TextMeshProUGUI>(UiObj("NotificationText", UiObj("CalendarNotification", ui)));
+
+            // Each event's button (its lock message inside) starts the choice of a day
+            if (calendar.eventButtonsParent == null)
+            {
+                calendar.eventButtonsParent = UiObj("EventButtons", ui);
+                calendar.lockedTournamentMessage = EventButton(calendar.eventButtonsParent, "TournamentButton", out calendar.createTournamentButton);
+                calendar.lockedBoosterDraftMessage = EventButton(calendar.eventButtonsParent, "BoosterDraftButton", out calendar.boosterDraftButton);
+                calendar.lockedClearanceSaleMessage = EventButton(calendar.eventButtonsParent, "ClearanceNightButton", out calendar.clearanceSaleButton);
+            }
+            calendar.tournamentPlanText = EventSelection(calendar.createTournamentButton, calendar.StartTournamentDaySelection);
+            calendar.boosterDraftPlanText = EventSelection(calendar.boosterDraftButton, calendar.StartBoosterDraftDaySelection);
+            calendar.clearanceNightPlanText = EventSelection(calendar.clearanceSaleButton, calendar.StartClearanceDaySelection);
+
+            // The tournament's sets (one selector a released set), its fee and the confirm button
+            calendar.tournamentDialogueParent = UiObj("TournamentSets", ui, false);
+            calendar.setSelectionDialogTitle = Add<TMPro.TextMeshProUGUI>(UiObj("Title", calendar.tournamentDialogueParent));
+            calendar.setSelectionDialogSubTitle = Add<TMPro.TextMeshProUGUI>(UiObj("SubTitle", calendar.tournamentDialogueParent));
+            GameObject scroll = UiObj("SetList", calendar.tournamentDialogueParent);
+            var scrollLogic = Add<ScrollContainerLogic>(scroll);
+            scrollLogic.scrollingSectionObject = UiObj("SetListView", scroll);
+            calendar.setNameScrollingSection = scrollLogic.gridLayoutObject = UiObj("Sets", scrollLogic.scrollingSectionObject);
+            calendar.nSetsSelectedText = Add<TMPro.TextMeshProUGUI>(UiObj("SetsSelected", calendar.tournamentDialogueParent));
+            calendar.nSetsSelectedHighlight = UiObj("SetsMissing", calendar.nSetsSelectedText.gameObject, false);
+            calendar.tournamentFeeText = Add<TMPro.TextMeshProUGUI>(UiObj("Fee", calendar.tournamentDialogueParent));
+            Add<UIElementAnimate>(calendar.tournamentFeeText.gameObject);
+            CutsceneChoiceButton("ConfirmTournament", "Confirm", calendar.tournamentDialogueParent, calendar.TryCreateNewEvent);
+
+            GameObject selector = UiObj("SetSelector");
+            var setName = Add<SetNameSelector>(selector);
+            setName.canBeSelected = true;
+            setName.highlightRing = UiObj("Selected", selector, false);
+            setName.setText = Add<TMPro.TextMeshProUGUI>(UiObj("SetName", selector));
+            setName.setLetter = Add<TMPro.TextMeshProUGUI>(UiObj("SetLetter", selector));
+            setName.setImage = Add<UnityEngine.UI.Image>(UiObj("SetIcon", selector));
+            calendar.setNameSelectionPrefab = Prefab(selector, managers);
+
+            // The booster draft's set and price, and its confirm button
+            calendar.boosterDraftDialogueParent = UiObj("BoosterDraftBooking", ui, false);
+            calendar.boosterDraftSetName = Add<TMPro.TextMeshProUGUI>(UiObj("DraftSet", calendar.boosterDraftDialogueParent));
+            calendar.boosterDraftNonDiscountPrice = Add<TMPro.TextMeshProUGUI>(UiObj("DraftPrice", calendar.boosterDraftDialogueParent));
+            calendar.boosterDraftDialogueDiscount = UiObj("DraftDiscount", calendar.boosterDraftDialogueParent);
+            calendar.boosterDraftDiscountPrice = Add<TMPro.TextMeshProUGUI>(UiObj("DiscountPrice", calendar.boosterDraftDialogueDiscount));
+            CutsceneChoiceButton("ConfirmBoosterDraft", "Confirm", calendar.boosterDraftDialogueParent, calendar.TryCreateNewEvent);
+        }
+
+        static TMPro.TextMeshProUGUI EventButton(GameObject parent, string name, out GameObject button)
+        {
+            button = UiObj(name, parent, false);
+            Add<UIElementAnimate>(button);
+            return Add<TMPro.TextMeshProUGUI>(UiObj("LockedMessage", UiObj("Locked", button, false)));
+        }
+
+        // An event's button selected starts the choice of its day; it reads "plan a ..."
+        static TMPro.TextMeshProUGUI EventSelection(GameObject button, UnityEngine.Events.UnityAction call)
+        {
+            var select = Add<GenericUIButton>(button);
+            select.canBeSelected = true;
+            UnityEventTools.AddPersistentListener(select.selectEvent, call);
+            return Add<TMPro.TextMeshProUGUI>(button);
+        }
+
+        // A day of the calendar: its number, marks, event icons and (on a day offered for an event) the collider that books it
+        static GameObject CalendarDayPrefab(GameObject managers)
+        {
+            GameObject day = UiObj("CalendarDay");
+            var handler = Add<CalendarDayHandler>(day);
+            handler.dayNumber = Add<TMPro.TextMeshProUGUI>(UiObj("DayNumber", day));
+            handler.cross = UiObj("Past", day, false);
+            handler.circle = UiObj("Today", day, false);
+            handler.iconSpotsParent = UiObj("Events", day);
+            handler.kogRankParent = UiObj("KingOfGamesRank", day, false);
+            handler.kogRankLetter = Add<UnityEngine.UI.Image>(UiObj("RankLetter", handler.kogRankParent));
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject spot = UiObj("EventIcon", handler.iconSpotsParent, false);
+                Add<UnityEngine.UI.Image>(spot);
+                Add<CalendarIcon>(spot);
+                Add<UIElementAnimate>(spot).curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+            }
+            handler.dayCollider = UiObj("DayCollider", day, false);
+            var collider = Add<CalendarDayCollider>(handler.dayCollider);
+            collider.canBeSelected = true;
+            collider.highlight = Add<UnityEngine.UI.Image>(UiObj("Highlight", handler.dayCollider));
+            return Prefab(day, managers);
         }
     }
 }
