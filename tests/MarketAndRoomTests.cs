@@ -193,11 +193,9 @@ namespace KardboardKings.Tests
             PhysicalCard card = inventory.GetPlayerCards().First(c => c.condition == CardCondition.Mint);
             run.Run("point Binder", "click", "wait 1");
             var binder = ManagerUtility.GetManager<CardBinderManager>();
-            int sets = CardLibraryManager.GetReleasedSets().Count;
-            int page = CardLibraryManager.GetReleasedSets().FindIndex(s => s.id == CardLibraryManager.GetSetForCard(card.card).id);
-            for (int i = 0; i < sets + 1 - page; i++)
+            for (int i = 0; i < CardLibraryManager.GetReleasedSets().Count + 2 && binder.CurrentSetPage?.id != CardLibraryManager.GetSetForCard(card.card).id; i++)
             {
-                run.Run("point PreviousSet", "click");
+                run.Run("point BalanceText", "point PreviousSet", "click", "frames 2");
             }
             Assert.Equal(CardLibraryManager.GetSetForCard(card.card).id, binder.CurrentSetPage.id);
 

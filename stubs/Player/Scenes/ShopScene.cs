@@ -1415,13 +1415,6 @@ namespace Player
             market.shops.ForEach(shop => shop.minTimeToDeliver = shop.cardRange == Types.MarketplaceShop.CardRange.Latest ? 2 : 1);
             market.shops.FindAll(shop => shop.decorationShop || shop.airlineShop).ForEach(shop => shop.minAds = shop.maxAds = 0);
 
-            // The balance flashes in its frame as money is spent or comes in
-            var inventory = Manager<InventoryManager>(managers);
-            GameObject balance = UiObj("Balance", canvas);
-            Add<UIElementAnimate>(balance);
-            inventory.balanceUiGo.transform.SetParent(balance.transform, false);
-            inventory.balanceBlip = UiObj("BalanceBlip", balance, false);
-            Add<UIElementAnimate>(inventory.balanceBlip);
             laptop.backToMenuButton = LaptopButton("BackToHome", screen, laptop.BackToHome).gameObject;
             LaptopButton("CloseLaptop", screen, laptop.BackButtonPressed);
             LaptopButton("Checkout", screen, laptop.GoToCheckout);
