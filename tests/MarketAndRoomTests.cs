@@ -193,9 +193,12 @@ namespace KardboardKings.Tests
             PhysicalCard card = inventory.GetPlayerCards().First(c => c.condition == CardCondition.Mint);
             run.Run("point Binder", "click", "wait 1");
             var binder = ManagerUtility.GetManager<CardBinderManager>();
-            for (int i = 0; i < CardLibraryManager.GetReleasedSets().Count + 2 && binder.CurrentSetPage?.id != CardLibraryManager.GetSetForCard(card.card).id; i++)
+            var sets = CardLibraryManager.GetReleasedSets();
+            int target = sets.FindIndex(s => s.id == CardLibraryManager.GetSetForCard(card.card).id);
+            for (int i = 0; i < 2 * sets.Count + 4 && binder.CurrentSetPage?.id != sets[target].id; i++)
             {
-                run.Run("point BalanceText", "point PreviousSet", "click", "frames 2");
+                int page = binder.CurrentSetPage == null ? -1 : sets.FindIndex(s => s.id == binder.CurrentSetPage.id);
+                run.Run("point BalanceText", page >= 0 && page < target ? "point NextSet" : "point PreviousSet", "click", "frames 2");
             }
             Assert.Equal(CardLibraryManager.GetSetForCard(card.card).id, binder.CurrentSetPage.id);
 
