@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace KardboardKings.Tests
+{
+    // The shop's NPCs: the talking customers' deals and deck bets, Giuseppe, Declan's weekly goal and the legendaries.
+    public class NpcDialogueTests
+    {
+        static readonly string[] talkingCustomers = { "Kei", "Kevin", "Piccolo" };
+
+        // The shop continued on a later day: a new game's state, saved by the game on that day, as the menu's Continue loads it
+        static GameRun ShopOnDay(int turn, Action<SaveUtility.SaveData> change = null)
+        {
+            string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
+            EngineHost.Reset(dataPath);
+            PlayerPrefs.SetInt(PlayerOptionsManager.PlayerOption.TextSpeed.ToString(), 2);
+            SceneCommunicatorUtility.continueGame = false;
+            SceneCommunicatorUtility.currentSaveIndex = 0;
+            using (var newGame = new GameRun("cafeBaba", dataPath))
+            {
+                // The day's news comes first: the save holds it
+                newGame.Run("point EnterShop", "wait 0.2", "click");
+                for (int i = 0; i < 10 && ManagerUtility.GetManager<ChangeCardPriceManager>().GetPhoneEvents().Count == 0; i++)
+                {
+                    newGame.Run("wait 0.5");
+                }
+                ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
+            }
+            SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
+            save.gameTurn = turn + 1;
+            change?.Invoke(save);
+            SaveUtility.SaveGame(save);
+            SceneCommunicatorUtility.continueGame = true;
+            return new GameRun("cafeBaba", dataPath);
+        }
+
+        // Into the shop, the morning sped up, until one of the NPCs waits at the counter (null if none came)
+        static string WaitForNpc(GameRun run, params string[] names)
+        {
+            run.Run("point EnterShop", "wait 0.2", "click", "wait 1", "point Clock", "wait 0.2", "click", "wait 1");
+            for (int i = 0; i < 90; i++)
+            {
+                run.Run("wait 1");
+                string found = names.FirstOrDefault(name => run.Run("show " + name).Contains(name));
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        // Clicks through the running dialogue, taking the first option each time, and returns what it showed
+        static string TalkThrough(GameRun run)
+        {
+            string shown = "";
+            for (int i = 0; i < 20; i++)
+            {
+                string dialogue = run.Run("show Dialogue");
+                shown += dialogue;
+                if (dialogue.Contains("Option0"))
+                {
+                    run.Run("point Option0", "wait 0.5", "click", "wait 0.5");
+                }
+                else if (dialogue.Contains("Continue"))
+                {
+                    run.Run("point Continue", "wait 0.5", "click", "wait 0.5");
+                }
+                else
+                {
+                    break;
+                }
+            }
+            return shown;
+        }
+
+        static decimal Balance(GameRun run)
+        {
+            string text = run.Run("show BalanceText");
+            return decimal.Parse(text.Substring(text.IndexOf('@') + 1).Trim(), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        static decimal Price(string line)
+        {
+            string price = new string(line.Substring(line.IndexOf('@') + 1).TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()).TrimEnd('.');
+            return decimal.Parse(price, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        // A talking customer's deal: the card and price are filled in, accepting it moves the money, and the customer leaves.
+        // Which customer comes and which event they bring is random: the days go on until a deal with a price comes.
+        [Fact]
+        public void ATalkingCustomersDealFillsItsCardAndPriceAndAcceptingItMovesTheMoney()
+        {
+            for (int attempt = 0; attempt < 6; attempt++)
+            {
+                using var run = ShopOnDay(4);
+                string npc = WaitForNpc(run, talkingCustomers);
+                Assert.NotNull(npc);
+                decimal before = Balance(run);
+                run.Run("point " + npc, "wait 1", "click", "wait 1");
+                string shown = TalkThrough(run);
+                Assert.Contains("Name: " + npc, shown);
+                Assert.DoesNotContain("{$", shown);
+                string offer = shown.Split('\n').FirstOrDefault(l => l.Contains("Line:") && l.Contains("@"));
+                if (offer == null || shown.Contains("Which one wins") || shown.Contains("Pick the winner") || shown.Contains("pick one"))
+                {
+                    continue;
+                }
+                run.Run("wait 3");
+                decimal price = Price(offer);
+                decimal change = Balance(run) - before;
+                Assert.True(change == price || change == -price, $"balance moved by {change}, the deal was {price}: {offer}");
+                Assert.DoesNotContain(npc, run.Run("show " + npc));
+                return;
+            }
+            Assert.Fail("No deal came in six days");
+        }
+    }
+}
