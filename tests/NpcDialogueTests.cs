@@ -118,5 +118,48 @@ namespace KardboardKings.Tests
             }
             Assert.Fail("No deal came in six days");
         }
+
+        // A deck bet: two random decks named from deckNames.json; the pick shows the winner, its margin and reasons, then the
+        // customer pays the prize for the right deck or takes the stake for the wrong one (Kei only remembers it)
+        [Fact]
+        public void ADeckBetShowsTheBattlesOutcomeAndTheCustomerPaysOrTakesByThePick()
+        {
+            string deckNames = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "deckNames.json"));
+            for (int attempt = 0; attempt < 8; attempt++)
+            {
+                using var run = ShopOnDay(4);
+                string npc = WaitForNpc(run, talkingCustomers);
+                Assert.NotNull(npc);
+                run.Run("point " + npc, "wait 1", "click", "wait 1");
+                TalkThrough(run);
+                string decks = run.Run("show DeckComparisonState");
+                if (!decks.Contains("PickDeck1"))
+                {
+                    continue;
+                }
+                foreach (string deck in new[] { "Deck1Name: ", "Deck2Name: " })
+                {
+                    string name = decks.Split('\n').First(l => l.Contains(deck)).Split(deck)[1].Trim();
+                    Assert.Contains("\"" + name + "\"", deckNames);
+                }
+                decimal before = Balance(run);
+                run.Run("point PickDeck1", "wait 0.5", "click", "wait 0.5");
+                string outcome = run.Run("show DeckComparisonState");
+                Assert.Contains("WinningText: ", outcome);
+                Assert.Contains("Explanation: By:", outcome);
+                bool right = outcome.Contains("Deck1WinningBanner");
+
+                run.Run("click", "wait 1");
+                string ending = TalkThrough(run);
+                run.Run("wait 3");
+                decimal change = Balance(run) - before;
+                var (rightLine, wrongLine) = npc == "Kei" ? ("You called it! You really", "Ha, wrong deck!")
+                    : npc == "Kevin" ? ("You called it! Here's the prize", "Wrong deck! You owe") : ("Bah! Lucky guess.", "Ha! Piccolo wins!");
+                Assert.Contains(right ? rightLine : wrongLine, ending);
+                Assert.Equal(npc == "Kei" ? 0m : right ? 5m : -2m, change);
+                return;
+            }
+            Assert.Fail("No deck bet came in eight days");
+        }
     }
 }
