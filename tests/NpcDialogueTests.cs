@@ -161,5 +161,37 @@ namespace KardboardKings.Tests
             }
             Assert.Fail("No deck bet came in eight days");
         }
+
+        // Giuseppe's script for the day waits for him to be selected; its end event unlocks what it speaks of (day 2: the binder)
+        [Fact]
+        public void GiuseppesScriptRunsWhenHeIsSelectedOnItsDayAndItsEndUnlocksTheBinder()
+        {
+            using var run = ShopOnDay(2);
+            run.Run("point EnterShop", "wait 0.2", "click", "wait 1", "point Clock", "wait 0.2", "click");
+            Assert.DoesNotContain("BinderMesh", run.Run("show Room"));
+            string dialogue = "";
+            for (int i = 0; i < 60 && !dialogue.Contains("Line:"); i++)
+            {
+                run.Run("point Giuseppe", "wait 1", "click", "wait 0.5");
+                dialogue = run.Run("show Dialogue");
+            }
+            Assert.Contains("Name: Giuseppe", dialogue);
+            Assert.Contains("Cards you love shouldn't sit on the counter", TalkThrough(run));
+            Assert.Contains("BinderMesh", run.Run("show Room"));
+        }
+
+        // On weekends the human Giuseppe, once he serves, stands at the counter in Harry's place; on weekdays Harry does
+        [Fact]
+        public void TheHumanGiuseppeServesAtTheCounterOnWeekendsOnly()
+        {
+            foreach ((int turn, bool weekend) in new[] { (4, true), (6, false) })
+            {
+                using var run = ShopOnDay(turn, save => save.giuseppeServingOnWeekends = true);
+                run.Run("point EnterShop", "wait 0.2", "click", "wait 1");
+                string room = run.Run("show Room");
+                Assert.Equal(weekend, room.Contains("GiuseppeAtCounter"));
+                Assert.Equal(!weekend, room.Contains("HarryAtCounter"));
+            }
+        }
     }
 }
