@@ -40,7 +40,10 @@ namespace KardboardKings.Tests
         // Into the shop, the morning sped up, until one of the NPCs waits at the counter (null if none came)
         static string WaitForNpc(GameRun run, params string[] names)
         {
-            run.Run("point EnterShop", "wait 0.2", "click", "wait 1", "point Clock", "wait 0.2", "click", "wait 1");
+            if (run.Run("show EnterShop").Contains("EnterShop"))
+            {
+                run.Run("point EnterShop", "wait 0.2", "click", "wait 1", "point Clock", "wait 0.2", "click", "wait 1");
+            }
             for (int i = 0; i < 90; i++)
             {
                 run.Run("wait 1");
@@ -51,6 +54,16 @@ namespace KardboardKings.Tests
                 }
             }
             return null;
+        }
+
+        // Selects the NPC waiting at the counter and talks them through (a click the NPC missed is given again)
+        static string Talk(GameRun run, string npc)
+        {
+            for (int i = 0; i < 3 && !run.Run("show Dialogue").Contains("Name:"); i++)
+            {
+                run.Run("point " + npc, "wait 0.5", "click", "wait 1");
+            }
+            return TalkThrough(run);
         }
 
         // Clicks through the running dialogue, taking the first option each time, and returns what it showed
@@ -77,6 +90,17 @@ namespace KardboardKings.Tests
             return shown;
         }
 
+        // Talks a talking customer through to the end (a deck bet on the first deck), so that the next one comes to the counter
+        static void Serve(GameRun run, string npc)
+        {
+            Talk(run, npc);
+            if (run.Run("show DeckComparisonState").Contains("PickDeck1"))
+            {
+                run.Run("point PickDeck1", "wait 0.5", "click", "wait 0.5", "click", "wait 1");
+                TalkThrough(run);
+            }
+        }
+
         static decimal Balance(GameRun run)
         {
             string text = run.Run("show BalanceText");
@@ -94,29 +118,36 @@ namespace KardboardKings.Tests
         [Fact]
         public void ATalkingCustomersDealFillsItsCardAndPriceAndAcceptingItMovesTheMoney()
         {
-            for (int attempt = 0; attempt < 6; attempt++)
+            for (int attempt = 0; attempt < 4; attempt++)
             {
                 using var run = ShopOnDay(4);
-                string npc = WaitForNpc(run, talkingCustomers);
-                Assert.NotNull(npc);
-                decimal before = Balance(run);
-                run.Run("point " + npc, "wait 1", "click", "wait 1");
-                string shown = TalkThrough(run);
-                Assert.Contains("Name: " + npc, shown);
-                Assert.DoesNotContain("{$", shown);
-                string offer = shown.Split('\n').FirstOrDefault(l => l.Contains("Line:") && l.Contains("@"));
-                if (offer == null || shown.Contains("Which one wins") || shown.Contains("Pick the winner") || shown.Contains("pick one"))
+                string npc;
+                for (int served = 0; served < 4 && (npc = WaitForNpc(run, talkingCustomers)) != null; served++)
                 {
-                    continue;
+                    decimal before = Balance(run);
+                    string shown = Talk(run, npc);
+                    Assert.Contains("Name: " + npc, shown);
+                    Assert.DoesNotContain("{$", shown);
+                    string offer = shown.Split('\n').FirstOrDefault(l => l.Contains("Line:") && l.Contains("@"));
+                    if (run.Run("show DeckComparisonState").Contains("PickDeck1"))
+                    {
+                        run.Run("point PickDeck1", "wait 0.5", "click", "wait 0.5", "click", "wait 1");
+                        TalkThrough(run);
+                        continue;
+                    }
+                    if (offer == null)
+                    {
+                        continue;
+                    }
+                    run.Run("wait 3");
+                    decimal price = Price(offer);
+                    decimal change = Balance(run) - before;
+                    Assert.True(change == price || change == -price, $"balance moved by {change}, the deal was {price}: {offer}");
+                    Assert.DoesNotContain(npc, run.Run("show " + npc));
+                    return;
                 }
-                run.Run("wait 3");
-                decimal price = Price(offer);
-                decimal change = Balance(run) - before;
-                Assert.True(change == price || change == -price, $"balance moved by {change}, the deal was {price}: {offer}");
-                Assert.DoesNotContain(npc, run.Run("show " + npc));
-                return;
             }
-            Assert.Fail("No deal came in six days");
+            Assert.Fail("No deal came in four days");
         }
 
         // A deck bet: two random decks named from deckNames.json; the pick shows the winner, its margin and reasons, then the
@@ -125,41 +156,42 @@ namespace KardboardKings.Tests
         public void ADeckBetShowsTheBattlesOutcomeAndTheCustomerPaysOrTakesByThePick()
         {
             string deckNames = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "deckNames.json"));
-            for (int attempt = 0; attempt < 8; attempt++)
+            for (int attempt = 0; attempt < 4; attempt++)
             {
                 using var run = ShopOnDay(4);
-                string npc = WaitForNpc(run, talkingCustomers);
-                Assert.NotNull(npc);
-                run.Run("point " + npc, "wait 1", "click", "wait 1");
-                TalkThrough(run);
-                string decks = run.Run("show DeckComparisonState");
-                if (!decks.Contains("PickDeck1"))
+                string npc;
+                for (int served = 0; served < 4 && (npc = WaitForNpc(run, talkingCustomers)) != null; served++)
                 {
-                    continue;
-                }
-                foreach (string deck in new[] { "Deck1Name: ", "Deck2Name: " })
-                {
-                    string name = decks.Split('\n').First(l => l.Contains(deck)).Split(deck)[1].Trim();
-                    Assert.Contains("\"" + name + "\"", deckNames);
-                }
-                decimal before = Balance(run);
-                run.Run("point PickDeck1", "wait 0.5", "click", "wait 0.5");
-                string outcome = run.Run("show DeckComparisonState");
-                Assert.Contains("WinningText: ", outcome);
-                Assert.Contains("Explanation: By:", outcome);
-                bool right = outcome.Contains("Deck1WinningBanner");
+                    Talk(run, npc);
+                    string decks = run.Run("show DeckComparisonState");
+                    if (!decks.Contains("PickDeck1"))
+                    {
+                        continue;
+                    }
+                    foreach (string deck in new[] { "Deck1Name: ", "Deck2Name: " })
+                    {
+                        string name = decks.Split('\n').First(l => l.Contains(deck)).Split(deck)[1].Trim();
+                        Assert.Contains("\"" + name + "\"", deckNames);
+                    }
+                    decimal before = Balance(run);
+                    run.Run("point PickDeck1", "wait 0.5", "click", "wait 0.5");
+                    string outcome = run.Run("show DeckComparisonState");
+                    Assert.Contains("WinningText: ", outcome);
+                    Assert.Contains("Explanation: By:", outcome);
+                    bool right = outcome.Contains("Deck1WinningBanner");
 
-                run.Run("click", "wait 1");
-                string ending = TalkThrough(run);
-                run.Run("wait 3");
-                decimal change = Balance(run) - before;
-                var (rightLine, wrongLine) = npc == "Kei" ? ("You called it! You really", "Ha, wrong deck!")
-                    : npc == "Kevin" ? ("You called it! Here's the prize", "Wrong deck! You owe") : ("Bah! Lucky guess.", "Ha! Piccolo wins!");
-                Assert.Contains(right ? rightLine : wrongLine, ending);
-                Assert.Equal(npc == "Kei" ? 0m : right ? 5m : -2m, change);
-                return;
+                    run.Run("click", "wait 1");
+                    string ending = TalkThrough(run);
+                    run.Run("wait 3");
+                    decimal change = Balance(run) - before;
+                    var (rightLine, wrongLine) = npc == "Kei" ? ("You called it! You really", "Ha, wrong deck!")
+                        : npc == "Kevin" ? ("You called it! Here's the prize", "Wrong deck! You owe") : ("Bah! Lucky guess.", "Ha! Piccolo wins!");
+                    Assert.Contains(right ? rightLine : wrongLine, ending);
+                    Assert.Equal(npc == "Kei" ? 0m : right ? 5m : -2m, change);
+                    return;
+                }
             }
-            Assert.Fail("No deck bet came in eight days");
+            Assert.Fail("No deck bet came in four days");
         }
 
         // Giuseppe's script for the day waits for him to be selected; its end event unlocks what it speaks of (day 2: the binder)
@@ -192,6 +224,30 @@ namespace KardboardKings.Tests
                 Assert.Equal(weekend, room.Contains("GiuseppeAtCounter"));
                 Assert.Equal(!weekend, room.Contains("HarryAtCounter"));
             }
+        }
+
+        // On his day Declan offers two goals for the week; the one chosen is set, shown in the room, and he moves on to the tags
+        [Fact]
+        public void DeclanOffersTheWeeksGoalsAndTheChosenOneIsSet()
+        {
+            using var run = ShopOnDay(6);
+            string[] npcs = talkingCustomers.Append("Declan O'Regan").ToArray();
+            string npc = WaitForNpc(run, npcs);
+            for (int served = 0; served < 4 && npc != "Declan O'Regan"; served++, npc = WaitForNpc(run, npcs))
+            {
+                Assert.NotNull(npc);
+                Serve(run, npc);
+            }
+            Assert.Equal("Declan O'Regan", npc);
+            Assert.Contains("Pick a goal for the week.", Talk(run, "Declan O'Regan"));
+            string goals = run.Run("show SelectSeasonGoalState");
+            string goal = goals.Split('\n').First(l => l.Contains("GoalDescription: ")).Split("GoalDescription: ")[1].Trim();
+            Assert.EndsWith("within 7 Days", goal);
+            Assert.Contains("RewardTitle: ", goals);
+
+            run.Run("point SeasonGoal0", "wait 0.5", "click", "wait 1");
+            Assert.Contains("Line: Good choice. Take some price tags", run.Run("show Dialogue"));
+            Assert.Contains("WeeklyGoalDescription: " + goal.Substring(0, goal.IndexOf("within")).Trim(), run.Run("show WeeklyGoal"));
         }
     }
 }
