@@ -7,9 +7,15 @@ using Xunit;
 namespace KardboardKings.Tests
 {
     // The shop's NPCs: the talking customers' deals and deck bets, Giuseppe, Declan's weekly goal and the legendaries.
-    public class NpcDialogueTests
+    public class NpcDialogueTests : IDisposable
     {
         static readonly string[] talkingCustomers = { "Kei", "Kevin", "Piccolo" };
+
+        // The next test starts as from the menu's New Game
+        public void Dispose()
+        {
+            SceneCommunicatorUtility.continueGame = false;
+        }
 
         // The shop continued on a later day: a new game's state, saved by the game on that day, as the menu's Continue loads it
         static GameRun ShopOnDay(int turn, Action<SaveUtility.SaveData> change = null)
@@ -248,6 +254,42 @@ namespace KardboardKings.Tests
             run.Run("point SeasonGoal0", "wait 0.5", "click", "wait 1");
             Assert.Contains("Line: Good choice. Take some price tags", run.Run("show Dialogue"));
             Assert.Contains("WeeklyGoalDescription: " + goal.Substring(0, goal.IndexOf("within")).Trim(), run.Run("show WeeklyGoal"));
+        }
+
+        // After five trades, with a valuable card in hand, Kei offers his legendary for it: accepted, the unlock screen shows it,
+        // and claiming it puts it up in the shop
+        [Fact]
+        public void KeisLegendaryTradeShowsTheUnlockScreenAndClaimingItPutsTheLegendaryInTheShop()
+        {
+            for (int attempt = 0; attempt < 4; attempt++)
+            {
+                using var run = ShopOnDay(4, save =>
+                {
+                    save.nTradesCompleted = 5;
+                    foreach (string card in save.cardPrices.Keys.ToList())
+                    {
+                        save.cardPrices[card] = 60m;
+                    }
+                });
+                string npc = null;
+                for (int served = 0; served < 4 && (npc = WaitForNpc(run, talkingCustomers)) != null && npc != "Kei"; served++)
+                {
+                    Serve(run, npc);
+                }
+                if (npc != "Kei")
+                {
+                    continue;
+                }
+                Assert.DoesNotContain("The Fair Trader", run.Run("show RoomLegendaries"));
+                Assert.Contains("I'd trade my The Fair Trader for it", Talk(run, "Kei"));
+                run.Run("wait 1");
+                Assert.Contains("LegendaryName: Legendary Card:The Fair Trader", run.Run("show ClaimLegendaryState"));
+
+                run.Run("point LegendaryCard(Clone)", "wait 0.5", "click", "wait 2");
+                Assert.Contains("The Fair Trader(Clone)", run.Run("show RoomLegendaries"));
+                return;
+            }
+            Assert.Fail("Kei did not come in four days");
         }
     }
 }

@@ -788,7 +788,7 @@ namespace Player
             GameObject claimCard = WorldCard("LegendaryCard");
             var collider = Add<WorldCollider>(claimCard);
             collider.worldColliderSelection = true;
-            claimCard.tag = "RoomObject";
+            claimCard.tag = "3DMouseHover";
             Add<BoxCollider>(claimCard);
             Add<BasicTranslation>(claimCard);
             Add<BasicTranslation>(claimCard);
