@@ -126,7 +126,7 @@ namespace KardboardKings.Tests
         {
             for (int attempt = 0; attempt < 4; attempt++)
             {
-                using var run = ShopOnDay(4);
+                using var run = ShopOnDay(6);
                 string npc;
                 for (int served = 0; served < 4 && (npc = WaitForNpc(run, talkingCustomers)) != null; served++)
                 {
@@ -164,7 +164,7 @@ namespace KardboardKings.Tests
             string deckNames = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "deckNames.json"));
             for (int attempt = 0; attempt < 4; attempt++)
             {
-                using var run = ShopOnDay(4);
+                using var run = ShopOnDay(6);
                 string npc;
                 for (int served = 0; served < 4 && (npc = WaitForNpc(run, talkingCustomers)) != null; served++)
                 {
@@ -222,7 +222,7 @@ namespace KardboardKings.Tests
         [Fact]
         public void TheHumanGiuseppeServesAtTheCounterOnWeekendsOnly()
         {
-            foreach ((int turn, bool weekend) in new[] { (4, true), (6, false) })
+            foreach ((int turn, bool weekend) in new[] { (7, true), (3, false) })
             {
                 using var run = ShopOnDay(turn, save => save.giuseppeServingOnWeekends = true);
                 run.Run("point EnterShop", "wait 0.2", "click", "wait 1");
@@ -236,7 +236,7 @@ namespace KardboardKings.Tests
         [Fact]
         public void DeclanOffersTheWeeksGoalsAndTheChosenOneIsSet()
         {
-            using var run = ShopOnDay(6);
+            using var run = ShopOnDay(2);
             string[] npcs = talkingCustomers.Append("Declan O'Regan").ToArray();
             string npc = WaitForNpc(run, npcs);
             for (int served = 0; served < 4 && npc != "Declan O'Regan"; served++, npc = WaitForNpc(run, npcs))
@@ -263,7 +263,7 @@ namespace KardboardKings.Tests
         {
             for (int attempt = 0; attempt < 4; attempt++)
             {
-                using var run = ShopOnDay(4, save =>
+                using var run = ShopOnDay(6, save =>
                 {
                     save.nTradesCompleted = 5;
                     foreach (string card in save.cardPrices.Keys.ToList())

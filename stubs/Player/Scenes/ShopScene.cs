@@ -734,21 +734,18 @@ namespace Player
         // ---- NPCs and dialogue: Giuseppe's later scripts, the deck bet, Declan's goals, tags and rewards, the legendaries ----
         static void ShopNpcDialogues(GameObject managers, GameObject room, UIStateManager.UIState[] states)
         {
-            ShopBalancePanel(managers);
+            ShopBalanceBlip(managers);
             ShopGiuseppeLater(managers, room);
             ShopDeckComparison(managers, states[(int)UIStateManager.UIStateType.DeckComparisonState]);
             ShopWeeklyGoals(managers, states);
             ShopLegendaries(managers, room, states[(int)UIStateManager.UIStateType.ClaimLegendaryState].UIObject);
         }
 
-        // The balance sits on a panel that flashes as money comes and goes, with a blip for money gained
-        static void ShopBalancePanel(GameObject managers)
+        // The blip by the balance for money gained
+        static void ShopBalanceBlip(GameObject managers)
         {
             var inventory = Manager<InventoryManager>(managers);
-            GameObject panel = UiObj("Balance", inventory.balanceUiGo.transform.parent.gameObject);
-            Add<UIElementAnimate>(panel);
-            inventory.balanceUiGo.transform.SetParent(panel.transform, false);
-            inventory.balanceBlip = UiObj("BalanceBlip", panel, false);
+            inventory.balanceBlip = UiObj("BalanceBlip", inventory.balanceUiGo.transform.parent.gameObject, false);
             Add<UIElementAnimate>(inventory.balanceBlip);
         }
 
