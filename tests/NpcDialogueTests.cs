@@ -62,12 +62,13 @@ namespace KardboardKings.Tests
             return null;
         }
 
-        // Selects the NPC waiting at the counter and talks them through (a click the NPC missed is given again)
+        // Selects the NPC waiting at the counter and talks them through (a click the NPC missed, as when a letter came up
+        // first, is given again after going back to the room)
         static string Talk(GameRun run, string npc)
         {
-            for (int i = 0; i < 3 && !run.Run("show Dialogue").Contains("Name:"); i++)
+            for (int i = 0; i < 5 && !run.Run("show Dialogue").Contains("Name:"); i++)
             {
-                run.Run("point " + npc, "wait 0.5", "click", "wait 1");
+                run.Run(i == 0 ? "wait 0.1" : "rclick", "point " + npc, "wait 0.5", "click", "wait 1");
             }
             return TalkThrough(run);
         }
@@ -105,6 +106,19 @@ namespace KardboardKings.Tests
                 run.Run("point PickDeck1", "wait 0.5", "click", "wait 0.5", "click", "wait 1");
                 TalkThrough(run);
             }
+        }
+
+        // Declan comes on his day (the talking customers before him in the queue are served first)
+        static void WaitForDeclan(GameRun run)
+        {
+            string[] npcs = talkingCustomers.Append("Declan O'Regan").ToArray();
+            string npc = WaitForNpc(run, npcs);
+            for (int served = 0; served < 4 && npc != "Declan O'Regan"; served++, npc = WaitForNpc(run, npcs))
+            {
+                Assert.NotNull(npc);
+                Serve(run, npc);
+            }
+            Assert.Equal("Declan O'Regan", npc);
         }
 
         static decimal Balance(GameRun run)
@@ -237,14 +251,7 @@ namespace KardboardKings.Tests
         public void DeclanOffersTheWeeksGoalsAndTheChosenOneIsSet()
         {
             using var run = ShopOnDay(2);
-            string[] npcs = talkingCustomers.Append("Declan O'Regan").ToArray();
-            string npc = WaitForNpc(run, npcs);
-            for (int served = 0; served < 4 && npc != "Declan O'Regan"; served++, npc = WaitForNpc(run, npcs))
-            {
-                Assert.NotNull(npc);
-                Serve(run, npc);
-            }
-            Assert.Equal("Declan O'Regan", npc);
+            WaitForDeclan(run);
             Assert.Contains("Pick a goal for the week.", Talk(run, "Declan O'Regan"));
             string goals = run.Run("show SelectSeasonGoalState");
             string goal = goals.Split('\n').First(l => l.Contains("GoalDescription: ")).Split("GoalDescription: ")[1].Trim();
@@ -290,6 +297,24 @@ namespace KardboardKings.Tests
                 return;
             }
             Assert.Fail("Kei did not come in four days");
+        }
+
+        // A goal completed by his day: Declan congratulates and offers its reward (here a booster) to claim
+        [Fact]
+        public void DeclanOffersTheCompletedGoalsReward()
+        {
+            string set = null;
+            using var run = ShopOnDay(2, save =>
+            {
+                Types.Booster booster = BoosterUtility.CreateBooster(CardLibraryManager.GetReleasedSets()[0]);
+                set = booster.GetLocalisedName();
+                save.decorationsUnlocked = true;
+                save.currentWeeklyGoal = new GoalManager.WeeklyGoalDto { type = GoalManager.GoalType.Reputation, goalAmount = 5, goalProgress = 5, turnLimit = 2, complete = true,
+                    currentStreak = 1, decorationId = -1, boosterReward = booster, title = "", description = "" };
+            });
+            WaitForDeclan(run);
+            Assert.Contains("Goal complete!", Talk(run, "Declan O'Regan"));
+            Assert.Contains("RewardTitle: " + set, run.Run("show SelectDecorationState"));
         }
     }
 }
