@@ -1222,19 +1222,10 @@ namespace Player
         // ---- NPCs and dialogue: Giuseppe's later scripts, the deck bet, Declan's goals, tags and rewards, the legendaries ----
         static void ShopNpcDialogues(GameObject managers, GameObject room, UIStateManager.UIState[] states)
         {
-            ShopBalanceBlip(managers);
             ShopGiuseppeLater(managers, room);
             ShopDeckComparison(managers, states[(int)UIStateManager.UIStateType.DeckComparisonState]);
             ShopWeeklyGoals(managers, states);
             ShopLegendaries(managers, room, states[(int)UIStateManager.UIStateType.ClaimLegendaryState].UIObject);
-        }
-
-        // The blip by the balance for money gained
-        static void ShopBalanceBlip(GameObject managers)
-        {
-            var inventory = Manager<InventoryManager>(managers);
-            inventory.balanceBlip = UiObj("BalanceBlip", inventory.balanceUiGo.transform.parent.gameObject, false);
-            Add<UIElementAnimate>(inventory.balanceBlip);
         }
 
         // After day 1 Giuseppe's scripts unlock the shop's features one by one, and on weekends the human Giuseppe stands at the counter
