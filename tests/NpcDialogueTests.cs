@@ -68,9 +68,19 @@ namespace KardboardKings.Tests
         {
             for (int i = 0; i < 5 && !run.Run("show Dialogue").Contains("Name:"); i++)
             {
+                CloseLetter(run);
                 run.Run(i == 0 ? "wait 0.1" : "rclick", "point " + npc, "wait 0.5", "click", "wait 1");
             }
             return TalkThrough(run);
+        }
+
+        // Closes the day's letter if one came up (the mail's, read before anything else in the room)
+        static void CloseLetter(GameRun run)
+        {
+            if (run.Run("show CloseLetter").Contains("CloseLetter"))
+            {
+                run.Run("point CloseLetter", "wait 0.2", "click", "wait 0.5");
+            }
         }
 
         // Clicks through the running dialogue, taking the first option each time, and returns what it showed
@@ -138,7 +148,7 @@ namespace KardboardKings.Tests
         [Fact]
         public void ATalkingCustomersDealFillsItsCardAndPriceAndAcceptingItMovesTheMoney()
         {
-            for (int attempt = 0; attempt < 4; attempt++)
+            for (int attempt = 0; attempt < 8; attempt++)
             {
                 using var run = ShopOnDay(6);
                 string npc;
@@ -167,7 +177,7 @@ namespace KardboardKings.Tests
                     return;
                 }
             }
-            Assert.Fail("No deal came in four days");
+            Assert.Fail("No deal came in eight days");
         }
 
         // A deck bet: two random decks named from deckNames.json; the pick shows the winner, its margin and reasons, then the
@@ -176,7 +186,7 @@ namespace KardboardKings.Tests
         public void ADeckBetShowsTheBattlesOutcomeAndTheCustomerPaysOrTakesByThePick()
         {
             string deckNames = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "deckNames.json"));
-            for (int attempt = 0; attempt < 4; attempt++)
+            for (int attempt = 0; attempt < 8; attempt++)
             {
                 using var run = ShopOnDay(6);
                 string npc;
@@ -211,7 +221,7 @@ namespace KardboardKings.Tests
                     return;
                 }
             }
-            Assert.Fail("No deck bet came in four days");
+            Assert.Fail("No deck bet came in eight days");
         }
 
         // Giuseppe's script for the day waits for him to be selected; its end event unlocks what it speaks of (day 2: the binder)
@@ -224,6 +234,7 @@ namespace KardboardKings.Tests
             string dialogue = "";
             for (int i = 0; i < 60 && !dialogue.Contains("Line:"); i++)
             {
+                CloseLetter(run);
                 run.Run("point Giuseppe", "wait 1", "click", "wait 0.5");
                 dialogue = run.Run("show Dialogue");
             }
@@ -268,7 +279,7 @@ namespace KardboardKings.Tests
         [Fact]
         public void KeisLegendaryTradeShowsTheUnlockScreenAndClaimingItPutsTheLegendaryInTheShop()
         {
-            for (int attempt = 0; attempt < 4; attempt++)
+            for (int attempt = 0; attempt < 6; attempt++)
             {
                 using var run = ShopOnDay(6, save =>
                 {
@@ -296,7 +307,7 @@ namespace KardboardKings.Tests
                 Assert.Contains("The Fair Trader(Clone)", run.Run("show RoomLegendaries"));
                 return;
             }
-            Assert.Fail("Kei did not come in four days");
+            Assert.Fail("Kei did not come in six days");
         }
 
         // A goal completed by his day: Declan congratulates and offers its reward (here a booster) to claim

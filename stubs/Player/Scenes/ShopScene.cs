@@ -105,12 +105,12 @@ namespace Player
             ShopEventBooking(managers, states);
             ShopEventFeedback(managers, canvas);
             ShopStoreNights(managers, room);
-            ShopNpcDialogues(managers, room, states);
             ShopBuying(managers, canvas, states);
             ShopMail(managers, states);
             ShopLetters(managers, states);
             ShopRequests(managers, canvas);
             ShopPhoneCalls(managers);
+            ShopNpcDialogues(managers, room, states);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -293,7 +293,7 @@ namespace Player
             var transforms = categories.Select((c, i) => Obj("Waypoint" + i + c, floor).transform).ToList();
             customers.storeWaypoints = categories.Select((c, i) => new Types.Waypoint
             {
-                transform = transforms[i], category = c, cardDisplay = null,
+                transform = transforms[i], category = c, cardDisplay = null, queueOrder = c == Types.WaypointCategory.QueuePoint ? 1 : 0,
                 adjacentTransforms = transforms.Where((t, j) => Math.Abs(i - j) == 1).ToList(),
             }).ToList();
             foreach (GameObject stand in standsManager.cardDisplays)
