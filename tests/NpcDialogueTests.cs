@@ -275,7 +275,7 @@ namespace KardboardKings.Tests
         }
 
         // After five trades, with a valuable card in hand, Kei offers his legendary for it: accepted, the unlock screen shows it,
-        // and claiming it puts it up in the shop
+        // and claiming it completes its achievement and puts it up in the shop
         [Fact]
         public void KeisLegendaryTradeShowsTheUnlockScreenAndClaimingItPutsTheLegendaryInTheShop()
         {
@@ -303,29 +303,31 @@ namespace KardboardKings.Tests
                 run.Run("wait 1");
                 Assert.Contains("LegendaryName: Legendary Card:The Fair Trader", run.Run("show ClaimLegendaryState"));
 
-                run.Run("point LegendaryCard(Clone)", "wait 0.5", "click", "wait 2");
+                Assert.Contains("Steam achievement set: TheBigThumbsUp", run.Run("point LegendaryCard(Clone)", "wait 0.5", "click", "wait 2"));
                 Assert.Contains("The Fair Trader(Clone)", run.Run("show RoomLegendaries"));
                 return;
             }
             Assert.Fail("Kei did not come in six days");
         }
 
-        // A goal completed by his day: Declan congratulates and offers its reward (here a booster) to claim
+        // A goal completed by his day: Declan congratulates and offers its reward (here the trophy, a small decoration); claiming it makes it the
+        // player's and he goes on to the next goal. (A booster reward opens in the mail's booster screen.)
         [Fact]
-        public void DeclanOffersTheCompletedGoalsReward()
+        public void DeclanGivesTheCompletedGoalsReward()
         {
-            string set = null;
             using var run = ShopOnDay(2, save =>
             {
-                Types.Booster booster = BoosterUtility.CreateBooster(CardLibraryManager.GetReleasedSets()[0]);
-                set = booster.GetLocalisedName();
                 save.decorationsUnlocked = true;
                 save.currentWeeklyGoal = new GoalManager.WeeklyGoalDto { type = GoalManager.GoalType.Reputation, goalAmount = 5, goalProgress = 5, turnLimit = 2, complete = true,
-                    currentStreak = 1, decorationId = -1, boosterReward = booster, title = "", description = "" };
+                    currentStreak = 1, decorationId = 9, title = "", description = "" };
             });
             WaitForDeclan(run);
             Assert.Contains("Goal complete!", Talk(run, "Declan O'Regan"));
-            Assert.Contains("RewardTitle: " + set, run.Run("show SelectDecorationState"));
+            Assert.Contains("RewardTitle: Small Decoration", run.Run("show SelectDecorationState"));
+
+            run.Run("point ClaimReward", "wait 0.5", "click", "wait 1");
+            Assert.Contains("Enjoy your reward! Now, let's pick this week's goal.", run.Run("show Dialogue"));
+            Assert.True(ManagerUtility.GetManager<DecorationManager>().decorations.Single(d => d.name == "Trophy").GetOwned());
         }
     }
 }
