@@ -257,7 +257,8 @@ namespace KardboardKings.Tests
             }
         }
 
-        // On his day Declan offers two goals for the week; the one chosen is set, shown in the room, and he moves on to the tags
+        // On his day Declan offers two goals for the week; the one chosen is set and shown in the room; then
+        // the tags he offers, one chosen, and his paintbrush
         [Fact]
         public void DeclanOffersTheWeeksGoalsAndTheChosenOneIsSet()
         {
@@ -272,6 +273,11 @@ namespace KardboardKings.Tests
             run.Run("point SeasonGoal0", "wait 0.5", "click", "wait 1");
             Assert.Contains("Line: Good choice. Take some price tags", run.Run("show Dialogue"));
             Assert.Contains("WeeklyGoalDescription: " + goal.Substring(0, goal.IndexOf("within")).Trim(), run.Run("show WeeklyGoal"));
+
+            TalkThrough(run);
+            Assert.Contains("Name: ", run.Run("show SelectTagsState"));
+            run.Run("point SelectTag", "wait 0.5", "click", "wait 1");
+            Assert.Contains("Line: One more thing: here's a paintbrush.", run.Run("show Dialogue"));
         }
 
         // After five trades, with a valuable card in hand, Kei offers his legendary for it: accepted, the unlock screen shows it,

@@ -1341,11 +1341,9 @@ namespace Player
             for (int i = 0; i < 3; i++)
             {
                 int index = i;
-                var element = Add<ZenneTix.TagUIElement>(UiObj("TagChoice" + i, tagsUi));
-                element.canBeSelected = true;
-                element.name = Add<TMPro.TextMeshProUGUI>(UiObj("TagName", element.gameObject));
-                element.countText = Add<TMPro.TextMeshProUGUI>(UiObj("TagCount", element.gameObject));
-                UnityEventTools.AddPersistentListener(element.selectEvent, () => selectTags.SelectTagElement(index));
+                // The tag shown (its own collider off) and the button over it that selects it and shows its tooltip
+                var element = TagElement("TagChoice" + i, tagsUi, true).GetComponent<ZenneTix.TagUIElement>();
+                element.colliderToPassHoverInfo = LaptopButton("SelectTag", element.gameObject, () => selectTags.SelectTagElement(index));
                 selectTags.tagElements.Add(element);
             }
 
