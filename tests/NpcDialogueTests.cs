@@ -143,18 +143,22 @@ namespace KardboardKings.Tests
             return decimal.Parse(price, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // A talking customer's deal: the card and price are filled in, accepting it moves the money, and the customer leaves.
+        // A talking customer's deal: the card and price are filled in, accepting it moves the money (money earned completes the
+        // week's goal), and the customer leaves.
         // Which customer comes and which event they bring is random: the days go on until a deal with a price comes.
         [Fact]
         public void ATalkingCustomersDealFillsItsCardAndPriceAndAcceptingItMovesTheMoney()
         {
             for (int attempt = 0; attempt < 8; attempt++)
             {
-                using var run = ShopOnDay(6);
+                // This week's goal: any money earned
+                using var run = ShopOnDay(6, save => save.currentWeeklyGoal = new GoalManager.WeeklyGoalDto { type = GoalManager.GoalType.Balance, goalAmount = 0.05m,
+                    turnLimit = 20, decorationId = -1, title = "", description = "" });
                 string npc;
                 for (int served = 0; served < 4 && (npc = WaitForNpc(run, talkingCustomers)) != null; served++)
                 {
                     decimal before = Balance(run);
+                    bool goalComplete = run.Run("show WeeklyGoalComplete").Contains("WeeklyGoalComplete");
                     string shown = Talk(run, npc);
                     Assert.Contains("Name: " + npc, shown);
                     Assert.DoesNotContain("{$", shown);
@@ -174,6 +178,7 @@ namespace KardboardKings.Tests
                     decimal change = Balance(run) - before;
                     Assert.True(change == price || change == -price, $"balance moved by {change}, the deal was {price}: {offer}");
                     Assert.DoesNotContain(npc, run.Run("show " + npc));
+                    Assert.Equal(goalComplete || change > 0, run.Run("wait 2", "show WeeklyGoalComplete").Contains("WeeklyGoalComplete"));
                     return;
                 }
             }
