@@ -105,12 +105,12 @@ namespace Player
             ShopEventBooking(managers, states);
             ShopEventFeedback(managers, canvas);
             ShopStoreNights(managers, room);
-            ShopNpcDialogues(managers, room, states);
             ShopBuying(managers, canvas, states);
             ShopMail(managers, states);
             ShopLetters(managers, states);
             ShopRequests(managers, canvas);
             ShopPhoneCalls(managers);
+            ShopNpcDialogues(managers, room, states);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -293,7 +293,7 @@ namespace Player
             var transforms = categories.Select((c, i) => Obj("Waypoint" + i + c, floor).transform).ToList();
             customers.storeWaypoints = categories.Select((c, i) => new Types.Waypoint
             {
-                transform = transforms[i], category = c, cardDisplay = null,
+                transform = transforms[i], category = c, cardDisplay = null, queueOrder = c == Types.WaypointCategory.QueuePoint ? 1 : 0,
                 adjacentTransforms = transforms.Where((t, j) => Math.Abs(i - j) == 1).ToList(),
             }).ToList();
             foreach (GameObject stand in standsManager.cardDisplays)
@@ -1341,11 +1341,9 @@ namespace Player
             for (int i = 0; i < 3; i++)
             {
                 int index = i;
-                var element = Add<ZenneTix.TagUIElement>(UiObj("TagChoice" + i, tagsUi));
-                element.canBeSelected = true;
-                element.name = Add<TMPro.TextMeshProUGUI>(UiObj("TagName", element.gameObject));
-                element.countText = Add<TMPro.TextMeshProUGUI>(UiObj("TagCount", element.gameObject));
-                UnityEventTools.AddPersistentListener(element.selectEvent, () => selectTags.SelectTagElement(index));
+                // The tag shown (its own collider off) and the button over it that selects it and shows its tooltip
+                var element = TagElement("TagChoice" + i, tagsUi, true).GetComponent<ZenneTix.TagUIElement>();
+                element.colliderToPassHoverInfo = LaptopButton("SelectTag", element.gameObject, () => selectTags.SelectTagElement(index));
                 selectTags.tagElements.Add(element);
             }
 
@@ -1392,7 +1390,7 @@ namespace Player
             GameObject claimCard = WorldCard("LegendaryCard");
             var collider = Add<WorldCollider>(claimCard);
             collider.worldColliderSelection = true;
-            claimCard.tag = "RoomObject";
+            claimCard.tag = "3DMouseHover";
             Add<BoxCollider>(claimCard);
             Add<BasicTranslation>(claimCard);
             Add<BasicTranslation>(claimCard);
