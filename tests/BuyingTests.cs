@@ -27,14 +27,7 @@ namespace KardboardKings.Tests
                 SceneCommunicatorUtility.kingOfGamesEnabled = false;
                 using var run = new GameRun("cafeBaba");
                 run.Run(FirstDay);
-                var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
-                days.daySpeedOverrides.Add(new Types.DaySpeedOverride { turn = 1, daySpeedMultiplier = 6f, description = "" });
-                days.CheckDaySpeedOverride(1);
-                run.Run("wait 3");
-                for (int i = 0; i < 40 && !run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor"); i++)
-                {
-                }
-                run.Run("point DoorMesh", "point Door", "click", "wait 5", "point NextDay", "click", "wait 10");
+                EndDay(run);
                 firstNightSave = System.IO.File.ReadAllBytes(System.IO.Path.Combine(run.DataPath, "save.game"));
             }
             return firstNightSave;
@@ -62,6 +55,130 @@ namespace KardboardKings.Tests
         static string FillCart(GameRun run)
         {
             return run.Run("point Laptop", "click", "wait 1", "point ShopButton", "click", "show ShopPage", "point Listing(Clone)", "click", "show Cart");
+        }
+
+        // Today sped up with the game's own DaySpeedOverride, to its evening, then the night into the next day
+        static void EndDay(GameRun run)
+        {
+            var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
+            int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
+            days.daySpeedOverrides.Add(new Types.DaySpeedOverride { turn = turn, daySpeedMultiplier = 6f, description = "" });
+            days.CheckDaySpeedOverride(turn);
+            for (int i = 0; i < 40 && !run.Run("wait 1", "show OpenDoor").Contains("OpenDoor"); i++)
+            {
+            }
+            for (int i = 0; i < 40 && !run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor"); i++)
+            {
+            }
+            run.Run("point DoorMesh", "point Door", "click", "wait 5", "point NextDay", "click", "wait 10");
+        }
+
+        // A parcel posted the day before: one of the save's own cards, or a booster of the first set
+        static Types.MailItem Parcel(SaveUtility.SaveData save, bool booster)
+        {
+            var listing = booster ? new Types.MarketplaceListing { booster = BoosterUtility.CreateBooster(CardLibraryManager.GetReleasedSets()[0]) }
+                : new Types.MarketplaceListing { card = SaveUtility.LoadCard(save.ownedCards[0]) };
+            return new Types.MailItem { contents = new System.Collections.Generic.List<Types.MarketplaceListing> { listing }, turnsToArrive = 1, maxTurnsToArrive = 1 };
+        }
+
+        // Today sped up with the game's own DaySpeedOverride
+        static void SpeedUpToday(float speed)
+        {
+            var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
+            int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
+            days.daySpeedOverrides.Add(new Types.DaySpeedOverride { turn = turn, daySpeedMultiplier = speed, description = "" });
+            days.CheckDaySpeedOverride(turn);
+        }
+
+        // Waits for the postie (the day sped up), talks to him to the end of his dialogue: the mail opens
+        static string TalkToThePostie(GameRun run)
+        {
+            SpeedUpToday(3f);
+            for (int i = 0; i < 30 && !run.Run("wait 1", "show Postie Gustaf").Contains("Postie"); i++)
+            {
+            }
+            return run.Run("wait 3", "point Postie Gustaf", "click", "wait 2", "show Dialogue", "point Continue", "click", "wait 2", "click", "wait 2", "show MailState");
+        }
+
+        // Holds on the first letter as it comes close, dragging across it: the letter opens
+        const string OpenLetter = "point Letter(Clone)|wait 3|down|move 100 500|move 600 500|wait 1|up|wait 3";
+
+        [Fact]
+        public void AParcelDueTodayBringsThePostieThenTheMailOpensAndItsCardIsTaken()
+        {
+            using GameRun run = ContinueShop(4, save =>
+            {
+                Types.MailItem later = Parcel(save, false);
+                later.turnsToArrive = 2;
+                save.incomingMail = new[] { Parcel(save, false), later };
+            });
+            Types.MailItem inTransit = Assert.Single(ManagerUtility.GetManager<MailManager>().GetIncomingMail());
+            Assert.Equal(1, inTransit.turnsToArrive);
+
+            string mail = TalkToThePostie(run);
+            Assert.Contains("Line: Parcel for the card shop!", mail);
+            Assert.Single(mail.Split("Letter(Clone)").Skip(1));
+
+            string parcel = run.Run(OpenLetter.Split('|').Concat(new[] { "show MailState" }).ToArray());
+            string card = parcel.Split("CardTitle: ")[1].Split('\n')[0];
+            int owned = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count;
+            run.Run("point MailCard(Clone)", "wait 1", "click", "wait 2");
+            Assert.DoesNotContain("MailCard", run.Run("show MailState"));
+            Assert.Equal(owned + 1, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count);
+            Assert.Equal(card, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Last().card.name);
+        }
+
+        [Fact]
+        public void ABoosterHeldAndPulledDownOpensIntoItsFourCards()
+        {
+            using GameRun run = ContinueShop(4, save => save.incomingMail = new[] { Parcel(save, true) });
+            TalkToThePostie(run);
+            Assert.Contains("BoosterName: Base Set", run.Run(OpenLetter.Split('|').Concat(new[] { "show MailState" }).ToArray()));
+
+            string cards = run.Run("point MailBooster(Clone)", "move 600 600", "down", "wait 0.5", "move 600 100", "wait 1", "up", "wait 3", "show MailState");
+            Assert.DoesNotContain("MailBooster", cards);
+            Assert.Equal(4, cards.Split("CardTitle: ").Length - 1);
+            int owned = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count;
+            run.Run("point MailCard(Clone)", "wait 1", "click", "wait 2");
+            Assert.Equal(3, run.Run("show MailState").Split("CardTitle: ").Length - 1);
+            Assert.Equal(owned + 1, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count);
+        }
+
+        // A request as the phone gives it: any card of the power asked (and shiny if so), within its days, for its reward
+        static Types.AttributeBounty Request(int id, int days, bool shiny = false)
+        {
+            return new Types.AttributeBounty(id, days, days)
+            {
+                minPower = -1, shiny = shiny, reward = 3m, rarities = new System.Collections.Generic.List<Types.CardRarity>(), conditions = new System.Collections.Generic.List<Types.CardCondition>(),
+                abilityIds = new System.Collections.Generic.List<int>(), colours = new System.Collections.Generic.List<Types.CardColour>(),
+            };
+        }
+
+        [Fact]
+        public void WhenThePhoneRingsWithARequestSelectingItAcceptsTheRequest()
+        {
+            using GameRun run = ContinueShop(4, save => save.requestsUnlocked = true);
+            SpeedUpToday(6f);
+            for (int i = 0; i < 30 && !run.Run("wait 1", "show PhoneMesh").Contains("DotMesh"); i++)
+            {
+            }
+            Assert.Empty(ManagerUtility.GetManager<BountyBoard>().GetAttributeBounties());
+            Assert.Contains("Number: 1", run.Run("point Phone", "click", "wait 2", "show RequestsNotification"));
+
+            string requests = run.Run("point RequestsAnchor", "click", "point RequestsHoverClose", "wait 1", "show Requests");
+            Assert.Matches(@"Request\(Clone\)\s+Reward: @\d+\.\d\d\s+DaysLeft: [345] Days\s+Attributes\s+Line: A ", requests);
+        }
+
+        [Fact]
+        public void TheRequestsPanelOpensOnItsAnchorWithTheRequestsAndARequestPastItsDaysIsGone()
+        {
+            using GameRun run = ContinueShop(4, save => { save.requestsUnlocked = true; save.requests = new[] { Request(1, 3), Request(2, 2, true), Request(3, 1) }; });
+            Assert.Equal(new[] { 1, 2 }, ManagerUtility.GetManager<BountyBoard>().GetAttributeBounties().Select(b => b.bountyId));
+            Assert.Contains("Number: 2", run.Run("show RequestsNotification"));
+
+            string requests = run.Run("point RequestsAnchor", "click", "point RequestsHoverClose", "wait 1", "show Requests");
+            Assert.Matches(@"Reward: @3.00\s+DaysLeft: 2 Days\s+Attributes\s+Line: A card\s", requests);
+            Assert.Matches(@"Reward: @3.00\s+DaysLeft: 1 Day\s+Attributes\s+Line: A .*Shiny", requests);
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace Player
             typeof(BalanceUtility),
             typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
             typeof(RoomStateManager), typeof(DoorClockManager), typeof(AudioManager),
-            typeof(ControllerManager), typeof(InventoryManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
+            typeof(ControllerManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(CustomerManager), typeof(ClearanceSaleManager),
             typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager),
@@ -63,6 +63,8 @@ namespace Player
             core.AddComponent<UIStateManager>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
             Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
+            Manager<GameTurnManager>(managers).gameObject.AddComponent<InventoryManager>();
+            Manager<GameTurnManager>(managers).gameObject.AddComponent<OwnedCardsUIManager>();
             Obj("TournamentManager", core).AddComponent<TournamentManager>();
             Obj("NotificationManager", core).AddComponent<NotificationManager>();
             UIStateManager.UIState[] states = ShopStates(managers);
@@ -641,6 +643,9 @@ namespace Player
         static NotificationCircle NotiCircle(string name, GameObject parent)
         {
             var circle = Add<NotificationCircle>(UiObj(name, parent));
+            Add<UnityEngine.UI.Image>(circle.gameObject);
+            circle.burst = UiObj("Burst", circle.gameObject, false);
+            Add<UIElementAnimate>(circle.burst);
             circle.number = UiObj("Number", circle.gameObject);
             Add<TMPro.TextMeshProUGUI>(circle.number);
             return circle;
@@ -879,7 +884,7 @@ namespace Player
             phone.phoneHandset = bounties.phoneHandset;
             GameObject slip = Obj("RequestSlip");
             Add<BasicTranslation>(slip).destroyOnEnd = true;
-            phone.physicalBountyObject = EngineHost.MakeAsset(slip);
+            phone.physicalBountyObject = Prefab(slip, managers);
             bounties.requestsAnchor = UiObj("RequestsAnchor", canvas, false);
             var anchor = Add<OpenAnchorClickCollider>(bounties.requestsAnchor);
             anchor.canBeSelected = true;
@@ -888,8 +893,8 @@ namespace Player
             var panel = Manager<AcceptedBountiesUiManager>(managers);
             panel.bountyBoard = bounties.gameObject;
             panel.bountiesUI = UiObj("Requests", canvas, false);
-            panel.hoverCloseArea = Add<BoxCollider2D>(UiObj("RequestsHoverClose", panel.bountiesUI));
-            Add<HoverCloseAnchor>(panel.hoverCloseArea.gameObject).bounties = true;
+            panel.hoverCloseArea.transform.SetParent(panel.bountiesUI.transform, false);
+            panel.hoverCloseArea.GetComponent<HoverCloseAnchor>().bounties = true;
             panel.bountiesScrollingSection = UiObj("RequestList", UiObj("Section", UiObj("RequestsScroll", panel.bountiesUI)));
             panel.hoverOpenSections = new List<GameObject>();
 
@@ -915,6 +920,8 @@ namespace Player
             handler.legitimateCardObjects = new List<GameObject> { UiObj("CardFits", request, false) };
             handler.illegitimateCardObjects = new List<GameObject> { UiObj("CardDoesNotFit", request, false) };
             panel.attributeBounty = Prefab(request, managers);
+            // The requests' board reaches the turn, the inventory and the collection through its parent
+            bounties.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
         }
 
         // ---- Phone calls: the scripted calls of their days, and the rescue call of a stuck shop (a care package follows) ----
