@@ -182,6 +182,28 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
+        public void OnTheDayOfAScriptedCallThePhoneRingsAndAnsweringItRunsTheCallAndItsEndEvent()
+        {
+            using GameRun run = ContinueShop(3);
+            run.Run("wait 3", "point CloseLetter", "click");
+            SpeedUpToday(3f);
+            for (int i = 0; i < 30 && !run.Run("wait 1", "show PhoneMesh").Contains("DotMesh"); i++)
+            {
+            }
+            Assert.Empty(ManagerUtility.GetManager<MailManager>().GetIncomingMail());
+            string call = run.Run("point Phone", "click", "wait 2", "show Dialogue");
+            Assert.Contains("Line: Hello, this is Cardboard Corner! Thanks for your first order.", call);
+            for (int i = 0; i < 6 && run.Run("show Dialogue").Contains("Line:"); i++)
+            {
+                run.Run("point Phone", "point Continue", "click", "wait 3");
+            }
+            Assert.DoesNotContain("Line:", run.Run("show Dialogue"));
+
+            Types.MailItem package = Assert.Single(ManagerUtility.GetManager<MailManager>().GetIncomingMail());
+            Assert.Equal(2, package.contents.Count(c => c.IsBoosterAd()));
+        }
+
+        [Fact]
         public void AShopsListingsShowWithPricesAndTheCartTakesThemInAndOut()
         {
             using GameRun run = ContinueShop(5);
