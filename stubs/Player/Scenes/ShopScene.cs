@@ -93,6 +93,7 @@ namespace Player
             ShopNews(managers, canvas);
             ShopLaptop(managers, states);
             ShopHarry(managers, room);
+            ShopBargainBin(managers, room);
             ShopCollection(managers, canvas);
             ShopKingOfGames(managers, states);
             ShopTags(managers, canvas);
@@ -372,7 +373,9 @@ namespace Player
         {
             var inventory = Manager<InventoryManager>(managers);
             inventory.cardsForSaleManager = Manager<CardsForSaleManager>(managers).gameObject;
-            inventory.balanceUiGo = UiObj("BalanceText", canvas);
+            GameObject balance = UiObj("Balance", canvas);
+            Add<UIElementAnimate>(balance);
+            inventory.balanceUiGo = UiObj("BalanceText", balance);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceUiGo);
             inventory.balanceDeltaUiGo = UiObj("BalanceDelta", canvas);
             Add<TMPro.TextMeshProUGUI>(inventory.balanceDeltaUiGo);
@@ -501,6 +504,19 @@ namespace Player
                 "Price tags change what a card sells for.",
             };
 
+            // The changes of the owned cards' prices, each with the news that moved it
+            var prices = Manager<ChangeCardPriceManager>(managers);
+            prices.newsEventPrefab = Manager<NewsManager>(managers).twitterNewsEvent;
+            prices.newsEventParent = UiObj("PriceNews", summary.priceChangesGo).transform;
+            prices.scrollingSectionPositive = ScrollSection("PricesUp", summary.priceChangesGo);
+            prices.scrollingSectionNegative = ScrollSection("PricesDown", summary.priceChangesGo);
+            GameObject changed = UiObj("ChangedCard");
+            var element = Add<ChangedCardUIElement>(changed);
+            element.cardImage = CardUi(changed, managers).GetComponent<CardImageHandler>();
+            element.cardPrice = Add<CardPriceUiElement>(UiObj("CardPrice", changed));
+            element.cardPrice.price = Add<TMPro.TextMeshProUGUI>(UiObj("Price", element.cardPrice.gameObject));
+            prices.changedCardPrefab = Prefab(changed, managers);
+
             var next = Add<StartOfTurnNextButton>(UiObj("NextDay", night, false));
             next.canBeSelected = true;
             summary.nextButton = next.gameObject;
@@ -564,6 +580,14 @@ namespace Player
             ranking.currentStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("CurrentStreak", ranking.streakParent));
             ranking.longestStreakText = Add<TMPro.TextMeshProUGUI>(UiObj("LongestStreak", ranking.streakParent));
             Manager<TurnSummaryManager>(managers).dailyRankParent = ranking.dailyRankParent;
+
+            // The tax owed and the days left to pay it, shown in the room
+            var tax = Manager<TaxManager>(managers);
+            GameObject taxUi = UiObj("Tax", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
+            tax.taxUiParent = taxUi.transform;
+            tax.taxAmountUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxAmount", taxUi));
+            tax.taxTimelimitUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxDue", taxUi));
+            Manager<KingOfGamesManager>(managers).crownImage = UiObj("KingOfGamesCrown", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
         }
 
         // ---- The collection: the owned cards' panel and its card tiles ----
@@ -592,6 +616,17 @@ namespace Player
             handler.cardArtRenderer = Add<TwoDCardArtRenderer>(UiObj("Art", card));
             handler.cardArtRenderer.image = Add<UnityEngine.UI.Image>(handler.cardArtRenderer.gameObject);
             return card;
+        }
+
+        // ---- The bargain bin (unlocked later; Giuseppe's bird stand stands there until then) ----
+        static void ShopBargainBin(GameObject managers, GameObject room)
+        {
+            var bin = Manager<BargainBinManager>(managers);
+            bin.bargainBinObject = Obj("BargainBin", room, false);
+            Add<BoxCollider>(bin.bargainBinObject);
+            bin.binSelectable = Add<BargainBinCollider>(bin.bargainBinObject);
+            bin.bargainBinObject.tag = "RoomObject";
+            bin.birdStand = Obj("BirdStand", room);
         }
 
         // ---- Harry, Giuseppe's human helper: where he stands ----
@@ -639,6 +674,17 @@ namespace Player
             }
         }
 
+        // A scrolling list: its container (ScrollContainerLogic), the scrolled grid, and the section its items go in
+        static Transform ScrollSection(string name, GameObject parent)
+        {
+            var scroll = Add<ScrollContainerLogic>(UiObj(name + "Scroll", parent));
+            scroll.scrollingSectionObject = UiObj(name + "Grid", scroll.gameObject);
+            GameObject section = UiObj(name, scroll.scrollingSectionObject);
+            scroll.gridLayoutObject = section;
+            Add<UnityEngine.UI.GridLayoutGroup>(section).constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+            return section.transform;
+        }
+
         // A notification circle with its number
         static NotificationCircle NotiCircle(string name, GameObject parent)
         {
@@ -677,11 +723,12 @@ namespace Player
         static void ShopCalendar(GameObject managers)
         {
             var week = Manager<WeekManager>(managers);
-            string[] dayNames = { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
+            // The first turn is a Sunday (GetDayIndex(1) is 2), the week starts on Monday
+            string[] dayNames = { "Friday", "Saturday", "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday" };
             week.days = dayNames.Select((name, i) => new WeekManager.Day
             {
-                name = name, shortName = name.Substring(0, 3), weekStartDay = i == 0, declanVisitDay = i == 0,
-                traffic = i == 0 ? WeekManager.DayTraffic.Low : i < 5 ? WeekManager.DayTraffic.Medium : WeekManager.DayTraffic.High,
+                name = name, shortName = name.Substring(0, 3), weekStartDay = name == "Monday", declanVisitDay = name == "Monday",
+                traffic = name == "Monday" ? WeekManager.DayTraffic.Low : name.StartsWith("S") ? WeekManager.DayTraffic.High : WeekManager.DayTraffic.Medium,
             }).ToList();
             string[] monthNames = { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
             float[] rain = { 0.4f, 0.4f, 0.3f, 0.3f, 0.2f, 0.1f, 0.1f, 0.1f, 0.2f, 0.3f, 0.4f, 0.5f };
@@ -976,7 +1023,7 @@ namespace Player
                 ("minAmbientCardPriceFluctuation", -0.05f), ("maxAmbientCardPriceFluctuation", 0.05f));
             balance.customerValues = Entries(("customerWaitAtTableTime", 20f), ("LostRepFromUnservedCustomer", 2), ("nRushHourCustomers", 4), ("rushHourTime", 2),
                 ("baseBuyingCustomersQuiet", 2), ("baseBuyingCustomersMedium", 3), ("baseBuyingCustomersBusy", 5),
-                ("baseTalkingCustomersQuiet", 0), ("baseTalkingCustomersMedium", 0), ("baseTalkingCustomersBusy", 0));
+                ("baseTalkingCustomersQuiet", 0), ("baseTalkingCustomersMedium", 1), ("baseTalkingCustomersBusy", 2));
             balance.marketplaceValues = Entries(("chanceOfRareInStore", 0.1f), ("chanceOfUncommonInStore", 0.3f), ("listingPriceProportion", 1.1f),
                 ("shippingPerStore", 1f), ("processingFee", 0.5f), ("maxAdsToRemoveProportion", 0.5f), ("minAdsToRemoveProportion", 0.2f));
             balance.tournamentValues = Entries(("tournamentFee", 10f), ("nSetsForTournament", 2), ("tourneyRepPick", 5), ("tempPriceIncreaseForTournament", 0.2f),
@@ -1011,7 +1058,8 @@ namespace Player
                             Type fieldType = field.FieldType;
                             if ((fieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(fieldType)) || fieldType.IsAbstract
                                 || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsNotSerialized
-                                || typeof(DirectionalSelectableForController).IsAssignableFrom(fieldType) || field.GetValue(behaviour) as UnityEngine.Object != null)
+                                || (typeof(DirectionalSelectableForController).IsAssignableFrom(fieldType) && behaviour is DirectionalSelectableForController)
+                                || field.GetValue(behaviour) as UnityEngine.Object != null)
                             {
                                 continue;
                             }
