@@ -70,7 +70,11 @@ namespace KardboardKings.Tests
             for (int i = 0; i < 40 && !run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor"); i++)
             {
             }
-            run.Run("point DoorMesh", "point Door", "click", "wait 5", "point NextDay", "click", "wait 10");
+            run.Run("point DoorMesh", "point Door", "click");
+            for (int i = 0; i < 20 && !run.Run("wait 1", "show NextDay").Contains("NextDay"); i++)
+            {
+            }
+            run.Run("point NextDay", "click", "wait 10");
         }
 
         // A parcel posted the day before: one of the save's own cards, or a booster of the first set
@@ -201,6 +205,22 @@ namespace KardboardKings.Tests
 
             Types.MailItem package = Assert.Single(ManagerUtility.GetManager<MailManager>().GetIncomingMail());
             Assert.Equal(2, package.contents.Count(c => c.IsBoosterAd()));
+        }
+
+        [Fact]
+        public void EachMorningTheMarketplaceGetsTheDaysNewListings()
+        {
+            using GameRun run = ContinueShop(4);
+            run.Run("wait 1");
+            var market = ManagerUtility.GetManager<MarketplaceManager>();
+            Assert.NotEmpty(market.listedAds);
+            Assert.All(market.listedAds, ad => Assert.Equal(4, ad.turnCreated));
+            foreach (Types.MarketplaceShop shop in market.shops.Where(s => s.cardRange != Types.MarketplaceShop.CardRange.Vintage && !s.decorationShop && !s.airlineShop))
+            {
+                Assert.InRange(market.GetListingsForShop(shop).Count, shop.minAds, shop.maxAds);
+            }
+            Assert.All(market.listedAds.Where(ad => ad.IsBoosterAd()), ad => Assert.Equal(4, ad.booster.cards.Count));
+            Assert.Contains("ShopName: ", run.Run("point Laptop", "click", "wait 1", "show HomePage"));
         }
 
         [Fact]
