@@ -960,13 +960,18 @@ namespace Player
             Add<UnityEngine.UI.Image>(UiObj("Icon", handler.largeDescriptiveLine, false));
             Add<TMPro.TextMeshProUGUI>(UiObj("SetLetter", handler.largeDescriptiveLine, false));
             handler.repModText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("RepChange", request, false)));
-            handler.animatedCard = UiObj("AnimatedCard", request, false);
+            handler.animatedCard = UiObj("AnimatedCard", request);
             Add<UIElementAnimate>(handler.animatedCard);
             CardUi(handler.animatedCard, managers);
             handler.completeTick = UiObj("Complete", request, false);
             handler.legitimateCardObjects = new List<GameObject> { UiObj("CardFits", request, false) };
             handler.illegitimateCardObjects = new List<GameObject> { UiObj("CardDoesNotFit", request, false) };
             panel.attributeBounty = Prefab(request, managers);
+            handler.animatedCard.SetActive(false);
+            // A request's reputation flies to the reputation bar as particles
+            var reputation = Manager<ReputationManager>(managers);
+            reputation.repParticles = Obj("RepParticles", reputation.reputationUiGo);
+            Add<ParticleSystem>(reputation.repParticles);
             // The requests' board reaches the turn, the inventory and the collection through its parent
             bounties.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
         }
