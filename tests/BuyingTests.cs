@@ -20,6 +20,7 @@ namespace KardboardKings.Tests
 
         static byte[] FirstNightSave()
         {
+            LocalisationUtility.SetLanguage(LocalisationUtility.Language.English);
             if (firstNightSave == null)
             {
                 SceneCommunicatorUtility.continueGame = false;
@@ -101,7 +102,17 @@ namespace KardboardKings.Tests
             for (int i = 0; i < 30 && !run.Run("wait 1", "show Postie Gustaf").Contains("Postie"); i++)
             {
             }
-            return run.Run("wait 3", "point Postie Gustaf", "click", "wait 2", "show Dialogue", "point Continue", "click", "wait 2", "click", "wait 2", "show MailState");
+            string talk = "";
+            for (int i = 0; i < 20 && !talk.Contains("Line: "); i++)
+            {
+                talk = run.Run("wait 1", "point Postie Gustaf", "click", "wait 1", "show Dialogue");
+            }
+            string mail = "";
+            for (int i = 0; i < 6 && !mail.Contains("Letter(Clone)"); i++)
+            {
+                mail = run.Run("point Postie Gustaf", "point Continue", "click", "wait 2", "show MailState");
+            }
+            return talk + mail;
         }
 
         // Holds on the first letter as it comes close, dragging across it: the letter opens
