@@ -196,6 +196,36 @@ namespace KardboardKings.Tests
             Assert.Matches(@"Reward: @3.00\s+DaysLeft: 1 Day\s+Attributes\s+Line: A .*Shiny", requests);
         }
 
+        // Drags the collection's first card onto a request, W held to keep the requests panel open
+        static string DropOnRequest(GameRun run, int request)
+        {
+            return run.Run("point CollectionAnchor", "click", "point CardTile(Clone)#1", "down", "hold W", "frames 1", "point RequestsHoverClose", "wait 1",
+                $"point Request(Clone)#{request}", "show Requests", "up", "wait 1", "release W", "wait 1");
+        }
+
+        [Fact]
+        public void ACardDroppedOnARequestItFitsCompletesItForItsRewardAndOneThatDoesNotFitIsRefused()
+        {
+            Types.AttributeBounty tooStrong = Request(1, 3);
+            tooStrong.minPower = int.MaxValue;
+            using GameRun run = ContinueShop(8, save => { save.requestsUnlocked = true; save.collectionUnlocked = true; save.requests = new[] { tooStrong, Request(2, 3) }; });
+            var board = ManagerUtility.GetManager<BountyBoard>();
+            var inventory = ManagerUtility.GetManager<InventoryManager>();
+            var owned = inventory.GetPlayerCards().ToList();
+            decimal balance = inventory.GetBalance();
+            int reputation = ManagerUtility.GetManager<ReputationManager>().GetReputation();
+
+            Assert.Contains("CardDoesNotFit", DropOnRequest(run, 1));
+            Assert.Equal(2, board.GetAttributeBounties().Count);
+            Assert.Equal(owned.Count, inventory.GetPlayerCards().Count);
+
+            Assert.Contains("CardFits", DropOnRequest(run, 2));
+            Assert.Equal(new[] { 1 }, board.GetAttributeBounties().Select(b => b.bountyId));
+            Types.PhysicalCard given = Assert.Single(owned.Where(c => !inventory.GetPlayerCards().Contains(c)));
+            Assert.Equal(balance + 3m, inventory.GetBalance());
+            Assert.Equal(reputation + board.DetermineRepForFulfillingBounty(Request(2, 3), CardPriceManager.GetCardPrice(given)), ManagerUtility.GetManager<ReputationManager>().GetReputation());
+        }
+
         [Fact]
         public void OnTheDayOfAScriptedCallThePhoneRingsAndAnsweringItRunsTheCallAndItsEndEvent()
         {
@@ -219,18 +249,22 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
-        public void EachMorningTheMarketplaceGetsTheDaysNewListings()
+        public void EachMorningTheMarketplaceGetsNewListingsThatDifferFromTheDayBefore()
         {
-            using GameRun run = ContinueShop(4);
-            run.Run("wait 1");
+            using GameRun run = ContinueShop(8);
             var market = ManagerUtility.GetManager<MarketplaceManager>();
-            Assert.NotEmpty(market.listedAds);
-            Assert.All(market.listedAds, ad => Assert.Equal(4, ad.turnCreated));
+            var before = market.listedAds.ToList();
+            Assert.NotEmpty(before);
+            Assert.All(before, ad => Assert.Equal(8, ad.turnCreated));
+            Assert.All(before.Where(ad => ad.IsBoosterAd()), ad => Assert.Equal(4, ad.booster.cards.Count));
+
+            EndDay(run);
+            Assert.Contains(market.listedAds, ad => ad.turnCreated == 9);
+            Assert.Contains(before, ad => !market.listedAds.Contains(ad));
             foreach (Types.MarketplaceShop shop in market.shops.Where(s => s.cardRange != Types.MarketplaceShop.CardRange.Vintage && !s.decorationShop && !s.airlineShop))
             {
                 Assert.InRange(market.GetListingsForShop(shop).Count, shop.minAds, shop.maxAds);
             }
-            Assert.All(market.listedAds.Where(ad => ad.IsBoosterAd()), ad => Assert.Equal(4, ad.booster.cards.Count));
             Assert.Contains("ShopName: ", run.Run("point Laptop", "click", "wait 1", "show HomePage"));
         }
 

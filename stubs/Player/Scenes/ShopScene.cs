@@ -1600,7 +1600,6 @@ namespace Player
             var panel = Manager<AcceptedBountiesUiManager>(managers);
             panel.bountyBoard = bounties.gameObject;
             panel.bountiesUI = UiObj("Requests", canvas, false);
-            panel.hoverCloseArea.transform.SetParent(panel.bountiesUI.transform, false);
             panel.hoverCloseArea.GetComponent<HoverCloseAnchor>().bounties = true;
             panel.bountiesScrollingSection = UiObj("RequestList", UiObj("Section", UiObj("RequestsScroll", panel.bountiesUI)));
             panel.hoverOpenSections = new List<GameObject>();
