@@ -18,9 +18,9 @@ namespace Player
         static readonly Type[] shopManagers =
         {
             typeof(BalanceUtility),
-            typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
+            typeof(GameStateManager), typeof(DayEventManager), 
             typeof(DoorClockManager), typeof(AudioManager),
-            typeof(ControllerManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
+            typeof(ControllerManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(ClearanceSaleManager),
             typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager),
@@ -63,8 +63,10 @@ namespace Player
             core.AddComponent<UIStateManager>();
             core.AddComponent<InventoryManager>();
             core.AddComponent<CustomerManager>();
-            Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
-            Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
+            core.AddComponent<OwnedCardsUIManager>();
+            core.AddComponent<GameTurnManager>();
+            core.AddComponent<ClockAnimator>();
+            core.AddComponent<WeekManager>();
             Obj("TournamentManager", core).AddComponent<TournamentManager>();
             Obj("NotificationManager", core).AddComponent<NotificationManager>();
             UIStateManager.UIState[] states = ShopStates(managers);
@@ -820,6 +822,9 @@ namespace Player
         static NotificationCircle NotiCircle(string name, GameObject parent)
         {
             var circle = Add<NotificationCircle>(UiObj(name, parent));
+            Add<UnityEngine.UI.Image>(circle.gameObject);
+            circle.burst = UiObj("Burst", circle.gameObject, false);
+            Add<UIElementAnimate>(circle.burst);
             circle.number = UiObj("Number", circle.gameObject);
             Add<TMPro.TextMeshProUGUI>(circle.number);
             return circle;
@@ -1584,7 +1589,7 @@ namespace Player
             phone.phoneHandset = bounties.phoneHandset;
             GameObject slip = Obj("RequestSlip");
             Add<BasicTranslation>(slip).destroyOnEnd = true;
-            phone.physicalBountyObject = EngineHost.MakeAsset(slip);
+            phone.physicalBountyObject = Prefab(slip, managers);
             bounties.requestsAnchor = UiObj("RequestsAnchor", canvas, false);
             var anchor = Add<OpenAnchorClickCollider>(bounties.requestsAnchor);
             anchor.canBeSelected = true;
@@ -1593,8 +1598,7 @@ namespace Player
             var panel = Manager<AcceptedBountiesUiManager>(managers);
             panel.bountyBoard = bounties.gameObject;
             panel.bountiesUI = UiObj("Requests", canvas, false);
-            panel.hoverCloseArea = Add<BoxCollider2D>(UiObj("RequestsHoverClose", panel.bountiesUI));
-            Add<HoverCloseAnchor>(panel.hoverCloseArea.gameObject).bounties = true;
+            panel.hoverCloseArea.GetComponent<HoverCloseAnchor>().bounties = true;
             panel.bountiesScrollingSection = UiObj("RequestList", UiObj("Section", UiObj("RequestsScroll", panel.bountiesUI)));
             panel.hoverOpenSections = new List<GameObject>();
 
@@ -1613,13 +1617,16 @@ namespace Player
             Add<UnityEngine.UI.Image>(UiObj("Icon", handler.largeDescriptiveLine, false));
             Add<TMPro.TextMeshProUGUI>(UiObj("SetLetter", handler.largeDescriptiveLine, false));
             handler.repModText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("RepChange", request, false)));
-            handler.animatedCard = UiObj("AnimatedCard", request, false);
+            handler.animatedCard = UiObj("AnimatedCard", request);
             Add<UIElementAnimate>(handler.animatedCard);
             CardUi(handler.animatedCard, managers);
             handler.completeTick = UiObj("Complete", request, false);
             handler.legitimateCardObjects = new List<GameObject> { UiObj("CardFits", request, false) };
             handler.illegitimateCardObjects = new List<GameObject> { UiObj("CardDoesNotFit", request, false) };
             panel.attributeBounty = Prefab(request, managers);
+            handler.animatedCard.SetActive(false);
+            // The requests' board reaches the turn, the inventory and the collection through its parent
+            bounties.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
         }
 
         // ---- Phone calls: the scripted calls of their days, and the rescue call of a stuck shop (a care package follows) ----
