@@ -1541,13 +1541,6 @@ namespace Player
             boosterHandler.baseColourObjects = new List<MeshRenderer>();
             boosterHandler.lighterColourObjects = new List<MeshRenderer>();
             mail.boosterUiPrefab = Prefab(booster, managers);
-
-            // The legendary cards the mail checks for (a booster's last card, a letter's legendary), each still locked
-            var legendaries = Manager<LegendaryCardManager>(managers);
-            legendaries.legendaryCards = Enum.GetValues(typeof(Types.LegendaryCardUnlock)).Cast<Types.LegendaryCardUnlock>()
-                .Select(unlock => new Types.LegendaryCard { name = "Legendary " + unlock, unlockCondition = unlock }).ToList();
-            legendaries.roomLegendaryParent = Obj("RoomLegendaries");
-            legendaries.roomLegendaries = legendaries.legendaryCards.Select(l => Add<WorldCardHandler>(Obj("RoomLegendary", legendaries.roomLegendaryParent))).ToList();
         }
 
         // A thing of the mail the player points at: its collider, its flight in and its sway
