@@ -79,6 +79,10 @@ namespace KardboardKings.Tests
             Assert.Contains("DebugText: Now rendering: Kevin", run.Run("show DebugText"));
             run.Run("hold LeftAlt", "key Alpha4", "release LeftAlt");
             Assert.DoesNotContain("BalanceText", run.Run("show Balance"));
+            run.Run("key Alpha3", "wait 1");
+            Assert.Contains("Letter(Clone)", run.Run("show MailState"));
+            run.Run("hold LeftShift", "key Alpha2", "release LeftShift", "wait 1");
+            Assert.Contains("Kei(Clone)", run.Run("show TournamentTable"));
         }
     }
 }
