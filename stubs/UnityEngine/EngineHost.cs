@@ -62,6 +62,7 @@ namespace UnityEngine
         {
             root.transformValue.Attach(null);
             root.isAsset = true;
+            EngineLoop.KeepApart(root);
             return root;
         }
 

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -9,6 +10,7 @@ namespace UnityEngine
     internal static class EngineLoop
     {
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
+        internal static readonly List<GameObject> assets = new List<GameObject>();
         internal static readonly List<Object> pendingDestroy = new List<Object>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<EngineAsyncOperation> pendingOperations = new List<EngineAsyncOperation>();
@@ -31,7 +33,7 @@ namespace UnityEngine
         internal static List<GameObject> SceneObjectsSnapshot()
         {
             List<GameObject> scene = new List<GameObject>();
-            foreach (GameObject go in gameObjects.ToArray())
+            foreach (GameObject go in gameObjects)
             {
                 if (!go.destroyed && !go.IsAsset)
                 {
@@ -39,6 +41,16 @@ namespace UnityEngine
                 }
             }
             return scene;
+        }
+
+        // An asset's hierarchy leaves the scene's list, which every frame walks.
+        internal static void KeepApart(GameObject root)
+        {
+            List<GameObject> hierarchy = new List<GameObject>();
+            Collect(root, hierarchy);
+            HashSet<GameObject> members = new HashSet<GameObject>(hierarchy, ReferenceEqualityComparer.Instance);
+            gameObjects.RemoveAll(members.Contains);
+            assets.AddRange(hierarchy);
         }
 
         // Message methods are looked up on the script's own type first, then on its base classes (private ones too).
@@ -391,9 +403,9 @@ namespace UnityEngine
         private static List<MonoBehaviour> RunningBehaviours()
         {
             List<MonoBehaviour> running = new List<MonoBehaviour>();
-            foreach (GameObject go in SceneObjectsSnapshot())
+            foreach (GameObject go in gameObjects)
             {
-                if (!go.activeInHierarchy)
+                if (go.destroyed || go.IsAsset || !go.activeInHierarchy)
                 {
                     continue;
                 }
@@ -585,7 +597,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in gameObjects)
+            foreach (GameObject go in gameObjects.Concat(assets))
             {
                 go.destroyed = true;
                 foreach (Component c in go.components)
@@ -594,6 +606,7 @@ namespace UnityEngine
                 }
             }
             gameObjects.Clear();
+            assets.Clear();
             pendingDestroy.Clear();
             coroutines.Clear();
             pendingOperations.Clear();

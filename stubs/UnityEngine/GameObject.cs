@@ -51,7 +51,7 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = transformValue; t != null; t = t.parentValue)
+                for (Transform t = transformValue; (object)t != null; t = t.parentValue)
                 {
                     if (!t.go.activeSelfValue)
                     {
@@ -67,7 +67,7 @@ namespace UnityEngine
             get
             {
                 Transform t = transformValue;
-                while (t.parentValue != null)
+                while ((object)t.parentValue != null)
                 {
                     t = t.parentValue;
                 }
