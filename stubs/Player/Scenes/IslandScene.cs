@@ -22,6 +22,8 @@ namespace Player
                 typeof(ColourblindManager), typeof(LocalisedTMProUtility));
             SetUpAudio(Manager<AudioManager>(managers), managers);
             GameObject canvas = Canvas(managers);
+            PauseMenu(managers, canvas);
+            Tooltip(Manager<CursorManager>(managers), canvas);
             Manager<BalanceUtility>(managers).cardValues = new List<BalanceUtility.GameBalanceEntry>
             {
                 Balance("baseCommonPrice", 0.1f), Balance("baseUncommonPrice", 0.5f), Balance("baseRarePrice", 2.5f),
@@ -46,11 +48,12 @@ namespace Player
             island.rulesManagers = Obj("RulesManagers", managers);
 
             var inventory = Manager<IslandInventoryManager>(managers);
-            GameObject inventoryUi = UiObj("PlayerInventory", canvas);
-            inventory.coinCount = Text("CoinCount", inventoryUi, "x0");
-            inventory.deltaCoinCount = Text("DeltaCoinCount", inventoryUi, "", false);
-            inventory.tokenCount = Text("WarlockTokenCount", inventoryUi, "x0");
-            inventory.notEnoughCoinsAnim = Text("NotEnoughCoins", inventoryUi, "Not enough coins!", false).gameObject;
+            GameObject coins = UiObj("IslandCoins", canvas);
+            inventory.coinCount = Text("CoinCount", coins, "x0");
+            inventory.deltaCoinCount = Text("DeltaCoinCount", coins, "", false);
+            inventory.tokenCount = Text("WarlockTokenCount", coins, "x0");
+            inventory.notEnoughCoinsAnim = Text("NotEnoughCoins", coins, "Not enough coins!", false).gameObject;
+            GameObject inventoryUi = UiObj("MapInventory", canvas);
 
             IslandMap(managers, island.islandMapManagers, canvas, inventoryUi);
             VendingMachine(island.vendingMachineManagers, canvas);
@@ -164,7 +167,7 @@ namespace Player
         static void ViewDeck(GameObject parent, GameObject canvas)
         {
             var viewDeck = Add<IslandViewDeckManager>(Obj("IslandViewDeckManager", parent));
-            GameObject ui = UiObj("Deck", parent);
+            GameObject ui = UiObj("Deck", canvas);
             viewDeck.toEnableForState = new List<GameObject> { ui };
             viewDeck.scrollContainer = Add<ScrollContainerLogic>(UiObj("DeckScroll", ui));
             viewDeck.scrollContainer.scrollingSectionObject = viewDeck.scrollContainer.gridLayoutObject = UiObj("DeckCards", viewDeck.scrollContainer.gameObject);
@@ -239,6 +242,22 @@ namespace Player
                 Ability(LegendaryCardUnlock.MakeLotsOfTradesAndHaveAValuableCard, "Add 5 cards to your hand"),
                 Ability(LegendaryCardUnlock.GenerouslyFillARequest, "Reverse the arena bonus"),
             };
+        }
+
+        // The cursor's tooltip (title, body, stats) and the card that follows it over the island's cards.
+        static void Tooltip(CursorManager cursor, GameObject canvas)
+        {
+            cursor.tooltipContainer = UiObj("Tooltip", canvas, false);
+            foreach (string part in new[] { "Body", "Title", "StatsNames", "StatsValues" })
+            {
+                GameObject container = UiObj("Tooltip" + part, cursor.tooltipContainer);
+                Add<TextMeshProUGUI>(container);
+                Set(cursor, "tooltip" + part + (part.StartsWith("Stats") ? "Object" : "ContainerObject"), container);
+            }
+            cursor.tooltipBodyTextObject = cursor.tooltipBodyContainerObject;
+            cursor.tooltipTitleTextObject = cursor.tooltipTitleContainerObject;
+            cursor.cardHoverClone = Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
+            Blanks(cursor.cardHoverClone, cursor.cardHoverClone.gameObject);
         }
 
         static CardGameLegendaryAbilityiesManager.LegendaryCardAbilityMapping Ability(LegendaryCardUnlock legendary, string description)
