@@ -29,7 +29,10 @@ namespace Player
                 Balance("baseCommonPrice", 0.1f), Balance("baseUncommonPrice", 0.5f), Balance("baseRarePrice", 2.5f),
                 Balance("randomPriceModifier", 0.1f), Balance("poorConditionPriceModifier", 0.5f), Balance("shinyPriceModifier", 3f),
             };
+            Manager<ControllerManager>(managers).cursorCanvas = Manager<CursorManager>(managers).cursorObject;
+            // Here only for its list of legendary cards: the component is off, as claiming a legendary is the shop's.
             var legendaries = Manager<LegendaryCardManager>(managers);
+            legendaries.enabled = false;
             legendaries.legendaryCards = LegendaryCards();
             legendaries.legendaryCards.ForEach(l => legendaries.legendaryCardMaterialMappings.Add(new LegendaryCardManager.LegendaryCardMaterialMapping { legendaryCardUnlock = l.unlockCondition, sprite = Sprite.Create(null, new Rect(), Vector2.zero) }));
 
@@ -180,7 +183,7 @@ namespace Player
             CardImage("Card", Button<GenericUIButton>("RemoveCardButton", viewDeck.removeCardPrefab).gameObject);
 
             viewDeck.backButton = Button<IslandBackButtonHandler>("DeckBackButton", ui, false).gameObject;
-            UnityEventTools.AddPersistentListener(viewDeck.backButton.GetComponent<GenericUIButton>().selectEvent, () => ManagerUtility.GetManager<IslandManager>().ReturnToStoredState());
+            UnityEventTools.AddPersistentListener(viewDeck.backButton.GetComponent<GenericUIButton>().selectEvent, () => ManagerUtility.GetManager<IslandMapManager>().ReturnToMap());
             var viewMap = Button<IslandViewMapButtonHandler>("ViewMapButton", ui);
             UnityEventTools.AddPersistentListener(viewMap.selectEvent, () => ManagerUtility.GetManager<IslandMapManager>().PreviewMap());
         }
@@ -190,7 +193,7 @@ namespace Player
             var campfire = Add<CampfireManager>(Obj("CampfireManager", parent));
             GameObject ui = UiObj("Campfire", parent);
             campfire.toEnableForState = new List<Transform> { ui.transform };
-            for (int i = 1; i <= 2; i++)
+            for (int i = 1; i <= 4; i++)
             {
                 var option = Button<GenericUIButton>("CampfireOption" + i, ui);
                 Text("OptionText", option.gameObject, "");

@@ -1,0 +1,126 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace KardboardKings.Tests
+{
+    // Card Game Island: a run across the map from the starting node, its shop, campfire, deck and rulebook.
+    public class IslandTests
+    {
+        // The island scene as the main menu opens it: a new run, or the saved one when continuing the slot.
+        static GameRun Island(string dataPath = null, bool continueGame = false)
+        {
+            SceneCommunicatorUtility.continueGame = continueGame;
+            var run = new GameRun("cardGameIsland", dataPath);
+            run.Run("wait 7");
+            return run;
+        }
+
+        static int DeckSize(GameRun run)
+        {
+            run.Run("key Q", "wait 3");
+            int cards = Regex.Matches(run.Run("show DeckCards"), "DeckCard\\(Clone\\)").Count;
+            run.Run("point DeckBackButton", "click", "wait 3");
+            return cards;
+        }
+
+        [Fact]
+        public void ANewRunIsSavedAndContinuingReturnsToTheSameNodeDeckAndCoins()
+        {
+            string dataPath;
+            using (var first = Island())
+            {
+                dataPath = first.DataPath;
+                Assert.Contains("CoinCount: x3", first.Run("show IslandCoins"));
+                Assert.Equal(22, DeckSize(first));
+                first.Run("point ShopNode", "click", "wait 5", "point BuyButton", "click", "wait 1", "point VendingBackButton", "click", "wait 3");
+                Assert.Contains("SaveGameNotification: ", first.Run("show SaveGameNotification"));
+            }
+
+            using (var second = Island(dataPath, true))
+            {
+                Assert.Contains("CoinCount: x1", second.Run("show IslandCoins"));
+                string map = second.Run("show Nodes");
+                Assert.Matches("CampfireNode\\s+Selectable", map);
+                Assert.DoesNotMatch("FirstBattleNode\\s+Selectable", map);
+                Assert.Equal(24, DeckSize(second));
+            }
+            SceneCommunicatorUtility.continueGame = false;
+        }
+
+        [Fact]
+        public void OnlyANextNodeCanBeTravelledTo()
+        {
+            using var run = Island();
+            run.Run("point FinalBattleNode", "click", "wait 5");
+            Assert.DoesNotContain("VendingMachine", run.Run("show"));
+            Assert.Matches("ShopNode\\s+Selectable", run.Run("show Nodes"));
+
+            run.Run("point ShopNode", "click", "wait 5");
+            Assert.Contains("BuyButton", run.Run("show VendingMachine"));
+        }
+
+        [Fact]
+        public void TheVendingMachineSellsTwoCopiesForItsPriceAndRefusesWithTooFewCoins()
+        {
+            using var run = Island();
+            run.Run("point ShopNode", "click", "wait 5");
+            Assert.Contains("Price: x2", run.Run("show Price"));
+            run.Run("point BuyButton", "click", "wait 1");
+            Assert.Contains("Sold: SOLD", run.Run("frames 1", "show Item"));
+            Assert.Contains("CoinCount: x1", run.Run("show IslandCoins"));
+
+            run.Run("key RightArrow", "frames 1");
+            Assert.Contains("Price: x2", run.Run("show Price"));
+            run.Run("point BuyButton", "click", "wait 1");
+            string coins = run.Run("show IslandCoins");
+            Assert.Contains("CoinCount: x1", coins);
+            Assert.Contains("NotEnoughCoins", coins);
+            Assert.DoesNotContain("SOLD", run.Run("show Item"));
+        }
+
+        [Fact]
+        public void TheCampfireCanTakeACardOutOfTheDeck()
+        {
+            using var run = Island();
+            run.Run("point ShopNode", "click", "wait 5", "point VendingBackButton", "click", "wait 3", "point CampfireNode", "click", "wait 5");
+            string option = Regex.Match(run.Run("show Campfire"), "(CampfireOption\\d)\\s+OptionText: Remove a card from your deck").Groups[1].Value;
+            run.Run("point " + option, "click", "wait 3");
+            Assert.Equal(22, Regex.Matches(run.Run("show DeckCards"), "RemovableDeckCard\\(Clone\\)").Count);
+
+            run.Run("point RemoveCardButton", "click", "wait 4");
+            Assert.Contains("SaveGameNotification: ", run.Run("show SaveGameNotification"));
+            Assert.Equal(21, DeckSize(run));
+        }
+
+        [Fact]
+        public void TheDeckShowsFromTheMapAndTheMapPreviewReturnsToIt()
+        {
+            using var run = Island();
+            run.Run("key Q", "wait 3");
+            Assert.Contains("ViewMapButton", run.Run("show Deck"));
+            run.Run("point ViewMapButton", "click", "wait 3");
+            Assert.Contains("MapBackButton", run.Run("show Map"));
+            run.Run("point MapBackButton", "click", "wait 3");
+            run.Run("point DeckBackButton", "click", "wait 3");
+            Assert.Matches("ShopNode\\s+Selectable", run.Run("show Nodes"));
+        }
+
+        [Fact]
+        public void TheRulebookTurnsItsPagesWithTheShouldersAndBackClosesIt()
+        {
+            using var run = Island();
+            Assert.Contains("TipText: During your End Phase", run.Run("show Tip"));
+            run.Run("key S", "wait 3");
+            Assert.Contains("PageCount: 1 / 3", run.Run("show Rulebook"));
+            run.Run("key W", "frames 1");
+            Assert.Contains("Page2: Attack", run.Run("show Rulebook"));
+            run.Run("key A", "frames 1");
+            Assert.Contains("PageCount: 1 / 3", run.Run("show Rulebook"));
+
+            run.Run("button BackButton", "wait 3");
+            Assert.DoesNotContain("Rulebook", run.Run("show"));
+            Assert.Contains("Nodes", run.Run("show Map"));
+        }
+    }
+}
