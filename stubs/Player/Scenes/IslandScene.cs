@@ -6,6 +6,7 @@ using CardGameIsland;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
+using Yarn.Unity;
 using ZenneTix;
 using static Types;
 
@@ -23,6 +24,8 @@ namespace Player
             SetUpAudio(Manager<AudioManager>(managers), managers);
             GameObject canvas = Canvas(managers);
             PauseMenu(managers, canvas);
+            DialogueUI dialogueUi = DialogueBox(managers, canvas);
+            NPCUtility npcs = Npcs(managers);
             Tooltip(Manager<CursorManager>(managers), canvas);
             Manager<BalanceUtility>(managers).cardValues = new List<BalanceUtility.GameBalanceEntry>
             {
@@ -65,6 +68,7 @@ namespace Player
             Rules(island.rulesManagers, canvas);
             CardGame(managers, island.cardGameManagers, canvas, inventory);
             Rewards(managers, canvas);
+            IslandDialogues(managers, dialogueUi, npcs);
 
             var music = Manager<IslandMusicManager>(managers);
             music.sourceToUse = Add<AudioSource>(music.gameObject);
@@ -120,7 +124,7 @@ namespace Player
             IslandNodeCollider mystery = Node(map, "MysteryNode", IslandNodeCollider.IslandNodeType.Mystery, "");
             IslandNodeCollider freeCard = Node(map, "FreeCardNode", IslandNodeCollider.IslandNodeType.FreeCard, "");
             IslandNodeCollider battle = Node(map, "BattleNode", IslandNodeCollider.IslandNodeType.Battle, "Kei");
-            IslandNodeCollider final = Node(map, "FinalBattleNode", IslandNodeCollider.IslandNodeType.FinalBattle, "Declan");
+            IslandNodeCollider final = Node(map, "FinalBattleNode", IslandNodeCollider.IslandNodeType.FinalBattle, "Declan O'Regan");
             start.nextNodes = new List<IslandNodeCollider> { firstBattle, shop };
             firstBattle.nextNodes = new List<IslandNodeCollider> { campfire, mystery };
             shop.nextNodes = new List<IslandNodeCollider> { campfire };
@@ -223,18 +227,82 @@ namespace Player
             rules.marloweWiggle = Add<UIElementAnimate>(UiObj("Marlowe", rules.uiParent));
         }
 
+        // The battle: the board's card spots, decks and piles on the table, the hand, phase and battle buttons on the canvas.
         static void CardGame(GameObject managers, GameObject parent, GameObject canvas, IslandInventoryManager inventory)
         {
-            Add<CardGameManager>(Obj("CardGameManager", parent));
+            var game = Add<CardGameManager>(Obj("CardGameManager", parent));
             var ui = Add<CardGameUiManager>(Obj("CardGameUiManager", parent));
-            Add<CardGameAiManager>(Obj("CardGameAiManager", parent));
+            var ai = Add<CardGameAiManager>(Obj("CardGameAiManager", parent));
             Add<CardBattleManager>(Obj("CardBattleManager", parent));
             var tutorial = Add<CardGameTutorialManager>(Obj("CardGameTutorialManager", parent));
-            Blanks(ui, UiObj("Board", parent));
-            Blanks(tutorial, UiObj("Tutorial", parent));
-            inventory.cardGameTokenCount = Text("BattleWarlockTokenCount", ui.gameUiParent, "x0");
-
             var legendary = Manager<CardGameLegendaryAbilityiesManager>(managers);
+            var island = Manager<IslandManager>(managers);
+
+            GameObject board = Obj("Board", parent);
+            game.toToggleForState = new List<GameObject> { board };
+            GameObject battleUi = UiObj("CardGameUi", canvas);
+            Manager<IslandDialogueManager>(managers).cardGameUiParent = battleUi;
+
+            ui.gameUiParent = UiObj("BattleUi", battleUi);
+            ui.nextPhaseButton = Button<GenericUIButton>("NextPhaseButton", ui.gameUiParent, false).gameObject;
+            ui.nextPhaseButtonText = Text("Text", ui.nextPhaseButton, "");
+            UnityEventTools.AddPersistentListener(ui.nextPhaseButton.GetComponent<GenericUIButton>().selectEvent, game.NextGameState);
+            ui.passBattleButton = Button<GenericUIButton>("PassButton", ui.gameUiParent, false).gameObject;
+            UnityEventTools.AddPersistentListener(ui.passBattleButton.GetComponent<GenericUIButton>().selectEvent, ui.PlayerPassBattleTurn);
+            ui.cancelButton = Button<GenericUIButton>("CancelButton", ui.gameUiParent, false).gameObject;
+            UnityEventTools.AddPersistentListener(ui.cancelButton.GetComponent<GenericUIButton>().selectEvent, ui.CancelCurrentAction);
+            ui.mangoButtonParent = Button<GenericUIButton>("MangoButton", ui.gameUiParent, false).gameObject;
+            ui.mangoButtonText = Text("Text", ui.mangoButtonParent, "Mango");
+            UnityEventTools.AddPersistentListener(ui.mangoButtonParent.GetComponent<GenericUIButton>().selectEvent, ui.ToggleMangoMode);
+            ui.mangoUiParent = UiObj("Mango", ui.gameUiParent, false);
+            ui.mangoConfirmButton = Button<GenericUIButton>("MangoConfirmButton", ui.mangoUiParent, false).gameObject;
+            UnityEventTools.AddPersistentListener(ui.mangoConfirmButton.GetComponent<GenericUIButton>().selectEvent, ui.ConfirmMangoAction);
+            ui.mangoCancelButton = Button<GenericUIButton>("MangoCancelButton", ui.mangoUiParent);
+            UnityEventTools.AddPersistentListener(ui.mangoCancelButton.selectEvent, ui.CancelMangoMode);
+            for (int i = 1; i <= 2; i++)
+            {
+                GameObject mangoCard = UiObj("MangoCard" + i, ui.mangoUiParent, false);
+                CardImage("Card", mangoCard);
+                ui.mangoCards.Add(mangoCard);
+            }
+            ui.viewRulesButton = Button<GenericUIButton>("BattleRulesButton", ui.gameUiParent, false);
+            UnityEventTools.AddPersistentListener(ui.viewRulesButton.selectEvent, () => island.ViewRulesState(true));
+            ui.playerIndicatorText = Text("TurnText", ui.gameUiParent, "");
+            ui.phaseIndicatorText = Text("PhaseText", ui.gameUiParent, "");
+            Add<UIElementAnimate>(ui.playerIndicatorText.gameObject);
+            Add<UIElementAnimate>(ui.phaseIndicatorText.gameObject);
+            ui.turnIndicatorParent = UiObj("TurnIndicator", ui.gameUiParent, false);
+            Add<UIElementAnimate>(ui.turnIndicatorParent);
+            Text("Text", ui.turnIndicatorParent, "");
+            ui.trophiesToWinUi = Text("TrophiesToWin", ui.gameUiParent, "");
+            inventory.cardGameTokenCount = Text("BattleWarlockTokenCount", ui.gameUiParent, "x0");
+            ui.battleStatusText = UiObj("BattleStatus", ui.gameUiParent, false);
+            Text("Text", ui.battleStatusText, "");
+            ui.battleTiedPromptBox = UiObj("BattlePrompt", ui.gameUiParent, false);
+            Text("Text", ui.battleTiedPromptBox, "");
+            ui.reshuffleUiIndicator = UiObj("Reshuffle", ui.gameUiParent, false);
+            Text("Text", ui.reshuffleUiIndicator, "");
+            ui.drawCardsText = Text("DrawCards", ui.drawCardsParent = UiObj("DrawCardsParent", ui.gameUiParent, false), "").gameObject;
+            Add<UIElementAnimate>(ui.drawCardsText);
+            ui.selectSupportTypeParent = UiObj("SupportChoice", ui.gameUiParent, false).transform;
+            ui.selectSupportPowerText = Text("SupportPower", ui.selectSupportTypeParent.gameObject, "");
+            UnityEventTools.AddPersistentListener(Button<GenericUIButton>("SupportAsPowerButton", ui.selectSupportTypeParent.gameObject).selectEvent, ui.SelectSupportAsPower);
+            UnityEventTools.AddPersistentListener(Button<GenericUIButton>("SupportAsAbilityButton", ui.selectSupportTypeParent.gameObject).selectEvent, ui.SelectSupportAsAbility);
+            ui.hoverCard = UiObj("HoverCard", ui.gameUiParent, false);
+            Add<UIElementAnimate>(UiObj("Animate", ui.hoverCard));
+            Blanks(Add<BattlingCardElements>(ui.hoverCard), ui.hoverCard);
+
+            ui.legendaryButtonParent = UiObj("LegendaryButtons", ui.gameUiParent, false);
+            legendary.useAbilityButton = Button<GenericUIButton>("UseLegendaryButton", ui.legendaryButtonParent);
+            UnityEventTools.AddPersistentListener(legendary.useAbilityButton.selectEvent, () => legendary.ToggleConfirmUseLegendary(true));
+            ui.confirmLegendaryButtonParent = UiObj("ConfirmLegendary", ui.legendaryButtonParent);
+            legendary.confirmUseAbilityButton = Button<GenericUIButton>("ConfirmLegendaryButton", ui.confirmLegendaryButtonParent, false);
+            UnityEventTools.AddPersistentListener(legendary.confirmUseAbilityButton.selectEvent, legendary.UseCurrentLegendaryAbility);
+            legendary.backButton = Button<GenericUIButton>("CancelLegendaryButton", ui.confirmLegendaryButtonParent, false);
+            UnityEventTools.AddPersistentListener(legendary.backButton.selectEvent, () => legendary.ToggleConfirmUseLegendary(false));
+            legendary.legendaryName = Text("LegendaryName", ui.legendaryButtonParent, "");
+            legendary.legendaryDescription = Text("LegendaryDescription", ui.legendaryButtonParent, "");
+            legendary.legendaryAnimationParent = UiObj("LegendaryAnimation", ui.gameUiParent, false);
             Blanks(legendary, ui.gameUiParent);
             legendary.abilityMappings = new List<CardGameLegendaryAbilityiesManager.LegendaryCardAbilityMapping>
             {
@@ -245,7 +313,179 @@ namespace Player
                 Ability(LegendaryCardUnlock.MakeLotsOfTradesAndHaveAValuableCard, "Add 5 cards to your hand"),
                 Ability(LegendaryCardUnlock.GenerouslyFillARequest, "Reverse the arena bonus"),
             };
+
+            // The results: the game's end with its button, and the reward to claim after a win.
+            ui.gameResultsParent = UiObj("GameResults", battleUi);
+            ui.gameFinishedParent = UiObj("GameFinished", ui.gameResultsParent, false);
+            ui.battleResultTitle = Text("ResultTitle", ui.gameFinishedParent, "");
+            ui.finalPlayerTrophies = Text("PlayerTrophies", ui.gameFinishedParent, "");
+            ui.finalOpponentTrophies = Text("OpponentTrophies", ui.gameFinishedParent, "");
+            ui.finishGameButton = Button<GenericUIButton>("FinishGameButton", ui.gameFinishedParent);
+            ui.finishGameButtonText = Text("Text", ui.finishGameButton.gameObject, "");
+            ui.claimRewardParent = UiObj("ClaimReward", battleUi, false);
+            UnityEventTools.AddPersistentListener(Button<GenericUIButton>("ClaimCoinButton", ui.claimRewardParent).selectEvent, () => ui.ClaimReward(false));
+            UnityEventTools.AddPersistentListener(Button<GenericUIButton>("ClaimWarlockTokenButton", ui.claimRewardParent).selectEvent, () => ui.ClaimReward(true));
+            ui.finalBlowParent = UiObj("FinalBlow", battleUi, false);
+
+            // The battle between two creatures: each side's card, and the winner's, loser's and draw's displays.
+            ui.battleInfoDisplayParent = UiObj("BattleInfo", battleUi, false).transform;
+            ui.battleWinnerElements = Elements("Winner", ui.battleInfoDisplayParent.gameObject, 1);
+            ui.battleLoserElementsPlayer = Elements("PlayerLoser", ui.battleInfoDisplayParent.gameObject, 3);
+            ui.battleLoserElementsOpponent = Elements("OpponentLoser", ui.battleInfoDisplayParent.gameObject, 3);
+            ui.battleDrawElements = UiObj("Draw", ui.battleInfoDisplayParent.gameObject, false);
+            ui.battleDrawCardsParent = UiObj("DrawCards", ui.battleDrawElements);
+            ui.battleDrawElementsPlayer = Elements("PlayerDraw", ui.battleDrawCardsParent, 1);
+            ui.battleDrawElementsOpponent = Elements("OpponentDraw", ui.battleDrawCardsParent, 1);
+
+            ui.creatureDropAreaCollider = DropArea("CreatureDropArea", board, true);
+            ui.supportDropAreaCollider = DropArea("SupportDropArea", board, false);
+            ui.creatureDropAreaHighlight = ui.creatureDropAreaCollider.GetComponent<CardGameDropArea>().areaHoverIndicator;
+            ui.supportDropAreaHighlight = ui.supportDropAreaCollider.GetComponent<CardGameDropArea>().areaHoverIndicator;
+            Side(ui.playerUiElements, "Player", board, ui.gameUiParent, ui.battleInfoDisplayParent.gameObject, true);
+            Side(ui.opponentUiElements, "Opponent", board, ui.gameUiParent, ui.battleInfoDisplayParent.gameObject, false);
+
+            // A card in the hand: the collider the player points at and drags, over the card's face.
+            ui.cardInHandPrefab = EngineHost.MakeAsset(UiObj("HandCard"));
+            var handCard = Add<CardInHandCollider>(ui.cardInHandPrefab);
+            handCard.canBeSelected = true;
+            handCard.imageHandler = CardImage("Card", UiObj("CardImage", ui.cardInHandPrefab));
+            handCard.mangoIndicator = UiObj("MangoIndicator", ui.cardInHandPrefab, false);
+            ui.draggingCardObject = CardImage("DraggingCard", battleUi);
+            ui.draggingCardObject.gameObject.SetActive(false);
+
+            ai.opponentThinkingIndicator = UiObj("OpponentThinking", ui.gameUiParent, false);
+            Blanks(ui, board);
+            // The first battle's steps, and a word for each phase after it
+            tutorial.mainTutorialText = Text("TutorialText", ui.gameUiParent, "");
+            tutorial.tutorialMessages = new List<CardGameTutorialManager.CardGameTutorialMessage>
+            {
+                Step(CardGameTutorialManager.UniqueTutorialCondition.PlayFirstCreature, "Drag a card from your hand to the creature area"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.PlayFirstSupports, "Now drag a card of the same colour to the support area"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.GoToBattlePhase, "Go to the Combat Phase to attack"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.OpponentsTurn, "Your opponent is playing their turn"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.EndBattlePhase, "Every creature has attacked: end your turn"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.DraggingCard, "Drop the card on the creature or support area"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.MangoExplanation, "Pick 2 cards to discard and draw a new one"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.WarlockAbilityExplanation, "Spend a Warlock Token to use your Legendary's ability"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.None, "Play creatures and supports from your hand"),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.None, "Select one of your creatures to attack", CardGameManager.CardGameState.Battle, CardGameUiManager.CardBattleUiState.WaitingForPlayerToPickAttackingCreature),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.None, "Select the creature to attack", CardGameManager.CardGameState.Battle, CardGameUiManager.CardBattleUiState.WaitingForPlayerToPickOpponentCreature),
+                Step(CardGameTutorialManager.UniqueTutorialCondition.None, "Select a support of the same colour, or pass", CardGameManager.CardGameState.Battle, CardGameUiManager.CardBattleUiState.WaitingForPlayerToPickSupport),
+            };
+            Blanks(tutorial, ui.gameUiParent);
         }
+
+        // One side of the table: deck, discard and trophy piles (each a hidden card to copy), five creature and five support
+        // spots, the opponent's hand, the portrait and the trophy bar.
+        static void Side(CardGameUiManager.CardGamePlayerUiElements side, string who, GameObject board, GameObject gameUi, GameObject battleInfo, bool player)
+        {
+            side.deckParent = Pile(who + "Deck", board);
+            side.discardParent = Pile(who + "Discard", board);
+            side.trophyParent = Pile(who + "Trophies", board);
+            side.deckCount = Add<TextMeshPro>(Obj(who + "DeckCount", board));
+            side.deckShadow = Obj(who + "DeckShadow", board);
+            side.handUiParent = UiObj(player ? "Hand" : "OpponentHand", gameUi).transform;
+            side.offscreenHandPosition = Obj(who + "OffscreenHand", board).transform;
+            for (int i = 1; i <= 5; i++)
+            {
+                side.creatureCards.Add(Spot(who + "Creature" + i, board, player, false));
+                side.supportCards.Add(Spot(who + "Support" + i, board, player, true));
+            }
+            for (int i = 1; i <= 10 && !player; i++)
+            {
+                GameObject card = Obj("OpponentHandCard" + i, board, false);
+                Blanks(Add<WorldCardHandler>(card), card);
+                Add<WorldObjectAnimate>(card);
+                side.opponentHandCards.Add(card);
+            }
+            side.creatureDropArea = Add<SpriteRenderer>(Obj(who + "CreatureArea", board, false));
+            side.supportDropArea = Add<SpriteRenderer>(Obj(who + "SupportArea", board, false));
+            side.npcSpawnPosition = Obj(who + "Npc", board).transform;
+            GameObject portrait = UiObj(who + "Portrait", gameUi);
+            side.portraitImages.Add(Add<UnityEngine.UI.Image>(portrait));
+            side.finalBlowPortrait = UiObj(who + "FinalBlowPortrait", gameUi, false);
+            Add<UIElementAnimate>(side.finalBlowPortrait);
+            side.finalBlowImages.Add(Add<UnityEngine.UI.Image>(UiObj("Image", side.finalBlowPortrait)));
+            side.trophyBar = (RectTransform)UiObj(who + "TrophyBar", gameUi).transform;
+            side.trophyTextPosition = (RectTransform)Text(who + "TrophyCount", side.trophyBar.gameObject, "0").transform;
+            side.trophyTextMinPosition = (RectTransform)UiObj("Min", side.trophyBar.gameObject).transform;
+            side.trophyDelta = UiObj(who + "TrophyDelta", gameUi, false);
+            Text("Text", side.trophyDelta, "");
+            side.battlingCardElements = Elements(who + "Battling", battleInfo, 0);
+            side.battlingCardElementsFinalAnimation = Elements(who + "BattlingFinal", battleInfo, 0);
+            side.supportSpeechBubbleParent = Add<UIElementAnimate>(UiObj(who + "SupportBubble", gameUi, false));
+            side.supportSpeechBubbleCard = CardImage("Card", side.supportSpeechBubbleParent.gameObject);
+            side.supportSpeechBubbleAbility = Add<UnityEngine.UI.Image>(UiObj("Ability", side.supportSpeechBubbleParent.gameObject));
+            side.supportSpeechBubblePower = Text("Power", side.supportSpeechBubbleParent.gameObject, "");
+            Blanks(side, UiObj(who + "BattleUi", battleInfo));
+        }
+
+        // A pile on the table: its first child is the hidden card that each card in the pile copies.
+        static Transform Pile(string name, GameObject board)
+        {
+            GameObject pile = Obj(name, board);
+            GameObject card = Obj("Card", pile, false);
+            Blanks(Add<WorldCardHandler>(card), card);
+            Add<WorldObjectAnimate>(card);
+            return pile.transform;
+        }
+
+        // A spot a played card takes on the table, which the player points at to attack, defend or support.
+        static GameObject Spot(string name, GameObject board, bool player, bool support)
+        {
+            GameObject spot = Obj(name, board);
+            spot.tag = "RoomObject";
+            Add<BoxCollider>(spot);
+            var handler = Add<PlayingCardHandler>(spot);
+            handler.playerCard = player;
+            handler.support = support;
+            handler.cardOnTable = Obj("CardOnTable", spot);
+            Blanks(Add<WorldCardHandler>(handler.cardOnTable), handler.cardOnTable);
+            Add<WorldObjectAnimate>(handler.cardOnTable);
+            foreach (string part in new[] { "shadow", "hoverIndicatorWithSelection", "sword" })
+            {
+                GameObject go = Obj(part, spot, false);
+                Add<WorldObjectAnimate>(go);
+                Set(handler, part, go);
+            }
+            handler.powerStickerText = Add<TextMeshPro>(Obj("Power", Obj("PowerSticker", spot, false)));
+            handler.canvasPoint = (RectTransform)UiObj("CanvasPoint", spot).transform;
+            Blanks(handler, spot);
+            foreach (Transform child in spot.transform)
+            {
+                child.gameObject.SetActive(child.gameObject == handler.cardOnTable);
+            }
+            return spot;
+        }
+
+        static BoxCollider DropArea(string name, GameObject board, bool creatures)
+        {
+            GameObject area = Obj(name, board);
+            area.tag = "RoomObject";
+            var drop = Add<CardGameDropArea>(area);
+            drop.creatures = creatures;
+            drop.worldColliderSelection = true;
+            drop.noSpaceIndicator = Obj("NoSpace", area, false);
+            drop.areaHoverIndicator = Obj("Hover", area, false);
+            return Add<BoxCollider>(area);
+        }
+
+        // The card shown in a battle, with its power and ability stickers, nested as deep as the battle display holds it.
+        static BattlingCardElements Elements(string name, GameObject parent, int depth)
+        {
+            for (int i = 0; i < depth; i++)
+            {
+                parent = UiObj(i == 0 ? name + "Display" : "Frame", parent, i != 0);
+            }
+            var elements = Add<BattlingCardElements>(UiObj(name, parent));
+            elements.powerStickerParent = UiObj("PowerSticker", elements.gameObject, false);
+            elements.powerStickerAmount = Text("Power", elements.powerStickerParent, "");
+            elements.abilityStickerParent = UiObj("AbilitySticker", elements.gameObject, false);
+            elements.abilityStickerIcon = Add<UnityEngine.UI.Image>(UiObj("Ability", elements.abilityStickerParent));
+            elements.cardImageHandler = CardImage("Card", elements.gameObject);
+            return elements;
+        }
+
 
         // The cursor's tooltip (title, body, stats) and the card that follows it over the island's cards.
         static void Tooltip(CursorManager cursor, GameObject canvas)
@@ -285,6 +525,30 @@ namespace Player
         static BalanceUtility.GameBalanceEntry Balance(string name, float value)
         {
             return new BalanceUtility.GameBalanceEntry { name = name, type = BalanceUtility.GameBalanceValueType.Float, floatValue = value };
+        }
+
+        static CardGameTutorialManager.CardGameTutorialMessage Step(CardGameTutorialManager.UniqueTutorialCondition condition, string message,
+            CardGameManager.CardGameState state = CardGameManager.CardGameState.MainPhase, CardGameUiManager.CardBattleUiState battleState = default)
+        {
+            return new CardGameTutorialManager.CardGameTutorialMessage { uniqueCondition = condition, message = message, gameState = state, battleState = battleState, playerTurnOnly = true };
+        }
+
+        // The island's talks: the map tutorial, each opponent's words before and after a battle, and the victory.
+        static void IslandDialogues(GameObject managers, DialogueUI dialogueUi, NPCUtility npcs)
+        {
+            var dialogues = Manager<IslandDialogueManager>(managers);
+            dialogues.dialogueUiParent = dialogueUi.dialogueContainer.transform.parent.gameObject;
+            UnityEventTools.AddPersistentListener(Manager<DialogueRunner>(managers).onDialogueComplete, dialogues.IslandDialogueComplete);
+            YarnProgram tutorial = Yarn("IslandMapTutorial"), battles = Yarn("IslandBattles");
+            dialogues.mapTutorialTemplates = new List<CustomerDialogue.DialogueEventTemplate> { NpcEvent(tutorial, "MapTutorialHolodrone"), NpcEvent(tutorial, "MapTutorialR2Deez") };
+            dialogues.victoryDialogueTemplate = NpcEvent(Yarn("IslandVictory"), "IslandVictory");
+            foreach (var (opponent, node) in new[] { ("Kevin", "Kevin"), ("Kei", "Kei"), ("Declan O'Regan", "Declan") })
+            {
+                GameObject prefab = npcs.GetNpcFromName(opponent).prefab;
+                prefab.GetComponent<CustomerDialogue>().cgiBattleDialogues.AddRange(new[] { NpcEvent(battles, node + "BattleIntro"), NpcEvent(battles, node + "BattleWin") });
+                // Sitting at the table, the opponent's collider is there for the battle to switch off
+                prefab.GetComponent<CustomerElements>().colliders[0].SetActive(true);
+            }
         }
 
         // The final victory's rewards: decorations sent home by mail, or a shiny card of the player's choice.
