@@ -417,6 +417,12 @@ namespace Player
             side.supportSpeechBubbleCard = CardImage("Card", side.supportSpeechBubbleParent.gameObject);
             side.supportSpeechBubbleAbility = Add<UnityEngine.UI.Image>(UiObj("Ability", side.supportSpeechBubbleParent.gameObject));
             side.supportSpeechBubblePower = Text("Power", side.supportSpeechBubbleParent.gameObject, "");
+            foreach (string indicator in new[] { "battleWinningIndicator", "battleBannerAbilityWinningIndicator", "battleBannerPowerWinningIndicator" })
+            {
+                GameObject go = UiObj(who + indicator.Substring(6), battleInfo, false);
+                Add<UIElementAnimate>(go);
+                Set(side, indicator, go);
+            }
             Blanks(side, UiObj(who + "BattleUi", battleInfo));
         }
 
