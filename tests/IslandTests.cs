@@ -12,8 +12,17 @@ namespace KardboardKings.Tests
         {
             SceneCommunicatorUtility.continueGame = continueGame;
             var run = new GameRun("cardGameIsland", dataPath);
-            run.Run("wait 7");
+            if (run.Run("wait 7", "show Dialogue").Contains("Line:"))
+            {
+                Talk(run);
+            }
             return run;
+        }
+
+        // Reads a talk to its end: the first click shows the whole line, the next goes on.
+        static void Talk(GameRun run)
+        {
+            run.Run("point Continue", "click", "click", "wait 2");
         }
 
         static int DeckSize(GameRun run)
@@ -46,6 +55,56 @@ namespace KardboardKings.Tests
                 Assert.Equal(24, DeckSize(second));
             }
             SceneCommunicatorUtility.continueGame = false;
+        }
+
+        [Fact]
+        public void ABattleDealsAHandThatPlaysToTheCreatureAndSupportAreasAfterTheOpponentsTurn()
+        {
+            using var run = Island();
+            run.Run("point FirstBattleNode", "click", "wait 5");
+            Assert.Contains("Name: Kevin", run.Run("show Dialogue"));
+            Talk(run);
+            Assert.Contains("TurnText: Opponent's Turn", run.Run("wait 4", "show TurnText"));
+            run.Run("wait 20");
+            Assert.Matches("OpponentCreature1\\s+CardOnTable", run.Run("show Board"));
+            string battle = run.Run("show BattleUi");
+            Assert.Contains("TurnText: Your Turn", battle);
+            Assert.Contains("TutorialText: Drag a card from your hand to the creature area", battle);
+            Assert.Equal(5, Regex.Matches(run.Run("show Hand"), "HandCard\\(Clone\\)").Count);
+
+            run.Run("point HandCard(Clone)", "down", "frames 2", "point CreatureDropArea", "frames 2", "up", "wait 1");
+            Assert.Contains("cardTitle:", run.Run("show PlayerCreature1"));
+            Assert.Contains("TutorialText: Now drag a card of the same colour to the support area", run.Run("show TutorialText"));
+            run.Run("point HandCard(Clone)", "down", "frames 2", "point SupportDropArea", "frames 2", "up", "wait 1");
+            Assert.Contains("cardTitle:", run.Run("show PlayerSupport1"));
+            Assert.Equal(3, Regex.Matches(run.Run("show Hand"), "HandCard\\(Clone\\)").Count);
+            Assert.Contains("Text: Combat Phase", run.Run("show NextPhaseButton"));
+        }
+
+        [Fact]
+        public void TheLegendaryAbilityAsksToConfirmThenSpendsAWarlockToken()
+        {
+            string dataPath;
+            using (var first = Island())
+            {
+                dataPath = first.DataPath;
+                first.Run("point ShopNode", "click", "wait 5", "point VendingBackButton", "click", "wait 3");
+            }
+
+            // A later trip skips the tutorial: the legendary is there from the first turn
+            using var run = Island(dataPath);
+            run.Run("point FirstBattleNode", "click", "wait 5");
+            Talk(run);
+            run.Run("wait 24");
+            Assert.Contains("TurnText: Your Turn", run.Run("show TurnText"));
+            Assert.Contains("LegendaryName: Knowledge", run.Run("show LegendaryButtons"));
+            run.Run("point UseLegendaryButton", "click");
+            Assert.Contains("ConfirmLegendaryButton", run.Run("show LegendaryButtons"));
+            run.Run("point ConfirmLegendaryButton", "click", "wait 1");
+            Assert.Contains("WarlockTokenCount: x0", run.Run("show IslandCoins"));
+            Assert.Contains("LegendaryAnimation", run.Run("show BattleUi"));
+            run.Run("wait 8");
+            Assert.DoesNotMatch("Creature\\d\\s+CardOnTable", run.Run("show Board"));
         }
 
         [Fact]

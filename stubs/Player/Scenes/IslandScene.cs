@@ -306,12 +306,12 @@ namespace Player
             Blanks(legendary, ui.gameUiParent);
             legendary.abilityMappings = new List<CardGameLegendaryAbilityiesManager.LegendaryCardAbilityMapping>
             {
-                Ability(LegendaryCardUnlock.GivenByPhantomMask, "Destroy every creature on the field"),
-                Ability(LegendaryCardUnlock.TalkToPostie, "Destroy every support on the field"),
-                Ability(LegendaryCardUnlock.FillAllDecorationSlots, "Swap decks with your opponent"),
-                Ability(LegendaryCardUnlock.MakeLotsOfMoney, "Upgrade every card on the field to the strongest of its colour"),
-                Ability(LegendaryCardUnlock.MakeLotsOfTradesAndHaveAValuableCard, "Add 5 cards to your hand"),
-                Ability(LegendaryCardUnlock.GenerouslyFillARequest, "Reverse the arena bonus"),
+                Ability(LegendaryCardUnlock.GivenByPhantomMask, "Discards all creatures"),
+                Ability(LegendaryCardUnlock.TalkToPostie, "Discards all supports"),
+                Ability(LegendaryCardUnlock.FillAllDecorationSlots, "Swaps player and opponent decks"),
+                Ability(LegendaryCardUnlock.MakeLotsOfMoney, "Upgrades all creatures and supports"),
+                Ability(LegendaryCardUnlock.MakeLotsOfTradesAndHaveAValuableCard, "Adds five weak cards to hand"),
+                Ability(LegendaryCardUnlock.GenerouslyFillARequest, "Reverses the arena power"),
             };
 
             // The results: the game's end with its button, and the reward to claim after a win.
