@@ -562,6 +562,38 @@ namespace Player
         {
             var rewards = Manager<IslandRewardsManagers>(managers);
             rewards.uiParent = UiObj("Rewards", canvas, false);
+            rewards.rewardsScreenUiParent = UiObj("RewardChoice", rewards.uiParent);
+            for (int i = 1; i <= 3; i++)
+            {
+                var reward = Button<IslandRewardHandler>("Reward" + i, rewards.rewardsScreenUiParent);
+                reward.title = Text("Title", reward.gameObject, "");
+                reward.cost = Text("Cost", reward.gameObject, "");
+                Blanks(reward, reward.gameObject);
+                rewards.rewardUiElements.Add(reward);
+            }
+            rewards.continueButtonParent = Button<GenericUIButton>("ContinueButton", rewards.uiParent, false).gameObject;
+            UnityEventTools.AddPersistentListener(rewards.continueButtonParent.GetComponent<GenericUIButton>().selectEvent, rewards.ContinueButtonClicked);
+            // The shiny wildcard: a card of the viewed set to pick, the shoulders or arrows changing the set
+            rewards.wildcardUiParent = UiObj("Wildcard", rewards.uiParent, false);
+            rewards.setTitle = Text("SetTitle", rewards.wildcardUiParent, "");
+            rewards.leftSetButton = Button<GenericUIButton>("PreviousSetButton", rewards.wildcardUiParent).gameObject;
+            rewards.rightSetButton = Button<GenericUIButton>("NextSetButton", rewards.wildcardUiParent).gameObject;
+            UnityEventTools.AddPersistentListener(rewards.leftSetButton.GetComponent<GenericUIButton>().selectEvent, () => rewards.ToggleViewedSet(true));
+            UnityEventTools.AddPersistentListener(rewards.rightSetButton.GetComponent<GenericUIButton>().selectEvent, () => rewards.ToggleViewedSet(false));
+            for (int i = 1; i <= 26; i++)
+            {
+                var card = Button<CardRewardHandler>("RewardCard" + i, rewards.wildcardUiParent);
+                card.cardImageHandler = CardImage("Card", card.gameObject);
+                Blanks(card, card.gameObject);
+                rewards.cardRewards.Add(card);
+            }
+            rewards.islandDecorations = new List<Decoration>
+            {
+                new Decoration { name = "Island Trophy", islandTrophy = true, islandOnly = true },
+                new Decoration { name = "Island Master Trophy", islandFinalTrophy = true, islandOnly = true },
+                new Decoration { name = "Palm Tree", islandOnly = true },
+                new Decoration { name = "Tiki Mask", islandOnly = true },
+            };
             Blanks(rewards, rewards.uiParent);
         }
 
