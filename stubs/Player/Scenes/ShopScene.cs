@@ -111,6 +111,7 @@ namespace Player
             ShopLetters(managers, states);
             ShopRequests(managers, canvas);
             ShopPhoneCalls(managers);
+            ShopIsland(managers, states);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
             BlankReferences(Obj("SceneProps", room), EngineHost.SceneObjects().SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList(), SceneManagers(managers));
@@ -1750,6 +1751,23 @@ namespace Player
             BlankReferences(root, root.GetComponentsInChildren<MonoBehaviour>().ToList(), SceneManagers(managers), true);
             GiveCurvesKeys(root.GetComponentsInChildren<Transform>().Select(t => t.gameObject));
             return EngineHost.MakeAsset(root);
+        }
+
+        // ---- The flight to Card Game Island: on the night a ticket is held, a choice of the legendary to bring ----
+        static void ShopIsland(GameObject managers, UIStateManager.UIState[] states)
+        {
+            GameObject screen = states[(int)UIStateManager.UIStateType.LegendaryCardForCgiState].UIObject;
+            Manager<CgiLegendaryCardManager>(managers).selectors = Enumerable.Range(1, 6).Select(i =>
+            {
+                var selector = Add<ZenneTix.LegendaryCardSelectorForCgi>(UiObj("LegendaryChoice" + i, screen));
+                selector.canBeSelected = true;
+                Add<LegendaryCardUiComponent>(selector.gameObject).cardImage = Add<UnityEngine.UI.Image>(UiObj("Card", selector.gameObject));
+                selector.greyOutCover = UiObj("Locked", selector.gameObject, false);
+                selector.trophyIcon = UiObj("Trophy", selector.gameObject, false);
+                selector.descriptionParent = UiObj("Description", selector.gameObject, false);
+                selector.descriptionText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", selector.descriptionParent));
+                return selector;
+            }).ToList();
         }
 
         // ---- Store events' nights: the tournament, the set-release parties and the story's scheduled cutscenes ----
