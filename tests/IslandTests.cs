@@ -1,16 +1,80 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
 namespace KardboardKings.Tests
 {
-    // Card Game Island: a run across the map from the starting node, its shop, campfire, deck and rulebook.
+    // Card Game Island: the flight from the shop, a run across the map from the starting node, its shop, campfire, deck and rulebook.
     public class IslandTests
     {
+        // The shop continued on a later day after the island's first trip (written by the game itself, then changed as those days would have it)
+        static GameRun Shop(int turn)
+        {
+            string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
+            SceneCommunicatorUtility.currentSaveIndex = 0;
+            SceneCommunicatorUtility.continueGame = SceneCommunicatorUtility.kingOfGamesEnabled = false;
+            using (var first = new GameRun("cafeBaba", dataPath))
+            {
+                first.Run("wait 1");
+                ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
+            }
+            SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
+            save.gameTurn = turn;
+            save.cgiTutorialSeen = true;
+            SaveUtility.SaveGame(save);
+            SceneCommunicatorUtility.continueGame = true;
+            return new GameRun("cafeBaba", dataPath);
+        }
+
+        // The day run fast to its evening (the game's own DaySpeedOverride), customers who wait to talk talked to; then the door and the night summary
+        static void Night(GameRun run)
+        {
+            var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
+            int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
+            days.daySpeedOverrides.Add(new Types.DaySpeedOverride { turn = turn, daySpeedMultiplier = 10f, description = "" });
+            days.CheckDaySpeedOverride(turn);
+            for (int second = 0; second < 60 && ManagerUtility.GetManager<GameTurnManager>().turnState != GameTurnManager.TurnState.Evening; second++)
+            {
+                string talker = Regex.Match(run.Run("wait 1", "show"), @"\n(\S[^\n]*)\(Clone\)\n(?:  [^\n]*\n)*?  SpeechBubble\n").Groups[1].Value;
+                string talk = talker == "" ? "" : run.Run("point " + talker, "click", "wait 0.5", "show Dialogue");
+                for (int line = 0; line < 10 && talk.Contains("Line:"); line++)
+                {
+                    talk = run.Run(talk.Contains("Option1") ? "point Option1" : "point Continue", "click", "wait 0.5", "show Dialogue");
+                }
+                if (run.Run("show PickDeck1") != "")
+                {
+                    run.Run("point PickDeck1", "click", "wait 7");
+                }
+            }
+            run.Run("point DoorMesh", "point Door", "click", "wait 12", "point NextDay", "click", "wait 3");
+        }
+
+        [Fact]
+        public void WithTheAirlineTicketTheNightOffersTheLegendariesOwnedAndTheOneChosenFliesToTheIsland()
+        {
+            using var run = Shop(12);
+            run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            // The ticket bought on the laptop today, and a legendary claimed (the buying and legendaries' jobs)
+            ManagerUtility.GetManager<CgiAirlineManager>().hasAirlineTicket = true;
+            ManagerUtility.GetManager<LegendaryCardManager>().legendaryCards[1].unlocked = true;
+            Night(run);
+            string choice = run.Run("show LegendaryCardForCgiState");
+            Assert.Matches("LegendaryChoice2\\s+Card\\s+Description", choice);
+            Assert.Equal(5, Regex.Matches(choice, "Locked").Count);
+
+            Assert.Contains("ActiveScene:cardGameIsland", run.Run("point LegendaryChoice2", "click", "wait 8"));
+            Assert.Equal(Types.LegendaryCardUnlock.TalkToPostie, SceneCommunicatorUtility.legendaryCardForCgi);
+            Assert.Equal(13, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
+            Assert.Contains("CoinCount: x3", run.Run("show IslandCoins"));
+        }
+
         // The island scene as the main menu opens it: a new run, or the saved one when continuing the slot.
         static GameRun Island(string dataPath = null, bool continueGame = false)
         {
             SceneCommunicatorUtility.continueGame = continueGame;
+            SceneCommunicatorUtility.legendaryCardForCgi = Types.LegendaryCardUnlock.GivenByPhantomMask;
             var run = new GameRun("cardGameIsland", dataPath);
             if (run.Run("wait 7", "show Dialogue").Contains("Line:"))
             {
