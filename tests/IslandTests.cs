@@ -10,7 +10,7 @@ namespace KardboardKings.Tests
     public class IslandTests
     {
         // The shop continued on a later day after the island's first trip (written by the game itself, then changed as those days would have it)
-        static GameRun Shop(int turn)
+        static GameRun Shop(int turn, bool islandLost = false)
         {
             string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
             SceneCommunicatorUtility.currentSaveIndex = 0;
@@ -25,12 +25,14 @@ namespace KardboardKings.Tests
             save.cgiTutorialSeen = true;
             SaveUtility.SaveGame(save);
             SceneCommunicatorUtility.continueGame = true;
+            SceneCommunicatorUtility.triggerIslandLossCutscene = islandLost; // as a lost run's return to the shop sets it
             return new GameRun("cafeBaba", dataPath);
         }
 
         // The day run fast to its evening (the game's own DaySpeedOverride), customers who wait to talk talked to; then the door and the night summary
-        static void Night(GameRun run)
+        static string Night(GameRun run)
         {
+            string talks = "";
             var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
             int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
             days.daySpeedOverrides.Add(new Types.DaySpeedOverride { turn = turn, daySpeedMultiplier = 10f, description = "" });
@@ -38,10 +40,20 @@ namespace KardboardKings.Tests
             for (int second = 0; second < 60 && ManagerUtility.GetManager<GameTurnManager>().turnState != GameTurnManager.TurnState.Evening; second++)
             {
                 string talker = Regex.Match(run.Run("wait 1", "show"), @"\n(\S[^\n]*)\(Clone\)\n(?:  [^\n]*\n)*?  SpeechBubble\n").Groups[1].Value;
-                string talk = talker == "" ? "" : run.Run("point " + talker, "click", "wait 0.5", "show Dialogue");
+                string talk = run.Run("show Dialogue");
+                if (!talk.Contains("Line:") && talker != "")
+                {
+                    talk = run.Run("point " + talker, "click", "wait 0.5", "show Dialogue");
+                }
                 for (int line = 0; line < 10 && talk.Contains("Line:"); line++)
                 {
+                    talks += talk;
                     talk = run.Run(talk.Contains("Option1") ? "point Option1" : "point Continue", "click", "wait 0.5", "show Dialogue");
+                }
+                // A deck bet: the decks viewed, the first picked
+                if (run.Run("show ViewDecks") != "")
+                {
+                    run.Run("point ViewDecks", "click", "wait 0.5");
                 }
                 if (run.Run("show PickDeck1") != "")
                 {
@@ -49,6 +61,7 @@ namespace KardboardKings.Tests
                 }
             }
             run.Run("point DoorMesh", "point Door", "click", "wait 12", "point NextDay", "click", "wait 3");
+            return talks;
         }
 
         [Fact]
@@ -68,6 +81,15 @@ namespace KardboardKings.Tests
             Assert.Equal(Types.LegendaryCardUnlock.TalkToPostie, SceneCommunicatorUtility.legendaryCardForCgi);
             Assert.Equal(13, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
             Assert.Contains("CoinCount: x3", run.Run("show IslandCoins"));
+        }
+
+        [Fact]
+        public void AfterARunLostTheShopsDayBringsGiuseppesVisitAndTheSaveRecordsIt()
+        {
+            using var run = Shop(13, true);
+            run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            Assert.Contains("Line: Back from Card Game Island already?", Night(run));
+            Assert.True(SaveUtility.GetSavedData().saveSlots[0].cgiFailureSeen);
         }
 
         // The island scene as the main menu opens it: a new run, or the saved one when continuing the slot.

@@ -294,7 +294,7 @@ namespace Player
             var transforms = categories.Select((c, i) => Obj("Waypoint" + i + c, floor).transform).ToList();
             customers.storeWaypoints = categories.Select((c, i) => new Types.Waypoint
             {
-                transform = transforms[i], category = c, cardDisplay = null,
+                transform = transforms[i], category = c, cardDisplay = null, queueOrder = c == Types.WaypointCategory.QueuePoint ? 1 : 0,
                 adjacentTransforms = transforms.Where((t, j) => Math.Abs(i - j) == 1).ToList(),
             }).ToList();
             foreach (GameObject stand in standsManager.cardDisplays)
