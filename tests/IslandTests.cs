@@ -48,7 +48,7 @@ namespace KardboardKings.Tests
                 for (int line = 0; line < 10 && talk.Contains("Line:"); line++)
                 {
                     talks += talk;
-                    talk = run.Run(talk.Contains("Option1") ? "point Option1" : "point Continue", "click", "wait 0.5", "show Dialogue");
+                    talk = run.Run(talk.Contains("Option1") ? "point Option1" : talk.Contains("Option0") ? "point Option0" : "point Continue", "click", "wait 0.5", "show Dialogue");
                 }
                 // A deck bet: the decks viewed, the first picked
                 if (run.Run("show ViewDecks") != "")
