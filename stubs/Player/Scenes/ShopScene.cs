@@ -18,9 +18,9 @@ namespace Player
         static readonly Type[] shopManagers =
         {
             typeof(BalanceUtility),
-            typeof(GameStateManager), typeof(GameTurnManager), typeof(DayEventManager), 
+            typeof(GameStateManager), typeof(DayEventManager), 
             typeof(DoorClockManager), typeof(AudioManager),
-            typeof(ControllerManager), typeof(OwnedCardsUIManager), typeof(CardsForSaleManager),
+            typeof(ControllerManager), typeof(CardsForSaleManager),
             typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(ClearanceSaleManager),
             typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager),
@@ -63,8 +63,10 @@ namespace Player
             core.AddComponent<UIStateManager>();
             core.AddComponent<InventoryManager>();
             core.AddComponent<CustomerManager>();
-            Manager<GameTurnManager>(managers).gameObject.AddComponent<ClockAnimator>();
-            Manager<GameTurnManager>(managers).gameObject.AddComponent<WeekManager>();
+            core.AddComponent<OwnedCardsUIManager>();
+            core.AddComponent<GameTurnManager>();
+            core.AddComponent<ClockAnimator>();
+            core.AddComponent<WeekManager>();
             Obj("TournamentManager", core).AddComponent<TournamentManager>();
             Obj("NotificationManager", core).AddComponent<NotificationManager>();
             UIStateManager.UIState[] states = ShopStates(managers);
@@ -105,12 +107,12 @@ namespace Player
             ShopEventBooking(managers, states);
             ShopEventFeedback(managers, canvas);
             ShopStoreNights(managers, room);
-            ShopNpcDialogues(managers, room, states);
             ShopBuying(managers, canvas, states);
             ShopMail(managers, states);
             ShopLetters(managers, states);
             ShopRequests(managers, canvas);
             ShopPhoneCalls(managers);
+            ShopNpcDialogues(managers, room, states);
             ShopIsland(managers, states);
 
             // What the inspector linked and no job here reads: a blank placeholder named after its field, as missing art is
@@ -821,6 +823,9 @@ namespace Player
         static NotificationCircle NotiCircle(string name, GameObject parent)
         {
             var circle = Add<NotificationCircle>(UiObj(name, parent));
+            Add<UnityEngine.UI.Image>(circle.gameObject);
+            circle.burst = UiObj("Burst", circle.gameObject, false);
+            Add<UIElementAnimate>(circle.burst);
             circle.number = UiObj("Number", circle.gameObject);
             Add<TMPro.TextMeshProUGUI>(circle.number);
             return circle;
@@ -1342,11 +1347,9 @@ namespace Player
             for (int i = 0; i < 3; i++)
             {
                 int index = i;
-                var element = Add<ZenneTix.TagUIElement>(UiObj("TagChoice" + i, tagsUi));
-                element.canBeSelected = true;
-                element.name = Add<TMPro.TextMeshProUGUI>(UiObj("TagName", element.gameObject));
-                element.countText = Add<TMPro.TextMeshProUGUI>(UiObj("TagCount", element.gameObject));
-                UnityEventTools.AddPersistentListener(element.selectEvent, () => selectTags.SelectTagElement(index));
+                // The tag shown (its own collider off) and the button over it that selects it and shows its tooltip
+                var element = TagElement("TagChoice" + i, tagsUi, true).GetComponent<ZenneTix.TagUIElement>();
+                element.colliderToPassHoverInfo = LaptopButton("SelectTag", element.gameObject, () => selectTags.SelectTagElement(index));
                 selectTags.tagElements.Add(element);
             }
 
@@ -1393,7 +1396,7 @@ namespace Player
             GameObject claimCard = WorldCard("LegendaryCard");
             var collider = Add<WorldCollider>(claimCard);
             collider.worldColliderSelection = true;
-            claimCard.tag = "RoomObject";
+            claimCard.tag = "3DMouseHover";
             Add<BoxCollider>(claimCard);
             Add<BasicTranslation>(claimCard);
             Add<BasicTranslation>(claimCard);
@@ -1539,13 +1542,6 @@ namespace Player
             boosterHandler.baseColourObjects = new List<MeshRenderer>();
             boosterHandler.lighterColourObjects = new List<MeshRenderer>();
             mail.boosterUiPrefab = Prefab(booster, managers);
-
-            // The legendary cards the mail checks for (a booster's last card, a letter's legendary), each still locked
-            var legendaries = Manager<LegendaryCardManager>(managers);
-            legendaries.legendaryCards = Enum.GetValues(typeof(Types.LegendaryCardUnlock)).Cast<Types.LegendaryCardUnlock>()
-                .Select(unlock => new Types.LegendaryCard { name = "Legendary " + unlock, unlockCondition = unlock }).ToList();
-            legendaries.roomLegendaryParent = Obj("RoomLegendaries");
-            legendaries.roomLegendaries = legendaries.legendaryCards.Select(l => Add<WorldCardHandler>(Obj("RoomLegendary", legendaries.roomLegendaryParent))).ToList();
         }
 
         // A thing of the mail the player points at: its collider, its flight in and its sway
@@ -1587,7 +1583,7 @@ namespace Player
             phone.phoneHandset = bounties.phoneHandset;
             GameObject slip = Obj("RequestSlip");
             Add<BasicTranslation>(slip).destroyOnEnd = true;
-            phone.physicalBountyObject = EngineHost.MakeAsset(slip);
+            phone.physicalBountyObject = Prefab(slip, managers);
             bounties.requestsAnchor = UiObj("RequestsAnchor", canvas, false);
             var anchor = Add<OpenAnchorClickCollider>(bounties.requestsAnchor);
             anchor.canBeSelected = true;
@@ -1596,8 +1592,7 @@ namespace Player
             var panel = Manager<AcceptedBountiesUiManager>(managers);
             panel.bountyBoard = bounties.gameObject;
             panel.bountiesUI = UiObj("Requests", canvas, false);
-            panel.hoverCloseArea = Add<BoxCollider2D>(UiObj("RequestsHoverClose", panel.bountiesUI));
-            Add<HoverCloseAnchor>(panel.hoverCloseArea.gameObject).bounties = true;
+            panel.hoverCloseArea.GetComponent<HoverCloseAnchor>().bounties = true;
             panel.bountiesScrollingSection = UiObj("RequestList", UiObj("Section", UiObj("RequestsScroll", panel.bountiesUI)));
             panel.hoverOpenSections = new List<GameObject>();
 
@@ -1616,13 +1611,16 @@ namespace Player
             Add<UnityEngine.UI.Image>(UiObj("Icon", handler.largeDescriptiveLine, false));
             Add<TMPro.TextMeshProUGUI>(UiObj("SetLetter", handler.largeDescriptiveLine, false));
             handler.repModText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", UiObj("RepChange", request, false)));
-            handler.animatedCard = UiObj("AnimatedCard", request, false);
+            handler.animatedCard = UiObj("AnimatedCard", request);
             Add<UIElementAnimate>(handler.animatedCard);
             CardUi(handler.animatedCard, managers);
             handler.completeTick = UiObj("Complete", request, false);
             handler.legitimateCardObjects = new List<GameObject> { UiObj("CardFits", request, false) };
             handler.illegitimateCardObjects = new List<GameObject> { UiObj("CardDoesNotFit", request, false) };
             panel.attributeBounty = Prefab(request, managers);
+            handler.animatedCard.SetActive(false);
+            // The requests' board reaches the turn, the inventory and the collection through its parent
+            bounties.transform.SetParent(Manager<GameTurnManager>(managers).transform, false);
         }
 
         // ---- Phone calls: the scripted calls of their days, and the rescue call of a stuck shop (a care package follows) ----
