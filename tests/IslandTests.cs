@@ -9,7 +9,7 @@ namespace KardboardKings.Tests
     // Card Game Island: the flight from the shop, a run across the map from the starting node, its shop, campfire, deck and rulebook.
     public class IslandTests
     {
-        // The shop continued on a later day after the island's first trip (written by the game itself, then changed as those days would have it)
+        // The shop continued on a later day after the island's first trip, a legendary owned (written by the game itself, then changed as those days would have it)
         static GameRun Shop(int turn, bool islandLost = false)
         {
             string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
@@ -23,6 +23,7 @@ namespace KardboardKings.Tests
             SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
             save.gameTurn = turn;
             save.cgiTutorialSeen = true;
+            save.legendaryCards[1].unlocked = true;
             SaveUtility.SaveGame(save);
             SceneCommunicatorUtility.continueGame = true;
             SceneCommunicatorUtility.triggerIslandLossCutscene = islandLost; // as a lost run's return to the shop sets it
@@ -69,9 +70,8 @@ namespace KardboardKings.Tests
         {
             using var run = Shop(12);
             run.Run("wait 3", "point EnterShop", "click", "wait 1");
-            // The ticket bought on the laptop today, and a legendary claimed (the buying and legendaries' jobs)
+            // The ticket bought on the laptop today (the buying job's checkout)
             ManagerUtility.GetManager<CgiAirlineManager>().hasAirlineTicket = true;
-            ManagerUtility.GetManager<LegendaryCardManager>().legendaryCards[1].unlocked = true;
             Night(run);
             string choice = run.Run("show LegendaryCardForCgiState");
             Assert.Matches("LegendaryChoice2\\s+Card\\s+Description", choice);
