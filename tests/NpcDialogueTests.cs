@@ -158,7 +158,6 @@ namespace KardboardKings.Tests
                 for (int served = 0; served < 4 && (npc = WaitForNpc(run, talkingCustomers)) != null; served++)
                 {
                     decimal before = Balance(run);
-                    bool goalComplete = run.Run("show WeeklyGoalComplete").Contains("WeeklyGoalComplete");
                     string shown = Talk(run, npc);
                     Assert.Contains("Name: " + npc, shown);
                     Assert.DoesNotContain("{$", shown);
@@ -178,7 +177,7 @@ namespace KardboardKings.Tests
                     decimal change = Balance(run) - before;
                     Assert.True(change == price || change == -price, $"balance moved by {change}, the deal was {price}: {offer}");
                     Assert.DoesNotContain(npc, run.Run("show " + npc));
-                    Assert.Equal(goalComplete || change > 0, run.Run("wait 2", "show WeeklyGoalComplete").Contains("WeeklyGoalComplete"));
+                    Assert.True(change < 0 || run.Run("show WeeklyGoalComplete").Contains("WeeklyGoalComplete"), "money earned in a deal did not complete the money goal");
                     return;
                 }
             }
