@@ -278,8 +278,12 @@ namespace KardboardKings.Tests
             }
             Assert.Contains("BoosterDraftSelectionState", run.Run("show Canvas"));
             run.Run("point DraftBooster", "click", "wait 3");
-            Assert.Contains("OpenBoosterState", run.Run("show Canvas"));
             Assert.Equal(8, run.Run("show DraftBoosters").Split("DraftBooster\n").Length - 1);
+            int owned = ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count;
+            string cards = run.Run("point MailBooster(Clone)", "move 600 600", "down", "wait 0.5", "move 600 100", "wait 1", "up", "wait 3", "show MailState");
+            Assert.Equal(4, cards.Split("CardTitle: ").Length - 1);
+            run.Run("point MailCard(Clone)", "wait 1", "click", "wait 2");
+            Assert.Equal(owned + 1, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count);
         }
     }
 }

@@ -1498,6 +1498,8 @@ namespace Player
             GameObject spots = Obj("MailSpots", states[(int)UIStateManager.UIStateType.MailState].UIObject);
             mail.renderSpots = Enumerable.Range(0, 11).Select(i => Obj("MailSpot" + i, spots)).ToList();
             mail.overflowSpot = mail.renderSpots[4].transform;
+            // Opening a booster that came by no letter (a draft's, Declan's reward) shows it on the mail's spots
+            states[(int)UIStateManager.UIStateType.OpenBoosterState].UIObject = states[(int)UIStateManager.UIStateType.MailState].UIObject;
             mail.letterMaterials = new List<Material> { new Material { name = "Letter" } };
 
             GameObject letter = MailObject("Letter");
