@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using CardGameIsland;
 using Xunit;
 
 namespace KardboardKings.Tests
@@ -10,7 +11,14 @@ namespace KardboardKings.Tests
     public class IslandTests
     {
         // The shop continued on a later day after the island's first trip, a legendary owned (written by the game itself, then changed as those days would have it)
-        static GameRun Shop(int turn, bool islandLost = false)
+        static GameRun Shop(int turn)
+        {
+            string dataPath = ShopSave(turn);
+            SceneCommunicatorUtility.continueGame = true;
+            return new GameRun("cafeBaba", dataPath);
+        }
+
+        static string ShopSave(int turn)
         {
             string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
             SceneCommunicatorUtility.currentSaveIndex = 0;
@@ -25,9 +33,7 @@ namespace KardboardKings.Tests
             save.cgiTutorialSeen = true;
             save.legendaryCards[1].unlocked = true;
             SaveUtility.SaveGame(save);
-            SceneCommunicatorUtility.continueGame = true;
-            SceneCommunicatorUtility.triggerIslandLossCutscene = islandLost; // as a lost run's return to the shop sets it
-            return new GameRun("cafeBaba", dataPath);
+            return dataPath;
         }
 
         // The day run fast to its evening (the game's own DaySpeedOverride), customers who wait to talk talked to; then the door and the night summary
@@ -83,15 +89,6 @@ namespace KardboardKings.Tests
             Assert.Contains("CoinCount: x3", run.Run("show IslandCoins"));
         }
 
-        [Fact]
-        public void AfterARunLostTheShopsDayBringsGiuseppesVisitAndTheSaveRecordsIt()
-        {
-            using var run = Shop(13, true);
-            run.Run("wait 3", "point EnterShop", "click", "wait 1");
-            Assert.Contains("Line: Back from Card Game Island already?", Night(run));
-            Assert.True(SaveUtility.GetSavedData().saveSlots[0].cgiFailureSeen);
-        }
-
         // The island scene as the main menu opens it: a new run, or the saved one when continuing the slot.
         static GameRun Island(string dataPath = null, bool continueGame = false)
         {
@@ -109,6 +106,65 @@ namespace KardboardKings.Tests
         static void Talk(GameRun run)
         {
             run.Run("point Continue", "click", "click", "wait 2");
+        }
+
+        // A run saved at a node with a deck of one card (the game's own SaveCgiState, its deck and node changed as the run would have them)
+        static GameRun SavedRun(int nodeId, int cardId)
+        {
+            string dataPath = ShopSave(13);
+            Island(dataPath).Dispose();
+            SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
+            save.cgiTutorialSeen = true;
+            save.cardGameIslandSavedState.playerAtNodeId = nodeId;
+            save.cardGameIslandSavedState.playerDeck = Enumerable.Range(0, 22).Select(_ => new SaveUtility.SavedPhysicalCard(CardLibraryManager.GeneratePhysicalCard(CardLibraryManager.GetCardById(cardId), Types.CardCondition.Mint))).ToArray();
+            SaveUtility.SaveGame(save);
+            return Island(dataPath, true);
+        }
+
+        static int Advantage(PlayingCardHandler card, PlayingCardHandler other)
+        {
+            return new CardBattleManager.CardBattleState { creature = card.card }.GetCurrentAdvantage(new CardBattleManager.CardBattleState { creature = other.card });
+        }
+
+        // Plays a battle to its end: two creatures and the rest as supports; each creature attacks one it beats (or, to lose, one that beats it),
+        // supports added for power to win, passed to lose
+        static string PlayToTheEnd(GameRun run, bool win)
+        {
+            var game = ManagerUtility.GetManager<CardGameManager>();
+            var ui = ManagerUtility.GetManager<CardGameUiManager>();
+            PlayingCardHandler Spot(System.Collections.Generic.List<UnityEngine.GameObject> spots, Func<PlayingCardHandler, bool> which)
+            {
+                return spots.Select(s => s.GetComponent<PlayingCardHandler>()).FirstOrDefault(h => h.cardInSpot && which(h));
+            }
+            for (int step = 0; step < 400 && !game.GameFinished; step++)
+            {
+                bool next = ui.nextPhaseButton.activeInHierarchy;
+                if (game.PlayersTurn && ui.PlayerCanInteract && game.CurrentGameState == CardGameManager.CardGameState.MainPhase)
+                {
+                    for (int card = 0; card < 5 && game.playerGameState.hand.Count > 0 && game.playerGameState.supports.Count < 3; card++)
+                    {
+                        run.Run("point HandCard(Clone)", "down", "frames 2", "point " + (game.playerGameState.creatures.Count < 2 ? "CreatureDropArea" : "SupportDropArea"), "frames 2", "up", "wait 1");
+                    }
+                    run.Run("point NextPhaseButton", "click", "wait 1");
+                }
+                else if (game.PlayersTurn && next && ui.CurrentBattleState == CardGameUiManager.CardBattleUiState.WaitingForPlayerToPickAttackingCreature)
+                {
+                    var attacker = Spot(ui.playerUiElements.creatureCards, h => !h.exhausted);
+                    var defender = attacker == null ? null : Spot(ui.opponentUiElements.creatureCards, h =>
+                        Advantage(win ? attacker : h, win ? h : attacker) > Advantage(win ? h : attacker, win ? attacker : h));
+                    run.Run(attacker != null && defender != null ? new[] { "point " + attacker.name, "click", "wait 1", "point " + defender.name, "click", "wait 3" } : new[] { "point NextPhaseButton", "click", "wait 1" });
+                }
+                else if (ui.passBattleButton.activeInHierarchy)
+                {
+                    var support = Spot(ui.playerUiElements.supportCards, h => !h.revealed);
+                    run.Run(win && support != null ? new[] { "point " + support.name, "click", "frames 2", "point SupportAsPowerButton", "click", "wait 3" } : new[] { "point PassButton", "click", "wait 3" });
+                }
+                else
+                {
+                    run.Run("wait 1");
+                }
+            }
+            return run.Run("wait 12", "show GameResults");
         }
 
         static int DeckSize(GameRun run)
@@ -266,6 +322,54 @@ namespace KardboardKings.Tests
             run.Run("button BackButton", "wait 3");
             Assert.DoesNotContain("Rulebook", run.Run("show"));
             Assert.Contains("Nodes", run.Run("show Map"));
+        }
+
+        // A later trip (the tutorial seen), a deck of weak cards: the battle is lost and its button goes back to the shop, whose next day brings Giuseppe
+        [Fact]
+        public void ABattleLostGoesBackToTheShopWhereTheNextDayBringsGiuseppesVisit()
+        {
+            using var run = SavedRun(0, 6);
+            run.Run("point FirstBattleNode", "click", "wait 5");
+            Talk(run);
+            string end = PlayToTheEnd(run, false);
+            Assert.Contains("ResultTitle: You Lost", end);
+            Assert.Contains("Text: Return to Shop", end);
+
+            Assert.Contains("ActiveScene:cafeBaba", run.Run("point FinishGameButton", "click", "wait 8"));
+            run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            Assert.Contains("Line: Back from Card Game Island already?", Night(run));
+            Assert.True(SaveUtility.GetSavedData().saveSlots[0].cgiFailureSeen);
+        }
+
+        // The run saved before the final node, a deck of strong cards: the Island Master beaten, a coin claimed, a free decoration and a
+        // shiny card for 3 coins chosen, and continuing mails them home with the trophy, completes the victory and flies back to the shop
+        [Fact]
+        public void WinningTheFinalBattleClaimsACoinThenTheRewardsChosenAreMailedHome()
+        {
+            using var run = SavedRun(6, 127);
+            run.Run("point FinalBattleNode", "click", "wait 5");
+            Talk(run);
+            PlayToTheEnd(run, true);
+            Talk(run);
+            string end = run.Run("wait 3", "show GameResults");
+            Assert.Contains("ResultTitle: You Win!", end);
+            Assert.Contains("Text: Claim Reward", end);
+            run.Run("point FinishGameButton", "click", "wait 1", "point ClaimCoinButton", "click", "wait 5");
+            Assert.Contains("CoinCount: x4", run.Run("show IslandCoins"));
+            Assert.Contains("Line: You beat the Island Master!", run.Run("show Dialogue"));
+            Talk(run);
+
+            run.Run("point Reward1", "click", "wait 1");
+            Assert.Matches("Reward3\\s+Title: Wildcard Shiny\\s+Cost: x3", run.Run("show Rewards"));
+            run.Run("point Reward3", "click", "wait 1");
+            Assert.Contains("CoinCount: x1", run.Run("show IslandCoins"));
+            run.Run("point RewardCard1", "click", "wait 1");
+            string home = run.Run("point ContinueButton", "click", "wait 8");
+            Assert.Contains("Steam achievement set: TheBigBananas", home);
+            Assert.Contains("ActiveScene:cafeBaba", home);
+            var mail = SaveUtility.GetSavedData().saveSlots[0].incomingMail;
+            Assert.Single(mail, m => m.contents.Count == 2 && m.contents.Any(c => c.decoration?.name == "Island Trophy") && m.contents.All(c => c.decoration != null));
+            Assert.Single(mail, m => m.contents.Count == 1 && m.contents[0].card != null && m.contents[0].card.shiny);
         }
     }
 }

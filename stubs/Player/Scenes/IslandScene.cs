@@ -314,15 +314,15 @@ namespace Player
                 Ability(LegendaryCardUnlock.GenerouslyFillARequest, "Reverses the arena power"),
             };
 
-            // The results: the game's end with its button, and the reward to claim after a win.
-            ui.gameResultsParent = UiObj("GameResults", battleUi);
+            // The results: the game's end with its button, and the reward to claim after a win (beside the battle's UI, which the talk after a win hides).
+            ui.gameResultsParent = UiObj("GameResults", canvas, false);
             ui.gameFinishedParent = UiObj("GameFinished", ui.gameResultsParent, false);
             ui.battleResultTitle = Text("ResultTitle", ui.gameFinishedParent, "");
             ui.finalPlayerTrophies = Text("PlayerTrophies", ui.gameFinishedParent, "");
             ui.finalOpponentTrophies = Text("OpponentTrophies", ui.gameFinishedParent, "");
             ui.finishGameButton = Button<GenericUIButton>("FinishGameButton", ui.gameFinishedParent);
             ui.finishGameButtonText = Text("Text", ui.finishGameButton.gameObject, "");
-            ui.claimRewardParent = UiObj("ClaimReward", battleUi, false);
+            ui.claimRewardParent = UiObj("ClaimReward", canvas, false);
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("ClaimCoinButton", ui.claimRewardParent).selectEvent, () => ui.ClaimReward(false));
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("ClaimWarlockTokenButton", ui.claimRewardParent).selectEvent, () => ui.ClaimReward(true));
             ui.finalBlowParent = UiObj("FinalBlow", battleUi, false);
