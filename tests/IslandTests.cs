@@ -109,13 +109,14 @@ namespace KardboardKings.Tests
         }
 
         // A run saved at a node with a deck of one card (the game's own SaveCgiState, its deck and node changed as the run would have them)
-        static GameRun SavedRun(int nodeId, int cardId)
+        static GameRun SavedRun(int nodeId, int cardId, Types.LegendaryCardUnlock legendary = Types.LegendaryCardUnlock.GivenByPhantomMask)
         {
             string dataPath = ShopSave(13);
             Island(dataPath).Dispose();
             SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
             save.cgiTutorialSeen = true;
             save.cardGameIslandSavedState.playerAtNodeId = nodeId;
+            save.cardGameIslandSavedState.legendary = legendary;
             save.cardGameIslandSavedState.playerDeck = Enumerable.Range(0, 22).Select(_ => new SaveUtility.SavedPhysicalCard(CardLibraryManager.GeneratePhysicalCard(CardLibraryManager.GetCardById(cardId), Types.CardCondition.Mint))).ToArray();
             SaveUtility.SaveGame(save);
             return Island(dataPath, true);
@@ -370,6 +371,42 @@ namespace KardboardKings.Tests
             var mail = SaveUtility.GetSavedData().saveSlots[0].incomingMail;
             Assert.Single(mail, m => m.contents.Count == 2 && m.contents.Any(c => c.decoration?.name == "Island Trophy") && m.contents.All(c => c.decoration != null));
             Assert.Single(mail, m => m.contents.Count == 1 && m.contents[0].card != null && m.contents[0].card.shiny);
+        }
+
+        // Supports cleared by the legendary (Friendship), creatures of power 10 with Braun attack: a Brain creature (Brain counters Braun)
+        // draws, power against counter; another is beaten, its power going to the player's trophies
+        [Fact]
+        public void ABattleWonGivesTheLosersPowerInTrophiesAndACounterAgainstMorePowerDraws()
+        {
+            using var run = SavedRun(0, 127, Types.LegendaryCardUnlock.TalkToPostie);
+            run.Run("point FirstBattleNode", "click", "wait 5");
+            Talk(run);
+            run.Run("wait 24", "point UseLegendaryButton", "click", "point ConfirmLegendaryButton", "click", "wait 8");
+            var game = ManagerUtility.GetManager<CardGameManager>();
+            Assert.Empty(game.opponentGameState.supports);
+            var defenders = ManagerUtility.GetManager<CardGameUiManager>().opponentUiElements.creatureCards.Select(s => s.GetComponent<PlayingCardHandler>())
+                .Where(h => h.cardInSpot).OrderBy(h => h.card.card.ability.id != 0).Select(h => (h.name, h.card)).ToList();
+            var brains = defenders.TakeWhile(d => d.card.card.ability.id == 0).ToList();
+            var attacked = defenders.Take(brains.Count + 1).ToList();
+            foreach (var _ in attacked)
+            {
+                run.Run("point HandCard(Clone)", "down", "frames 2", "point CreatureDropArea", "frames 2", "up", "wait 1");
+            }
+            run.Run("point NextPhaseButton", "click", "wait 1");
+            for (int i = 0; i < attacked.Count; i++)
+            {
+                run.Run("point PlayerCreature" + (i + 1), "click", "wait 1", "point " + attacked[i].name, "click", "wait 4");
+                if (ManagerUtility.GetManager<CardGameUiManager>().passBattleButton.activeInHierarchy)
+                {
+                    run.Run("point PassButton", "click");
+                }
+                run.Run("wait 6");
+            }
+            int beaten = attacked.Skip(brains.Count).Sum(d => d.card.card.power);
+            Assert.Equal(beaten, game.playerGameState.trophies);
+            Assert.Contains("PlayerTrophyCount: " + beaten, run.Run("show PlayerTrophyBar"));
+            Assert.All(brains, b => Assert.Contains(b.card, game.opponentGameState.creatures));
+            Assert.DoesNotContain(attacked.Last().card, game.opponentGameState.creatures);
         }
     }
 }
