@@ -11,14 +11,14 @@ namespace KardboardKings.Tests
     public class IslandTests
     {
         // The shop continued on a later day after the island's first trip, a legendary owned (written by the game itself, then changed as those days would have it)
-        static GameRun Shop(int turn)
+        static GameRun Shop(int turn, float balance = 0)
         {
-            string dataPath = ShopSave(turn);
+            string dataPath = ShopSave(turn, balance);
             SceneCommunicatorUtility.continueGame = true;
             return new GameRun("cafeBaba", dataPath);
         }
 
-        static string ShopSave(int turn)
+        static string ShopSave(int turn, float balance = 0)
         {
             string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
             SceneCommunicatorUtility.currentSaveIndex = 0;
@@ -30,6 +30,7 @@ namespace KardboardKings.Tests
             }
             SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
             save.gameTurn = turn;
+            save.balance = Math.Max(save.balance, balance);
             save.cgiTutorialSeen = true;
             save.legendaryCards[1].unlocked = true;
             SaveUtility.SaveGame(save);
@@ -71,13 +72,19 @@ namespace KardboardKings.Tests
             return talks;
         }
 
+        // The island's airline advertises on the laptop on the week's first day from turn 35 on: its ticket bought, the night offers
+        // the legendaries owned and the one chosen saves and flies to the island
         [Fact]
-        public void WithTheAirlineTicketTheNightOffersTheLegendariesOwnedAndTheOneChosenFliesToTheIsland()
+        public void TheTicketBoughtOnTheLaptopMakesTheNightOfferTheLegendariesOwnedAndTheOneChosenFliesToTheIsland()
         {
-            using var run = Shop(12);
-            run.Run("wait 3", "point EnterShop", "click", "wait 1");
-            // The ticket bought on the laptop today (the buying job's checkout)
-            ManagerUtility.GetManager<CgiAirlineManager>().hasAirlineTicket = true;
+            using var run = Shop(42, 1000);
+            run.Run("wait 3", "point EnterShop", "click", "wait 1", "point Laptop", "click", "wait 2");
+            Assert.Contains("ShopName: Island Air", run.Run("point ShopButton#2", "click", "wait 1", "show ShopPage"));
+            run.Run("point Listing(Clone)", "click", "point Checkout", "click");
+            Assert.Contains("Name: Card Game Island Ticket", run.Run("show CheckoutPage"));
+            Assert.Contains("CheckoutSucceeded", run.Run("point Pay", "click", "wait 1", "show CheckoutSucceeded"));
+            Assert.True(ManagerUtility.GetManager<CgiAirlineManager>().hasAirlineTicket);
+            run.Run("point ExitToRoom", "click", "wait 3");
             Night(run);
             string choice = run.Run("show LegendaryCardForCgiState");
             Assert.Matches("LegendaryChoice2\\s+Card\\s+Description", choice);
@@ -85,7 +92,7 @@ namespace KardboardKings.Tests
 
             Assert.Contains("ActiveScene:cardGameIsland", run.Run("point LegendaryChoice2", "click", "wait 8"));
             Assert.Equal(Types.LegendaryCardUnlock.TalkToPostie, SceneCommunicatorUtility.legendaryCardForCgi);
-            Assert.Equal(13, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
+            Assert.Equal(43, SaveUtility.GetSavedData().saveSlots[0].gameTurn);
             Assert.Contains("CoinCount: x3", run.Run("show IslandCoins"));
         }
 
@@ -408,5 +415,6 @@ namespace KardboardKings.Tests
             Assert.All(brains, b => Assert.Contains(b.card, game.opponentGameState.creatures));
             Assert.DoesNotContain(attacked.Last().card, game.opponentGameState.creatures);
         }
+
     }
 }
