@@ -587,14 +587,20 @@ namespace Player
                 Blanks(card, card.gameObject);
                 rewards.cardRewards.Add(card);
             }
-            rewards.islandDecorations = new List<Decoration>
+            rewards.islandDecorations = IslandDecorations();
+            Blanks(rewards, rewards.uiParent);
+        }
+
+        // The island's decorations: the island's rewards and the shop (which places those won) hold the same list
+        static List<Decoration> IslandDecorations()
+        {
+            return new List<Decoration>
             {
                 new Decoration { name = "Island Trophy", islandTrophy = true, islandOnly = true },
                 new Decoration { name = "Island Master Trophy", islandFinalTrophy = true, islandOnly = true },
                 new Decoration { name = "Palm Tree", islandOnly = true },
                 new Decoration { name = "Tiki Mask", islandOnly = true },
             };
-            Blanks(rewards, rewards.uiParent);
         }
 
         // A card's face: its texts show the card's name and description.

@@ -1768,6 +1768,7 @@ namespace Player
                 selector.descriptionText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", selector.descriptionParent));
                 return selector;
             }).ToList();
+            Manager<IslandRewardsManagers>(managers).islandDecorations = IslandDecorations();
         }
 
         // ---- Store events' nights: the tournament, the set-release parties and the story's scheduled cutscenes ----
