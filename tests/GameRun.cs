@@ -42,5 +42,20 @@ namespace KardboardKings.Tests
             Console.SetOut(console);
             Console.SetError(errors);
         }
+
+        // A new game's first day in the first slot, saved by the game's own GameTurnManager, then changed as a later day would
+        // have it; returns the save folder
+        public static string SavedFirstDay(Action<SaveUtility.SaveData> change)
+        {
+            SceneCommunicatorUtility.currentSaveIndex = 0;
+            SceneCommunicatorUtility.continueGame = SceneCommunicatorUtility.kingOfGamesEnabled = false;
+            using var first = new GameRun("cafeBaba");
+            first.Run("wait 1");
+            ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
+            SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
+            change(save);
+            SaveUtility.SaveGame(save);
+            return first.DataPath;
+        }
     }
 }

@@ -13,20 +13,15 @@ namespace KardboardKings.Tests
     {
         static string SavedShop(Action<SaveUtility.SaveData> change)
         {
-            SceneCommunicatorUtility.currentSaveIndex = 0; // a new game in the first slot, as the main menu starts it
-            SceneCommunicatorUtility.continueGame = false;
-            using var first = new GameRun("cafeBaba");
-            first.Run("wait 1");
-            ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
-            SaveUtility.SaveData data = SaveUtility.GetSavedData().saveSlots[0];
-            data.gameTurn = 9;
-            data.collectionUnlocked = true;
-            data.tagsUnlocked = true;
-            data.nextDayForRushHour = 20;
-            data.ownedTags = data.ownedTags.Append(ManagerUtility.GetManager<TagManager>().tags.First(t => t.effect == Types.TagEffect.AlwaysBuy)).ToArray();
-            change(data);
-            SaveUtility.SaveGame(data);
-            return first.DataPath;
+            return GameRun.SavedFirstDay(data =>
+            {
+                data.gameTurn = 9;
+                data.collectionUnlocked = true;
+                data.tagsUnlocked = true;
+                data.nextDayForRushHour = 20;
+                data.ownedTags = data.ownedTags.Append(ManagerUtility.GetManager<TagManager>().tags.First(t => t.effect == Types.TagEffect.AlwaysBuy)).ToArray();
+                change(data);
+            });
         }
 
         // Continues the save into the shop, as the main menu's Continue does, and walks in

@@ -19,21 +19,14 @@ namespace KardboardKings.Tests
         // A game saved on the given day with the store's events unlocked (written by the game itself, then changed as a later day would have it)
         static GameRun Shop(int turn, Action<SaveUtility.SaveData> set = null)
         {
-            string dataPath = Path.Combine(Path.GetTempPath(), "kk-tests-" + Guid.NewGuid().ToString("N"));
-            SceneCommunicatorUtility.currentSaveIndex = 0;
-            SceneCommunicatorUtility.continueGame = SceneCommunicatorUtility.kingOfGamesEnabled = false;
-            using (var first = new GameRun("cafeBaba", dataPath))
+            string dataPath = GameRun.SavedFirstDay(save =>
             {
-                first.Run("wait 1");
-                ManagerUtility.GetManager<GameTurnManager>().SaveGameState();
-            }
-            SaveUtility.SaveData save = SaveUtility.GetSavedData().saveSlots[0];
-            save.gameTurn = turn;
-            save.reputation = 80;
-            save.balance = 100f;
-            save.calendarUnlocked = save.tournamentsUnlocked = save.boosterDraftUnlocked = save.clearanceSaleUnlocked = save.setReleasesUnlocked = true;
-            set?.Invoke(save);
-            SaveUtility.SaveGame(save);
+                save.gameTurn = turn;
+                save.reputation = 80;
+                save.balance = 100f;
+                save.calendarUnlocked = save.tournamentsUnlocked = save.boosterDraftUnlocked = save.clearanceSaleUnlocked = save.setReleasesUnlocked = true;
+                set?.Invoke(save);
+            });
             SceneCommunicatorUtility.continueGame = true;
             PlayerPrefs.SetInt(PlayerOptionsManager.PlayerOption.TextSpeed.ToString(), 2);
             return new GameRun("cafeBaba", dataPath);
