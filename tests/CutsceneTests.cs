@@ -84,7 +84,9 @@ namespace KardboardKings.Tests
         {
             using var run = Play(CutsceneManager.Cutscene.IntroWarlockCompany);
             run.Run("wait 0.5", "key Escape", "wait 3");
-            Assert.Contains("Resume: Resume", run.Run("show PauseMenu"));
+            string paused = run.Run("show PauseMenu");
+            Assert.Contains("Resume: Resume", paused);
+            Assert.DoesNotContain("Reorder Sets", paused);
             Assert.DoesNotContain("Line:", run.Run("show Dialogue"));
 
             run.Run("point Resume", "click");

@@ -24,6 +24,7 @@ namespace Player
             PauseButton(main, PauseButtonType.Resume, "Resume");
             PauseButton(main, PauseButtonType.Options, "Options");
             pause.reorderSetsButton = PauseButton(main, PauseButtonType.ReorderSets, "Reorder Sets").gameObject;
+            pause.reorderSetsButton.SetActive(false);
             PauseButton(main, PauseButtonType.QuitToMenu, "Quit to Menu");
 
             GameObject options = Page(pause, PauseMenuStateType.Options, PauseButtonType.Main, "Options");
