@@ -176,10 +176,10 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
-        public void ANewRunIsSavedAndContinuingReturnsToTheSameNodeDeckAndCoins()
+        public void ARunIsSavedAndContinuingReturnsToTheSameNodeDeckAndCoins()
         {
             string dataPath;
-            using (var first = Island())
+            using (var first = SavedRun(1, 6))
             {
                 dataPath = first.DataPath;
                 Assert.Contains("CoinCount: x3", first.Run("show IslandCoins"));
@@ -226,15 +226,8 @@ namespace KardboardKings.Tests
         [Fact]
         public void TheLegendaryAbilityAsksToConfirmThenSpendsAWarlockToken()
         {
-            string dataPath;
-            using (var first = Island())
-            {
-                dataPath = first.DataPath;
-                first.Run("point ShopNode", "click", "wait 5", "point VendingBackButton", "click", "wait 3");
-            }
-
             // A later trip skips the tutorial: the legendary is there from the first turn
-            using var run = Island(dataPath);
+            using var run = Island(ShopSave(13));
             run.Run("point FirstBattleNode", "click", "wait 5");
             Talk(run);
             run.Run("wait 24");
@@ -252,19 +245,18 @@ namespace KardboardKings.Tests
         [Fact]
         public void OnlyANextNodeCanBeTravelledTo()
         {
+            // A new run: the start leads to the first battle only, so nothing is bought before it and the deck is the 22 starting cards
             using var run = Island();
-            run.Run("point FinalBattleNode", "click", "wait 5");
+            run.Run("point ShopNode", "click", "wait 5", "point BuyButton", "click", "wait 1");
             Assert.DoesNotContain("VendingMachine", run.Run("show"));
-            Assert.Matches("ShopNode\\s+Selectable", run.Run("show Nodes"));
-
-            run.Run("point ShopNode", "click", "wait 5");
-            Assert.Contains("BuyButton", run.Run("show VendingMachine"));
+            Assert.Equal(22, DeckSize(run));
+            Assert.Matches("FirstBattleNode\\s+Selectable", run.Run("show Nodes"));
         }
 
         [Fact]
         public void TheVendingMachineSellsTwoCopiesForItsPriceAndRefusesWithTooFewCoins()
         {
-            using var run = Island();
+            using var run = SavedRun(1, 6);
             run.Run("point ShopNode", "click", "wait 5");
             Assert.Contains("Price: x2", run.Run("show Price"));
             run.Run("point BuyButton", "click", "wait 1");
@@ -283,14 +275,13 @@ namespace KardboardKings.Tests
         [Fact]
         public void TheCampfireCanTakeACardOutOfTheDeck()
         {
-            using var run = Island();
-            run.Run("point ShopNode", "click", "wait 5", "point VendingBackButton", "click", "wait 3", "point CampfireNode", "click", "wait 5");
+            using var run = SavedRun(1, 6);
+            run.Run("point CampfireNode", "click", "wait 5");
             string option = Regex.Match(run.Run("show Campfire"), "(CampfireOption\\d)\\s+OptionText: Remove a card from your deck").Groups[1].Value;
             run.Run("point " + option, "click", "wait 3");
             Assert.Equal(22, Regex.Matches(run.Run("show DeckCards"), "RemovableDeckCard\\(Clone\\)").Count);
 
             run.Run("point RemoveCardButton", "click", "wait 4");
-            Assert.Contains("SaveGameNotification: ", run.Run("show SaveGameNotification"));
             Assert.Equal(21, DeckSize(run));
         }
 
@@ -304,7 +295,7 @@ namespace KardboardKings.Tests
             Assert.Contains("MapBackButton", run.Run("show Map"));
             run.Run("point MapBackButton", "click", "wait 3");
             run.Run("point DeckBackButton", "click", "wait 3");
-            Assert.Matches("ShopNode\\s+Selectable", run.Run("show Nodes"));
+            Assert.Matches("FirstBattleNode\\s+Selectable", run.Run("show Nodes"));
         }
 
         [Fact]

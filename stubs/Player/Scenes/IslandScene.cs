@@ -125,8 +125,8 @@ namespace Player
             IslandNodeCollider freeCard = Node(map, "FreeCardNode", IslandNodeCollider.IslandNodeType.FreeCard, "");
             IslandNodeCollider battle = Node(map, "BattleNode", IslandNodeCollider.IslandNodeType.Battle, "Kei");
             IslandNodeCollider final = Node(map, "FinalBattleNode", IslandNodeCollider.IslandNodeType.FinalBattle, "Declan O'Regan");
-            start.nextNodes = new List<IslandNodeCollider> { firstBattle, shop };
-            firstBattle.nextNodes = new List<IslandNodeCollider> { campfire, mystery };
+            start.nextNodes = new List<IslandNodeCollider> { firstBattle };
+            firstBattle.nextNodes = new List<IslandNodeCollider> { shop, campfire, mystery };
             shop.nextNodes = new List<IslandNodeCollider> { campfire };
             campfire.nextNodes = new List<IslandNodeCollider> { freeCard };
             mystery.nextNodes = new List<IslandNodeCollider> { freeCard };
