@@ -10,7 +10,6 @@ namespace KardboardKings.Tests
         public void CardEditorLoadsSavesAndPhotographsACardAndSetEditorSavesAFullNamedSet()
         {
             using var run = new GameRun("devTools");
-            Directory.CreateDirectory(Path.Combine(run.DataPath, "CardImages"));
             run.Run("wait 1", "point CardCreationButton", "click", "point LoadCardButton", "click", "point CardTile(Clone)#1", "click");
             Assert.Contains("CardNameField [Shadow Otter]", run.Run("show CardCreationUI"));
 

@@ -207,6 +207,8 @@ namespace Player
             Add<CanvasScreenshot>(screenshotCanvas);
             screenshot.canvasToSreenShot = Add<Canvas>(screenshotCanvas);
             screenshot.card = cards;
+            // It writes into the data folder's CardImages folder, which the editor's machine held: no code of the game makes it.
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "CardImages"));
             cards.screenshotCard = CardView("ScreenshotCard", screenshotCanvas).GetComponent<CardImageHandler>();
             return ui;
         }
