@@ -29,5 +29,16 @@ namespace KardboardKings.Tests
                 Assert.Contains("Settings: Paramètres", second.Run("show Menu"));
             }
         }
+
+        // The bootstrap's GOG manager lives on into the menu: the music turned off there (the secret playlist) reaches Steam and GOG
+        [Fact]
+        public void AnAchievementReachesSteamAndGog()
+        {
+            using var run = new GameRun();
+            string off = run.Run("wait 3", "point English", "click", "wait 2", "point MenuCard", "click", "wait 1", "point Settings", "click", "frames 3",
+                "point Options", "click", "frames 3", "point AudioOptions", "click", "frames 3", "point MusicVolumeDecrease", "click", "click", "click", "click", "click");
+            Assert.Contains("Steam achievement set: TheBigHeadphones", off);
+            Assert.Contains("GOG achievement set: TheBigHeadphones", off);
+        }
     }
 }

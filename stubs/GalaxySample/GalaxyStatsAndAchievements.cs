@@ -1,4 +1,4 @@
-// Stand-in for the GOG Galaxy SDK sample: the stats and achievements of the signed-in user, kept in memory.
+// Stand-in for the GOG Galaxy SDK sample: the stats and achievements of the signed-in user, kept in memory; an achievement set is printed.
 using System.Collections.Generic;
 
 public class GalaxyStatsAndAchievements
@@ -8,6 +8,7 @@ public class GalaxyStatsAndAchievements
     public void SetAchievement(string achievementID)
     {
         achievements.Add(achievementID);
+        System.Console.WriteLine("GOG achievement set: " + achievementID);
     }
 
     public void ResetStatsAndAchievements()
