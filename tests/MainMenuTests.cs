@@ -11,6 +11,12 @@ namespace KardboardKings.Tests
             return objects.SelectMany(o => new[] { "point " + o, "click", "frames 3" }).ToArray();
         }
 
+        // Presses each pad button in turn, letting the game take each press before the next.
+        static string[] Pad(params string[] buttons)
+        {
+            return buttons.SelectMany(b => new[] { "button " + b, "frames 3" }).ToArray();
+        }
+
         // The menu's buttons answer once the menu card has risen, flipped and lowered.
         static GameRun Menu(string dataPath = null)
         {
@@ -73,6 +79,21 @@ namespace KardboardKings.Tests
             Assert.Equal(1, SceneCommunicatorUtility.currentSaveIndex);
             Assert.False(SceneCommunicatorUtility.continueGame);
             Assert.Equal(CutsceneManager.Cutscene.IntroWarlockCompany, SceneCommunicatorUtility.cutsceneToLoad);
+            Assert.Contains("SwitchScene CALLED scene:Cutscene", run.Output);
+        }
+
+        // The pad alone: its first press turns the menu card, down reaches Settings, an option row takes right, back leaves the pages
+        [Fact]
+        public void ThePadAloneChangesASettingThenStartsANewGameInTheSecondSlot()
+        {
+            using var run = new GameRun("mainMenu");
+            run.Run("button DPadDown", "wait 1");
+            run.Run(Pad("DPadDown", "SelectButton", "DPadDown", "SelectButton", "SelectButton", "DPadRight"));
+            Assert.Contains("MasterVolumeValue: 6", run.Run("show MasterVolumeValue"));
+
+            run.Run(Pad("BackButton", "BackButton", "BackButton", "SelectButton", "DPadRight", "SelectButton"));
+            run.Run("wait 0.2");
+            Assert.Equal(1, SceneCommunicatorUtility.currentSaveIndex);
             Assert.Contains("SwitchScene CALLED scene:Cutscene", run.Output);
         }
 

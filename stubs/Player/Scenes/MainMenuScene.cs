@@ -61,6 +61,7 @@ namespace Player
                 menuCollider.worldColliderSelection = true;
                 mainMenu.textButtons.Add(button);
             }
+            PadLinks(false, mainMenu.textButtons.ConvertAll(b => b.GetComponent<MenuCollider>()).ToArray());
         }
 
         // The save-slot screen: three slots, each with its King of Games toggle, and the warning shown before overwriting a save.
@@ -88,7 +89,11 @@ namespace Player
                 slots.kingOfGamesToggles.Add(toggle);
                 UnityEventTools.AddBoolPersistentListener(button.hoverStartEvent, toggle.ParentFocussed, true);
                 UnityEventTools.AddBoolPersistentListener(button.hoverEndEvent, toggle.ParentFocussed, false);
+                PadLinks(false, button, toggle);
             }
+            // The slots stand in a row, each with its toggle below; the first takes the focus when the slots show again after the warning.
+            PadLinks(true, slots.saveSlotColliders.ConvertAll(c => c.GetComponent<GenericUIButton>()).ToArray());
+            slots.saveSlotColliders[0].GetComponent<GenericUIButton>().defaultFocusForUi = true;
 
             GameObject back = UiObj("SaveSlotsBack", slots.slotScreenParent);
             Text(back, "Back");
@@ -108,6 +113,8 @@ namespace Player
             var cancelButton = Add<GenericUIButton>(cancel);
             cancelButton.canBeSelected = true;
             UnityEventTools.AddBoolPersistentListener(cancelButton.selectEvent, slots.ToggleWarningUi, false);
+            PadLinks(true, confirmButton, cancelButton);
+            cancelButton.defaultFocusForUi = true;
 
             slots.loadScreen = UiObj("LoadScreen", slots.saveSlotParent, false);
             Text(UiObj("LoadingText", slots.loadScreen), "Loading...");

@@ -61,6 +61,14 @@ namespace Player
             GameObject confirmQuit = Page(pause, PauseMenuStateType.ConfirmQuit, PauseButtonType.Main, "Quit to menu?");
             ConfirmQuit(confirmQuit, "ConfirmQuit", "Yes", true);
             ConfirmQuit(confirmQuit, "CancelQuit", "No", false);
+
+            // The pad goes down each page's buttons, the first focussed as the page opens; an option's row takes left and right itself.
+            foreach (PauseMenuState state in pause.states)
+            {
+                GenericUIButton[] buttons = System.Array.FindAll(state.stateParentObject.GetComponentsInChildren<GenericUIButton>(), b => !(b is OptionMenuButton));
+                PadLinks(false, buttons);
+                buttons[0].defaultFocusForUi = true;
+            }
         }
 
         static GameObject Page(PauseManager pause, PauseMenuStateType type, PauseButtonType back, string title)

@@ -82,12 +82,19 @@ namespace Player
             Add<BoxCollider2D>(mouseCursor);
             Add<Rigidbody2D>(mouseCursor);
             GameObject controllerCursor = UiObj("ControllerCursor", cursor, false);
+            controllerCursor.tag = "Cursor";
             Add<BoxCollider2D>(controllerCursor);
 
             var controllerManager = Manager<ControllerManager>(managers);
             if (controllerManager != null)
             {
                 controllerManager.cursorCanvas = cursor;
+            }
+            var inputManager = Manager<InputManager>(managers);
+            if (inputManager != null)
+            {
+                // A held direction moves the pad's focus again after half a second, then every 0.15 s.
+                inputManager.directionalAutoSpeed = new AnimationCurve(new Keyframe(0f, 0.5f), new Keyframe(1f, 0.5f), new Keyframe(2f, 0.15f));
             }
             var cursorManager = Manager<CursorManager>(managers);
             if (cursorManager != null)

@@ -298,7 +298,7 @@ namespace ZenneTix {
             }
 
             if (isDirectionalSelectable && defaultFocusForUi) {
-                TimerUtility.AddTimer(0.01f, () => { ManagerUtility.GetManager<ControllerManager>().SetDefaultFocusForState(this); });
+                TimerUtility.AddTimer(0.01f, () => { ManagerUtility.GetManager<ControllerManager>().SetDefaultFocusForState(this); }, true);
             }
 
             foreach (FillHoldIndicator holdIndicator in holdIndicators) {
