@@ -116,7 +116,8 @@ namespace Player
             };
             GameObject choice = UiObj("CreditsChoice", credits.creditsParent, false);
             credits.continueKogButton = CutsceneChoiceButton("ContinueKingOfGames", "King of Games", choice, cutscene.BackToGameKog);
-            CutsceneChoiceButton("BackToMenu", "Main Menu", choice, cutscene.BackToMenu);
+            CutsceneChoiceButton("BackToMenu", "Main Menu", choice, cutscene.BackToMenu).GetComponent<GenericUIButton>().defaultFocusForUi = true;
+            PadLinks(true, choice.GetComponentsInChildren<GenericUIButton>());
 
             CutsceneData data = CutsceneOf(CutsceneManager.Cutscene.EndCredits, CutsceneLocation.WarlockOffice, "Credits", "",
                 CutsceneEventAt(0f, credits.textAnimate.StartAnimation), CutsceneEventAt(10f, () => choice.SetActive(true)));

@@ -45,6 +45,7 @@ namespace Player
             devToolsManager.menuUI = UiObj("Menu", canvas);
             MenuButton("CardCreationButton", devToolsManager.menuUI, devToolsManager.GoToCardCreation);
             MenuButton("SetCreationButton", devToolsManager.menuUI, devToolsManager.GoToSetCreation);
+            PadLinks(false, devToolsManager.menuUI.GetComponentsInChildren<GenericUIButton>());
 
             // The card list that both editors fill: a scroll container of card tiles.
             GameObject cardList = UiObj("CardList", canvas, false);
@@ -182,6 +183,7 @@ namespace Player
             MenuButton("LoadCardButton", ui, cards.RenderCardList);
             MenuButton("SaveCardButton", ui, cards.OpenSaveCardDialogue);
             MenuButton("BackButton", ui, devTools.GoToMenu);
+            PadLinks(false, System.Array.FindAll(ui.GetComponentsInChildren<GenericUIButton>(), b => b.transform.parent == ui.transform));
             cards.sizeFactorSlider = Slider("ArtSizeSlider", ui);
             cards.artXPositionSlider = Slider("ArtXSlider", ui);
             cards.artYPositionSlider = Slider("ArtYSlider", ui);
@@ -222,6 +224,7 @@ namespace Player
             MenuButton("RemoveSetButton", ui, sets.RemoveCurrentSet);
             MenuButton("SaveSetButton", ui, sets.Save);
             MenuButton("BackButton", ui, devTools.GoToMenu);
+            PadLinks(false, System.Array.FindAll(ui.GetComponentsInChildren<GenericUIButton>(), b => b.transform.parent == ui.transform));
             ScrollContainer("Rares", ui, out sets.raresScrollArea);
             ScrollContainer("Uncommons", ui, out sets.uncommonsScrollArea);
             ScrollContainer("Commons", ui, out sets.commonsScrollArea);

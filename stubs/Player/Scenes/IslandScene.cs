@@ -169,6 +169,10 @@ namespace Player
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("BuyButton", ui).selectEvent, vending.TryBuyCurrentItem);
             vending.backButton = Button<IslandBackButtonHandler>("VendingBackButton", ui);
             UnityEventTools.AddPersistentListener(vending.backButton.selectEvent, () => ManagerUtility.GetManager<IslandMapManager>().ReturnToMap());
+            // The arrows either side of the item, the buy and back buttons below it
+            GenericUIButton[] vendingButtons = ui.GetComponentsInChildren<GenericUIButton>();
+            PadLinks(true, vendingButtons[0], vendingButtons[1]);
+            PadLinks(false, vendingButtons[1], vendingButtons[2], vendingButtons[3]);
         }
 
         static void ViewDeck(GameObject parent, GameObject canvas)
@@ -190,6 +194,7 @@ namespace Player
             UnityEventTools.AddPersistentListener(viewDeck.backButton.GetComponent<GenericUIButton>().selectEvent, () => ManagerUtility.GetManager<IslandMapManager>().ReturnToMap());
             var viewMap = Button<IslandViewMapButtonHandler>("ViewMapButton", ui);
             UnityEventTools.AddPersistentListener(viewMap.selectEvent, () => ManagerUtility.GetManager<IslandMapManager>().PreviewMap());
+            PadLinks(true, viewMap, viewDeck.backButton.GetComponent<GenericUIButton>());
         }
 
         static void Campfire(GameObject parent, GameObject canvas)
@@ -222,6 +227,7 @@ namespace Player
             UnityEventTools.AddPersistentListener(rules.nextPageButton.GetComponent<GenericUIButton>().selectEvent, () => rules.TogglePage(true));
             UnityEventTools.AddPersistentListener(rules.previousPageButton.GetComponent<GenericUIButton>().selectEvent, () => rules.TogglePage(false));
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("CloseRulebookButton", rules.buttonsParent).selectEvent, rules.QuitRulesState);
+            PadLinks(true, rules.buttonsParent.GetComponentsInChildren<GenericUIButton>());
             rules.pageCount = Text("PageCount", rules.uiParent, "");
             rules.speechBubble = UiObj("MarloweSpeechBubble", rules.uiParent, false);
             rules.marloweWiggle = Add<UIElementAnimate>(UiObj("Marlowe", rules.uiParent));
@@ -267,6 +273,9 @@ namespace Player
             }
             ui.viewRulesButton = Button<GenericUIButton>("BattleRulesButton", ui.gameUiParent, false);
             UnityEventTools.AddPersistentListener(ui.viewRulesButton.selectEvent, () => island.ViewRulesState(true));
+            PadLinks(false, ui.nextPhaseButton.GetComponent<GenericUIButton>(), ui.passBattleButton.GetComponent<GenericUIButton>(), ui.cancelButton.GetComponent<GenericUIButton>(),
+                ui.mangoButtonParent.GetComponent<GenericUIButton>(), ui.viewRulesButton);
+            PadLinks(true, ui.mangoConfirmButton.GetComponent<GenericUIButton>(), ui.mangoCancelButton);
             ui.playerIndicatorText = Text("TurnText", ui.gameUiParent, "");
             ui.phaseIndicatorText = Text("PhaseText", ui.gameUiParent, "");
             Add<UIElementAnimate>(ui.playerIndicatorText.gameObject);
@@ -288,6 +297,7 @@ namespace Player
             ui.selectSupportPowerText = Text("SupportPower", ui.selectSupportTypeParent.gameObject, "");
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("SupportAsPowerButton", ui.selectSupportTypeParent.gameObject).selectEvent, ui.SelectSupportAsPower);
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("SupportAsAbilityButton", ui.selectSupportTypeParent.gameObject).selectEvent, ui.SelectSupportAsAbility);
+            PadLinks(true, ui.selectSupportTypeParent.GetComponentsInChildren<GenericUIButton>());
             ui.hoverCard = UiObj("HoverCard", ui.gameUiParent, false);
             Add<UIElementAnimate>(UiObj("Animate", ui.hoverCard));
             Blanks(Add<BattlingCardElements>(ui.hoverCard), ui.hoverCard);
@@ -300,6 +310,7 @@ namespace Player
             UnityEventTools.AddPersistentListener(legendary.confirmUseAbilityButton.selectEvent, legendary.UseCurrentLegendaryAbility);
             legendary.backButton = Button<GenericUIButton>("CancelLegendaryButton", ui.confirmLegendaryButtonParent, false);
             UnityEventTools.AddPersistentListener(legendary.backButton.selectEvent, () => legendary.ToggleConfirmUseLegendary(false));
+            PadLinks(true, legendary.confirmUseAbilityButton, legendary.backButton);
             legendary.legendaryName = Text("LegendaryName", ui.legendaryButtonParent, "");
             legendary.legendaryDescription = Text("LegendaryDescription", ui.legendaryButtonParent, "");
             legendary.legendaryAnimationParent = UiObj("LegendaryAnimation", ui.gameUiParent, false);
@@ -325,6 +336,7 @@ namespace Player
             ui.claimRewardParent = UiObj("ClaimReward", canvas, false);
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("ClaimCoinButton", ui.claimRewardParent).selectEvent, () => ui.ClaimReward(false));
             UnityEventTools.AddPersistentListener(Button<GenericUIButton>("ClaimWarlockTokenButton", ui.claimRewardParent).selectEvent, () => ui.ClaimReward(true));
+            PadLinks(true, ui.claimRewardParent.GetComponentsInChildren<GenericUIButton>());
             ui.finalBlowParent = UiObj("FinalBlow", battleUi, false);
 
             // The battle between two creatures: each side's card, and the winner's, loser's and draw's displays.

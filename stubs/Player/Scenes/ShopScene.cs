@@ -448,6 +448,7 @@ namespace Player
                 handler.shopName = Add<TMPro.TextMeshProUGUI>(UiObj("ShopName", button));
                 return spawnPoint;
             }).ToList();
+            PadLinks(false, laptop.shopButtonSpawnPoints.Select(point => point.GetComponentInChildren<ShopButtonHandler>()).ToArray());
             GameObject cart = UiObj("Cart", screen);
             Add<UIElementAnimate>(cart);
             laptop.cartImage = Add<UnityEngine.UI.Image>(UiObj("CartImage", cart));
@@ -901,6 +902,7 @@ namespace Player
             calendar.monthName = Label("MonthName", calendar.fullCalendar);
             calendar.nextMonthButton = CutsceneChoiceButton("NextMonth", "Next month", calendar.fullCalendar, calendar.NextMonth);
             calendar.previousMonthButton = CutsceneChoiceButton("PreviousMonth", "Previous month", calendar.fullCalendar, calendar.PreviousMonth);
+            PadLinks(true, calendar.previousMonthButton.GetComponent<GenericUIButton>(), calendar.nextMonthButton.GetComponent<GenericUIButton>());
             calendar.lockedTournamentMessage = CalendarEventButton("Tournament", calendar.eventButtonsParent = UiObj("EventButtons", calendar.fullCalendar), out calendar.createTournamentButton);
             calendar.lockedBoosterDraftMessage = CalendarEventButton("BoosterDraft", calendar.eventButtonsParent, out calendar.boosterDraftButton);
             calendar.lockedClearanceSaleMessage = CalendarEventButton("ClearanceNight", calendar.eventButtonsParent, out calendar.clearanceSaleButton);
@@ -1031,6 +1033,7 @@ namespace Player
                 button.canBeSelected = true;
                 return button;
             }).ToList();
+            PadLinks(false, decorations.decorationSwitches.ToArray());
 
             decorations.decorationSelectorParent = UiObj("DecorationSelector", ui, false);
             var scroll = Add<ScrollContainerLogic>(UiObj("SelectorScroll", decorations.decorationSelectorParent));
@@ -1284,6 +1287,7 @@ namespace Player
                 Set(comparison, "deck" + deck + "Explanation", explanation);
                 Set(comparison, "deck" + deck + "YourPick", UiObj("Deck" + deck + "YourPick", parent, false));
             }
+            PadLinks(true, state.UIObject.GetComponentsInChildren<ZenneTix.SelectDeckToWinButton>());
         }
 
         // A card in the world: its frame, texts, art and the legendary overlay
@@ -1341,6 +1345,7 @@ namespace Player
                 creator.seasonRewardTitles.Add(UiObj("RewardTitle", goal));
                 Add<TMPro.TextMeshProUGUI>(creator.seasonRewardTitles[i]);
             }
+            PadLinks(true, goalsUi.GetComponentsInChildren<ZenneTix.SeasonGoalButton>());
 
             var selectTags = Manager<SelectTagUi>(managers);
             GameObject tagsUi = states[(int)UIStateManager.UIStateType.SelectTagsState].UIObject;
@@ -1352,6 +1357,7 @@ namespace Player
                 element.colliderToPassHoverInfo = LaptopButton("SelectTag", element.gameObject, () => selectTags.SelectTagElement(index));
                 selectTags.tagElements.Add(element);
             }
+            PadLinks(true, selectTags.tagElements.Select(element => element.colliderToPassHoverInfo.GetComponent<GenericUIButton>()).ToArray());
 
             GameObject rewardUi = states[(int)UIStateManager.UIStateType.SelectDecorationState].UIObject;
             var claim = Add<ZenneTix.ClaimDecorationButton>(UiObj("ClaimReward", rewardUi));
@@ -1420,8 +1426,9 @@ namespace Player
             market.shops.FindAll(shop => shop.decorationShop || shop.airlineShop).ForEach(shop => shop.minAds = shop.maxAds = 0);
 
             laptop.backToMenuButton = LaptopButton("BackToHome", screen, laptop.BackToHome).gameObject;
-            LaptopButton("CloseLaptop", screen, laptop.BackButtonPressed);
-            LaptopButton("Checkout", screen, laptop.GoToCheckout);
+            GenericUIButton closeLaptop = LaptopButton("CloseLaptop", screen, laptop.BackButtonPressed);
+            GenericUIButton checkout = LaptopButton("Checkout", screen, laptop.GoToCheckout);
+            PadLinks(true, laptop.backToMenuButton.GetComponent<GenericUIButton>(), closeLaptop, checkout);
 
             laptop.shopPageParent = UiObj("ShopPage", screen, false);
             laptop.currentShopName = Add<TMPro.TextMeshProUGUI>(UiObj("ShopName", laptop.shopPageParent));
@@ -1768,6 +1775,7 @@ namespace Player
                 selector.descriptionText = Add<TMPro.TextMeshProUGUI>(UiObj("Text", selector.descriptionParent));
                 return selector;
             }).ToList();
+            PadLinks(true, Manager<CgiLegendaryCardManager>(managers).selectors.ToArray());
             Manager<IslandRewardsManagers>(managers).islandDecorations = IslandDecorations();
         }
 
@@ -1980,6 +1988,8 @@ namespace Player
             calendar.tournamentPlanText = EventSelection(calendar.createTournamentButton, calendar.StartTournamentDaySelection);
             calendar.boosterDraftPlanText = EventSelection(calendar.boosterDraftButton, calendar.StartBoosterDraftDaySelection);
             calendar.clearanceNightPlanText = EventSelection(calendar.clearanceSaleButton, calendar.StartClearanceDaySelection);
+            PadLinks(false, calendar.createTournamentButton.GetComponent<GenericUIButton>(), calendar.boosterDraftButton.GetComponent<GenericUIButton>(),
+                calendar.clearanceSaleButton.GetComponent<GenericUIButton>());
 
             // The tournament's sets (one selector a released set), its fee and the confirm button
             calendar.tournamentDialogueParent = UiObj("TournamentSets", ui, false);
