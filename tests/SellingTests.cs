@@ -105,7 +105,7 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
-        public void ATagDroppedOnAListedStandPricesItsCardByTheTagRoundedToFiveCents()
+        public void ATagDroppedOnAListedStandPricesItsCardByTheTagRoundedToFiveCentsAndShowsOnItsHover()
         {
             using var run = Continue();
             run.Run("point CollectionAnchor", "click", "point CardTile(Clone)#1", "rclick");
@@ -115,6 +115,12 @@ namespace KardboardKings.Tests
             run.Run("point HotTag", "down", "point Stand1", "up", "release A", "frames 1");
             Assert.Contains("Price: " + MarketPrice(card, 1.25f), run.Run("show Stand1"));
             Assert.Equal("Hot", ManagerUtility.GetManager<CardsForSaleManager>().GetCardListing(card).GetTag().name);
+
+            // Hovered, the tagged stand shows its tag's name and effect
+            string hovered = run.Run("point Stand2", "point Stand1", "frames 1");
+            Assert.DoesNotContain("Exception", hovered);
+            Assert.Contains("TagName: Hot", hovered = run.Run("show CardHoverClone"));
+            Assert.Contains("TagDescription: Draws customers first", hovered);
         }
 
         // Rush hour falls today: its customers come in as the shop opens, before the day's others

@@ -643,6 +643,18 @@ namespace Player
             cursor.dragCardTile.SetActive(false);
             cursor.cardHoverClone = Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
             cursor.cardHoverClone.twoDcardElement = CardUi(cursor.cardHoverClone.gameObject, managers).GetComponent<CardImageHandler>();
+            // A tagged stand's hover: the tag's name and icon, and its description or else its price and reputation
+            GameObject tag = cursor.cardHoverClone.tagParent = UiObj("Tag", cursor.cardHoverClone.gameObject, false);
+            cursor.cardHoverClone.tagName = Label("TagName", tag);
+            cursor.cardHoverClone.tagDescription = Label("TagDescription", tag);
+            cursor.cardHoverClone.tagImage = Add<UnityEngine.UI.Image>(UiObj("TagIcon", tag));
+            cursor.cardHoverClone.tagKVPs = new[] { "TagPrice", "TagReputation" }.Select(name =>
+            {
+                var kvp = Add<KVPTextHandler>(UiObj(name, tag));
+                kvp.key = Label("Key", kvp.gameObject).gameObject;
+                kvp.value = Label("Value", kvp.gameObject).gameObject;
+                return kvp;
+            }).ToList();
             Manager<CardsForSaleManager>(managers).hoverClone = cursor.cardHoverClone;
             cursor.dragTag = TagElement("DraggedTag", UiObj("DragTagSpot", canvas), false);
             Manager<CancelDragIconManager>(managers).cancelIcon = UiObj("CancelDragIcon", canvas, false);
