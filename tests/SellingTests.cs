@@ -85,8 +85,9 @@ namespace KardboardKings.Tests
             string stand = run.Run("show Stand1");
             Assert.Contains("CardTitle: " + tiles[0], stand);
             Assert.Contains("Price: " + MarketPrice(first), stand);
+            Assert.Equal(tiles.Skip(1), TileNames(run.Run("show CollectionCards")));
 
-            run.Run("point CollectionAnchor", "click", "point CardTile(Clone)#1", "rclick");
+            run.Run("point CardTile(Clone)#1", "rclick");
             Types.PhysicalCard second = OnStand(2);
             Assert.Contains("Price: " + MarketPrice(second), run.Run("show Stand2"));
             string[] left = TileNames(run.Run("show CollectionCards"));

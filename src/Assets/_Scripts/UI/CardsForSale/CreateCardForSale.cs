@@ -155,6 +155,7 @@ public class CreateCardForSale : WorldCollider
         }
 
         AddCard(card, CardPriceManager.GetCardPrice(card.card.id, card.condition, card.shiny));
+        ManagerUtility.GetManager<OwnedCardsUIManager>().RenderCards(ManagerUtility.GetManager<InventoryManager>().GetPlayerCardsInCollectionTab(), true);
 
         cursorManager.StopDraggingPhysicalCard();
         ManagerUtility.GetManager<ControllerManager>().ToggleBlockerForStateActions(ManagerUtility.GetManager<OwnedCardsUIManager>(), false);
