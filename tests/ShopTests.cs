@@ -223,6 +223,17 @@ namespace KardboardKings.Tests
         }
     
 
+        // King of Games ticked for a save played without it: its tooltip shows, and its continue button gives the room back
+        [Fact]
+        public void KingOfGamesTurnedOnShowsItsTooltipWhoseContinueButtonGivesTheRoomBack()
+        {
+            using var run = Continue(SavedDay(9, 20m), true);
+            run.Run("wait 1", "point EnterShop", "click", "wait 6");
+            Assert.Contains("KoGContinue", run.Run("show KoGTooltip"));
+            run.Run("point KoGContinue", "click", "point Laptop", "click", "wait 1");
+            Assert.Equal(UIStateManager.UIStateType.LaptopState, ManagerUtility.GetManager<UIStateManager>().GetCurrentState());
+        }
+
         // Turn 4's tomorrow is an average Thursday: one customer comes to talk, and waits to be served
         [Fact]
         public void TheEveningWaitsForTheLastCustomer()

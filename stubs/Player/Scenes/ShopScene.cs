@@ -599,6 +599,12 @@ namespace Player
             tax.taxAmountUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxAmount", taxUi));
             tax.taxTimelimitUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxDue", taxUi));
             Manager<KingOfGamesManager>(managers).crownImage = UiObj("KingOfGamesCrown", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
+
+            // The tooltip on King of Games' first day, closed by its continue button
+            GameObject tooltip = Manager<KingOfGamesManager>(managers).kogTooltip = UiObj("KingOfGamesTooltip", states[(int)UIStateManager.UIStateType.KoGTooltip].UIObject);
+            var close = Add<ZenneTix.KoGPopupContinueButton>(UiObj("KoGContinue", tooltip));
+            close.canBeSelected = true;
+            close.parent = tooltip;
         }
 
         // ---- The collection: the owned cards' panel and its card tiles ----
