@@ -148,7 +148,7 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
-        public void TheMagazineShowsItsCoverThenTurnsToItsSectionsPages()
+        public void TheMagazineShowsItsCoverThenTurnsToItsSectionsPagesAndThePadsBackClosesIt()
         {
             using GameRun run = Shop();
             string cover = run.Run("point CardList", "click", "wait 1", "show MagazineState");
@@ -160,6 +160,10 @@ namespace KardboardKings.Tests
             string sets = run.Run("point Tab(Clone)#2", "click", "show Page");
             Assert.Contains("SetName: " + CardLibraryManager.GetReleasedSets()[0].name, sets);
             Assert.Contains("EditorialText", run.Run("point PreviousPage", "click", "show Page"));
+
+            // The pad's Back closes it, and the pad's input throws nothing in the room
+            Assert.DoesNotContain("Exception", run.Run("button BackButton", "wait 1"));
+            Assert.Equal(UIStateManager.UIStateType.RoomState, ManagerUtility.GetManager<UIStateManager>().GetCurrentState());
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace Player
             typeof(GameStateManager), typeof(DayEventManager), 
             typeof(DoorClockManager), typeof(AudioManager),
             typeof(ControllerManager), typeof(CardsForSaleManager),
-            typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
+            typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(ClearanceSaleManager),
             typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager),
             typeof(RankingManager), typeof(GuiseppeManager), typeof(ScreenSizeUtility), typeof(IslandRewardsManagers), typeof(AcceptedBountiesUiManager),
@@ -51,6 +51,7 @@ namespace Player
             { UIStateManager.UIStateType.EditDecorationsState, new[] { typeof(DecorationManager) } },
             { UIStateManager.UIStateType.CalendarState, new[] { typeof(CalendarManager) } },
             { UIStateManager.UIStateType.MagazineState, new[] { typeof(MagazineManager) } },
+            { UIStateManager.UIStateType.ClaimLegendaryState, new[] { typeof(LegendaryCardManager) } },
         };
 
         static void BuildShop()
