@@ -54,18 +54,22 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
-        public void TheNewsShowsTheDaysPriceEventAndSelectingItRevealsIt()
+        public void TheNewsOpenedFromItsAnchorShowsTheDaysPriceEventRevealsItWhenSelectedAndClosesAsTheCursorLeaves()
         {
             using GameRun run = ShopAfterWelcome();
             var prices = ManagerUtility.GetManager<ChangeCardPriceManager>();
             GlobalEvent news = prices.GetPhoneEvents().Single();
             Assert.False(news.seen);
 
-            string feed = run.Run("hold S", "frames 2", "show News");
+            string feed = run.Run("point NewsAnchor", "click", "show News");
             Assert.Contains("EventText: " + news.eventText, feed);
-            run.Run("point NewsPost(Clone)", "click", "release S");
+            run.Run("point NewsPost(Clone)", "click", "wait 1");
             Assert.True(news.seen);
             Assert.Equal(1, prices.NSeenEvents);
+
+            // Opened from its anchor, the feed closes as the cursor leaves it, and the tutorial goes on to the laptop
+            Assert.DoesNotContain("NewsFeed", run.Run("point NewsHoverClose", "point BalanceText", "wait 1", "show News"));
+            Assert.Contains("HomePage", run.Run("point Laptop", "click", "wait 1", "show LaptopState"));
         }
 
         [Fact]

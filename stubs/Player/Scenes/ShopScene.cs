@@ -465,6 +465,8 @@ namespace Player
             var news = Manager<NewsManager>(managers);
             news.uiParent = UiObj("News", canvas, false);
             news.anchor = UiObj("NewsAnchor", canvas, false);
+            // The feed's hover area: the cursor leaving it closes the feed
+            Add<HoverCloseAnchor>(Add<BoxCollider2D>(UiObj("NewsHoverClose", canvas)).gameObject).twitter = true;
             news.twitterEventsParent = Add<ScrollContainerLogic>(UiObj("NewsFeed", news.uiParent));
             news.twitterEventsParent.scrollingSectionObject = UiObj("NewsPosts", news.twitterEventsParent.gameObject);
             news.twitterEventsParent.gridLayoutObject = news.twitterEventsParent.scrollingSectionObject;
