@@ -58,8 +58,19 @@ namespace KardboardKings.Tests
             return run.Run("point Laptop", "click", "wait 1", "point ShopButton", "click", "show ShopPage", "point Listing(Clone)", "click", "show Cart");
         }
 
-        // Today sped up with the game's own DaySpeedOverride, to its evening, then the night into the next day
+        // Today to its evening, then the night into the next day
         static void EndDay(GameRun run)
+        {
+            Evening(run);
+            run.Run("point DoorMesh", "point Door", "click");
+            for (int i = 0; i < 20 && !run.Run("wait 1", "show NextDay").Contains("NextDay"); i++)
+            {
+            }
+            run.Run("point NextDay", "click", "wait 10");
+        }
+
+        // Today sped up with the game's own DaySpeedOverride, to its evening (the door closed again)
+        static void Evening(GameRun run)
         {
             var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
             int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
@@ -71,11 +82,6 @@ namespace KardboardKings.Tests
             for (int i = 0; i < 40 && !run.Run("wait 1", "show ClosedDoor").Contains("ClosedDoor"); i++)
             {
             }
-            run.Run("point DoorMesh", "point Door", "click");
-            for (int i = 0; i < 20 && !run.Run("wait 1", "show NextDay").Contains("NextDay"); i++)
-            {
-            }
-            run.Run("point NextDay", "click", "wait 10");
         }
 
         // A parcel posted the day before: one of the save's own cards, or a booster of the first set
@@ -286,6 +292,24 @@ namespace KardboardKings.Tests
 
             Assert.Contains("NoItemsText", run.Run("point Remove", "click", "show CheckoutPage"));
             Assert.DoesNotContain("CartCount", run.Run("show Cart"));
+        }
+
+        // Items left in the cart: the door warns first; its "Go back!" returns to the room, its "End day" goes on to the night
+        [Fact]
+        public void TheDoorWarnsOfItemsLeftInTheCartAndItsButtonsGoBackOrEndTheDay()
+        {
+            using GameRun run = ContinueShop(8);
+            FillCart(run);
+            run.Run("point ExitToRoom", "click");
+            Evening(run);
+            string warning = run.Run("point DoorMesh", "point Door", "click", "wait 1", "show NotificationState");
+            Assert.Contains("NotificationBody: Items left in your cart will be lost at the end of the day", warning);
+            Assert.Contains("NotificationButton2: End day", warning);
+            var states = ManagerUtility.GetManager<UIStateManager>();
+            run.Run("point NotificationButton1", "click", "wait 1");
+            Assert.Equal(UIStateManager.UIStateType.RoomState, states.GetCurrentState());
+            run.Run("point DoorMesh", "point Door", "click", "wait 1", "point NotificationButton2", "click", "wait 1");
+            Assert.Equal(UIStateManager.UIStateType.ShopExteriorState, states.GetCurrentState());
         }
 
         [Fact]

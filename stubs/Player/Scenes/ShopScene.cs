@@ -396,6 +396,17 @@ namespace Player
             var notifications = Manager<NotificationManager>(managers);
             notifications.miniNotiText = UiObj("MiniNotification", canvas, false);
             Add<TMPro.TextMeshProUGUI>(notifications.miniNotiText);
+            // The notification (the door's warning of items left in the cart): its title, body and two buttons, worded and wired as it shows
+            GameObject notification = Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.NotificationState].UIObject;
+            notifications.titleText = Label("NotificationTitle", notification);
+            notifications.bodyText = Label("NotificationBody", notification);
+            foreach (string field in new[] { "button1", "button2" })
+            {
+                var button = Add<GenericUIButton>(UiObj("Notification" + field.Replace("b", "B"), notification));
+                button.canBeSelected = true;
+                Set(notifications, field, button);
+                Set(notifications, field + "Text", Add<TMPro.TextMeshProUGUI>(button.gameObject));
+            }
 
             var reputation = Manager<ReputationManager>(managers);
             reputation.reputationUiGo = UiObj("ReputationText", canvas);
