@@ -54,18 +54,22 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
-        public void TheNewsShowsTheDaysPriceEventAndSelectingItRevealsIt()
+        public void TheNewsOpenedFromItsAnchorShowsTheDaysPriceEventRevealsItWhenSelectedAndClosesAsTheCursorLeaves()
         {
             using GameRun run = ShopAfterWelcome();
             var prices = ManagerUtility.GetManager<ChangeCardPriceManager>();
             GlobalEvent news = prices.GetPhoneEvents().Single();
             Assert.False(news.seen);
 
-            string feed = run.Run("hold S", "frames 2", "show News");
+            string feed = run.Run("point NewsAnchor", "click", "show News");
             Assert.Contains("EventText: " + news.eventText, feed);
-            run.Run("point NewsPost(Clone)", "click", "release S");
+            run.Run("point NewsPost(Clone)", "click", "wait 1");
             Assert.True(news.seen);
             Assert.Equal(1, prices.NSeenEvents);
+
+            // Opened from its anchor, the feed closes as the cursor leaves it, and the tutorial goes on to the laptop
+            Assert.DoesNotContain("NewsFeed", run.Run("point NewsHoverClose", "point BalanceText", "wait 1", "show News"));
+            Assert.Contains("HomePage", run.Run("point Laptop", "click", "wait 1", "show LaptopState"));
         }
 
         [Fact]
@@ -148,7 +152,7 @@ namespace KardboardKings.Tests
         }
 
         [Fact]
-        public void TheMagazineShowsItsCoverThenTurnsToItsSectionsPages()
+        public void TheMagazineShowsItsCoverThenTurnsToItsSectionsPagesAndThePadsBackClosesIt()
         {
             using GameRun run = Shop();
             string cover = run.Run("point CardList", "click", "wait 1", "show MagazineState");
@@ -160,6 +164,10 @@ namespace KardboardKings.Tests
             string sets = run.Run("point Tab(Clone)#2", "click", "show Page");
             Assert.Contains("SetName: " + CardLibraryManager.GetReleasedSets()[0].name, sets);
             Assert.Contains("EditorialText", run.Run("point PreviousPage", "click", "show Page"));
+
+            // The pad's Back closes it, and the pad's input throws nothing in the room
+            Assert.DoesNotContain("Exception", run.Run("button BackButton", "wait 1"));
+            Assert.Equal(UIStateManager.UIStateType.RoomState, ManagerUtility.GetManager<UIStateManager>().GetCurrentState());
         }
 
         [Fact]

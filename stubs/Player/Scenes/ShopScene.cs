@@ -21,7 +21,7 @@ namespace Player
             typeof(GameStateManager), typeof(DayEventManager), 
             typeof(DoorClockManager), typeof(AudioManager),
             typeof(ControllerManager), typeof(CardsForSaleManager),
-            typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager), typeof(LegendaryCardManager),
+            typeof(BoosterDraftManager), typeof(ScreenBlackoutManager), typeof(ReputationManager), typeof(TagManager),
             typeof(GoalManager), typeof(SetReleaseManagers), typeof(TrendManager), typeof(ClearanceSaleManager),
             typeof(PauseManager), typeof(ChangeCardPriceManager), typeof(BountyBoard), typeof(NewsManager),
             typeof(RankingManager), typeof(GuiseppeManager), typeof(ScreenSizeUtility), typeof(IslandRewardsManagers), typeof(AcceptedBountiesUiManager),
@@ -51,6 +51,7 @@ namespace Player
             { UIStateManager.UIStateType.EditDecorationsState, new[] { typeof(DecorationManager) } },
             { UIStateManager.UIStateType.CalendarState, new[] { typeof(CalendarManager) } },
             { UIStateManager.UIStateType.MagazineState, new[] { typeof(MagazineManager) } },
+            { UIStateManager.UIStateType.ClaimLegendaryState, new[] { typeof(LegendaryCardManager) } },
         };
 
         static void BuildShop()
@@ -395,6 +396,17 @@ namespace Player
             var notifications = Manager<NotificationManager>(managers);
             notifications.miniNotiText = UiObj("MiniNotification", canvas, false);
             Add<TMPro.TextMeshProUGUI>(notifications.miniNotiText);
+            // The notification (the door's warning of items left in the cart): its title, body and two buttons, worded and wired as it shows
+            GameObject notification = Manager<UIStateManager>(managers).states[(int)UIStateManager.UIStateType.NotificationState].UIObject;
+            notifications.titleText = Label("NotificationTitle", notification);
+            notifications.bodyText = Label("NotificationBody", notification);
+            foreach (string field in new[] { "button1", "button2" })
+            {
+                var button = Add<GenericUIButton>(UiObj("Notification" + field.Replace("b", "B"), notification));
+                button.canBeSelected = true;
+                Set(notifications, field, button);
+                Set(notifications, field + "Text", Add<TMPro.TextMeshProUGUI>(button.gameObject));
+            }
 
             var reputation = Manager<ReputationManager>(managers);
             reputation.reputationUiGo = UiObj("ReputationText", canvas);
@@ -465,6 +477,8 @@ namespace Player
             var news = Manager<NewsManager>(managers);
             news.uiParent = UiObj("News", canvas, false);
             news.anchor = UiObj("NewsAnchor", canvas, false);
+            // The feed's hover area: the cursor leaving it closes the feed
+            Add<HoverCloseAnchor>(Add<BoxCollider2D>(UiObj("NewsHoverClose", canvas)).gameObject).twitter = true;
             news.twitterEventsParent = Add<ScrollContainerLogic>(UiObj("NewsFeed", news.uiParent));
             news.twitterEventsParent.scrollingSectionObject = UiObj("NewsPosts", news.twitterEventsParent.gameObject);
             news.twitterEventsParent.gridLayoutObject = news.twitterEventsParent.scrollingSectionObject;
@@ -600,6 +614,12 @@ namespace Player
             tax.taxAmountUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxAmount", taxUi));
             tax.taxTimelimitUi = Add<TMPro.TextMeshProUGUI>(UiObj("TaxDue", taxUi));
             Manager<KingOfGamesManager>(managers).crownImage = UiObj("KingOfGamesCrown", states[(int)UIStateManager.UIStateType.RoomState].UIObject, false);
+
+            // The tooltip on King of Games' first day, closed by its continue button
+            GameObject tooltip = Manager<KingOfGamesManager>(managers).kogTooltip = UiObj("KingOfGamesTooltip", states[(int)UIStateManager.UIStateType.KoGTooltip].UIObject);
+            var close = Add<ZenneTix.KoGPopupContinueButton>(UiObj("KoGContinue", tooltip));
+            close.canBeSelected = true;
+            close.parent = tooltip;
         }
 
         // ---- The collection: the owned cards' panel and its card tiles ----
@@ -644,6 +664,18 @@ namespace Player
             cursor.dragCardTile.SetActive(false);
             cursor.cardHoverClone = Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
             cursor.cardHoverClone.twoDcardElement = CardUi(cursor.cardHoverClone.gameObject, managers).GetComponent<CardImageHandler>();
+            // A tagged stand's hover: the tag's name and icon, and its description or else its price and reputation
+            GameObject tag = cursor.cardHoverClone.tagParent = UiObj("Tag", cursor.cardHoverClone.gameObject, false);
+            cursor.cardHoverClone.tagName = Label("TagName", tag);
+            cursor.cardHoverClone.tagDescription = Label("TagDescription", tag);
+            cursor.cardHoverClone.tagImage = Add<UnityEngine.UI.Image>(UiObj("TagIcon", tag));
+            cursor.cardHoverClone.tagKVPs = new[] { "TagPrice", "TagReputation" }.Select(name =>
+            {
+                var kvp = Add<KVPTextHandler>(UiObj(name, tag));
+                kvp.key = Label("Key", kvp.gameObject).gameObject;
+                kvp.value = Label("Value", kvp.gameObject).gameObject;
+                return kvp;
+            }).ToList();
             Manager<CardsForSaleManager>(managers).hoverClone = cursor.cardHoverClone;
             cursor.dragTag = TagElement("DraggedTag", UiObj("DragTagSpot", canvas), false);
             Manager<CancelDragIconManager>(managers).cancelIcon = UiObj("CancelDragIcon", canvas, false);
