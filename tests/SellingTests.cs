@@ -117,10 +117,11 @@ namespace KardboardKings.Tests
             Assert.Contains("Price: " + MarketPrice(card, 1.25f), run.Run("show Stand1"));
             Assert.Equal("Hot", ManagerUtility.GetManager<CardsForSaleManager>().GetCardListing(card).GetTag().name);
 
-            // Hovered, the tagged stand shows its tag's name and effect
+            // Hovered, the tagged stand shows its card with its tag's name and effect
             string hovered = run.Run("point Stand2", "point Stand1", "frames 1");
             Assert.DoesNotContain("Exception", hovered);
-            Assert.Contains("TagName: Hot", hovered = run.Run("show CardHoverClone"));
+            Assert.Contains("CardTitle: " + card.card.name, hovered = run.Run("show CardHoverClone"));
+            Assert.Contains("TagName: Hot", hovered);
             Assert.Contains("TagDescription: Draws customers first", hovered);
         }
 

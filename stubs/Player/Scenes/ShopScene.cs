@@ -664,6 +664,8 @@ namespace Player
             cursor.dragCardTile.SetActive(false);
             cursor.cardHoverClone = Add<CardHoverCloneHandler>(UiObj("CardHoverClone", canvas));
             cursor.cardHoverClone.twoDcardElement = CardUi(cursor.cardHoverClone.gameObject, managers).GetComponent<CardImageHandler>();
+            cursor.cardHoverClone.threeDCard = Add<WorldCardHandler>(UiObj("HoverCard3D", cursor.cardHoverClone.gameObject, false));
+            cursor.cardHoverClone.threeDCard.cardTitle = Add<TMPro.TextMeshPro>(Obj("CardTitle", cursor.cardHoverClone.threeDCard.gameObject));
             // A tagged stand's hover: the tag's name and icon, and its description or else its price and reputation
             GameObject tag = cursor.cardHoverClone.tagParent = UiObj("Tag", cursor.cardHoverClone.gameObject, false);
             cursor.cardHoverClone.tagName = Label("TagName", tag);
