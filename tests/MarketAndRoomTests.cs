@@ -191,7 +191,9 @@ namespace KardboardKings.Tests
             ManagerUtility.GetManager<CardBinderManager>().BinderUnlocked = true; // as Giuseppe's binder lesson does
             var inventory = ManagerUtility.GetManager<InventoryManager>();
             PhysicalCard card = inventory.GetPlayerCards().First(c => c.condition == CardCondition.Mint);
-            run.Run("point Binder", "click", "wait 1");
+            string opened = run.Run("point Binder", "click", "wait 1", "show BinderBook");
+            Assert.DoesNotContain("Exception", opened);
+            Assert.DoesNotContain("NextSet", opened); // on its cover, the last page
             var binder = ManagerUtility.GetManager<CardBinderManager>();
             var sets = CardLibraryManager.GetReleasedSets();
             int target = sets.FindIndex(s => s.id == CardLibraryManager.GetSetForCard(card.card).id);

@@ -1087,6 +1087,7 @@ namespace Player
             handler.uncommonCards = BinderSlots(handler, "UncommonSlot", uncommons);
             handler.commonCards = BinderSlots(handler, "CommonSlot", commons);
             handler.legendaryCards = BinderSlots(handler, "LegendarySlot", legendaries);
+            handler.legendaryCards.ForEach(slot => LegendaryParts(slot.GetComponent<WorldCardHandler>()));
             return AnimatedPrefab(page, managers);
         }
 
@@ -1295,13 +1296,20 @@ namespace Player
             handler.cardFrameTransparent = Add<MeshRenderer>(Obj("FrameTransparent", card));
             handler.physicalArtRenderer = Add<PhysicalArtRenderer>(Obj("Art", card));
             handler.physicalArtRenderer.cardArt = Add<MeshRenderer>(handler.physicalArtRenderer.gameObject);
+            LegendaryParts(handler);
+            return card;
+        }
+
+        // A world card's legendary background, name, overlay and particles
+        static void LegendaryParts(WorldCardHandler handler)
+        {
+            GameObject card = handler.gameObject;
             handler.legendaryCardBackground = Obj("LegendaryBackground", card);
             Add<MeshRenderer>(handler.legendaryCardBackground);
             handler.legendaryCardName = Obj("LegendaryName", card);
             Add<TMPro.TextMeshPro>(handler.legendaryCardName);
             handler.legendaryCardOverlay = Obj("LegendaryOverlay", card, false);
             handler.legendaryParticles = new List<GameObject> { Obj("LegendaryParticles", card, false) };
-            return card;
         }
 
         // Declan's weekly goals: the two goals offered, their buttons, the tags offered with them, and the reward's claim button
