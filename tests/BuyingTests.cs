@@ -159,6 +159,28 @@ namespace KardboardKings.Tests
             Assert.Equal(owned + 1, ManagerUtility.GetManager<InventoryManager>().GetPlayerCards().Count);
         }
 
+        [Fact]
+        public void ADecorationBoughtAtDecorDepotComesInABoxThatGivesIt()
+        {
+            Types.MailItem parcel;
+            using (GameRun buying = ContinueShop(8, save => { save.decorationsUnlocked = true; save.balance = 30f; }))
+            {
+                string home = buying.Run("point Laptop", "click", "wait 1", "show HomePage");
+                int shop = home.Split("ShopName: ").ToList().FindIndex(name => name.StartsWith("Decor Depot"));
+                string page = buying.Run("point ShopButton#" + shop, "click", "show ShopPage", "point Listing(Clone)", "click", "point Checkout", "click", "point Pay", "click", "show CheckoutSucceeded");
+                Assert.Matches(@"Amount: @\d+\.\d\d", page);
+                parcel = Assert.Single(ManagerUtility.GetManager<MailManager>().GetIncomingMail());
+            }
+
+            // the next day, as its save holds the parcel
+            using GameRun run = ContinueShop(8, save => { save.decorationsUnlocked = true; save.incomingMail = new[] { parcel }; });
+            Types.Decoration bought = ManagerUtility.GetManager<DecorationManager>().GetDecorationFromSaved(parcel.contents[0].decoration);
+            Assert.Contains("BoxFront", TalkToThePostie(run));
+            run.Run(OpenLetter.Split('|').Concat(new[] { "point MailCard(Clone)", "wait 1", "click", "wait 2" }).ToArray());
+            Assert.True(bought.GetOwned());
+            Assert.DoesNotContain("Exception", run.Output);
+        }
+
         // A request as the phone gives it: any card of the power asked (and shiny if so), within its days, for its reward
         static Types.AttributeBounty Request(int id, int days, bool shiny = false)
         {

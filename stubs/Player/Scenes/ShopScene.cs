@@ -1475,6 +1475,10 @@ namespace Player
             booster.artRenderer.image = Add<UnityEngine.UI.Image>(booster.artRenderer.gameObject);
             booster.elementsToRecolourBase = new List<UnityEngine.UI.Image>();
             booster.elementsToRecolourBrighter = new List<UnityEngine.UI.Image>();
+            collider.decorationImage = UiObj("DecorationImage", listing);
+            Add<DecorationSelector>(collider.decorationImage).decorationImage = Add<UnityEngine.UI.Image>(collider.decorationImage);
+            collider.decorationHighlight = UiObj("DecorationHighlight", listing);
+            Add<UnityEngine.UI.Image>(collider.decorationHighlight);
             collider.airlineParent = UiObj("AirlineTicket", listing);
             Add<TMPro.TextMeshProUGUI>(UiObj("Text", collider.airlineParent)).text = "Card Game Island Ticket";
             laptop.cardListingPrefab = Prefab(listing, managers);
@@ -1517,7 +1521,7 @@ namespace Player
             collision.dragArrow = Obj("DragArrow", letter, false);
             collision.letterMesh = Obj("LetterMesh", letter);
             Add<MeshRenderer>(collision.letterMesh);
-            collision.boxMesh = Obj("BoxMesh", letter, false);
+            collision.boxMesh = Obj("BoxMesh", letter);
             collision.boxFront = Obj("BoxFront", collision.boxMesh);
             Add<WorldObjectAnimate>(collision.boxFront);
             collision.fromCgiElements = new List<GameObject>();
