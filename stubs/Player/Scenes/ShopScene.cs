@@ -1124,6 +1124,7 @@ namespace Player
             handler.uncommonCards = BinderSlots(handler, "UncommonSlot", uncommons);
             handler.commonCards = BinderSlots(handler, "CommonSlot", commons);
             handler.legendaryCards = BinderSlots(handler, "LegendarySlot", legendaries);
+            handler.legendaryCards.ForEach(slot => LegendaryParts(slot.GetComponent<WorldCardHandler>()));
             return AnimatedPrefab(page, managers);
         }
 
@@ -1333,13 +1334,20 @@ namespace Player
             handler.cardFrameTransparent = Add<MeshRenderer>(Obj("FrameTransparent", card));
             handler.physicalArtRenderer = Add<PhysicalArtRenderer>(Obj("Art", card));
             handler.physicalArtRenderer.cardArt = Add<MeshRenderer>(handler.physicalArtRenderer.gameObject);
+            LegendaryParts(handler);
+            return card;
+        }
+
+        // A world card's legendary background, name, overlay and particles
+        static void LegendaryParts(WorldCardHandler handler)
+        {
+            GameObject card = handler.gameObject;
             handler.legendaryCardBackground = Obj("LegendaryBackground", card);
             Add<MeshRenderer>(handler.legendaryCardBackground);
             handler.legendaryCardName = Obj("LegendaryName", card);
             Add<TMPro.TextMeshPro>(handler.legendaryCardName);
             handler.legendaryCardOverlay = Obj("LegendaryOverlay", card, false);
             handler.legendaryParticles = new List<GameObject> { Obj("LegendaryParticles", card, false) };
-            return card;
         }
 
         // Declan's weekly goals: the two goals offered, their buttons, the tags offered with them, and the reward's claim button
@@ -1508,6 +1516,10 @@ namespace Player
             booster.artRenderer.image = Add<UnityEngine.UI.Image>(booster.artRenderer.gameObject);
             booster.elementsToRecolourBase = new List<UnityEngine.UI.Image>();
             booster.elementsToRecolourBrighter = new List<UnityEngine.UI.Image>();
+            collider.decorationImage = UiObj("DecorationImage", listing);
+            Add<DecorationSelector>(collider.decorationImage).decorationImage = Add<UnityEngine.UI.Image>(collider.decorationImage);
+            collider.decorationHighlight = UiObj("DecorationHighlight", listing);
+            Add<UnityEngine.UI.Image>(collider.decorationHighlight);
             collider.airlineParent = UiObj("AirlineTicket", listing);
             Add<TMPro.TextMeshProUGUI>(UiObj("Text", collider.airlineParent)).text = "Card Game Island Ticket";
             laptop.cardListingPrefab = Prefab(listing, managers);
@@ -1550,7 +1562,7 @@ namespace Player
             collision.dragArrow = Obj("DragArrow", letter, false);
             collision.letterMesh = Obj("LetterMesh", letter);
             Add<MeshRenderer>(collision.letterMesh);
-            collision.boxMesh = Obj("BoxMesh", letter, false);
+            collision.boxMesh = Obj("BoxMesh", letter);
             collision.boxFront = Obj("BoxFront", collision.boxMesh);
             Add<WorldObjectAnimate>(collision.boxFront);
             collision.fromCgiElements = new List<GameObject>();
