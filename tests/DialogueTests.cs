@@ -106,10 +106,11 @@ namespace KardboardKings.Tests
             Assert.False(ui.DialogueActive());
         }
 
-        // Every NPC's dialogue events, then every listed script, each under its file's name, then the language screen
+        // Every NPC's dialogue events, then every listed script, each under its file's name and each line found in French, then the language screen
         [Fact]
-        public void TheDialogueTestScenePlaysEveryDialogueThenGoesToTheLanguageScreen()
+        public void TheDialogueTestScenePlaysEveryDialogueInFrenchThenGoesToTheLanguageScreen()
         {
+            LocalisationUtility.SetLanguage(LocalisationUtility.Language.French);
             using var run = new GameRun("dialogueTest");
             var files = new List<string>();
             for (int i = 0; i < 60 && !run.Output.Contains("SwitchScene CALLED scene:FlagSelect"); i++)
@@ -131,6 +132,7 @@ namespace KardboardKings.Tests
             run.Run("wait 1", "point English", "click", "wait 1");
             Assert.Contains("SwitchScene CALLED scene:MainMenu", run.Output);
             Assert.DoesNotContain("Exception", run.Output);
+            Assert.DoesNotContain("Could not find localisation", run.Output);
         }
     }
 }
