@@ -1159,7 +1159,11 @@ namespace Player
             magazine.setPageParent = UiObj("Pages", book, false).transform;
             magazine.topTabParent = UiObj("TopTabs", book).transform;
             magazine.pageTexture = UiObj("PageTexture", book);
-            magazine.tabPrefab = CutsceneChoiceButton("Tab", "", UiObj("Tabs", book), () => { });
+            // A tab's title is localised by the magazine as it makes the tab
+            var tab = Add<ZenneTix.GenericUIButton>(UiObj("Tab", UiObj("Tabs", book)));
+            tab.canBeSelected = true;
+            Add<TMPro.TextMeshProUGUI>(tab.gameObject);
+            magazine.tabPrefab = tab.gameObject;
             Add<UnityEngine.UI.Image>(magazine.tabPrefab);
             magazine.tabColours = new List<Color> { Color.red, Color.green, Color.blue };
             magazine.magazineButton = CutsceneChoiceButton("MagazineButton", "Magazine", ui.transform.parent.gameObject, Manager<UIStateManager>(managers).SwitchToMagazine);

@@ -337,7 +337,7 @@ public class TurnSummaryManager : MonoBehaviour {
     
     private void SetLaterThatNightMessage() {
         ClearEndOfDayMessage();
-        screenBlackoutManager.SetPrimaryText(LocalisationUtility.GetLocalisation(laterThatNightMessage));
+        screenBlackoutManager.SetPrimaryText(laterThatNightMessage);
     }
 
     private void DisableUiElements() {
