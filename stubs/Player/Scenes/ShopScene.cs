@@ -407,6 +407,8 @@ namespace Player
                 Set(notifications, field, button);
                 Set(notifications, field + "Text", Add<TMPro.TextMeshProUGUI>(button.gameObject));
             }
+            PadLinks(true, notifications.button1, notifications.button2);
+            notifications.button1.defaultFocusForUi = true;
 
             var reputation = Manager<ReputationManager>(managers);
             reputation.reputationUiGo = UiObj("ReputationText", canvas);
