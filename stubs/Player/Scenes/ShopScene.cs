@@ -1162,10 +1162,8 @@ namespace Player
             magazine.topTabParent = UiObj("TopTabs", book).transform;
             magazine.pageTexture = UiObj("PageTexture", book);
             // A tab's title is localised by the magazine as it makes the tab
-            var tab = Add<ZenneTix.GenericUIButton>(UiObj("Tab", UiObj("Tabs", book)));
-            tab.canBeSelected = true;
-            Add<TMPro.TextMeshProUGUI>(tab.gameObject);
-            magazine.tabPrefab = tab.gameObject;
+            magazine.tabPrefab = LaptopButton("Tab", UiObj("Tabs", book), () => { }).gameObject;
+            Add<TMPro.TextMeshProUGUI>(magazine.tabPrefab);
             Add<UnityEngine.UI.Image>(magazine.tabPrefab);
             magazine.tabColours = new List<Color> { Color.red, Color.green, Color.blue };
             magazine.magazineButton = CutsceneChoiceButton("MagazineButton", "Magazine", ui.transform.parent.gameObject, Manager<UIStateManager>(managers).SwitchToMagazine);
