@@ -116,12 +116,12 @@ public class WorldObjectAnimate : MonoBehaviour
             deltaTime = animationTimerMax - animationTimer;
         }
 
-        if (!oneShot || (oneShot && deltaTime < animationTimerMax))
+        if (!oneShot || (oneShot && animationTimer < animationTimerMax))
         {
             Animate(deltaTime);
         }
 
-        if (oneShot && deltaTime >= animationTimerMax)
+        if (oneShot && animationTimer >= animationTimerMax)
         {
             FinishAnimation();
         }
@@ -165,7 +165,7 @@ public class WorldObjectAnimate : MonoBehaviour
 
     public void FinishAnimation()
     {
-        Animate(curve.keys.Last().time);
+        Animate(reverse ? 0 : curve.keys.Last().time);
 
         if (onEnd != null)
         {
