@@ -108,7 +108,7 @@ public static class GlobalEventManager
                 CardAbility winningAbility = win1 ? ability1 : ability2;
                 CardAbility losingAbility = !win1 ? ability1 : ability2;
                 newEvent.priceChanges.AddRange(GeneratePriceChanges(turnsUntilChangeStart, template.minPriceChange, template.maxPriceChange, winningAbility));
-                newEvent.priceChanges.AddRange(GeneratePriceChanges(turnsUntilChangeStart, template.maxPriceChange, 1 / template.minPriceChange, losingAbility));
+                newEvent.priceChanges.AddRange(GeneratePriceChanges(turnsUntilChangeStart, 1 / template.maxPriceChange, 1 / template.minPriceChange, losingAbility));
                 SolidifyVariablesAndTextForEvent(template, newEvent);
                 break;
             default:
