@@ -86,6 +86,7 @@ public class AmbientRotation : MonoBehaviour
                 {
                     if (tiltTimer >= tiltTimerMax || direction == -1f && tiltTimer <= 0f)
                     {
+                        animate = false;
                         if (onAnimationFinish != null)
                             onAnimationFinish.Invoke(); 
                     }
