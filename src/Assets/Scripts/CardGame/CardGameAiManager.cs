@@ -100,11 +100,13 @@ namespace CardGameIsland
                     for (int i = hand.Count - 1; i >= 0; i--)
                     {
                         Types.PhysicalCard supportToCheck = hand[i];
-                        if (ManagerUtility.GetManager<CardGameManager>().SupportIsLegitimateForCreature(creature, supportToCheck))
+                        if (supports.Count + supportsToPlay.Count < CardGameManager.playAreaLimit &&
+                            ManagerUtility.GetManager<CardGameManager>().SupportIsLegitimateForCreature(creature, supportToCheck))
                         {
                             hand.Remove(supportToCheck);
                             supportsToPlay.Add(supportToCheck);
                             supportsAfterPlacing.Add(supportToCheck);
+                            break;
                         }
                     }
                 }
