@@ -39,6 +39,9 @@ namespace KardboardKings.Tests
             Assert.Contains("NotificationText: Enter a Set name to save", run.Run("show Notification"));
             run.Run("point SetNameField", "type Dev Set", "point SaveSetButton", "click");
             Assert.Contains("NotificationText: SAVED!", run.Run("show Notification"));
+            // a seventh set, the six icons taken: its icon button finds none free and throws nothing
+            run.Run(Enumerable.Repeat(new[] { "point NewSetButton", "click" }, 6).SelectMany(c => c).ToArray());
+            Assert.DoesNotContain("Exception", run.Run("point SetSymbolButton", "click"));
         }
 
         [Fact]

@@ -146,12 +146,16 @@ public class SetCreationManager : MonoBehaviour
     {
         //get index of set, get to next symbol (loop if needed), check that its not already in use, use it
         int symbolToUse = setSymbols.IndexOf(setObjects[currentSetIndex].setSymbol);
-        while (SymbolInUse(setSymbols[symbolToUse]))
+        for (int i = 0; i < setSymbols.Count; i++)
         {
             symbolToUse++;
             if (symbolToUse > setSymbols.Count - 1) { symbolToUse = 0; }
+            if (!SymbolInUse(setSymbols[symbolToUse]))
+            {
+                SetSetSymbol(setObjects[currentSetIndex], setSymbols[symbolToUse]);
+                return;
+            }
         }
-        SetSetSymbol(setObjects[currentSetIndex], setSymbols[symbolToUse]);
     }
 
     void SetSetSymbol(SetObject setObject, SetSymbol symbol)
