@@ -219,6 +219,7 @@ public static class CardLibraryManager
         releasedCommonIds = new List<int>();
         releasedRareIds = new List<int>();
         releasedLegendaryIds = new List<int>();
+        releasedAbilityIds = new List<int>();
     }
 
     public static Color GetCardColourMapping(CardColour colour)
