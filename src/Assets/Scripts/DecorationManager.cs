@@ -672,7 +672,7 @@ public class DecorationManager : MonoBehaviour
 
     public void AltSelectPressed()
     {
-        if (selectorOpen)
+        if (selectorOpen && decorationSelectorRemoveButton.activeSelf)
         {
             RemoveDecorationFromCurrentSpot();
 
