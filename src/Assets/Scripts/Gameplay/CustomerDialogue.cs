@@ -248,14 +248,14 @@ public class CustomerDialogue : MonoBehaviour
         // Reset the event selection in case the player has seen all events
         if (previouslyChosenIndexes.Count >= possiblePotential.Count)
         {
-            previouslyChosenIndexes = new List<int>();
+            previouslyChosenIndexes.Clear();
             RemoveUnfavourableAndImpossibleEvents(previouslyChosenIndexes, possiblePotential);
         }
 
         previouslyChosenIndexes.Sort();
         previouslyChosenIndexes.Reverse();
 
-        foreach (var index in previouslyChosenIndexes)
+        foreach (var index in previouslyChosenIndexes.Distinct())
         {
             if (possiblePotential.Count > index)
             {
@@ -377,6 +377,10 @@ public class CustomerDialogue : MonoBehaviour
                 }
             }
 
+        }
+
+        foreach (var node in nodes)
+        {
             var temp = SelectedDialogueEvent.outcomes.Find(o => o.nodeName == node);
             if (temp != null)
             {
