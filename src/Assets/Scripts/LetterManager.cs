@@ -75,9 +75,9 @@ public class LetterManager : MonoBehaviour
 
             if (lettersToShowThisTurn.Count > 1)
             {
-                if (lettersToShowThisTurn.Any(l => l.letterCategory == LetterCategory.DecorationAdoringFan))
+                if (lettersToShowThisTurn.Any(l => l.letterCategory == LetterCategory.DecorationAdoringFan) && lettersToShowThisTurn.Any(l => l.letterCategory != LetterCategory.DecorationAdoringFan))
                 {
-                    lettersToShowThisTurn.Find(l => l.letterCategory == LetterCategory.DecorationAdoringFan).turnToArrive++;
+                    lettersToShowThisTurn.FindAll(l => l.letterCategory == LetterCategory.DecorationAdoringFan).ForEach(l => l.turnToArrive++);
                     lettersToShowThisTurn.RemoveAll(l => l.letterCategory == LetterCategory.DecorationAdoringFan);
                 }
 
