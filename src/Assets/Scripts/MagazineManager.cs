@@ -279,7 +279,13 @@ public class MagazineManager : MonoBehaviour
             }
 
             // Go to the last page of the previous section
-            RenderPage(magazineSections[magazineSections.IndexOf(currentSection) - 1].sectionPages.Last());
+            MagazineSection previousSection = magazineSections.Take(sectionIndex).LastOrDefault(s => s.sectionPages != null && s.sectionPages.Count > 0);
+            if (previousSection == null)
+            {
+                RenderCover();
+                return;
+            }
+            RenderPage(previousSection.sectionPages.Last());
         }
     }
 
