@@ -224,7 +224,7 @@ public class RoomStateManager : MonoBehaviour
                 {
                     if (dialogue.otherNpcNames != null && dialogue.otherNpcNames.Count == 3)
                     {
-                        partySpawnArea = partySpawnAreas.Find((s) => s.spawnPoints.Count == 3 && s.empty);
+                        partySpawnArea = partySpawnAreas.Find((s) => s.spawnPoints.Count > dialogue.otherNpcNames.Count && s.empty);
                     }
                     else
                     {
