@@ -61,7 +61,7 @@ public class SaveSlotManager : MonoBehaviour
         
         for (int i = 0; i < saveSlotTexts.Count; i++)
         {
-            SaveUtility.SaveData data = allSaves?.saveSlots.ElementAtOrDefault(i);
+            SaveUtility.SaveData data = allSaves?.saveSlots?.ElementAtOrDefault(i);
             if (data != null)
             {
                 saveSlotTexts[i].text =
@@ -120,7 +120,7 @@ public class SaveSlotManager : MonoBehaviour
         {
             case CurrentSlotState.NewGame:
                 
-                SaveUtility.SaveData data = allSaves?.saveSlots.ElementAtOrDefault(index);
+                SaveUtility.SaveData data = allSaves?.saveSlots?.ElementAtOrDefault(index);
                 if (data != null) 
                 {
                     ToggleWarningUi(true); 
