@@ -98,6 +98,10 @@ public class ScrollContainerLogic : MonoBehaviour
     }
 
     private void OnEnable() {
+        if (initialized && resetToDefaultValuesOnEnable)
+        {
+            ResetToDefaultValues();
+        }
         Initialize();
         DetermineGridValues();
     }
@@ -344,7 +348,7 @@ public class ScrollContainerLogic : MonoBehaviour
         itemsInSection = new List<Transform>();
 
         int itemTimerCount = 0;
-        var maxTime = animationForAppearingItems.keys.Last().time;
+        var maxTime = animationForAppearingItems.keys.LastOrDefault().time;
         foreach (Transform child in gridLayoutObject.transform)
         {
             if (child.gameObject.activeSelf)
@@ -387,6 +391,10 @@ public class ScrollContainerLogic : MonoBehaviour
             {
                 for (int i = 0; i < itemTimers.Count; i++)
                 {
+                    if (animateItemScales)
+                    {
+                        itemsInSection[i].transform.localScale = itemMaxSizes[i];
+                    }
                     if (animateItemChildPositions)
                     {
                         GetObjectToAnimateFromItem(itemsInSection[i].gameObject).transform.localPosition = itemFinalPositions[i];
