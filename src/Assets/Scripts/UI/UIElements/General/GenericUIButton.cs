@@ -108,7 +108,7 @@ namespace ZenneTix {
                 collider.size = GetComponent<RectTransform>().rect.size;
             }
                 
-            if (canBeFocussed) {
+            {
                 if (recolourOnFocus) {
                     if (imageToRecolour != null) {
                         defaultColour = imageToRecolour.color;
