@@ -547,8 +547,8 @@ public class BountyBoard : MonoBehaviour
         var minimumReward = CardPriceManager.GetMedianCardPrice() * (decimal)requestMaximumPriceProportion;
         
         // Minimum reward manipulation
-        if (bounty.reward < minimumReward)
-            bounty.reward = (decimal) requestMaximumPriceProportion;
+        if (reward < minimumReward)
+            reward = minimumReward;
 
         bounty.reward = MathUtilities.RoundToFiveCents(reward);
     }
