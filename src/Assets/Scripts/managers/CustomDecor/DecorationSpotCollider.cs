@@ -71,9 +71,9 @@ public class DecorationSpotCollider : WorldCollider {
 		if (category == DecorationCategory.BigDecoration || category == DecorationCategory.SmallDecoration || category == DecorationCategory.Poster) {
 			Selected = decorationManager.TryOpenDecorationSelector(this);
 		} else {
-			DecorationInSpot = decorationManager.GetNextOwnedPrefabOfType(category, DecorationInSpot);
-			if (DecorationInSpot == null) return;
-			AddDecorationToSpot(DecorationInSpot);
+			Decoration next = decorationManager.GetNextOwnedPrefabOfType(category, DecorationInSpot);
+			if (next == null) return;
+			AddDecorationToSpot(next);
 			Selected = true;
 		}
 	}
