@@ -283,7 +283,7 @@ namespace KardboardKings.Tests
             var market = ManagerUtility.GetManager<MarketplaceManager>();
             var before = market.listedAds.ToList();
             Assert.NotEmpty(before);
-            Assert.All(before, ad => Assert.Equal(8, ad.turnCreated));
+            Assert.Contains(before, ad => ad.turnCreated == 1 && ad.IsCardAd());
             Assert.All(before.Where(ad => ad.IsBoosterAd()), ad => Assert.Equal(4, ad.booster.cards.Count));
 
             EndDay(run);

@@ -259,8 +259,8 @@ public class GameTurnManager : MonoBehaviour
         saveData.ownedTags = ManagerUtility.GetManager<TagManager>().GetOwnedTags().ToArray();
         saveData.cardsOnStands = ManagerUtility.GetManager<CardsForSaleManager>().GetSavedCardStands();
 
-        saveData.marketplaceListings = ManagerUtility.GetManager<DecorationManager>()
-            .MarketplaceDecorations.ToArray();
+        saveData.marketplaceListings = ManagerUtility.GetManager<MarketplaceManager>().listedAds.Where(l => l.IsCardAd() || l.IsBoosterAd())
+            .Concat(ManagerUtility.GetManager<DecorationManager>().MarketplaceDecorations).ToArray();
 
         if (EnvironmentUtility.environment != EnvironmentUtility.Environment.Demo)
         {
