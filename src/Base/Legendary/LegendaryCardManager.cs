@@ -56,7 +56,7 @@ public class LegendaryCardManager : MonoBehaviour
     }
 
     private void Update() {
-        if (controllerManager.controllerActive) {
+        if (controllerManager.controllerActive && instantiatedCard != null) {
             controllerManager.SetFocusForDirectionalEvents(instantiatedCard.GetComponent<WorldCollider>());
         }
     }
