@@ -16,7 +16,7 @@ namespace KardboardKings.Tests
             run.Run("point CardNameField", "type Shadow Otter Prime", "point SaveCardButton", "click", "point CardTile(Clone)#1", "click");
             string saved = run.Run("show Canvas");
             Assert.Contains("CardName: Shadow Otter Prime", saved);
-            Assert.Contains("SavingNotification", saved);
+            Assert.DoesNotContain("SavingNotification", saved);
             // Saving reloads the library from its data file, which the editor does not write.
             run.Run("point LoadCardButton", "click", "point CardTile(Clone)#1", "click");
             Assert.Contains("CardNameField [Shadow Otter]", run.Run("show CardCreationUI"));

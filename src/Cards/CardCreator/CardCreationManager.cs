@@ -269,6 +269,7 @@ public class CardCreationManager : MonoBehaviour
             });
         }
         CardLibraryManager.LoadCardsFromFile(textAccessor.cardList);
+        ToggleSavingUI(false);
     }
 
     private void ToggleSavingUI(bool toggle)
