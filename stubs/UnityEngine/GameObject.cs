@@ -126,7 +126,7 @@ namespace UnityEngine
         }
 
         // Children whose own active flag is off are skipped, as inactive objects are in Unity.
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             T found = GetComponent<T>();
             if (found != null)
@@ -135,9 +135,9 @@ namespace UnityEngine
             }
             foreach (Transform child in transformValue.children.ToArray())
             {
-                if (child.go.activeSelfValue)
+                if (includeInactive || child.go.activeSelfValue)
                 {
-                    found = child.go.GetComponentInChildren<T>();
+                    found = child.go.GetComponentInChildren<T>(includeInactive);
                     if (found != null)
                     {
                         return found;

@@ -125,7 +125,7 @@ public class BoosterDraftManager : MonoBehaviour
                 {
                     continue;
                 }
-                boosterObjectForBooster.GetComponentInChildren<PhysicalBoosterHandler>().SetBooster(generatedBooster);
+                boosterObjectForBooster.GetComponentInChildren<PhysicalBoosterHandler>(true).SetBooster(generatedBooster);
                 boosterObjectForBooster.SetActive(true);
                 string prompt = GeneratePromptForBooster(generatedBooster);
                 boosterObjectForBooster.GetComponentInChildren<DraftBoosterHandler>().tooltipText = prompt;
@@ -185,7 +185,7 @@ public class BoosterDraftManager : MonoBehaviour
     {
         foreach (var bObject in boosterObjects)
         {
-            bObject.GetComponentInChildren<BoxCollider>().enabled = toggle;
+            bObject.GetComponentInChildren<BoxCollider>(true).enabled = toggle;
         }
     }
 
