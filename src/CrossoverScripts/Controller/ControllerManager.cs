@@ -82,6 +82,7 @@ public class ControllerManager : MonoBehaviour
                 break;
             case SceneUtility.Scene.Cutscene:
                 defaultScheme = ControllerSchemeType.FullyActionDriven;
+                pauseManager = ManagerUtility.GetManager<PauseManager>();
                 currentStateSpecficActions =
                     stateSpecificActions.FirstOrDefault(s => s.uiState == UIStateManager.UIStateType.DialogueState);
                 break;
@@ -108,7 +109,7 @@ public class ControllerManager : MonoBehaviour
         {
             CheckForControllerDirectionalEvents();
 
-            if (pauseManager?.paused != false)
+            if (pauseManager?.paused == true)
             {
                 return;
             }
