@@ -42,6 +42,7 @@ public class HarryManager : MonoBehaviour
         }
 
         HarryCostume todaysCostume = availableCostumes[0];
+        availableCostumes.RemoveAt(0);
         harryStates.ForEach((hs) =>
         {
             CustomerAnimation customerAnimation = hs.harryGameobject.GetComponent<CustomerAnimation>();
