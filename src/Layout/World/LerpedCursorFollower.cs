@@ -25,7 +25,7 @@ public class LerpedCursorFollower : MonoBehaviour
         Vector3 euler = transform.localEulerAngles;
 
         float toLerpTo = startingRotation.z + ((positionDifference.x + positionDifference.y) * maxRotation);
-        euler.z = Mathf.Lerp(euler.z, toLerpTo, 0.07f);
+        euler.z = Mathf.LerpAngle(euler.z, toLerpTo, 0.07f);
         transform.localEulerAngles = euler;
     }
 
