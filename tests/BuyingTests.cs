@@ -152,9 +152,17 @@ namespace KardboardKings.Tests
         [Fact]
         public void ABoosterHeldAndPulledDownOpensIntoItsFourCards()
         {
-            using GameRun run = ContinueShop(8, save => save.incomingMail = new[] { Parcel(save, true) });
+            using GameRun run = ContinueShop(8, save =>
+            {
+                Types.MailItem parcel = Parcel(save, true);
+                parcel.contents.Add(Parcel(save, false).contents[0]);
+                save.incomingMail = new[] { parcel };
+            });
             TalkToThePostie(run);
             Assert.Contains("BoosterName: Base Set", run.Run(OpenLetter.Split('|').Concat(new[] { "show MailState" }).ToArray()));
+            // the parcel's card taken before its booster is opened
+            run.Run("point MailCard(Clone)", "wait 1", "click", "wait 2");
+            Assert.DoesNotContain("Exception", run.Output);
 
             string cards = run.Run("point MailBooster(Clone)", "move 600 600", "down", "wait 0.5", "move 600 100", "wait 1", "up", "wait 3", "show MailState");
             Assert.DoesNotContain("MailBooster", cards);

@@ -443,7 +443,7 @@ public class MailManager : MonoBehaviour
             if(closingDecoration){
                 ManagerUtility.GetManager<ControllerManager>().SetFocusForDirectionalEvents(renderedDecorations.First(d => d != null && d.activeInHierarchy).GetComponent<ZenneTix.DirectionalSelectableForController>());
             }
-            else if (closingCard){
+            else if (closingCard && this.nElementsClosed < renderedCards.Count){
                 renderedCards[this.nElementsClosed].GetComponent<BoxCollider>().enabled = true;
                 ManagerUtility.GetManager<ControllerManager>().SetFocusForDirectionalEvents(renderedCards[this.nElementsClosed].GetComponent<ZenneTix.DirectionalSelectableForController>());
             }
