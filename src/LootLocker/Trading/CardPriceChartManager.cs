@@ -202,7 +202,7 @@ public class CardPriceChartManager : MonoBehaviour
         float chartDif = maxChart - minChart;
         if(maxPoints == minPoints)
         {
-            return minChart + 0.5f * chartDif;
+            return 0.5f * chartDif;
         }
         float percent = (maxPoints - pointCoord) / (maxPoints - minPoints);
         float offsetOnChart = Mathf.Abs(1f - percent) * chartDif;
