@@ -175,7 +175,10 @@ namespace CardGameIsland {
                 FudgeStartingHandColours(deck, startingColour, startingHand, 3);
 
                 var secondColour = descendingCountOrderedColours.ElementAt(1).Key;
+                var mainColourCards = startingHand.Where(c => c.card.colour == startingColour).Take(3).ToList();
+                mainColourCards.ForEach(c => startingHand.Remove(c));
                 FudgeStartingHandColours(deck, secondColour, startingHand, 2);
+                startingHand.AddRange(mainColourCards);
             } else { //If not first battle, fudge so it holds 2 of the most common colour
                 var startingColour = descendingCountOrderedColours.First().Key;
                 FudgeStartingHandColours(deck, startingColour, startingHand, 2);
