@@ -88,7 +88,7 @@ public class BargainBinCollider : WorldCollider
 
     public override void HandleFocusEnd()
     {
-        base.HandleFocusStart();
+        base.HandleFocusEnd();
 
         highlightRing.SetActive(false);
     }
