@@ -47,6 +47,7 @@ public class ControllerGravityManager : MonoBehaviour
     private void Update()
     {
         UpdateGravityRegistrations();
+        UpdateGravityAmount();
     }
 
     void UpdateGravityAmount()
