@@ -56,6 +56,11 @@ public class ClearanceNightAnimationManager : MonoBehaviour
 
         spawnTimer = 0;
         frequencyTimer = 0;
+
+        if (nMoneyToSpawn == 0)
+        {
+            FinishAnimation();
+        }
     }
 
     private void Update()
