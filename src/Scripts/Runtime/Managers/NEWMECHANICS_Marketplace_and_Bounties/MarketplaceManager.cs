@@ -142,7 +142,7 @@ public class MarketplaceManager : MonoBehaviour
             }
             else if (listing.IsCardAd())
             {
-                listing.price = CardPriceManager.GetCardPrice(listing.card);
+                listing.price = MathUtilities.RoundToFiveCents(CardPriceManager.GetCardPrice(listing.card) * listingPriceProportion);
                 listing.marketPrice = CardPriceManager.GetCardPrice(listing.card);
             }
         }
