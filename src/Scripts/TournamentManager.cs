@@ -287,7 +287,7 @@ public class TournamentManager : MonoBehaviour
             category = GlobalEventCategory.ShopTournamentCreated,
             turnNumber = turn,
             priceChanges = GlobalEventManager.GeneratePriceChangesForCards(
-                ManagerUtility.GetManager<GameTurnManager>().CurrentTurn - turn,
+                turn - ManagerUtility.GetManager<GameTurnManager>().CurrentTurn,
                 tempCardPriceBoost * 0.9f,
                 tempCardPriceBoost * 1.1f,
                 allCardsFromSet),
