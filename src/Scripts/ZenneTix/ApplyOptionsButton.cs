@@ -60,7 +60,7 @@ namespace ZenneTix
 
         public override void HandleFocusStart()
         {
-            base.HandleFocusEnd();
+            base.HandleFocusStart();
             text.color = pauseButtonFocusColour;
         }
 
