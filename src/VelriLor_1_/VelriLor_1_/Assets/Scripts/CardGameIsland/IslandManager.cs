@@ -62,7 +62,7 @@ namespace CardGameIsland
             CardLibraryManager.GenerateLibraryFromFile(textAccessor);
             CardPriceManager.InitializeVariables();
 
-            var saveData = SaveUtility.GetSavedData()?.saveSlots[SceneCommunicatorUtility.currentSaveIndex];
+            var saveData = SaveUtility.GetSavedData()?.saveSlots.ElementAtOrDefault(SceneCommunicatorUtility.currentSaveIndex);
             if (saveData != null && saveData.releasedSetIds != null)
             {
                 foreach (var setIdReleased in saveData.releasedSetIds)
