@@ -499,7 +499,7 @@ public class GameTurnManager : MonoBehaviour
     {
         var saveData = GetSavedData().saveSlots[SceneCommunicatorUtility.currentSaveIndex];
 
-        List<int> sets = new List<int>(saveData.setOrder);
+        List<int> sets = new List<int>(saveData.setOrder ?? new int[0]);
         foreach (var set in CardLibraryManager.GlobalSetList)
         {
             if (!sets.Contains(set.id))

@@ -62,7 +62,7 @@ public class ReorderSetsManager : MonoBehaviour
     private void LoadSaveData(SaveUtility.SaveData toLoad)
     {
         saveData = toLoad;
-        setOrder = saveData.setOrder.ToList();
+        setOrder = saveData.setOrder?.ToList() ?? new List<int>();
         
         // Add any sets that haven't been added yet (e.g. because a new set has been created in development and they need to be able to play them)
         foreach(Set set in CardLibraryManager.GlobalSetList)

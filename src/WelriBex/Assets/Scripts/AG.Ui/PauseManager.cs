@@ -176,7 +176,7 @@ public class PauseManager : MonoBehaviour
 
             var data = SaveUtility.GetSavedData();
             reorderSetsButton.SetActive(KkUtilities.EnvironmentUtility.environment != KkUtilities.EnvironmentUtility.Environment.Demo &&
-                data?.saveSlots != null && data.saveSlots.Any(s=>s?.setOrder!=null) && data.saveSlots.Any(s=>s?.setOrder.Length>0));
+                data?.saveSlots != null && data.saveSlots.Any(s=>s?.setOrder!=null) && data.saveSlots.Any(s=>s?.setOrder?.Length>0));
         }
 
         pauseTitle.text = currentState.stateTitle.GetLocalisation();
