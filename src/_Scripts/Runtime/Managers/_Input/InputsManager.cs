@@ -808,6 +808,7 @@ public class InputManager : MonoBehaviour
     {
         return state == ControlUtility.InputDto.InputButtonState.ShortHold ||
                state == ControlUtility.InputDto.InputButtonState.LongHold ||
+               state == ControlUtility.InputDto.InputButtonState.MediumHold ||
                state == ControlUtility.InputDto.InputButtonState.StartMediumHold;
     }
 
