@@ -157,7 +157,7 @@ public class OwnedCardsUIManager : MonoBehaviour
                     controllerManager.SetFocusForDirectionalEvents(cardScrollingSection.transform.GetChild(lastFocussedIndex).GetComponent<CardOwnedButton>());
                     cardScrollingSection.transform.GetChild(lastFocussedIndex).GetComponent<CardOwnedButton>().CheckForScrollManagerChange();
                 }
-                if (inputManager.GetDirectionalButtonAutoScroll(Direction.Right) && lastFocussedIndex != renderedCards.Count-1)
+                if (inputManager.GetDirectionalButtonAutoScroll(Direction.Right) && renderedCards.Count > 0 && lastFocussedIndex != renderedCards.Count-1)
                 {
                     cardScrollingSection.transform.GetChild(lastFocussedIndex).GetComponent<CardOwnedButton>().UnfocusSelf();
                     lastFocussedIndex = lastFocussedIndex + 4;
