@@ -348,7 +348,6 @@ public class ScrollContainerLogic : MonoBehaviour
         itemsInSection = new List<Transform>();
 
         int itemTimerCount = 0;
-        var maxTime = animationForAppearingItems.keys.LastOrDefault().time;
         foreach (Transform child in gridLayoutObject.transform)
         {
             if (child.gameObject.activeSelf)
