@@ -238,9 +238,9 @@ public class TurnSummaryManager : MonoBehaviour {
                             //Don't actually do the clearance sale
                             screenBlackoutManager.SetPrimaryText(LocalisationUtility.GetLocalisation("Clearance Night cancelled because you have no cards to sell"));
                             AddRoomTransitionCallback();
+                            gameTurnManager.StartNewTurn();
                             ManagerUtility.GetManager<DayEventManager>().CreateEventsForDay(gameTurnManager.CurrentTurn);
                             nightEventOccurred = false;
-                            gameTurnManager.StartNewTurn();
                         } else {
                             screenBlackoutManager.AddHalfwayEvent(ManagerUtility.GetManager<ClearanceSaleManager>().DoClearanceSale);
                         }

@@ -66,9 +66,12 @@ namespace KardboardKings.Tests
         }
 
         // The day run fast (the game's own DaySpeedOverride for today; a shop of no reputation draws few customers) to its evening, then the door and the night summary's next button
-        static string Night(GameRun run)
+        static string Night(GameRun run, bool enter = true)
         {
-            run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            if (enter)
+            {
+                run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            }
             var days = UnityEngine.Object.FindObjectOfType<DayEventManager>();
             int turn = ManagerUtility.GetManager<GameTurnManager>().CurrentTurn;
             days.daySpeedOverrides.Add(new Types.DaySpeedOverride { turn = turn, daySpeedMultiplier = 10f, description = "" });
@@ -159,6 +162,30 @@ namespace KardboardKings.Tests
             string Key(SaveUtility.SavedPhysicalCard card) => $"{card.cardId} {card.mintCondition} {card.shiny}";
             var price = cards.GroupBy(card => Key(new SaveUtility.SavedPhysicalCard(card))).ToDictionary(group => group.Key, group => CardPriceManager.GetCardPrice(group.First()));
             Assert.Equal(cards.Select(card => price[Key(new SaveUtility.SavedPhysicalCard(card))]).OrderBy(p => p).Skip(5), saved.ownedCards.Select(card => price[Key(card)]).OrderBy(p => p));
+        }
+
+        // A clearance night with no cards to sell is called off, and the next day gets its own events: Giuseppe's tip for that day, not the last one's
+        [Fact]
+        public void AClearanceNightWithNoCardsIsCancelledAndTheNextDayHasItsOwnEvents()
+        {
+            using var run = Shop(5, save => { save.reputation = 0; save.upcomingClearanceSaleTurn = 4; save.upcomingClearanceSaleNCards = 5; save.ownedCards = new SaveUtility.SavedPhysicalCard[0]; });
+            run.Run("wait 3", "point EnterShop", "click", "wait 1");
+            Assert.Contains("Line: Squawk! You can host tournaments now.", GiuseppeTalk(run));
+            Night(run, false);
+            Assert.Contains("BlackoutPrimaryText: Clearance Night cancelled because you have no cards to sell", run.Run("show Blackout"));
+            Assert.Contains("Line: Squawk! Watch the news: trending cards sell for much more than usual.", GiuseppeTalk(run));
+        }
+
+        // Giuseppe's talk, as soon as he has one, read to its end
+        static string GiuseppeTalk(GameRun run)
+        {
+            string talk = "";
+            for (int second = 0; second < 60 && !talk.Contains("Line:"); second++)
+            {
+                talk = run.Run("wait 1", "point Giuseppe", "click", "wait 0.5", "click", "show Dialogue");
+            }
+            run.Run("point Continue", "click", "wait 0.5");
+            return talk;
         }
 
         // On a release day the night is the party: the guests come, the set is released, talking to Kei and Kevin runs their dialogue
