@@ -259,10 +259,10 @@ namespace KardboardKings.Tests
             using var run = SavedRun(1, 6);
             run.Run("point ShopNode", "click", "wait 5");
             Assert.Contains("Price: x2", run.Run("show Price"));
-            run.Run("point BuyButton", "click", "wait 1");
+            run.Run("point BuyButton", "click");
             Assert.Contains("Sold: SOLD", run.Run("frames 1", "show Item"));
-            Assert.Contains("CoinCount: x1", run.Run("show IslandCoins"));
 
+            // the next item tried before the coins' count has caught up: the one coin left is what it's checked against
             run.Run("key RightArrow", "frames 1");
             Assert.Contains("Price: x2", run.Run("show Price"));
             run.Run("point BuyButton", "click", "wait 1");

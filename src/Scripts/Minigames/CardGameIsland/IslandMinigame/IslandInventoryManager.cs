@@ -51,9 +51,9 @@ namespace CardGameIsland
                     deltaCoinCount.gameObject.SetActive(true);
                 }
 
+                playerCoins = value;
                 TimerUtility.AddTimer(0.8f, () =>
                 {
-                    playerCoins = value;
                     ManagerUtility.GetManager<AudioManager>().PlayGlobalSound("CoinsLong");
                     coinCount.text = $"x{playerCoins}";
                     deltaCoinCount.gameObject.SetActive(false);
