@@ -4,8 +4,14 @@ using Xunit;
 
 namespace KardboardKings.Tests
 {
-    public class DevToolsTests
+    public class DevToolsTests : System.IDisposable
     {
+        // A card the editor saved stays in the library: the next test starts from the data file's list again
+        public void Dispose()
+        {
+            CardLibraryManager.LoadCardsFromFile(Player.SceneBuilders.DataAsset("cardList.json"));
+        }
+
         [Fact]
         public void CardEditorLoadsSavesAndPhotographsACardAndSetEditorSavesAFullNamedSet()
         {
@@ -17,12 +23,13 @@ namespace KardboardKings.Tests
             string saved = run.Run("show Canvas");
             Assert.Contains("CardName: Shadow Otter Prime", saved);
             Assert.DoesNotContain("SavingNotification", saved);
-            // Saving reloads the library from its data file, which the editor does not write.
+            // Saving writes the card list and reloads the library from it
+            Assert.Contains("\"name\": \"Shadow Otter Prime\"", File.ReadAllText(Path.Combine(run.DataPath, "cardList.json")));
             run.Run("point LoadCardButton", "click", "point CardTile(Clone)#1", "click");
-            Assert.Contains("CardNameField [Shadow Otter]", run.Run("show CardCreationUI"));
+            Assert.Contains("CardNameField [Shadow Otter Prime]", run.Run("show CardCreationUI"));
 
             Assert.Contains("Picture taken", run.Run("key LeftAlt"));
-            Assert.True(File.Exists(Path.Combine(run.DataPath, "CardImages", "Midnight Kings_Shadow Otter.png")));
+            Assert.True(File.Exists(Path.Combine(run.DataPath, "CardImages", "Midnight Kings_Shadow Otter Prime.png")));
 
             run.Run("point BackButton", "click", "point SetCreationButton", "click", "wait 1", "point SaveSetButton", "click");
             Assert.Contains("NotificationText: Set is missing cards", run.Run("show Notification"));

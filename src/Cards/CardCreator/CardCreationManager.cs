@@ -268,6 +268,9 @@ public class CardCreationManager : MonoBehaviour
                 artistName = card.artistName
             });
         }
+        string cardListJson = JsonHelper.ToJson(currentCards.ToArray(), true);
+        System.IO.File.WriteAllText(Application.persistentDataPath + "/cardList.json", cardListJson);
+        textAccessor.cardList = new TextAsset(cardListJson);
         CardLibraryManager.LoadCardsFromFile(textAccessor.cardList);
         ToggleSavingUI(false);
     }
