@@ -52,7 +52,7 @@ public class SaveUtility
 
         try
         {
-            BinaryFormatter bf = new BinaryFormatter();
+            BinaryFormatter bf = new BinaryFormatter { Binder = new SaveTypesBinder() };
             file = new FileStream(GetFilePath(), FileMode.Open);
             data = bf.Deserialize(file) as AllSaves;
         }
@@ -314,6 +314,27 @@ public class SaveUtility
 
         public bool mysteryNode;
         public bool firstBattle;
+    }
+
+    // A save file is read back only as the game's own types and the values and collections that hold them
+    class SaveTypesBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsSaveType(type))
+            {
+                throw new System.Runtime.Serialization.SerializationException("Not a save type: " + typeName);
+            }
+            return type;
+        }
+
+        static bool IsSaveType(Type type)
+        {
+            return type.Assembly == typeof(SaveUtility).Assembly || type.IsPrimitive || type == typeof(string) || type == typeof(decimal) ||
+                   type.IsArray && IsSaveType(type.GetElementType()) ||
+                   type.Namespace == "System.Collections.Generic" && type.GetGenericArguments().All(IsSaveType);
+        }
     }
 
     public static Types.PhysicalCard LoadCard(SavedPhysicalCard card)
